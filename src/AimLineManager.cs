@@ -67,7 +67,7 @@ public class AimLineManager : MonoBehaviour{
 	Vector3 lastS;
 	Vector3 lastE;
 	[System.NonSerialized]
-	public ShipPlan.ModulePlan modulePlan = null;
+	public ShipPlan.ModulePlan modulePlan;
 
 	public void SetPositions(Vector3 s,Vector3 e,float w){
 		// Unchanged inputs skip the rebuild, so a new startColor or endColor only shows once a

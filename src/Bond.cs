@@ -3,7 +3,6 @@ using UnityEngine;
 using NBT.Tags;
 using System.Linq;
 using System;
-using Utility;
 
 public class Bond {
     public float BOND_DISTANCE = GameSpace.GRID_SIZE;

@@ -39,7 +39,8 @@ public class CannonModule : Module {
 		LAND,
 		SHIPS,
 		DEFENSE,
-		OFF
+		OFF,
+		FULL_POWER = ON
 	}
 
 	public GameObject barrel;

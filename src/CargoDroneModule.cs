@@ -36,7 +36,7 @@ public class CargoDroneModule : Module {
 		// Despite its name, storageFull is true when more than 2 units of room remain. A drone is
 		// only refuelled when storage is nearly full.
 		bool storageFull = cm.packReceiverModule.MAX_ENERGY - (cm.energyStore + cm.packReceiverModule.assignedPacks) > 2;
-		if (cargoDrone != null && cargoDrone.currentState == CargoDrone.STATES.DOCKED && !cm.hullBuilding && !cm.moduleBuilding && !storageFull && cm.IsConnectedToEnergyMine()) {
+		if (cargoDrone != null && cargoDrone.currentState == CargoDrone.STATE.DOCKED && !cm.hullBuilding && !cm.moduleBuilding && !storageFull && cm.IsConnectedToEnergyMine()) {
 			float energyToFillDrone = cargoDrone.MAX_ENERGY - cargoDrone.energyStore;
 			// Each update asks for at most 1 energy, or less when the drone needs less than 1 to
 			// be full.
@@ -48,7 +48,7 @@ public class CargoDroneModule : Module {
 	public override void ApplyAmmoEnergy(float amt) {
 		// Energy goes to a docked, mine-connected drone and is capped at its maximum. In every
 		// other case the module's own ammo path receives it.
-		if (cargoDrone != null && cargoDrone.currentState == CargoDrone.STATES.DOCKED && commandModule.IsConnectedToEnergyMine()) {
+		if (cargoDrone != null && cargoDrone.currentState == CargoDrone.STATE.DOCKED && commandModule.IsConnectedToEnergyMine()) {
 			cargoDrone.energyStore += amt;
 			if (cargoDrone.energyStore > cargoDrone.MAX_ENERGY)
 				cargoDrone.energyStore = cargoDrone.MAX_ENERGY;

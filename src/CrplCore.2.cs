@@ -3191,7 +3191,7 @@ public partial class CrplCore {
                 }
 				case STATEMENT.PARTICLEEXISTS: {	// "PTEX"
 					int particleID = GetIntFromStack();
-					Particle toTest = Particles.GetParticleByUID(particleID);
+					ParticleBase toTest = Particles.GetParticleByUID(particleID);
 					if(toTest == null) {	// Does not exist.
 						stack.Push(new Data(0));
 					} else {	// Does exist.

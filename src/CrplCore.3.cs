@@ -637,14 +637,14 @@ public partial class CrplCore
             return;
         }
 
-        if (attr == CONST_UNIT_ATTRIBUTES.TARGETED)
+        if (attr == CONST_UNIT_ATTRIBUTES.LATHETARGETS)
         {
             if (unit == null)
             {
                 stack.Push(new Data(0));
             } else 
             {
-                // TARGETED reports the unit's latheCanTarget flag.
+                // LATHETARGETS reports the unit's latheCanTarget flag.
                 stack.Push(new Data(unit.latheCanTarget ? 1 : 0));
             }
         }

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using NBT.Tags;
-using NBT.Iterator;
 
 /// <summary>
 /// An energy source on the grid that shows its output and range and can grow an energy mine when

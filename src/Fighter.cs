@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using NBT.Tags;
-using NBT.Iterator;
 
 /// <summary>
 /// A craft that docks in its owner module, rises out, flies toward the module's particle centre

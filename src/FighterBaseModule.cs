@@ -168,7 +168,7 @@ public class FighterBaseModule : Module
 					List<ParticleBase> particles = GameSpace.instance.particles.particleGrid[i + j * GameSpace.GRID_WIDTH];
 					
 					int n = particles.Count;
-					if (n > 0 && particles[0] is Particle && (particles[0] as Particle).interactionType == Particle.InteractionType.SEED && particles[0].enemy != enemy)
+					if (n > 0 && particles[0] is Particle && (particles[0] as Particle).interactionType == Particle.InteractionType.NORMAL && particles[0].enemy != enemy)
 					{
 						float normalizer = 1;
 						

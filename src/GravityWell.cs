@@ -121,7 +121,8 @@ public class GravityWell : UnitManager
 		BOX = 2,
 		CENTI = 3,
 		BAR = 4,
-		WHEEL = 5
+		WHEEL = 5,
+		SEQUENCE = BOX
 	}
 
 	public bool hot {//hot emitters charge the particles up with an initial temperature boost

@@ -845,7 +845,7 @@ public class InputManager
                if (gameControls.selectedUnit.gameSpaceX != gameControls.selectedUnit.lastGameSpaceX ||
                    gameControls.selectedUnit.gameSpaceY != gameControls.selectedUnit.lastGameSpaceY)
                {
-                  lum.DeployLandFootprint();
+                  lum.DeployLandFootprint(true);
                }
             }
          }

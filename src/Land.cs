@@ -247,7 +247,7 @@ public class Land : MonoBehaviour
                         {
                             int cv = landCoveredData[tx + ty * GameSpace.GRID_WIDTH];
                             LandUnitManager luman = landUnits[tx + ty * GameSpace.GRID_WIDTH];
-                            if (luman != null && luman.currentLandUnitState == LandUnitManager.LandUnitState.Absorbing)
+                            if (luman != null && luman.currentLandUnitState == LandUnitManager.LAND_UNIT_STATE.LANDED)
                                 continue;
                             else
                             {

@@ -37,7 +37,7 @@ public class LandBog : LandUnitManager
 	}
 
 	void UpdateGlow(){
-		if (currentLandUnitState == LandUnitState.Target){
+		if (currentLandUnitState == LAND_UNIT_STATE.LANDED){
 			if (glow.activeSelf == true){
 				glow.SetActive(false);
 			}
@@ -64,7 +64,7 @@ public class LandBog : LandUnitManager
 			return;
 		}
 
-		if (unitEnabled && !isBuilding && recharge <= 0 && energyStore >= AMMO_USE && currentLandUnitState == LandUnitState.Target) {
+		if (unitEnabled && !isBuilding && recharge <= 0 && energyStore >= AMMO_USE && currentLandUnitState == LAND_UNIT_STATE.LANDED) {
 			int initCovered = Land.instance.GetCovered (gameSpaceX, gameSpaceY);
 			// Energy and cooldown are spent only when the infection actually happened; a failed
 			// attempt retries next update.

@@ -37,7 +37,7 @@ public class LandHarvester : LandUnitManager
 
 	private void UpdateGlow()
 	{
-		if (currentLandUnitState == LandUnitState.DOCKED)
+		if (currentLandUnitState == LAND_UNIT_STATE.LANDED)
 		{
 			if(glow.activeSelf)
 			{

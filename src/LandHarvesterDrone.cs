@@ -101,7 +101,7 @@ public class LandHarvesterDrone : UnitManager
 					}
 					energyStore = cargo.Count;
 				}
-				else if (owner.currentLandUnitState == LandUnitState.DOCKED && owner.unitEnabled)
+				else if (owner.currentLandUnitState == LandUnitManager.LAND_UNIT_STATE.LANDED && owner.unitEnabled)
 				{
 					SetState(STATE.FLYING_OUT);
 				}

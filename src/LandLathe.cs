@@ -46,7 +46,7 @@ public class LandLathe : LandUnitManager
 
 	private void UpdateGlow()
 	{
-		if (currentLandUnitState == LandUnitState.DOCKED)
+		if (currentLandUnitState == LAND_UNIT_STATE.LANDED)
 		{
 			if(glow.activeSelf)
 			{
@@ -84,7 +84,7 @@ public class LandLathe : LandUnitManager
 		}
 
 		bool fired;
-		if (unitEnabled && !isBuilding && currentLandUnitState == LandUnitState.DOCKED)
+		if (unitEnabled && !isBuilding && currentLandUnitState == LAND_UNIT_STATE.LANDED)
 		{
 			// Fire returns the energy left after firing, which becomes the new store.
 			energyStore = weapon.Fire(energyStore, LatheWeapon.FIRE_MODE.ON, out fired);

@@ -30,7 +30,7 @@ public class LandMuni : LandUnitManager
 
 	private void UpdateGlow()
 	{
-		if (currentLandUnitState == LandUnitState.DOCKED)
+		if (currentLandUnitState == LAND_UNIT_STATE.LANDED)
 		{
 			if(glow.activeSelf)
 			{

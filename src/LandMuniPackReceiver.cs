@@ -34,7 +34,7 @@ public class LandMuniPackReceiver : PackReceiver {
 		if(!unit.isBuilding && unit.energyStore + assignedPacks <= unit.MAX_ENERGY-0.999f) {
 			// A grounded unit with a primary mine is fed by that mine, so only airborne or
 			// unattached units ask for packs.
-			if(unit.currentLandUnitState != LandMuni.LandUnitState.grounded || unit.primaryLandEnergyMine == null) {
+			if(unit.currentLandUnitState != LandMuni.LAND_UNIT_STATE.LANDED || unit.primaryLandEnergyMine == null) {
 				packRequestSize++;
 				packRequestTime = GameSpace.instance.updateCount;
 				packRequestDelay = packRequestRate;

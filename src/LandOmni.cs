@@ -192,7 +192,7 @@ public class LandOmni : LandUnitManager
         lastUpgradedToCannons = cannonLvl;
 
         //powind
-        if ( UpgradeManager.instance.GetLevel(9)>0 && currentLandUnitState == LandUnitState.OPERATING){
+        if ( UpgradeManager.instance.GetLevel(9)>0 && currentLandUnitState == LAND_UNIT_STATE.LANDED){
             if (!energyBolt.activeSelf)
                 energyBolt.SetActive(true);
         }
@@ -206,7 +206,7 @@ public class LandOmni : LandUnitManager
     /// </summary>
     private void UpdateGlow()
     {
-        if (currentLandUnitState == LandUnitState.OPERATING){
+        if (currentLandUnitState == LAND_UNIT_STATE.LANDED){
             if (glow.activeSelf)
                 glow.SetActive(false);
         }
@@ -256,7 +256,7 @@ public class LandOmni : LandUnitManager
         if (isBuilding)
             return;
 
-        if (unitEnabled && !isBuilding && currentLandUnitState == LandUnitState.OPERATING)
+        if (unitEnabled && !isBuilding && currentLandUnitState == LAND_UNIT_STATE.LANDED)
         {
 
             // lathe
@@ -518,9 +518,8 @@ public class LandOmni : LandUnitManager
         float distance = float.MaxValue;
         UnitManager closest = null;
 
-        for (int i = 0; i < GameSpace.instance.stunners.Count; i++)
+        foreach (Stunner stunner in GameSpace.instance.stunners)
         {
-            Stunner stunner = GameSpace.instance.stunners[i];
             float xDist = stunner.transform.position.x - transform.position.x;
             float yDist = stunner.transform.position.y - transform.position.y;
 

@@ -23,7 +23,8 @@ public class LandPack : Poolable {
     {
         CONSTRUCTION,
         AMMO,
-        OPERATE
+        OPERATE,
+        NONE
     }
 
     public static LandPack GetPackForLoad()

@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using NBT;
 using NBT.Tags;
-using TK.Render;
-using TK.Audio;
-using Enums;
 
 /// <summary>
 /// Defence tower. Each active tick it prefers a lightning discharge at the nearest stunner, then
@@ -73,7 +70,7 @@ public class LandPhalanx : LandUnitManager
     /// </summary>
     void UpdateGlow()
     {
-        if (currentLandUnitState == LandUnitState.Active)
+        if (currentLandUnitState == LAND_UNIT_STATE.LANDED)
         {
             if (glow.activeSelf)
             {
@@ -140,7 +137,7 @@ public class LandPhalanx : LandUnitManager
 
 
         // Energy must cover a full shot (0.5) even to start a discharge that costs only 0.2.
-        if (!isBuilding && recharge <= 0 && energyStore >= AMMO_USE && currentLandUnitState == LandUnitState.Active)
+        if (!isBuilding && recharge <= 0 && energyStore >= AMMO_USE && currentLandUnitState == LAND_UNIT_STATE.LANDED)
         {
             // rangeIncrease is always 0 here, so range stays FIRE_RANGE for both sides.
             int rangeIncrease = 0;

@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using NBT;
 using NBT.Tags;
-using TK.Render;
-using TK.Audio;
-using Enums;
 
 /// <summary>
 /// Produces energy only while built and sitting on an energy mine; otherwise tinted red.

@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using NBT;
 using NBT.Tags;
-using TK.Render;
-using TK.Audio;
-using Enums;
 
 /// <summary>
 /// Relay that both receives packets and forwards them through its own PackSource.
@@ -72,7 +69,7 @@ public class LandRelay : LandUnitManager
 
     void UpdateGlow()
     {
-        if (currentLandUnitState == LandUnitState.Active)
+        if (currentLandUnitState == LAND_UNIT_STATE.LANDED)
         {
             if (glow.activeSelf)
             {
@@ -91,7 +88,7 @@ public class LandRelay : LandUnitManager
     void UpdatePackSourceConnectable()
     {
         // The source accepts connections only when allowed, fully built and Active.
-        if (_connectable && !isBuilding && currentLandUnitState == LandUnitState.Active)
+        if (_connectable && !isBuilding && currentLandUnitState == LAND_UNIT_STATE.LANDED)
         {
             packSource.connectable = true;
         }

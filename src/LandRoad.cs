@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using NBT;
 using NBT.Tags;
-using TK.Render;
-using TK.Audio;
-using Enums;
 
 /// <summary>
 /// One-cell road that marks the ground under it as covered for its side.

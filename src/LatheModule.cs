@@ -43,7 +43,7 @@ public class LatheModule : Module {
 		this.footprintHeight = HEIGHT;
 		
 		MAX_AMMO = 1;
-		BUILD_COST = ShipPlan.moduleCosts[ShipPlan.ModuleType.LATHE];
+		BUILD_COST = ShipPlan.moduleCosts[(int)ShipPlan.ModuleType.LATHE];
 		
 		base.Init(shipPlan, anchorCellX, anchorCellY);
 		

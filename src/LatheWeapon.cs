@@ -14,7 +14,8 @@ public class LatheWeapon : MonoBehaviour {
 		MINES,
 		STRUCTURES,
 		OTHER,
-		OFF
+		OFF,
+		FULL_POWER = ON
 	};
 
 
@@ -1115,7 +1116,7 @@ public class LatheWeapon : MonoBehaviour {
 					foreach(Particle part in listCopy) {
 						
 						// Ignore block particles
-						if(part.interactionType == Particle.INTERACTION_TYPE.NORMAL && part.enemy != enemy) {
+						if(part.interactionType == Particle.InteractionType.NORMAL && part.enemy != enemy) {
 							
 							return true;
 						}

@@ -37,7 +37,8 @@ public class MK7Module : Module
 		DOPPELS,
 		SHIPS,
 		DOP_SHIP,
-		OFF
+		OFF,
+		FULL_POWER = ON
 	}
 	
 	public override bool isBuilding

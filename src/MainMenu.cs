@@ -7,7 +7,7 @@ using SkywardRay.FileBrowser;
 using System.Security.Cryptography;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
-using GameSpace;
+using static GameSpace;
 using NBT.Tags;
 using NBT;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ArrayExtensions;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using NBT.Tags;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Achievements;
 
 /// <summary>
 /// Panel to show the player's achievements
@@ -29,7 +28,7 @@ public class MissionAchievementsPanel : MonoBehaviour {
         }
 
         // One row per dictionary entry, in the dictionary's enumeration order.
-        foreach(var stat in Achievements.Achievements.instance.stats)
+        foreach(var stat in Achievements.instance.stats)
         {
             StatRow row = Instantiate(statItemPrefab).GetComponent<StatRow>();
             row.Init(stat.Value);
@@ -48,7 +47,7 @@ public class MissionAchievementsPanel : MonoBehaviour {
             Destroy(child.gameObject);
         }
 
-        foreach (var achievement in Achievements.Achievements.instance.achievements)
+        foreach (var achievement in Achievements.instance.achievements)
         {
             AchievementRow row = Instantiate(achievementItemPrefab).GetComponent<AchievementRow>();
             row.Init(achievement.Value);

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using System;
-using Achievements;
 
 /// <summary>
 /// Panel that shows the results of a mission.

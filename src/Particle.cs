@@ -65,6 +65,9 @@ public class Particle : ParticleBase
         SHIP_A_CAP4 = 20,
         TRIANGLE = 21,
         SHIP_SQUARE = 22,
+        Z = FREE,
+        RZ = TRIANGLE,
+        SEQUENCE = SQUARE,
     }
     public bool ignorePlasma = false;
     private float BARRIER_DELTA_PENALTY = 0;

@@ -1,7 +1,6 @@
 using NBT.Tags;
 using System.Collections.Generic;
 using System.Linq;
-using UI.Challenges;
 using UnityEngine;
 
 /// <summary>
@@ -63,7 +62,7 @@ public class ParticleGrabberModule : Module
 		UpdateIndicator();
 	}
 
-	public enum FIRE_MODE { ON, IN, OFF };
+	public enum FIRE_MODE { ON, IN, OFF, FULL_POWER = ON };
 
 	/// <summary>
 	/// Scales the fill indicator by stored count over capacity, e.g. 150 of 300 gives 0.5; with no

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI.Challenges;
 
 /// <summary>
 /// Module that spends ammo to emit FREE particles and bonds each to the previous one, growing a

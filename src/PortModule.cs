@@ -1,5 +1,4 @@
 using NBT.Tags;
-using UI.Challenges;
 using UnityEngine;
 
 /// <summary>

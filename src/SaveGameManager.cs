@@ -7,6 +7,7 @@ using ICSharpCode.SharpZipLib.GZip;
 using NBT.Tags;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using TagList = NBT.Tags.TagList;
 
 public class SaveGameManager
 {

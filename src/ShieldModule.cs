@@ -13,7 +13,9 @@ public class ShieldModule : Module
     {
         ON,
         AUTO,
-        OFF
+        OFF,
+        ALWAYS = ON,
+        FULL_POWER = ON
     }
 
 

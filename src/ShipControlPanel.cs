@@ -469,9 +469,8 @@ public class ShipControlPanel : MonoBehaviour
 				// Every ship moves to one past the shared highest mode, so mixed ships end up in
 				// sync. For example, modes 0 and 2 with 4 names both become 3.
 				int currentLatheStateForCM = latheState + 1;
-				// Wraps to the first enum value once past the last name; this assumes the enum
-				// values run 0..n-1.
-				if (currentLatheStateForCM >= System.Enum.GetNames(typeof(LatheWeapon.FIRE_MODE)).Length)
+				// Wraps to the first mode once past OFF, the last distinct value (FULL_POWER is ON).
+				if (currentLatheStateForCM >= (int)LatheWeapon.FIRE_MODE.OFF + 1)
 				{
 					currentLatheStateForCM = 0;
 				}
@@ -508,7 +507,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.CANNON))
 			{
 				int currentCannonStateForCM = cannonState + 1;
-				if (currentCannonStateForCM >= System.Enum.GetNames(typeof(CannonModule.FIRE_MODE)).Length)
+				if (currentCannonStateForCM >= (int)CannonModule.FIRE_MODE.OFF + 1)
 				{
 					currentCannonStateForCM = 0;
 				}
@@ -517,7 +516,7 @@ public class ShipControlPanel : MonoBehaviour
 				while (CannonModule.IsFireModeLegal((CannonModule.FIRE_MODE)currentCannonStateForCM) == false)
 				{
 					currentCannonStateForCM = currentCannonStateForCM + 1;
-					if (currentCannonStateForCM >= System.Enum.GetNames(typeof(CannonModule.FIRE_MODE)).Length)
+					if (currentCannonStateForCM >= (int)CannonModule.FIRE_MODE.OFF + 1)
 					{
 						currentCannonStateForCM = 0;
 					}
@@ -554,7 +553,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.SPACE))
 			{
 				int currentPBeamStateForCM = particleBeamState + 1;
-				if (currentPBeamStateForCM >= System.Enum.GetNames(typeof(SpaceModule.FIRE_MODE)).Length)
+				if (currentPBeamStateForCM >= (int)SpaceModule.FIRE_MODE.OFF + 1)
 				{
 					currentPBeamStateForCM = 0;
 				}
@@ -638,7 +637,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.SHIELD))
 			{
 				int currentShieldStateForCM = shieldState + 1;
-				if (currentShieldStateForCM >= System.Enum.GetNames(typeof(ShieldModule.FIRE_MODE)).Length)
+				if (currentShieldStateForCM >= (int)ShieldModule.FIRE_MODE.OFF + 1)
 				{
 					currentShieldStateForCM = 0;
 				}
@@ -658,7 +657,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.PARTICLEGRABBER))
 			{
 				int currentPgrabStateForCM = pgrabState + 1;
-				if (currentPgrabStateForCM >= System.Enum.GetNames(typeof(ParticleGrabberModule.FIRE_MODE)).Length)
+				if (currentPgrabStateForCM >= (int)ParticleGrabberModule.FIRE_MODE.OFF + 1)
 				{
 					currentPgrabStateForCM = 0;
 				}
@@ -694,7 +693,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.MK7))
 			{
 				int currentmk7StateForCM = mk7State + 1;
-				if (currentmk7StateForCM >= System.Enum.GetNames(typeof(MK7Module.FIRE_MODE)).Length)
+				if (currentmk7StateForCM >= (int)MK7Module.FIRE_MODE.OFF + 1)
 				{
 					currentmk7StateForCM = 0;
 				}

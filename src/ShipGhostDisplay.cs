@@ -317,7 +317,7 @@ public class ShipGhostDisplay : MonoBehaviour
 
     public bool colorIsRed;
 
-    public void SetValidLocationColor(object optionalExclusionObject, List<object> optionalExclusionObjects)
+    public void SetValidLocationColor(object optionalExclusionObject = null, List<object> optionalExclusionObjects = null)
     {
         // Colour is recomputed from the ghost's current position, and colorIsRed is what other
         // ghosts read in ListContainsAny.
@@ -335,7 +335,7 @@ public class ShipGhostDisplay : MonoBehaviour
 
     // IsValidLocation.
     //
-    public bool IsValidLocation(object optionalExclusionObject, List<object> optionExclusionObjects)
+    public bool IsValidLocation(object optionalExclusionObject = null, List<object> optionExclusionObjects = null)
     {
         return IsValidLocation(this.transform.position.x, this.transform.position.y,
                                optionalExclusionObject, optionExclusionObjects);

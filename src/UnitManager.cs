@@ -1500,11 +1500,11 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 			{
 				if (enemy)
 				{
-					GameSpace.instance.blueStruc.DamageStruc(cellX, cellY);
+					GameSpace.instance.blueStruc.DamageStruc(cellX, cellY, 0.25f);
 				}
 				else
 				{
-					GameSpace.instance.redStruc.DamageStruc(cellX, cellY);
+					GameSpace.instance.redStruc.DamageStruc(cellX, cellY, 0.25f);
 				}
 			}
 			Damage(0.25f);
@@ -1533,7 +1533,7 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 						pList.CopyTo(array);
 						foreach (Particle p in array)
 						{
-							if (p.interactionType == ParticleBase.InteractionType.Lethal && p.enemy != enemy)
+							if (p.interactionType == Particle.InteractionType.NORMAL && p.enemy != enemy)
 							{
 								GameSpace.instance.TKexplosionObjectPool.GetObject(p.position, false);
 								// If the hit destroyed this unit, the particle is left alive.

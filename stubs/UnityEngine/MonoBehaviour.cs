@@ -1,0 +1,98 @@
+// Stand-in for UnityEngine.MonoBehaviour: the base of game scripts; coroutines and Invoke.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null)
+                return null;
+            return PlayerLoop.StartCoroutine(this, routine, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            return StartCoroutine(methodName, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            MethodInfo m = PlayerLoop.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            IEnumerator e;
+            try
+            {
+                e = (IEnumerator)m.Invoke(this, value == null ? null : new object[] { value });
+            }
+            catch (TargetInvocationException ex)
+            {
+                Debug.LogException(ex.InnerException ?? ex, this);
+                return null;
+            }
+            return PlayerLoop.StartCoroutine(this, e, methodName);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            PlayerLoop.StopCoroutine(this, routine, null, null);
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            PlayerLoop.StopCoroutine(this, null, routine, null);
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            PlayerLoop.StopCoroutine(this, null, null, methodName);
+        }
+
+        public void StopAllCoroutines()
+        {
+            PlayerLoop.StopAllCoroutines(this);
+        }
+
+        public void Invoke(string methodName, float time)
+        {
+            PlayerLoop.AddInvoke(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke()
+        {
+            PlayerLoop.CancelInvoke(this, null);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            PlayerLoop.CancelInvoke(this, methodName);
+        }
+
+        public bool IsInvoking()
+        {
+            return PlayerLoop.IsInvoking(this, null);
+        }
+
+        public bool IsInvoking(string methodName)
+        {
+            return PlayerLoop.IsInvoking(this, methodName);
+        }
+
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+    }
+}
