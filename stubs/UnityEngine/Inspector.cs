@@ -72,7 +72,12 @@ namespace UnityEngine
                             if (ft == typeof(Transform) || ft == typeof(RectTransform))
                                 f.SetValue(c, child.transform);
                             else
-                                f.SetValue(c, child.AddComponent(ft));
+                            {
+                                Component added = child.AddComponent(ft);
+                                f.SetValue(c, added);
+                                if (!Builder.IsBuilding)
+                                    FillBlanks(added);
+                            }
                         }
                     }
             }

@@ -117,10 +117,12 @@ namespace UnityEngine
             s_invokes.Clear();
             s_destroyQueue.Clear();
             s_asyncOps.Clear();
+            s_sceneOps.Clear();
             s_deferred.Clear();
             s_deferDepth = 0;
             s_pendingScene = null;
             s_inFrame = false;
+            Builder.ResetState();
             Resources.ClearCache();
             Input.ResetState();
             Time.time = 0f;
@@ -135,6 +137,16 @@ namespace UnityEngine
         internal static void Register(GameObject go)
         {
             s_objects.Add(go);
+        }
+
+        // For the start and tests: the live root objects (no prefab assets), in creation order.
+        public static GameObject[] RootObjects()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject o in s_objects)
+                if (!o.m_destroyed && (object)o.m_transform.m_parent == null && !o.m_asset)
+                    roots.Add(o);
+            return roots.ToArray();
         }
 
         internal static List<GameObject> AllObjects()

@@ -1,0 +1,7 @@
+/// <summary>
+/// Marks a unit that produces power.
+/// </summary>
+public interface IPowerProducer
+{
+    float GetPowerProduction();
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// Sits on the particle camera, which draws the particle system. Before the camera renders into a
+/// texture that is not the screen (map screenshots and thumbnails), GameSpace tells it that
+/// target's size in pixels and the zoom, so particles are placed and sized for it.
+/// </summary>
+public class ParticleRenderer : MonoBehaviour {
+	[System.NonSerialized]
+	public int targetWidth;
+	[System.NonSerialized]
+	public int targetHeight;
+	[System.NonSerialized]
+	public float zoom = 1f;
+
+	public void SetData(int width, int height, float zoom) {
+		targetWidth = width;
+		targetHeight = height;
+		this.zoom = zoom;
+	}
+}

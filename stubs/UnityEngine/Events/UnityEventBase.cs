@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine.Events.UnityEventBase: the listener list shared by all UnityEvents.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public abstract class UnityEventBase : ISerializationCallbackReceiver
+    {
+        internal List<Delegate> m_Calls = new List<Delegate>();
+
+        protected UnityEventBase()
+        {
+        }
+
+        internal void AddCall(Delegate call)
+        {
+            if (call != null)
+                m_Calls.Add(call);
+        }
+
+        internal void RemoveCall(Delegate call)
+        {
+            // Removes every registration of the same method on the same target, as Unity does.
+            m_Calls.RemoveAll(d => d.Equals(call));
+        }
+
+        // Listeners added while an Invoke runs are called from the next Invoke on.
+        internal Delegate[] Calls()
+        {
+            return m_Calls.ToArray();
+        }
+
+        public void RemoveAllListeners()
+        {
+            m_Calls.Clear();
+        }
+
+        void ISerializationCallbackReceiver.OnBeforeSerialize()
+        {
+        }
+
+        void ISerializationCallbackReceiver.OnAfterDeserialize()
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for 2D Toolkit's tk2dBaseSprite: keeps the sprite's current name, tint colour and own scale (nothing is drawn).
+using UnityEngine;
+
+public class tk2dBaseSprite : MonoBehaviour
+{
+    [SerializeField] Color _color = Color.white;
+    [SerializeField] Vector3 _scale = Vector3.one;
+    [SerializeField] string _spriteName;
+
+    public Color color
+    {
+        get { return _color; }
+        set { _color = value; }
+    }
+
+    public Vector3 scale
+    {
+        get { return _scale; }
+        set { _scale = value; }
+    }
+
+    // The name of the shown sprite in the collection.
+    public string CurrentSpriteName
+    {
+        get { return _spriteName; }
+    }
+
+    public void SetSprite(string spriteName)
+    {
+        _spriteName = spriteName;
+    }
+}
