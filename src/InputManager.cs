@@ -834,7 +834,7 @@ public class InputManager
             if (gameControls.selectedUnit.gameSpaceX != gameControls.selectedUnit.lastGameSpaceX ||
                 gameControls.selectedUnit.gameSpaceY != gameControls.selectedUnit.lastGameSpaceY)
             {
-               gameControls.selectedUnit.DeployFootprint();
+               gameControls.selectedUnit.DeployFootprint(true);
             }
          }
          if (gameControls.selectedUnit is LandUnitManager)

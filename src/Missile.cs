@@ -125,7 +125,7 @@ public class Missile : Projectile
             // Retargeting runs only every 10 updates, within range 30, to limit searches.
             if (updateCount % 10 == 0)
             {
-                target = Ship.FindNearestEnemy(transform, 30, !enemy);
+                target = Ship.FindNearestEnemy(transform, 30, !enemy, true);
                 if (target != null)
                     target.targeting.Add(this);
             }

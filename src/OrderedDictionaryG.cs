@@ -13,11 +13,6 @@ public class OrderedDictionaryG<TKey, TValue> : IEnumerable<KeyValuePair<TKey, T
     {
     }
 
-    public int Count
-    {
-        get { return keys.Count; }
-    }
-
     public bool ContainsKey(TKey key)
     {
         return dict.ContainsKey(key);
@@ -37,28 +32,6 @@ public class OrderedDictionaryG<TKey, TValue> : IEnumerable<KeyValuePair<TKey, T
             }
             dict[key] = value;
         }
-    }
-
-    public void Add(TKey key, TValue value)
-    {
-        dict.Add(key, value);
-        keys.Add(key);
-    }
-
-    public bool Remove(TKey key)
-    {
-        if (dict.Remove(key))
-        {
-            keys.Remove(key);
-            return true;
-        }
-        return false;
-    }
-
-    public void Clear()
-    {
-        dict.Clear();
-        keys.Clear();
     }
 
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()

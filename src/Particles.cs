@@ -124,7 +124,7 @@ public class Particles : MonoBehaviour {
 		return particleGrid[cellX + cellY*GameSpace.GRID_WIDTH];
 	}
 	
-	public Particle CreateParticle(float x, float y, Vector3 v, Particle.ParticleType t, bool enemy, UnitManager creator, bool suppressUID = false)
+	public Particle CreateParticle(float x, float y, Vector3 v, Particle.ParticleType t, bool enemy, UnitManager creator = null, bool suppressUID = false)
 	{
 		int id = PopQuad();
 		if(id < 0)

@@ -190,7 +190,7 @@ public class Projectile : UnitManager
     /// </summary>
     public static Projectile FindNearestProjectile(Vector3 pos,
         int R, int minR, int maxLineRange, bool lookForEnemy, bool untargeted,
-        bool terrainLOS, Type ptype, bool particleBeamMode)
+        bool terrainLOS, Type ptype, bool particleBeamMode = false)
     {
         // Search radius in coarse cells, rounded up. For example, R = 30 with a coarse cell size
         // of 8 gives 4.

@@ -70,7 +70,7 @@ public class SimpleLineManager : MonoBehaviour
             this.GetComponent<MeshFilter>().sharedMesh = lmesh;
         }
 
-		public void SetPositions(Vector3 s, Vector3 e, float w) {
+		public void SetPositions(Vector3 s, Vector3 e, float w = 1.0f) {
 			// Unchanged input skips the rebuild. Color changes therefore only show on the next
 			// call whose width or positions differ.
 			if (w == lastW && s == lastS && e == lastE) 

@@ -69,7 +69,7 @@ public class UILine : MonoBehaviour {
 		GetComponent<MeshFilter>().sharedMesh = lmesh;
 	}
 	
-	public void SetPositions(Vector3 s, Vector3 e, float w) {
+	public void SetPositions(Vector3 s, Vector3 e, float w = 1.0f) {
 		// Skips the mesh rebuild when nothing has changed. Colour changes alone do not trigger a
 		// rebuild.
 		if(w == lastW && s == lastS && e == lastE) return;

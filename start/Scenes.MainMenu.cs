@@ -1,0 +1,316 @@
+// The MainMenu scene: the object "MainMenu" with MainMenu, its canvases and the screens its Show* handlers open.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // Rows, cards and panels the menu's screens instantiate.
+    static void RegisterMainMenuPrefabs()
+    {
+        UiPrefab("EmptyPanel");
+        UiPrefab("LoadGamePanel", typeof(LoadGamePanel));
+        UiPrefab("SaveGameEntry", typeof(SaveGameEntry));
+        UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
+        UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
+        UiPrefab("EditorListEntry", typeof(EditorListEntry));
+        UiPrefab("ShipEntry", typeof(ShipEntry), typeof(BuildShipItem));
+        UiPrefab("BuildShipContainer", typeof(BuildShipContainer));
+        UiPrefab("InventoryModule", typeof(InventoryModule));
+        UiPrefab("HullSectionImage", typeof(HullSectionImage));
+        UiPrefab("CNRow", typeof(CNRow));
+        UiPrefab("StatRow", typeof(StatRow));
+        UiPrefab("AchievementRow", typeof(AchievementRow));
+        UiPrefab("ScoreRow", typeof(ScoreRow));
+        UiPrefab("GridMissionHeapBox", typeof(GridMissionHeapBox));
+        UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
+        UiPrefab("FileBrowserPanel", typeof(SkywardRay.FileBrowser.SkywardFileBrowser));
+    }
+
+    static void UiPrefab(string name, params Type[] components)
+    {
+        Resources.RegisterPrefab("Prefabs/" + name, delegate
+        {
+            GameObject go = Ui(name, null, components);
+            Events(go);
+            return go;
+        });
+    }
+
+    static void BuildMainMenu()
+    {
+        Camera cam = MainCamera("Main Camera");
+        GameObject root = new GameObject("MainMenu");
+        MainMenu mm = root.AddComponent<MainMenu>();
+
+        mm.camera = Host(mm.camera, cam.gameObject);
+        Place(mm.perspectiveCamera, "PerspectiveCamera", null, true);
+        mm.fileBrowserPanelPrefab = Swap(mm.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
+        mm.audioControllerRef = Swap(mm.audioControllerRef, Asset("Prefabs/AudioController"));
+        mm.creditsPanelPrefab = Swap(mm.creditsPanelPrefab, Asset("CreditsPanel"));
+        mm.demoLockCoverImage = NewSprite("DemoLockCover");
+
+        // The canvases: the flat menu, its background, and the perspective one the spinners turn in.
+        Transform canvas = Canvas(Place(mm.canvas, "Canvas", null, true));
+        Transform background = Canvas(Place(mm.backgroundCanvas, "BackgroundCanvas", null, true));
+        Transform perspective = Canvas(Place(mm.perspectiveCanvas, "PerspectiveCanvas", null, true));
+        Transform overlay = Canvas(Place(mm.perspectiveOverlayCanvas, "PerspectiveOverlayCanvas", null, true));
+        mm.canvases = new Canvas[] {
+            canvas.GetComponent<Canvas>(), background.GetComponent<Canvas>(),
+            perspective.GetComponent<Canvas>(), overlay.GetComponent<Canvas>() };
+        Ui("Background", background, typeof(Image));
+
+        // The main menu: its buttons, the section cards, version and demo sign.
+        GameObject main = Place(mm.mainMenuGameObject, "MainMenuPanel", canvas, true);
+        Place(mm.versionText, "VersionText", main.transform, true);
+        Place(mm.demoSign, "DemoSign", main.transform, true);
+        GameObject buttons = Ui("MenuButtons", main.transform);
+        MainMenuButtonPanel buttonPanel = buttons.AddComponent<MainMenuButtonPanel>();
+        Place(buttonPanel.loadFromFileButton, "LoadFromFileButton", buttons.transform, true).AddComponent<Button>();
+        Place(buttonPanel.citgButton, "CitgButton", buttons.transform, true).AddComponent<Button>();
+        foreach (string name in new string[] { "Missions", "Inception", "Simulacrum", "Exchange", "ShipEditor", "MissionEditor", "Settings", "Achievements", "CorporateName", "Credits", "HowTo", "Quit" })
+            Label(name + "Button", buttons.transform, name).gameObject.AddComponent<Button>();
+        GameObject sections = Ui("Sections", main.transform);
+        foreach (string category in new string[] { "INCEPTION", "SIMULACRUM", "EXCHANGE", "SHIPEDITOR", "MISSIONEDITOR" })
+        {
+            MainMenuPanel card = Ui(category, sections.transform).AddComponent<MainMenuPanel>();
+            card.category = category;
+        }
+        GameObject logo = Ui("LogoPanel", main.transform);
+        LogoPanel logoPanel = logo.AddComponent<LogoPanel>();
+        Place(logoPanel.bone0, "Bone0", logo.transform, true);
+        Place(logoPanel.bone1, "Bone1", logo.transform, true);
+        // The corporation ad asks a real outside host, so it waits until it is shown.
+        AdPanel ad = Ui("AdPanel", main.transform).AddComponent<AdPanel>();
+        ad.gameObject.SetActive(false);
+        ad.logo.texture = new Texture2D(32, 32);
+        ad.defaultLogo = new Texture2D(32, 32);
+
+        // Key entry and licence: KeyEntryManager.Awake shows the menu and hides itself.
+        GameObject keyEntry = Ui("KeyEntryPanel", canvas);
+        KeyEntryManager key = keyEntry.AddComponent<KeyEntryManager>();
+        Place(key.errorGO, "ErrorText", keyEntry.transform, false);
+        Place(key.keyEntryInputField, "KeyInputField", keyEntry.transform, true);
+        Place(key.preview, "Preview", keyEntry.transform, true);
+        key.menuButtons = Swap(key.menuButtons, buttons);
+        key.mainMenu = Swap(key.mainMenu, main);
+        Eula eula = Ui("EulaPanel", keyEntry.transform).AddComponent<Eula>();
+        Place(eula.licenseText, "LicenseText", eula.transform, true);
+        key.eula = Swap(key.eula, eula.gameObject);
+
+        BuildSettingsMenu(mm, canvas);
+        BuildStoryScreens(mm, perspective);
+        BuildMissionMaker(mm, canvas);
+        BuildMissionHeap(mm, canvas, perspective);
+        BuildEditorScreens(mm, canvas);
+        BuildShipEditorScreen(mm, canvas);
+
+        GameObject achievements = Place(mm.achievementsGameObject, "AchievementsPanel", canvas, false);
+        MissionAchievementsPanel map = achievements.AddComponent<MissionAchievementsPanel>();
+        map.statItemPrefab = Swap(map.statItemPrefab, Asset("Prefabs/StatRow"));
+        map.achievementItemPrefab = Swap(map.achievementItemPrefab, Asset("Prefabs/AchievementRow"));
+
+        GameObject corporate = Place(mm.corporateNameGameObject, "CorporateNamePanel", canvas, false);
+        CNPanel cn = corporate.AddComponent<CNPanel>();
+        cn.mainMenu = Host(cn.mainMenu, root);
+        cn.cnrowPrefab = Swap(cn.cnrowPrefab, Asset("Prefabs/CNRow"));
+        cn.defaultCorpIcon = new Texture2D(32, 32);
+        Place(cn.editorPanel, "CNEditor", corporate.transform, false);
+        cn.editorPanel.mainCamera = cam;
+        Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
+        Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
+        CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();
+        CNRandRow[] randRows = new CNRandRow[10];
+        for (int i = 0; i < randRows.Length; i++)
+            randRows[i] = Ui("CNRandRow" + i, viewer.rowsGameObject.transform).AddComponent<CNRandRow>();
+        viewer.rows = randRows;
+
+        Place(mm.creditsGameObject, "CreditsPanelHolder", overlay, false);
+        GameObject howTo = Place(mm.howToGameObject, "HowToPanel", canvas, false);
+        RawImage movie = Ui("Movie", howTo.transform).AddComponent<RawImage>();
+        movie.texture = new MovieTexture();
+        movie.gameObject.AddComponent<MouseOverMoviePlayer>();
+
+        foreach (GameObject r in new GameObject[] { root, canvas.gameObject, perspective.gameObject, overlay.gameObject })
+            Events(r);
+    }
+
+    static Transform Canvas(GameObject go)
+    {
+        if (go.GetComponent<CanvasScaler>() == null)
+            go.AddComponent<CanvasScaler>();
+        if (go.GetComponent<Canvas>() == null)
+            go.AddComponent<Canvas>();
+        return go.transform;
+    }
+
+    // Settings: MenuManager switches its graphics, sound, misc, controls and save/load panels.
+    static void BuildSettingsMenu(MainMenu mm, Transform canvas)
+    {
+        GameObject menu = Place(mm.menuGameObject, "Menu", canvas, false);
+        MenuManager manager = Host(mm.menuManager, menu);
+        mm.menuManager = manager;
+        Place(mm.graphicsMenuButton, "GraphicsButton", menu.transform, true).AddComponent<Button>();
+        Place(mm.soundMenuButton, "SoundButton", menu.transform, true).AddComponent<Button>();
+        Place(mm.miscMenuButton, "MiscButton", menu.transform, true).AddComponent<Button>();
+        Label("ControlsButton", menu.transform, "Controls").gameObject.AddComponent<Button>();
+
+        GraphicsMenuManager graphics = Place(manager.graphicsPanel, "GraphicsPanel", menu.transform, false).AddComponent<GraphicsMenuManager>();
+        Place(manager.soundPanel, "SoundPanel", menu.transform, false).AddComponent<SoundMenuManager>();
+        Place(manager.miscPanel, "MiscPanel", menu.transform, false).AddComponent<MiscMenuManager>();
+        Place(manager.controlsPanel, "ControlsPanel", menu.transform, false);
+        Place(manager.editModePanel, "EditModePanel", menu.transform, false);
+        SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu.transform, false).AddComponent<SaveLoadMenuManager>();
+        saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
+        saveLoad.saveGameInputField.AddComponent<InputField>();
+        graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
+        graphics.onUIScaleChanged.AddListener(mm.OnUIScaleChanged);
+    }
+
+    // Story and Inception: a spinner of mission cards each; a card's great-grandparent names its category.
+    static void BuildStoryScreens(MainMenu mm, Transform perspective)
+    {
+        MissionsManager missions = Ui("MissionsManager", perspective).AddComponent<MissionsManager>();
+
+        string[] story = new string[19];
+        story[0] = "0Prelude";
+        for (int i = 1; i <= 16; i++)
+            story[i] = i + "Story";
+        story[17] = "Codex";
+        story[18] = "Epilogue";
+        Spinner(Place(mm.missionsGameObject, "ModalStoryPanel", perspective, false), StoryPanelSpinner.SPINNER_CASE.STORY, story, missions);
+
+        string[] inception = new string[8];
+        for (int i = 0; i < inception.Length; i++)
+            inception[i] = (i + 1) + "Inception";
+        Spinner(Place(mm.inceptionGameObject, "ModalInceptionPanel", perspective, false), StoryPanelSpinner.SPINNER_CASE.INCEPTION, inception, missions);
+    }
+
+    static void Spinner(GameObject modal, StoryPanelSpinner.SPINNER_CASE spinnerCase, string[] missionNames, MissionsManager missions)
+    {
+        GameObject container = Ui("LoadGamePanelContainer", modal.transform);
+        container.SetActive(false);
+        GameObject spinnerGo = Ui("Spinner", modal.transform);
+        StoryPanelSpinner spinner = spinnerGo.AddComponent<StoryPanelSpinner>();
+        spinner.spinnerCase = spinnerCase;
+        spinner.emptyPanelPrefab = Swap(spinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
+        RectTransform[] panels = new RectTransform[missionNames.Length];
+        for (int i = 0; i < missionNames.Length; i++)
+        {
+            GameObject slot = Ui("Panel" + i, spinnerGo.transform);
+            panels[i] = (RectTransform)slot.transform;
+            GameObject cardGo = Ui(missionNames[i], slot.transform);
+            StoryPanel card = cardGo.AddComponent<StoryPanel>();
+            card.missionName = missionNames[i];
+            card.missionManager = Host(card.missionManager, missions.gameObject);
+            Place(card.titleText, "TitleText", cardGo.transform, true).text = missionNames[i];
+            Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>();
+            Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>();
+            Place(card.lockCover, "LockCover", cardGo.transform, false).AddComponent<Image>();
+            card.loadGamePanelPrefab = Swap(card.loadGamePanelPrefab, Asset("Prefabs/LoadGamePanel"));
+            card.loadGamePanelContainer = Swap(card.loadGamePanelContainer, container);
+        }
+        spinner.panels = panels;
+    }
+
+    // Simulacrum: the map maker with its history and online panels.
+    static void BuildMissionMaker(MainMenu mm, Transform canvas)
+    {
+        GameObject maker = Place(mm.missionMakerGameObject, "MissionMakerPanel", canvas, false);
+        MissionMakerManager manager = maker.AddComponent<MissionMakerManager>();
+        foreach (string field in new string[] { "landTextureStrip", "previewEnergySourceIcon", "previewEnemyEnergyMineIcon", "previewAmpGemIcon",
+            "previewEnergyPodIcon", "previewEmitterIcon", "previewPlayerEmitterIcon", "previewStunnerSpawnerIcon", "previewDoppelSpawnerIcon",
+            "previewShipSpawnerIcon", "previewAmpGemFactoryIcon" })
+            typeof(MissionMakerManager).GetField(field).SetValue(manager, new Texture2D(16, 16));
+        manager.inventoryShip = new Dropdown[6];
+        for (int i = 0; i < manager.inventoryShip.Length; i++)
+            manager.inventoryShip[i] = Ui("InventoryShip" + i, maker.transform).AddComponent<Dropdown>();
+        manager.previewImage.texture = new Texture2D(16, 16);
+
+        GameObject editor = Ui("EditorPanel", maker.transform);
+        editor.SetActive(false);
+        EditorPanel editorPanel = editor.AddComponent<EditorPanel>();
+        editorPanel.missionMakerManager = Host(editorPanel.missionMakerManager, maker);
+
+        GameObject history = Ui("HistoryPanel", maker.transform);
+        history.SetActive(false);
+        HistoryPanel historyPanel = history.AddComponent<HistoryPanel>();
+        historyPanel.missionMakerManager = Host(historyPanel.missionMakerManager, maker);
+        historyPanel.historyRowPrefab = Swap(historyPanel.historyRowPrefab, Asset("Prefabs/SimulacrumHistoryRow"));
+        ScoreRows(historyPanel.scoreTable);
+        historyPanel.loadGamePanel.gameObject.SetActive(false);
+
+        GameObject online = Ui("OnlinePanel", maker.transform);
+        online.SetActive(false);
+        OnlinePanel onlinePanel = online.AddComponent<OnlinePanel>();
+        onlinePanel.missionMakerManager = Host(onlinePanel.missionMakerManager, maker);
+        onlinePanel.onlineCacheRowPrefab = Swap(onlinePanel.onlineCacheRowPrefab, Asset("Prefabs/SimulacrumOnlineCacheRow"));
+        ScoreRows(onlinePanel.scoreTable);
+        onlinePanel.loadGamePanel.gameObject.SetActive(false);
+    }
+
+    static void ScoreRows(ScoreTable table)
+    {
+        table.scoreRowPrefab = Swap(table.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
+        table.refreshOnStart = false;
+    }
+
+    // The Exchange: carousel (perspective) and grid views of the mission heap.
+    static void BuildMissionHeap(MainMenu mm, Transform canvas, Transform perspective)
+    {
+        Place(mm.exchangeFilters, "ExchangeFilters", canvas, false).AddComponent<ExchangeFilters>();
+        foreach (GameObject screen in new GameObject[] {
+            Place(mm.missionHeapGameObject, "MissionHeapPanel", perspective, false),
+            Place(mm.gridMissionHeapGameObject, "GridMissionHeapPanel", canvas, false) })
+        {
+            MissionHeapPanel heap = screen.AddComponent<MissionHeapPanel>();
+            heap.mainMenu = Host(heap.mainMenu, mm.gameObject);
+            heap.gridMissionHeapBoxPrefab = Swap(heap.gridMissionHeapBoxPrefab, Asset("Prefabs/GridMissionHeapBox"));
+            heap.exchangeSpinnerPanelPrefab = Swap(heap.exchangeSpinnerPanelPrefab, Asset("Prefabs/ExchangeSpinnerPanel"));
+            heap.pannelSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.EXCHANGE;
+            heap.pannelSpinner.emptyPanelPrefab = Swap(heap.pannelSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
+            heap.boxContainer.gameObject.AddComponent<GridLayoutGroup>();
+            heap.gridViewerPanel.SetActive(false);
+            heap.gridMissionHeapDetailPanel.gameObject.SetActive(false);
+            heap.gridMissionHeapTimesPanel.gameObject.SetActive(false);
+            heap.gridMissionHeapReportPanel.gameObject.SetActive(false);
+        }
+    }
+
+    // The mission editor: the list of maps and the map creation panel.
+    static void BuildEditorScreens(MainMenu mm, Transform canvas)
+    {
+        GameObject editor = Place(mm.editorGameObject, "EditorMenuPanel", canvas, false);
+        EditorMenuManager list = editor.AddComponent<EditorMenuManager>();
+        list.editorListEntryPrefab = Swap(list.editorListEntryPrefab, Asset("Prefabs/EditorListEntry"));
+        Place(list.confirmDeletePanel, "ConfirmDeletePanel", editor.transform, false);
+        Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
+    }
+
+    // The ship editor: the ship browser and its child EditLoadoutPanel (found by name).
+    static void BuildShipEditorScreen(MainMenu mm, Transform canvas)
+    {
+        GameObject shipEditor = Place(mm.shipEditorGameObject, "ShipEditorPanel", canvas, false);
+        ShipBrowserPanel browser = shipEditor.AddComponent<ShipBrowserPanel>();
+        browser.shipEntryPrefab = Swap(browser.shipEntryPrefab, Asset("Prefabs/ShipEntry"));
+        browser.buildShipContainerPrefab = Swap(browser.buildShipContainerPrefab, Asset("Prefabs/BuildShipContainer"));
+        Place(browser.modalPanel, "ShipBrowserModalPanel", shipEditor.transform, false);
+
+        GameObject loadout = Ui("EditLoadoutPanel", shipEditor.transform);
+        loadout.SetActive(false);
+        EditLoadoutPanel elop = Host(browser.elop, loadout);
+        browser.elop = elop;
+        elop.shipBrowserPanel = Host(elop.shipBrowserPanel, shipEditor);
+        elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
+        elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));
+        elop.hullSectionImagePrefab = Swap(elop.hullSectionImagePrefab, Asset("Prefabs/HullSectionImage"));
+        foreach (Button b in new Button[] { elop.engineInventoryButton, elop.latheInventoryButton, elop.laserInventoryButton,
+            elop.cannonInventoryButton, elop.missileLauncherInventoryButton, elop.particleBeamInventoryButton, elop.dischargeInventoryButton,
+            elop.tankInventoryButton, elop.portInventoryButton, elop.cargoDroneInventoryButton, elop.shieldInventoryButton,
+            elop.reactorInventoryButton, elop.fighterBaseInventoryButton, elop.particleGrabberInventoryButton, elop.mk7InventoryButton })
+            Label("AmtText", b.transform, "0");
+        foreach (GameObject panel in new GameObject[] { elop.coverPanel, elop.confirmCancelPanel, elop.customGraphicsPanel,
+            elop.confirmPanel.gameObject, elop.openingPanel.gameObject })
+            panel.SetActive(false);
+    }
+}
