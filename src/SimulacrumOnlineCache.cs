@@ -12,7 +12,7 @@ using System.Xml.Linq;
 /// </summary>
 public static class SimulacrumOnlineCache
 {
-    const string url = "http://games.example/particlefleet/simulacrumQuery.php";
+    const string url = "http://games.example/game/simulacrumQuery.php";
 
     public static volatile bool queryPending = false;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// Volumes over the audio toolkit: the global volume and the "Music" category volume (0..1), a
@@ -8,8 +7,6 @@ using System.Collections.Generic;
 /// </summary>
 public static class SoundManager
 {
-    static Dictionary<string, int> playCounts = new Dictionary<string, int>();
-
     public static void SetGlobalVolume(float volume)
     {
         AudioController.SetGlobalVolume(Mathf.Clamp01(volume));
@@ -30,6 +27,6 @@ public static class SoundManager
 
     public static void ResetCounts()
     {
-        playCounts.Clear();
+        AudioController.ResetPlayCounts();
     }
 }

@@ -66,7 +66,7 @@ public class UploadMapManager : MonoBehaviour
     /// </summary>
     IEnumerator UploadCo(string name, string user)
     {
-        string url = "http://games.example/particlefleet/simulacrumUpload.php";
+        string url = "http://games.example/game/simulacrumUpload.php";
         WWWForm form = new WWWForm();
         form.AddField("code", missionCode);
         form.AddField("guid", ProceduralMap.CalculateMissionGUID(Convert.FromBase64String(missionCode)));

@@ -27,6 +27,11 @@ public class AudioController : MonoBehaviour
     }
 
     // How often Play, PlayMusic or PlayMusicPlaylist started the sound with this id.
+    public static void ResetPlayCounts()
+    {
+        s_playCounts.Clear();
+    }
+
     public static int PlayCount(string audioID)
     {
         int n;
