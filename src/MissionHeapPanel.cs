@@ -517,12 +517,30 @@ public class MissionHeapPanel : MonoBehaviour, ICarouselPanelDataProvider
 	float lastContainerWidth = -1;
 	float lastContainerHeight = -1;
 	void Update(){
+		ProcessThumbnailRetrievalList();
+		ProcessMapRetrievalList();
+
+		if (loadingText.activeSelf != retrievingMetaData) loadingText.SetActive(retrievingMetaData);
+
+		//the grid's page size follows the panel's size, so a resize lays the page out again
+		if (carousel == null && (rectTransform.GetWidth() != lastContainerWidth || boxContainer.GetHeight() != lastContainerHeight)){
+			lastContainerWidth = rectTransform.GetWidth();
+			lastContainerHeight = boxContainer.GetHeight();
+			mapListDirty = true;
+		}
+
+		if (mapListDirty){
+			mapListDirty = false;
+			currentPage = currentPage; //refresh the nav buttons and page count for the new list
+			RefreshMapView();
+		}
 	}
 
 	#endregion
 
 	#region ui implementation
 	public void PlayMission(MapEntry me){
+		LoadingScreen.LoadGame(GetMapFile(me.id.ToString()), false, false, GameSpace.CATEGORY.HEAP, me.id);
 	}
 	
 	public void DownloadMap(MapEntry me){
@@ -974,6 +992,8 @@ public class MissionHeapPanel : MonoBehaviour, ICarouselPanelDataProvider
 	
 	
 	private void RetrieveMap(string guid, string id){
+		loadMap = true;
+		StartCoroutine(RetrieveMapCo(guid, id));
 	}
 	
 	private IEnumerator RetrieveMapCo(string guid, string id){

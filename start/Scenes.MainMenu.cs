@@ -24,6 +24,8 @@ public static partial class Scenes
         UiPrefab("ScoreRow", typeof(ScoreRow));
         UiPrefab("GridMissionHeapBox", typeof(GridMissionHeapBox));
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
+        UiPrefab("ComboBoxItem", typeof(ComboBoxItem));
+        UiPrefab("CarouselPanel", typeof(CarouselPanel));
         UiPrefab("FileBrowserPanel", typeof(SkywardRay.FileBrowser.SkywardFileBrowser));
     }
 
@@ -32,7 +34,6 @@ public static partial class Scenes
         Resources.RegisterPrefab("Prefabs/" + name, delegate
         {
             GameObject go = Ui(name, null, components);
-            Events(go);
             return go;
         });
     }
@@ -40,7 +41,7 @@ public static partial class Scenes
     static void BuildMainMenu()
     {
         Camera cam = MainCamera("Main Camera");
-        GameObject root = new GameObject("MainMenu");
+        GameObject root = Ui("MainMenu", null);     // a RectTransform, so the screens its fields point at get one too
         MainMenu mm = root.AddComponent<MainMenu>();
 
         mm.camera = Host(mm.camera, cam.gameObject);
@@ -49,6 +50,7 @@ public static partial class Scenes
         mm.audioControllerRef = Swap(mm.audioControllerRef, Asset("Prefabs/AudioController"));
         mm.creditsPanelPrefab = Swap(mm.creditsPanelPrefab, Asset("CreditsPanel"));
         mm.demoLockCoverImage = NewSprite("DemoLockCover");
+        AchievementsObject();
 
         // The canvases: the flat menu, its background, and the perspective one the spinners turn in.
         Transform canvas = Canvas(Place(mm.canvas, "Canvas", null, true));
@@ -70,12 +72,27 @@ public static partial class Scenes
         Place(buttonPanel.citgButton, "CitgButton", buttons.transform, true).AddComponent<Button>();
         foreach (string name in new string[] { "Missions", "Inception", "Simulacrum", "Exchange", "ShipEditor", "MissionEditor", "Settings", "Achievements", "CorporateName", "Credits", "HowTo", "Quit" })
             Label(name + "Button", buttons.transform, name).gameObject.AddComponent<Button>();
+        // The section cards turn on a spinner; each shows its movie and its lock.
         GameObject sections = Ui("Sections", main.transform);
-        foreach (string category in new string[] { "INCEPTION", "SIMULACRUM", "EXCHANGE", "SHIPEDITOR", "MISSIONEDITOR" })
+        StoryPanelSpinner sectionSpinner = sections.AddComponent<StoryPanelSpinner>();
+        sectionSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.MAIN;
+        sectionSpinner.cam = Host(sectionSpinner.cam, mm.perspectiveCamera.gameObject);
+        sectionSpinner.emptyPanelPrefab = Swap(sectionSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
+        string[] categories = { "STORY", "INCEPTION", "SIMULACRUM", "EXCHANGE", "SHIPEDITOR", "MISSIONEDITOR" };
+        RectTransform[] slots = new RectTransform[categories.Length];
+        for (int i = 0; i < categories.Length; i++)
         {
-            MainMenuPanel card = Ui(category, sections.transform).AddComponent<MainMenuPanel>();
-            card.category = category;
+            GameObject slot = Ui("Panel" + i, sections.transform);
+            slots[i] = (RectTransform)slot.transform;
+            MainMenuPanel card = Ui(categories[i], slot.transform).AddComponent<MainMenuPanel>();
+            card.category = categories[i];
+            Place(card.lockPanel, "LockPanel", card.transform, false);
+            Place(card.enterButton, "EnterButton", card.transform, true).AddComponent<Button>();
+            RawImage cardMovie = Ui("Movie", card.transform).AddComponent<RawImage>();
+            cardMovie.texture = new MovieTexture();
+            cardMovie.gameObject.AddComponent<MouseOverMoviePlayer>();
         }
+        sectionSpinner.panels = slots;
         GameObject logo = Ui("LogoPanel", main.transform);
         LogoPanel logoPanel = logo.AddComponent<LogoPanel>();
         Place(logoPanel.bone0, "Bone0", logo.transform, true);
@@ -130,9 +147,6 @@ public static partial class Scenes
         RawImage movie = Ui("Movie", howTo.transform).AddComponent<RawImage>();
         movie.texture = new MovieTexture();
         movie.gameObject.AddComponent<MouseOverMoviePlayer>();
-
-        foreach (GameObject r in new GameObject[] { root, canvas.gameObject, perspective.gameObject, overlay.gameObject })
-            Events(r);
     }
 
     static Transform Canvas(GameObject go)
@@ -155,16 +169,25 @@ public static partial class Scenes
         Place(mm.miscMenuButton, "MiscButton", menu.transform, true).AddComponent<Button>();
         Label("ControlsButton", menu.transform, "Controls").gameObject.AddComponent<Button>();
 
-        GraphicsMenuManager graphics = Place(manager.graphicsPanel, "GraphicsPanel", menu.transform, false).AddComponent<GraphicsMenuManager>();
-        Place(manager.soundPanel, "SoundPanel", menu.transform, false).AddComponent<SoundMenuManager>();
-        Place(manager.miscPanel, "MiscPanel", menu.transform, false).AddComponent<MiscMenuManager>();
-        Place(manager.controlsPanel, "ControlsPanel", menu.transform, false);
-        Place(manager.editModePanel, "EditModePanel", menu.transform, false);
-        SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu.transform, false).AddComponent<SaveLoadMenuManager>();
-        saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
-        saveLoad.saveGameInputField.AddComponent<InputField>();
+        GraphicsMenuManager graphics = SettingsPanels(manager, menu.transform);
         graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
         graphics.onUIScaleChanged.AddListener(mm.OnUIScaleChanged);
+    }
+
+    // The panels MenuManager switches (the main menu's settings and the game's menu panel).
+    static GraphicsMenuManager SettingsPanels(MenuManager manager, Transform menu)
+    {
+        GraphicsMenuManager graphics = Place(manager.graphicsPanel, "GraphicsPanel", menu, false).AddComponent<GraphicsMenuManager>();
+        Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
+        Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
+        Place(manager.controlsPanel, "ControlsPanel", menu, false);
+        Place(manager.editModePanel, "EditModePanel", menu, false);
+        SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu, false).AddComponent<SaveLoadMenuManager>();
+        saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
+        saveLoad.saveGameInputField.AddComponent<InputField>();
+        foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })
+            box.comboBoxItemPrefab = Swap(box.comboBoxItemPrefab, Asset("Prefabs/ComboBoxItem"));
+        return graphics;
     }
 
     // Story and Inception: a spinner of mission cards each; a card's great-grandparent names its category.
@@ -203,7 +226,8 @@ public static partial class Scenes
             StoryPanel card = cardGo.AddComponent<StoryPanel>();
             card.missionName = missionNames[i];
             card.missionManager = Host(card.missionManager, missions.gameObject);
-            Place(card.titleText, "TitleText", cardGo.transform, true).text = missionNames[i];
+            Place(card.titleText, "TitleText", cardGo.transform, true);
+            card.titleText.text = missionNames[i];
             Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>();
             Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>();
             Place(card.lockCover, "LockCover", cardGo.transform, false).AddComponent<Image>();
@@ -267,6 +291,7 @@ public static partial class Scenes
             heap.mainMenu = Host(heap.mainMenu, mm.gameObject);
             heap.gridMissionHeapBoxPrefab = Swap(heap.gridMissionHeapBoxPrefab, Asset("Prefabs/GridMissionHeapBox"));
             heap.exchangeSpinnerPanelPrefab = Swap(heap.exchangeSpinnerPanelPrefab, Asset("Prefabs/ExchangeSpinnerPanel"));
+            heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselPanel"));
             heap.pannelSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.EXCHANGE;
             heap.pannelSpinner.emptyPanelPrefab = Swap(heap.pannelSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
             heap.boxContainer.gameObject.AddComponent<GridLayoutGroup>();
@@ -292,15 +317,20 @@ public static partial class Scenes
     {
         GameObject shipEditor = Place(mm.shipEditorGameObject, "ShipEditorPanel", canvas, false);
         ShipBrowserPanel browser = shipEditor.AddComponent<ShipBrowserPanel>();
+        browser.mode = ShipBrowserPanel.MODE.SHIPEDITOR;
         browser.shipEntryPrefab = Swap(browser.shipEntryPrefab, Asset("Prefabs/ShipEntry"));
         browser.buildShipContainerPrefab = Swap(browser.buildShipContainerPrefab, Asset("Prefabs/BuildShipContainer"));
         Place(browser.modalPanel, "ShipBrowserModalPanel", shipEditor.transform, false);
+        // No game in the menu: the browser's GameControls stays empty.
+        UnityEngine.Object.DestroyImmediate(browser.gameControls.gameObject);
+        browser.gameControls = null;
 
         GameObject loadout = Ui("EditLoadoutPanel", shipEditor.transform);
         loadout.SetActive(false);
         EditLoadoutPanel elop = Host(browser.elop, loadout);
         browser.elop = elop;
         elop.shipBrowserPanel = Host(elop.shipBrowserPanel, shipEditor);
+        elop.hullEditPanel.elop = Host(elop.hullEditPanel.elop, loadout);
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));
         elop.hullSectionImagePrefab = Swap(elop.hullSectionImagePrefab, Asset("Prefabs/HullSectionImage"));

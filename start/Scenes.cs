@@ -79,18 +79,6 @@ public static partial class Scenes
         return real;
     }
 
-    // The UnityEvent fields of every component under root, as the scene file holds them (each one an
-    // event, empty unless a builder adds the listener the scene wires).
-    static void Events(GameObject root)
-    {
-        foreach (MonoBehaviour c in root.GetComponentsInChildren<MonoBehaviour>(true))
-            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(c) == null
-                        && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized)
-                        f.SetValue(c, Activator.CreateInstance(f.FieldType));
-    }
-
     // An object with a Text showing text.
     static Text Label(string name, Transform parent, string text)
     {

@@ -64,6 +64,8 @@ namespace UnityEngine
                             f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                         else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                             f.SetValue(c, Activator.CreateInstance(ft));
+                        else if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract)
+                            f.SetValue(c, Activator.CreateInstance(ft));
                         else if (ft == typeof(GameObject))
                             f.SetValue(c, NewChild(c, f.Name, false));
                         else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !s_chain.Contains(ft))

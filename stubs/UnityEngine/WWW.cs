@@ -3,12 +3,52 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
+    /// <summary>
+    /// The one setting for the game's web server: when the environment variable PROGRAM_SERVER is
+    /// set (e.g. http://127.0.0.1:PORT), a request to one of the game's server hosts goes to
+    /// PROGRAM_SERVER + the original path instead; without it the game's own addresses stand. WWW
+    /// maps its URL here; the game's WebClient calls come through the WebRequest prefixes
+    /// registered when this assembly loads.
+    /// </summary>
+    internal static class GameServerAddress
+    {
+        private static readonly string[] hosts = { "maps.example", "games.example", "scores.example", "daltador.example", "daltador.com" };
+
+        public static string Map(string url)
+        {
+            string server = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
+            Uri uri;
+            if (string.IsNullOrEmpty(server) || !Uri.TryCreate(url, UriKind.Absolute, out uri) || Array.IndexOf(hosts, uri.Host.ToLowerInvariant()) < 0)
+                return url;
+            return server.TrimEnd('/') + uri.PathAndQuery;
+        }
+
+        private sealed class Creator : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                return WebRequest.CreateDefault(new Uri(Map(uri.AbsoluteUri)));
+            }
+        }
+
+        [ModuleInitializer]
+        internal static void RegisterHosts()
+        {
+            foreach (string host in hosts)
+            {
+                WebRequest.RegisterPrefix("http://" + host + "/", new Creator());
+                WebRequest.RegisterPrefix("https://" + host + "/", new Creator());
+            }
+        }
+    }
+
     public sealed class WWWForm
     {
         private StringBuilder m_Data = new StringBuilder();
@@ -68,7 +108,7 @@ namespace UnityEngine
             HttpRequestMessage request;
             try
             {
-                request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+                request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, GameServerAddress.Map(url));
                 if (postData != null)
                     request.Content = new ByteArrayContent(postData);
                 if (headers != null)

@@ -1,10 +1,13 @@
+using System;
 using System.IO;
 using NBT.Exceptions;
 using NBT.Tags;
 using UnityEngine;
 using Xunit;
 
-public class NbtTests
+// Issue 3: saves are a named NBT root compound stored by SaveGameManager.WriteData/ReadData
+// as [int32 length][gzip of the root].
+public class SaveGameManagerNbtTests
 {
     static TagCompound EveryTag()
     {
@@ -21,27 +24,38 @@ public class NbtTests
         };
     }
 
-    static byte[] Write(TagCompound root)
+    // As SaveGameManager's savers do: type byte, root name, compound; then WriteData to a file.
+    static string Save(TagCompound root)
     {
         MemoryStream ms = new MemoryStream();
         ms.WriteByte(Tag.cTagCompound);
         TagString.WriteString(ms, "root");
         root.writeTag(ms);
-        return ms.ToArray();
+        string path = Path.Combine(Application.persistentDataPath, "nbt-" + Guid.NewGuid().ToString("N") + ".dat");
+        SaveGameManager.WriteData(ms.ToArray(), path, true, false);
+        return path;
     }
 
-    static TagCompound Read(byte[] bytes)
+    // As SaveGameManager's loaders do: ReadData, then type byte, root name, compound.
+    static TagCompound Load(string path)
     {
-        MemoryStream ms = new MemoryStream(bytes);
-        ms.ReadByte();
-        TagString.ReadString(ms);
-        return new TagCompound(ms);
+        MemoryStream input = new MemoryStream(SaveGameManager.ReadData(path));
+        input.ReadByte();
+        TagString.ReadString(input);
+        return new TagCompound(input);
     }
 
     [Fact]
     public void EveryTagTypeReadsBackEqual()
     {
-        TagCompound t = Read(Write(EveryTag()));
+        string path = Save(EveryTag());
+        using (BinaryReader r = new BinaryReader(File.OpenRead(path)))
+        {
+            r.ReadInt32();
+            Assert.Equal(0x1f, r.ReadByte()); // gzip magic after the length
+            Assert.Equal(0x8b, r.ReadByte());
+        }
+        TagCompound t = Load(path);
         Assert.Equal(7, (int)t["b"]);
         Assert.Equal(-300, (int)t["s"]);
         Assert.Equal(123456, (int)t["i"]);
@@ -58,16 +72,22 @@ public class NbtTests
         Assert.Equal(new Quaternion(0, 0, 0, 1), (Quaternion)t["q"]);
         Assert.Equal(new Vector2(3, 4), ((Vector2[])t["v2a"])[0]);
         Assert.Equal(new Vector3(5, 6, 7), ((Vector3[])t["v3a"])[0]);
-        foreach (TagCompound c in (TagList)t["list"])
+        TagList list = (TagList)t["list"];
+        Assert.Single(list);
+        foreach (TagCompound c in list)
             Assert.Equal(9, (int)c["x"]);
     }
 
     [Fact]
-    public void TruncatedInputThrowsEndOfStream()
+    public void TruncatedFileLoadsOnlyTheTagsBeforeTheCut()
     {
-        byte[] bytes = Write(EveryTag());
-        byte[] cut = new byte[bytes.Length / 2];
-        System.Array.Copy(bytes, cut, cut.Length);
-        Assert.Throws<NBT_EndOfStreamException>(() => Read(cut));
+        string path = Save(EveryTag());
+        byte[] bytes = File.ReadAllBytes(path);
+        File.WriteAllBytes(path, bytes[..(bytes.Length / 2)]);
+        // ReadData logs the gzip "Unexpected EOF" and hands back the recorded length with zeros past
+        // the cut; the first zero reads as TAG_End, so the root ends early (no NBT exception).
+        TagCompound t = Load(path);
+        Assert.Equal(7, (int)t["b"]);
+        Assert.False(t.Contains("list"));
     }
 }

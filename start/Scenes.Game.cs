@@ -1,0 +1,186 @@
+// The game scene (LoadingScreen.GAME_SCENE): GameSpace with its singletons, the UI root GameControls, the
+// unit and effect prefabs it instantiates and its object pools.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    static readonly Assembly s_game = typeof(GameSpace).Assembly;
+
+    // Each GameObject field of GameSpace named "...Prefab" points at a prefab asset of the same name. A
+    // unit prefab holds its unit class (the field's name: landRelayPrefab holds LandRelay), a module
+    // prefab its module (moduleCannonPrefab: CannonModule), a ghost the ghost that follows the mouse.
+    static void RegisterGamePrefabs()
+    {
+        foreach (FieldInfo f in typeof(GameSpace).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            if (f.FieldType == typeof(GameObject) && f.Name.EndsWith("Prefab"))
+            {
+                string name = f.Name;
+                Type holds = PrefabClass(name);
+                Resources.RegisterPrefab("Prefabs/Game/" + name, delegate
+                {
+                    GameObject go = new GameObject(char.ToUpperInvariant(name[0]) + name.Substring(1, name.Length - 7));
+                    if (holds != null)
+                        go.AddComponent(holds);
+                    return go;
+                });
+            }
+        UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot));
+        UiPrefab("BuildShipButton", typeof(BuildShipButton));
+        Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
+        foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
+            typeof(Phasic), typeof(LandPack), typeof(LandCollectionEffectPack) })
+        {
+            Type holds = t;
+            Resources.RegisterPrefab("Prefabs/Pool/" + t.Name, delegate { return new GameObject(holds.Name, holds); });
+        }
+    }
+
+    static Type PrefabClass(string field)
+    {
+        string name = char.ToUpperInvariant(field[0]) + field.Substring(1, field.Length - "Prefab".Length - 1);
+        if (name.StartsWith("Ghost"))
+            return name == "GhostPiece" ? typeof(PieceGhost) : typeof(UnitGhost);
+        if (name == "Emitter")
+            return typeof(GravityWell);
+        if (name.StartsWith("Module"))
+            name = name.Substring("Module".Length) + "Module";
+        Type t = s_game.GetType(name);
+        return t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract ? t : null;
+    }
+
+    // The Poolable each ObjectPool of GameSpace hands out.
+    static string PoolClass(string field)
+    {
+        switch (field)
+        {
+            case "hullBuildEffectObjectPool": return "HullBuildEffectManager";
+            case "packetPool": return "Packet";
+            case "packPool": return "Pack";
+            case "phasicPool": return "Phasic";
+            case "landPackPool": return "LandPack";
+            case "landCollectionEffectPackPool": return "LandCollectionEffectPack";
+            default: return "SimpleTKFrameAnimator";   // the frame-animated effects (TK*, explosions, trails)
+        }
+    }
+
+    static void BuildGame()
+    {
+        Camera cam = MainCamera("Main Camera");
+        Canvas achievementCanvas = NewCanvas("AchievementCanvas");
+        AchievementsObject();
+
+        GameObject root = Ui("GameSpace", null);   // a RectTransform, so the UI its fields point at gets one too
+        GameSpace gs = root.AddComponent<GameSpace>();
+        gs.mainCamera = Host(gs.mainCamera, cam.gameObject);
+        gs.audioControllerRef = Swap(gs.audioControllerRef, Asset("Prefabs/AudioController"));
+        gs.skin = ScriptableObject.CreateInstance<GUISkin>();
+        gs.skin.customStyles = new GUIStyle[] { new GUIStyle { name = "message" } };
+        gs.inGameTextPrefab = Host(gs.inGameTextPrefab, Asset("Prefabs/Game/InGameText"));
+        foreach (FieldInfo f in typeof(GameSpace).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (f.FieldType == typeof(GameObject) && f.Name.EndsWith("Prefab"))
+                f.SetValue(gs, Swap((GameObject)f.GetValue(gs), Asset("Prefabs/Game/" + f.Name)));
+            else if (f.FieldType == typeof(Sprite) && f.GetValue(gs) == null)
+                f.SetValue(gs, NewSprite(f.Name));
+        }
+
+        // The singletons: mesh-drawn layers (Plasma and Land find their 16 submeshes by name).
+        Layer(gs.particles, "Particles");
+        Layer(gs.walls, "Walls");
+        Layer(gs.bonds, "Bonds");
+        Layer(gs.emergentTrails, "EmergentTrails");
+        Layer(gs.trails, "Trails");
+        Place(gs.fields, "Fields", null, true);
+        Place(gs.redStruc, "RedStruc", null, true);
+        gs.redStruc.red = true;
+        Place(gs.blueStruc, "BlueStruc", null, true);
+        GameObject plasma = Layer(gs.plasma, "Plasma");
+        GameObject land = Layer(gs.land, "Land");
+        for (int i = 0; i < 16; i++)
+        {
+            new GameObject("PlasmaSubmesh" + i, typeof(MeshFilter), typeof(MeshRenderer), typeof(PlasmaSubmesh)).transform.SetParent(plasma.transform, false);
+            new GameObject("LandSubmesh" + i, typeof(MeshFilter), typeof(MeshRenderer), typeof(LandSubmesh)).transform.SetParent(land.transform, false);
+        }
+        foreach (Camera c in new Camera[] { gs.uiPerspectiveCamera, gs.flatCanvasCamera, gs.backgroundCamera, gs.powerAreaCamera,
+            gs.plasmaCamera, gs.rangeIndicatorCamera, gs.particleCamera, gs.landCamera })
+            c.transform.SetParent(cam.transform, false);
+
+        // The canvases (UI scale applies to each).
+        Transform ui = Canvas(Place(gs.UICanvas, "UICanvas", null, true));
+        Transform flat = Canvas(Place(gs.flatCanvas, "FlatCanvas", null, true));
+        Canvas(Place(gs.inGameCanvas, "InGameCanvas", null, true));
+        Canvas(Place(gs.worldSpaceCanvas, "WorldSpaceCanvas", null, true));
+        gs.canvases = new Canvas[] { ui.GetComponent<Canvas>(), flat.GetComponent<Canvas>() };
+
+        new GameObject("GameEventManager").AddComponent<GameEventManager>();
+        GameObject debugText = new GameObject("DebugText");
+        debugText.transform.SetParent(ui, false);
+        debugText.AddComponent<DebugText>();
+        Place(gs.editorPanel, "EditorPanel", ui, false);
+        Place(gs.debugPanel, "DebugPanel", ui, false);
+        Place(gs.specialOpeningPanel, "SpecialOpening", ui, false);
+        Place(gs.conversationPanel, "ConversationPanel", ui, false);
+        Place(gs.importantMessage, "ImportantMessage", ui, false);
+        Place(gs.gameTimeText, "GameTimeText", ui, true);
+        foreach (GameObject button in new GameObject[] { gs.playPauseButton, gs.muteButton, gs.speedButtonHalfX, gs.speedButton1X,
+            gs.speedButton2X, gs.speedButton4X })
+        {
+            button.transform.SetParent(ui, false);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+        }
+
+        // GameControls: the UI root with its panels, the opening one shared with GameSpace.
+        GameControls controls = Place(gs.gameControls, "GameControls", ui, true).GetComponent<GameControls>();
+        controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
+        foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
+            controls.specialMissionCompletePanel, controls.shipControlPanel })
+            panel.gameObject.SetActive(false);
+        foreach (GameObject panel in new GameObject[] { controls.editLoadoutPanel, controls.strucPanel, controls.terraformPanel,
+            controls.techPanel, controls.telepadDeployerObject, controls.addStructuresPanel, controls.setMissionDataPanel,
+            controls.generalSettingsPanel, controls.infoPanel, controls.editStrucButton, controls.editTerraformButton })
+            panel.SetActive(false);
+        GameObject menu = controls.menuPanel;
+        menu.SetActive(false);
+        MenuManager manager = menu.AddComponent<MenuManager>();
+        SettingsPanels(manager, menu.transform);
+
+        BuildPanel build = Place(gs.buildPanel, "BuildPanel", ui, true).GetComponent<BuildPanel>();
+        build.buildSlotPrefab = Swap(build.buildSlotPrefab, Asset("Prefabs/InventoryBuildSlot"));
+        build.buildSlotButtonPrefab = Swap(build.buildSlotButtonPrefab, Asset("Prefabs/BuildShipButton"));
+
+        // The object pools, each with its Poolable prefab.
+        GameObject pools = new GameObject("Pools");
+        foreach (FieldInfo f in typeof(GameSpace).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            if (f.FieldType == typeof(ObjectPool))
+            {
+                ObjectPool pool = (ObjectPool)f.GetValue(gs);
+                Place(pool, f.Name, pools.transform, true);
+                pool.prefab = Asset("Prefabs/Pool/" + PoolClass(f.Name));
+            }
+
+    }
+
+    // The achievements and stats keeper (the first one made stays for the whole run).
+    static void AchievementsObject()
+    {
+        Achievements achievements = Ui("Achievements", null).AddComponent<Achievements>();
+        foreach (Component blank in new Component[] { achievements.popupTitle, achievements.popupDesc })
+            if (blank != null)
+                blank.transform.SetParent(achievements.transform, false);
+    }
+
+    // A singleton drawn as one mesh, moved out from under GameSpace to a root of its own.
+    static GameObject Layer(Component blank, string name)
+    {
+        GameObject go = Place(blank, name, null, true);
+        if (go.GetComponent<MeshFilter>() == null)
+            go.AddComponent<MeshFilter>();
+        if (go.GetComponent<MeshRenderer>() == null)
+            go.AddComponent<MeshRenderer>();
+        return go;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+// The game is full of statics: its tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class TestSetup
+{
+    // Application.persistentDataPath (PlayerPrefs, saves) goes to a fresh folder before anything reads it.
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("PROGRAM_DATA", dir);
+    }
+}
