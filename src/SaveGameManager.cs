@@ -1332,6 +1332,7 @@ public class SaveGameManager
     {
 		byte[] inArray = null;
 		FileStream file = null;
+		int got = 0, n;
 		try
         {
 			file = new FileStream( dataName, FileMode.Open, FileAccess.Read );
@@ -1340,12 +1341,14 @@ public class SaveGameManager
 
             GZipInputStream inStream = new GZipInputStream(file);
             inArray = new byte[length];
-            inStream.Read(inArray, 0, inArray.Length);
+            while (got < length && (n = inStream.Read(inArray, got, length - got)) > 0) got += n;
             inStream.Close();
 		}
 		catch (Exception e)
         {
             Debug.Log(e.Message);
+            // A cut file keeps only what was read, so reading it ends in the library's exception.
+            if (inArray != null) Array.Resize(ref inArray, got);
 		}
 		finally
         {

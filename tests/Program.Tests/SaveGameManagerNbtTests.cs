@@ -79,15 +79,11 @@ public class SaveGameManagerNbtTests
     }
 
     [Fact]
-    public void TruncatedFileLoadsOnlyTheTagsBeforeTheCut()
+    public void TruncatedFileEndsInTheLibrarysException()
     {
         string path = Save(EveryTag());
         byte[] bytes = File.ReadAllBytes(path);
         File.WriteAllBytes(path, bytes[..(bytes.Length / 2)]);
-        // ReadData logs the gzip "Unexpected EOF" and hands back the recorded length with zeros past
-        // the cut; the first zero reads as TAG_End, so the root ends early (no NBT exception).
-        TagCompound t = Load(path);
-        Assert.Equal(7, (int)t["b"]);
-        Assert.False(t.Contains("list"));
+        Assert.Throws<NBT_EndOfStreamException>(() => Load(path));
     }
 }

@@ -15,5 +15,6 @@ static class TestSetup
         string dir = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("PROGRAM_DATA", dir);
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(dir, true);
     }
 }
