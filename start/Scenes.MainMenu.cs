@@ -106,7 +106,7 @@ public static partial class Scenes
         // Key entry and licence: KeyEntryManager.Awake shows the menu and hides itself.
         GameObject keyEntry = Ui("KeyEntryPanel", canvas);
         KeyEntryManager key = keyEntry.AddComponent<KeyEntryManager>();
-        Place(key.errorGO, "ErrorText", keyEntry.transform, false);
+        Place(key.errorGO, "ErrorText", keyEntry.transform, false).AddComponent<Text>().text = "Invalid key.";
         Place(key.keyEntryInputField, "KeyInputField", keyEntry.transform, true);
         Place(key.preview, "Preview", keyEntry.transform, true);
         key.menuButtons = Swap(key.menuButtons, buttons);
@@ -114,6 +114,8 @@ public static partial class Scenes
         Eula eula = Ui("EulaPanel", keyEntry.transform).AddComponent<Eula>();
         Place(eula.licenseText, "LicenseText", eula.transform, true);
         key.eula = Swap(key.eula, eula.gameObject);
+        // A menu button shows the key entry (and the licence) again; Awake, which hid it, runs only once.
+        Label("EnterKeyButton", main.transform, "Enter key").gameObject.AddComponent<Button>().onClick.AddListener(delegate { keyEntry.SetActive(true); });
 
         BuildSettingsMenu(mm, canvas);
         BuildStoryScreens(mm, perspective);
@@ -178,8 +180,15 @@ public static partial class Scenes
     static GraphicsMenuManager SettingsPanels(MenuManager manager, Transform menu)
     {
         GraphicsMenuManager graphics = Place(manager.graphicsPanel, "GraphicsPanel", menu, false).AddComponent<GraphicsMenuManager>();
-        Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
-        Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
+        // The sliders call their handlers; UI scale steps 0..15 (0.5 to 2.0).
+        graphics.uiscaleSlider.maxValue = 15f;
+        graphics.uiscaleSlider.wholeNumbers = true;
+        graphics.uiscaleSlider.onValueChanged.AddListener(graphics.UIScaleChange);
+        SoundMenuManager sound = Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
+        sound.masterVolumeSlider.onValueChanged.AddListener(sound.OnMasterVolumeChange);
+        sound.musicVolumeSlider.onValueChanged.AddListener(sound.OnMusicVolumeChange);
+        MiscMenuManager misc = Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
+        misc.errorText.AddComponent<Text>().text = "The folder does not exist.";
         Place(manager.controlsPanel, "ControlsPanel", menu, false);
         Place(manager.editModePanel, "EditModePanel", menu, false);
         SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu, false).AddComponent<SaveLoadMenuManager>();
@@ -246,13 +255,53 @@ public static partial class Scenes
             "previewEnergyPodIcon", "previewEmitterIcon", "previewPlayerEmitterIcon", "previewStunnerSpawnerIcon", "previewDoppelSpawnerIcon",
             "previewShipSpawnerIcon", "previewAmpGemFactoryIcon" })
             typeof(MissionMakerManager).GetField(field).SetValue(manager, new Texture2D(16, 16));
-        manager.inventoryShip = new Dropdown[6];
+        manager.inventoryShip = new Dropdown[24];
         for (int i = 0; i < manager.inventoryShip.Length; i++)
+        {
             manager.inventoryShip[i] = Ui("InventoryShip" + i, maker.transform).AddComponent<Dropdown>();
+            Options(manager.inventoryShip[i], 16).onValueChanged.AddListener(delegate { manager.RefreshInventory(); });
+        }
         manager.previewImage.texture = new Texture2D(16, 16);
+        // The controls: each slider's range, each dropdown's entries, set to the default settings; a change refreshes the map.
+        ProceduralMapSettings defaults = new ProceduralMapSettings();
+        defaults.Defaults(true);
+        foreach (object[] s in new object[][] {
+            new object[] { "mapCutoff", 0, 75 }, new object[] { "mapPanX", 0, 255 }, new object[] { "mapPanY", 0, 255 },
+            new object[] { "mapScaleX", 25, 126 }, new object[] { "mapScaleY", 25, 126 }, new object[] { "mapAmplitude", 0, 75 },
+            new object[] { "energySources", 0, 11 }, new object[] { "energySourceRate", 0, 5 }, new object[] { "energyPods", 0, 11 },
+            new object[] { "ampGems", 0, 11 }, new object[] { "playerEmitters", 0, 5 }, new object[] { "playerEmitterRate", 1, 16 },
+            new object[] { "ampGemFactory", 0, 15 }, new object[] { "plasma", 0, 20 }, new object[] { "playerLandStruc", 0, 35 },
+            new object[] { "enemyEnergySources", 0, 6 }, new object[] { "enemyEnergySourceRate", 1, 4 }, new object[] { "emitters", 0, 11 },
+            new object[] { "stunnerSpawners", 0, 5 }, new object[] { "enemyLandStruc", 0, 20 }, new object[] { "doppelSpawners", 0, 5 },
+            new object[] { "shipSpawners", 0, 5 } })
+        {
+            string name = (string)s[0];
+            Slider slider = ((SliderInput)typeof(MissionMakerManager).GetField(name).GetValue(manager)).slider;
+            slider.wholeNumbers = true;
+            slider.maxValue = (int)s[2];
+            slider.minValue = (int)s[1];
+            slider.value = System.Convert.ToSingle(typeof(ProceduralMapSettings).GetField(name.Replace("Scale", "Multiplier")).GetValue(defaults));
+            slider.onValueChanged.AddListener(delegate { manager.Refresh(); });
+        }
+        foreach (object[] d in new object[][] {
+            new object[] { manager.mapSizeDropdown, 5, 2 }, new object[] { manager.playerLoc, 9, defaults.playerLocation }, new object[] { manager.emergent, 6, defaults.emergent },
+            new object[] { manager.enemyLoc, 10, defaults.enemyLocation }, new object[] { manager.emitterDifficulty, 4, defaults.emitterDifficulty },
+            new object[] { manager.enemyEmergent, 6, defaults.enemyEmergent }, new object[] { manager.doppelType, 19, defaults.doppelType },
+            new object[] { manager.doppelDifficulty, 4, defaults.doppelDifficulty }, new object[] { manager.shipType, 19, defaults.shipType },
+            new object[] { manager.shipDifficulty, 4, defaults.shipDifficulty }, new object[] { manager.difficulty, 4, 1 } })
+        {
+            Options((Dropdown)d[0], (int)d[1]).value = System.Convert.ToInt32(d[2]);
+            ((Dropdown)d[0]).onValueChanged.AddListener(delegate { manager.Refresh(); });
+        }
+        manager.enemyMinesBuilt.isOn = defaults.enemyMinesBuilt != 0;
+        manager.enemyStruc.isOn = defaults.enemyStruc != 0;
+        foreach (Toggle t in new Toggle[] { manager.enemyMinesBuilt, manager.enemyStruc })
+            t.onValueChanged.AddListener(delegate { manager.Refresh(); });
+        foreach (SeedPanelManager seed in new SeedPanelManager[] { manager.landSeedPanelManager, manager.playerSeedPanelManager, manager.enemySeedPanelManager })
+            seed.seedInput.onValueChanged.AddListener(delegate { manager.Refresh(); });
 
+        // The maker opens on its editor tab.
         GameObject editor = Ui("EditorPanel", maker.transform);
-        editor.SetActive(false);
         EditorPanel editorPanel = editor.AddComponent<EditorPanel>();
         editorPanel.missionMakerManager = Host(editorPanel.missionMakerManager, maker);
 
@@ -271,6 +320,14 @@ public static partial class Scenes
         onlinePanel.onlineCacheRowPrefab = Swap(onlinePanel.onlineCacheRowPrefab, Asset("Prefabs/SimulacrumOnlineCacheRow"));
         ScoreRows(onlinePanel.scoreTable);
         onlinePanel.loadGamePanel.gameObject.SetActive(false);
+    }
+
+    // A dropdown with count entries "0", "1", ...
+    static Dropdown Options(Dropdown dropdown, int count)
+    {
+        for (int i = 0; i < count; i++)
+            dropdown.options.Add(new Dropdown.OptionData(i.ToString()));
+        return dropdown;
     }
 
     static void ScoreRows(ScoreTable table)
