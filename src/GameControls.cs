@@ -202,6 +202,15 @@ public class GameControls : MonoBehaviour
         return EDITOR_PANES.NONE;
     }
 
+    /// <summary>
+    /// The menu button: opens or closes the in-game menu, its save/load list on this mission's saves.
+    /// </summary>
+    public void MenuButtonClicked()
+    {
+        menuPanel.GetComponent<MenuManager>().saveLoadPanel.GetComponent<SaveLoadMenuManager>().Init(GameSpace.instance.GUID, GameSpace.launchCategory, GameSpace.heapID);
+        menuPanel.SetActive(!menuPanel.activeSelf);
+    }
+
     #region Pointer over UI
 
     // The scene's pointer-enter and pointer-exit events call these. Panels that close under the

@@ -161,8 +161,62 @@ public class ProceduralMap
 	System.Random mapPlayerRand;
 	System.Random mapEnemyRand;
 
+	/// <summary>
+	/// Land is simplex noise seeded from the land generator: the multipliers set the feature size in
+	/// cells, pan shifts the field, cells below the cutoff (0 to 100 scale) stay empty and the
+	/// amplitude sets how fast the rest climbs through levels 1 to 10. Each side's starting struc is
+	/// a disc of its LandStruc radius on the empty cells around the centre of its location box.
+	/// </summary>
 	void GenerateLandData()
 	{
+		int w = settings.mapWidth;
+		int h = settings.mapHeight;
+		landData = new int[w * h];
+		playerStrucData = new int[w * h];
+		enemyStrucData = new int[w * h];
+
+		SimplexNoiseGenerator noise = new SimplexNoiseGenerator(mapLandRand.Next());
+		for (int y = 0; y < h; y++)
+		{
+			for (int x = 0; x < w; x++)
+			{
+				float nx = (float)(x + settings.mapPanX) / settings.mapMultiplierX;
+				float ny = (float)(y + settings.mapPanY) / settings.mapMultiplierY;
+				float n = noise.Noise(nx, ny) + 0.5f * noise.Noise(nx * 2f, ny * 2f);
+				float height = Mathf.Clamp((n / 1.5f + 1f) * 50f, 0f, 100f);
+				if (height > settings.mapCutoff)
+				{
+					int level = 1 + (int)((height - settings.mapCutoff) * settings.mapAmplitude / 250f);
+					landData[x + y * w] = Mathf.Min(level, 10);
+				}
+			}
+		}
+
+		DrawStruc(playerStrucData, settings.playerLocation, settings.playerLandStruc, null);
+		DrawStruc(enemyStrucData, settings.enemyLocation, settings.enemyLandStruc, playerStrucData);
+	}
+
+	// Built struc (1001) on the empty cells within radius of the location box's centre, except where
+	// the other side already has struc.
+	void DrawStruc(int[] strucData, int locBox, int radius, int[] other)
+	{
+		int minX, minY, maxX, maxY;
+		GetBoundBox(locBox, out minX, out minY, out maxX, out maxY, true);
+		int cx = (minX + maxX) / 2;
+		int cy = (minY + maxY) / 2;
+		for (int y = cy - radius; y <= cy + radius; y++)
+		{
+			for (int x = cx - radius; x <= cx + radius; x++)
+			{
+				int dx = x - cx;
+				int dy = y - cy;
+				if (x < 0 || y < 0 || x >= settings.mapWidth || y >= settings.mapHeight || dx * dx + dy * dy > radius * radius)
+					continue;
+				int cell = x + y * settings.mapWidth;
+				if (landData[cell] == 0 && (other == null || other[cell] == 0))
+					strucData[cell] = 1001;
+			}
+		}
 	}
 
 	// Plasma Generation -------------------------------

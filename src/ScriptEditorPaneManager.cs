@@ -56,7 +56,7 @@ public class ScriptEditorPaneManager : MonoBehaviour{
         }
         
         string baseDir = FileManager.GetEditorBaseDir() + GameSpace.editorDirName + "/scripts/";
-        DirectoryInfo dir = new DirectoryInfo( baseDir );
+        DirectoryInfo dir = Directory.CreateDirectory( baseDir );
         
         FileInfo[] info = dir.GetFiles("*.prpl");
 

@@ -28,7 +28,9 @@ public class UnitCommonSettingsPanel : MonoBehaviour
 
     void OnEnable()
     {
-        Refresh();
+        // The editor panel is first shown in GameSpace.Awake, before GameSpace.instance is set.
+        if (GameSpace.instance != null)
+            Refresh();
     }
 
     public void Refresh()

@@ -1,4 +1,4 @@
-// The start's typed commands: frames, call, click, set, key, show, quit (one a line).
+// The start's typed commands: frames, call, click, set, mouse, key, show, quit (one a line).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,6 +33,10 @@ public static class Commands
                     break;
                 case "set":
                     Set(Find(words[1]), string.Join(" ", words.Skip(2)));
+                    break;
+                case "mouse":
+                    Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0);
+                    PlayerLoop.RunFrame();
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
@@ -163,7 +167,9 @@ public static class Commands
         if (!t.gameObject.activeInHierarchy)
             return;
         Text text = t.GetComponent<Text>();
-        output.WriteLine(indent + t.name + (text != null && !string.IsNullOrEmpty(text.text) ? "  \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
+        InputField input = t.GetComponent<InputField>();
+        string shown = text != null ? text.text : input != null ? input.text : null;
+        output.WriteLine(indent + t.name + (!string.IsNullOrEmpty(shown) ? "  \"" + shown.Replace("\n", "\\n") + "\"" : ""));
         foreach (Transform c in t)
             Show(c, indent + "  ", output);
     }

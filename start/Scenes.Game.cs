@@ -24,17 +24,71 @@ public static partial class Scenes
                     GameObject go = new GameObject(char.ToUpperInvariant(name[0]) + name.Substring(1, name.Length - 7));
                     if (holds != null)
                         go.AddComponent(holds);
+                    PrefabParts(go, name);
                     return go;
                 });
             }
         UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot));
         UiPrefab("BuildShipButton", typeof(BuildShipButton));
+        UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
+        UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
+        UiPrefab("VarListEntry", typeof(VarListEntry));
         Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
         foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
             typeof(Phasic), typeof(LandPack), typeof(LandCollectionEffectPack) })
         {
             Type holds = t;
             Resources.RegisterPrefab("Prefabs/Pool/" + t.Name, delegate { return new GameObject(holds.Name, holds); });
+        }
+    }
+
+    // What a prefab holds beside its class: a unit's or module's sprite, the parts its code gets with
+    // GetComponent, a mesh for each display, and its parts' fields that point back at the unit.
+    static void PrefabParts(GameObject go, string field)
+    {
+        Component unit = go.GetComponent<UnitManager>();
+        if (unit == null)
+            unit = go.GetComponent<Module>();
+        if (unit != null && go.GetComponent<tk2dSprite>() == null)
+            go.AddComponent<tk2dSprite>();
+        if (field == "moduleLathePrefab")
+            go.AddComponent<LatheWeapon>();
+        else if (field == "moduleParticleBeamPrefab")
+            go.AddComponent<ParticleBeamLineManager>();
+        else if (field == "moduleSpacePrefab")
+            go.AddComponent<SpaceBeamLineManager>();
+        else if (field == "barPrefab" || field == "crossHairsPrefab")
+            go.AddComponent<SpriteRenderer>();
+        else if (field == "selectionPrefab")
+            go.AddComponent<tk2dSlicedSprite>();
+        else if (field == "cargoDronePrefab")
+            go.GetComponent<UnitManager>().hasEnergyBar = true;
+        else if (field == "emitterPrefab" || field == "energySourcePrefab")
+            go.AddComponent<SimpleTKLoopAnimator>();
+        else if (field == "commonUnitPrefab")
+        {
+            GameObject image = go.GetComponent<CommonUnit>().customImagePrefab;
+            image.AddComponent<MeshFilter>();
+            image.AddComponent<MeshRenderer>();
+            image.AddComponent<CustomImageManager>();
+        }
+        else if (field == "totemDamageEffectPrefab")
+            go.AddComponent<ParticleSystem>();
+        foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
+            if (ps.GetComponent<ParticleSystemManager>() == null)
+                ps.gameObject.AddComponent<ParticleSystemManager>();
+        foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            if ((mb.GetType().Name.EndsWith("Display") || mb.GetType().Name.EndsWith("LineManager")) && mb.GetComponent<Renderer>() == null)
+            {
+                if (mb.GetComponent<MeshFilter>() == null)
+                    mb.gameObject.AddComponent<MeshFilter>();
+                mb.gameObject.AddComponent<MeshRenderer>();
+            }
+            if (unit != null && mb != unit)
+                foreach (FieldInfo f in mb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                    if (f.FieldType.IsInstanceOfType(unit) && f.FieldType != typeof(Component) && f.GetValue(mb) == null)
+                        f.SetValue(mb, unit);
         }
     }
 
@@ -45,9 +99,13 @@ public static partial class Scenes
             return name == "GhostPiece" ? typeof(PieceGhost) : typeof(UnitGhost);
         if (name == "Emitter")
             return typeof(GravityWell);
-        if (name.StartsWith("Module"))
+        if (name == "ShipGhost")
+            return typeof(ShipGhostDisplay);
+        if (name == "ShipBuildButton")
+            return typeof(BuildShipButton);
+        if (name.StartsWith("Module") && s_game.GetType(name) == null)
             name = name.Substring("Module".Length) + "Module";
-        Type t = s_game.GetType(name);
+        Type t = s_game.GetType(name) ?? s_game.GetType(name + "Manager");   // simpleLinePrefab: SimpleLineManager
         return t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract ? t : null;
     }
 
@@ -120,11 +178,19 @@ public static partial class Scenes
         debugText.transform.SetParent(ui, false);
         debugText.AddComponent<DebugText>();
         Place(gs.editorPanel, "EditorPanel", ui, false);
+        EditorPanes(gs.editorPanel.transform);
         Place(gs.debugPanel, "DebugPanel", ui, false);
         Place(gs.specialOpeningPanel, "SpecialOpening", ui, false);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
+        Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
+        gs.conversationPanel.characterImages = new Sprite[ConversationPanel.characterNames.Length];
+        for (int i = 0; i < ConversationPanel.characterNames.Length; i++)
+            gs.conversationPanel.characterImages[i] = NewSprite(ConversationPanel.characterNames[i]);
         Place(gs.importantMessage, "ImportantMessage", ui, false);
         Place(gs.gameTimeText, "GameTimeText", ui, true);
+        Transform emergents = Ui("EmergentCounts", ui).transform;   // shown while emergents exist
+        Place(gs.redEmergentText, "RedEmergentText", emergents, true);
+        Place(gs.blueEmergentText, "BlueEmergentText", emergents, true);
         foreach (GameObject button in new GameObject[] { gs.playPauseButton, gs.muteButton, gs.speedButtonHalfX, gs.speedButton1X,
             gs.speedButton2X, gs.speedButton4X })
         {
@@ -136,6 +202,10 @@ public static partial class Scenes
         // GameControls: the UI root with its panels, the opening one shared with GameSpace.
         GameControls controls = Place(gs.gameControls, "GameControls", ui, true).GetComponent<GameControls>();
         controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
+        controls.openingPanel.elop.gameObject.SetActive(false);   // opened for a ship design only
+        // A victory shows the mission's online score table (queried when it first shows).
+        ScoreTable scores = controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>();
+        scores.scoreRowPrefab = Swap(scores.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
             controls.specialMissionCompletePanel, controls.shipControlPanel })
             panel.gameObject.SetActive(false);
@@ -162,6 +232,27 @@ public static partial class Scenes
                 pool.prefab = Asset("Prefabs/Pool/" + PoolClass(f.Name));
             }
 
+    }
+
+    // The editor's panes under EditorPanel (shown in edit mode): the map's scripts and the common unit's settings.
+    static void EditorPanes(Transform editorPanel)
+    {
+        ScriptEditorPaneManager scripts = Ui("ScriptEditorPane", editorPanel).AddComponent<ScriptEditorPaneManager>();
+        scripts.scriptListEntryPrefab = Swap(scripts.scriptListEntryPrefab, Asset("Prefabs/ScriptListEntry"));
+        scripts.confirmDeletePanel.SetActive(false);
+
+        GameObject unitEditorGo = Ui("CommonUnitEditor", null);
+        unitEditorGo.SetActive(false);      // its settings panel reads the game's selection when shown
+        CommonUnitEditor unitEditor = unitEditorGo.AddComponent<CommonUnitEditor>();
+        Place(unitEditorGo, "CommonUnitEditor", editorPanel, true);
+        unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
+        unitEditor.varListItemPrefab = Swap(unitEditor.varListItemPrefab, Asset("Prefabs/VarListEntry"));
+        unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("NONE"));
+        unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("DEFAULT"));
+        unitEditor.imageLayerName.options.Add(new Dropdown.OptionData("Default"));
+
+        // Saving the map (the game menu's edit-mode panel, reached here without the menu key).
+        Ui("EditModePanel", editorPanel).AddComponent<EditModePanel>();
     }
 
     // The achievements and stats keeper (the first one made stays for the whole run).

@@ -9,8 +9,13 @@ public static partial class Scenes
     static void RegisterMainMenuPrefabs()
     {
         UiPrefab("EmptyPanel");
-        UiPrefab("LoadGamePanel", typeof(LoadGamePanel));
-        UiPrefab("SaveGameEntry", typeof(SaveGameEntry));
+        Resources.RegisterPrefab("Prefabs/LoadGamePanel", delegate
+        {
+            LoadGamePanel panel = Ui("LoadGamePanel", null).AddComponent<LoadGamePanel>();
+            panel.rowPrefab = Swap(panel.rowPrefab, Asset("Prefabs/SaveGameEntry"));   // a row per save
+            return panel.gameObject;
+        });
+        UiPrefab("SaveGameEntry", typeof(Image), typeof(SaveGameEntry));   // the row's background shows its selection
         UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
         UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
         UiPrefab("EditorListEntry", typeof(EditorListEntry));
@@ -22,7 +27,13 @@ public static partial class Scenes
         UiPrefab("StatRow", typeof(StatRow));
         UiPrefab("AchievementRow", typeof(AchievementRow));
         UiPrefab("ScoreRow", typeof(ScoreRow));
-        UiPrefab("GridMissionHeapBox", typeof(GridMissionHeapBox));
+        // An Exchange box: its colour is its Image; its favourite toggle calls OnFavChanged.
+        Resources.RegisterPrefab("Prefabs/GridMissionHeapBox", delegate
+        {
+            GridMissionHeapBox box = Ui("GridMissionHeapBox", null, typeof(Image), typeof(GridMissionHeapBox)).GetComponent<GridMissionHeapBox>();
+            box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
+            return box.gameObject;
+        });
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
         UiPrefab("ComboBoxItem", typeof(ComboBoxItem));
         UiPrefab("CarouselPanel", typeof(CarouselPanel));
@@ -345,17 +356,58 @@ public static partial class Scenes
             Place(mm.gridMissionHeapGameObject, "GridMissionHeapPanel", canvas, false) })
         {
             MissionHeapPanel heap = screen.AddComponent<MissionHeapPanel>();
+            // The grid screen has no carousel (its page count comes from the grid's layout).
+            if (screen == mm.gridMissionHeapGameObject)
+            {
+                UnityEngine.Object.DestroyImmediate(heap.carousel.gameObject);
+                heap.carousel = null;
+            }
             heap.mainMenu = Host(heap.mainMenu, mm.gameObject);
             heap.gridMissionHeapBoxPrefab = Swap(heap.gridMissionHeapBoxPrefab, Asset("Prefabs/GridMissionHeapBox"));
             heap.exchangeSpinnerPanelPrefab = Swap(heap.exchangeSpinnerPanelPrefab, Asset("Prefabs/ExchangeSpinnerPanel"));
-            heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselPanel"));
+            if (heap.carousel != null)
+                heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselPanel"));
             heap.pannelSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.EXCHANGE;
             heap.pannelSpinner.emptyPanelPrefab = Swap(heap.pannelSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
-            heap.boxContainer.gameObject.AddComponent<GridLayoutGroup>();
+            // A page of the grid: the panel and its box container hold 4 x 3 boxes.
+            ((RectTransform)screen.transform).sizeDelta = new Vector2(1200f, 700f);
+            heap.boxContainer.sizeDelta = new Vector2(1180f, 600f);
+            GridLayoutGroup cells = heap.boxContainer.gameObject.AddComponent<GridLayoutGroup>();
+            cells.cellSize = new Vector2(280f, 190f);
+            cells.spacing = new Vector2(10f, 10f);
+            // The detail, times and report panels work on this screen's heap; their boxes show a map as the grid's do.
+            GridMissionHeapDetailPanel detail = heap.gridMissionHeapDetailPanel;
+            detail.missionHeapPanel = Host(detail.missionHeapPanel, screen);
+            detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
+            detail.loadGamePanel.gameObject.SetActive(false);
+            heap.gridMissionHeapTimesPanel.missionHeapPanel = Host(heap.gridMissionHeapTimesPanel.missionHeapPanel, screen);
+            ScoreRows(heap.gridMissionHeapTimesPanel.scoreTable);
+            heap.gridMissionHeapReportPanel.missionHeapPanel = Host(heap.gridMissionHeapReportPanel.missionHeapPanel, screen);
+            foreach (GridMissionHeapBox box in new GridMissionHeapBox[] { detail.missionHeapBox, heap.gridMissionHeapTimesPanel.missionHeapBox, heap.gridMissionHeapReportPanel.missionHeapBox })
+                box.gameObject.AddComponent<Image>();
             heap.gridViewerPanel.SetActive(false);
             heap.gridMissionHeapDetailPanel.gameObject.SetActive(false);
             heap.gridMissionHeapTimesPanel.gameObject.SetActive(false);
             heap.gridMissionHeapReportPanel.gameObject.SetActive(false);
+        }
+        // Each screen's filters and sort apply to whichever of the two screens is open; the sort toggles
+        // are one group (turning one on turns the others off), and a change re-sorts.
+        foreach (MissionHeapPanel heap in new MissionHeapPanel[] { mm.missionHeapGameObject.GetComponent<MissionHeapPanel>(), mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
+        {
+            MissionHeapFilters filters = heap.missionHeapFilters;
+            filters.missionHeapPanel = Host(filters.missionHeapPanel, mm.missionHeapGameObject);
+            filters.gridMissionHeapPanel = Host(filters.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
+            MissionHeapSort sort = heap.missionHeapSort;
+            sort.missionHeapPanel = Host(sort.missionHeapPanel, mm.missionHeapGameObject);
+            sort.gridMissionHeapPanel = Host(sort.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
+            Toggle[] group = { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle };
+            foreach (Toggle t in group)
+            {
+                Toggle self = t;
+                t.onValueChanged.AddListener(delegate(bool on) { if (on) foreach (Toggle other in group) if (other != self) other.isOn = false; });
+                t.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
+            }
+            sort.reverseToggle.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
         }
     }
 

@@ -157,7 +157,9 @@ namespace UnityEngine
 
         public bool isDone { get { return m_Done; } }
 
-        public bool keepWaiting { get { return !m_Done; } }
+        // A frame that waits on the request lasts until its reply (at most 10 s), so the coroutine
+        // goes on in the next frame whatever the network's speed.
+        public bool keepWaiting { get { SpinWait.SpinUntil(() => m_Done, 10000); return !m_Done; } }
 
         // Null when the request succeeded.
         public string error

@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit's tk2dBaseSprite: keeps the sprite's current name, tint colour and own scale (nothing is drawn).
 using UnityEngine;
 
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]   // as 2D Toolkit: a sprite is a mesh the renderer draws
 public class tk2dBaseSprite : MonoBehaviour
 {
     [SerializeField] Color _color = Color.white;

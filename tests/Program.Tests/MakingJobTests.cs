@@ -1,0 +1,108 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Issue 13: the jobs of making, run from the start as a player runs them.
+public class MakingJobTests
+{
+    const string Maker = "Canvas/MissionMakerPanel";
+
+    // J8: randomise, change a slider, undo, copy and paste the code (a foreign code is refused), launch:
+    // the history records the mission and the game scene holds the map generated from its settings.
+    [Fact]
+    public void SimulacrumIsMadeCopiedAndLaunched()
+    {
+        string simuHist = Path.Combine(Application.persistentDataPath, "simu_hist.dat");
+        File.Delete(simuHist);
+        StartHarness.Start("frames 60\ncall MainMenu ShowMissionMaker true\ncall " + Maker + " RandAllSeedsClicked\n" +
+            "call " + Maker + " CopyToClipboardClicked\nset " + Maker + "/mapCutoff/slider 60\ncall " + Maker + " RandLandSeedClicked\n" +
+            "call " + Maker + " PreviousClicked");
+        Assert.Equal("60", StartHarness.Run("call " + Maker + "/mapCutoff GetByteValue").Trim());
+        string code = GameSettings.missionMakerData;
+
+        GUIUtility.systemCopyBuffer = "not a mission code";
+        StartHarness.Run("call " + Maker + " PasteFromClipboardClicked");
+        Assert.Equal(code, GameSettings.missionMakerData);
+
+        GUIUtility.systemCopyBuffer = code;
+        StartHarness.Run("set " + Maker + "/mapCutoff/slider 30");
+        StartHarness.Run("call " + Maker + " PasteFromClipboardClicked");
+        Assert.Equal("60", StartHarness.Run("call " + Maker + "/mapCutoff GetByteValue").Trim());
+
+        string shown = StartHarness.Run("call " + Maker + " LaunchClicked\nframes 60\nshow GameSpace");
+        Assert.Contains("titleText  \"Simulacrum Mission\"", shown);
+        Assert.True(File.Exists(simuHist));
+        Assert.NotNull(SimulacrumHistory.GetData(code));
+        Assert.True(Land.instance.landTotal > 0 && Land.instance.landTotal < GameSpace.GRID_WIDTH * GameSpace.GRID_HEIGHT);
+    }
+
+    const string Editor = "Canvas/EditorMenuPanel";
+    const string Panes = "UICanvas/EditorPanel";
+
+    // Opens the editor's map list and creates a 64x48 map; returns what the start printed.
+    static string CreateMap(string name)
+    {
+        return StartHarness.Start("frames 60\ncall MainMenu ShowEditor true\nset " + Editor + "/CreateMapPanel/nameInput " + name +
+            "\nset " + Editor + "/CreateMapPanel/widthInput 64\nset " + Editor + "/CreateMapPanel/heightInput 48\n" +
+            "call " + Editor + "/CreateMapPanel CreateMapButtonClicked\nframes 30\nshow " + Editor);
+    }
+
+    static GravityWell EmitterAt(int cellX, int cellY)
+    {
+        foreach (GravityWell g in Object.FindObjectsOfType<GravityWell>())
+            if ((int)(g.transform.position.x / GameSpace.GRID_SIZE) == cellX && (int)(g.transform.position.y / GameSpace.GRID_SIZE) == cellY)
+                return g;
+        return null;
+    }
+
+    // J12 (and issue 8): a map is created, GameControls.CreateEmitter puts an emitter at the cell (through
+    // UnitManager.CreateUnit), the map is saved and reopened from the list with it; the same name again
+    // is refused; the list deletes the map.
+    [Fact]
+    public void EditorMapIsCreatedSavedReopenedAndDeleted()
+    {
+        CreateMap("Beta");
+        StartHarness.Run("call UICanvas/GameControls CreateEmitter 10 12\nframes 2");
+        Assert.NotNull(EmitterAt(10, 12));
+        StartHarness.Run("call " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60");
+
+        string shown = StartHarness.Run("set " + Editor + "/CreateMapPanel/nameInput Beta\nset " + Editor + "/CreateMapPanel/widthInput 64\n" +
+            "set " + Editor + "/CreateMapPanel/heightInput 48\ncall " + Editor + "/CreateMapPanel CreateMapButtonClicked\nshow " + Editor);
+        Assert.Contains("errorText  \"Map already exists.\"", shown);
+        Assert.Contains("text  \"Beta\"", shown);
+
+        StartHarness.Run("call " + Editor + "/filePanel/EditorListEntry(Clone) EditButtonClicked\nframes 30");
+        Assert.True(GameSpace.editMode);
+        Assert.NotNull(EmitterAt(10, 12));
+
+        StartHarness.Run("call GameSpace LeaveGame\nframes 60\ncall " + Editor + "/filePanel/EditorListEntry(Clone) DeleteButtonClicked\n" +
+            "call " + Editor + " DeleteConfirmedClicked\nframes 2");
+        Assert.False(Directory.Exists(FileManager.GetEditorBaseDir() + "Beta"));
+    }
+
+    // J13: a script is created in the map's scripts folder and written (as the player's editor would),
+    // compile all shows the compiler's messages (an error by its line), the script goes on a unit with an
+    // input variable set, and when the saved map runs again its print reaches the print file.
+    [Fact]
+    public void ScriptIsCompiledAttachedAndPrints()
+    {
+        CreateMap("Gamma");
+        StartHarness.Run("set " + Panes + "/ScriptEditorPane/createScriptInputField Hello\ncall " + Panes + "/ScriptEditorPane CreateScriptButtonClicked");
+        string scripts = FileManager.GetEditorBaseDir() + "Gamma/scripts/";
+        Assert.StartsWith("# --Hello--", File.ReadAllText(scripts + "Hello.prpl"));
+        File.WriteAllText(scripts + "Hello.prpl", "$greeting:\"hi\"\n$count:3\n:awake\n  <-greeting \" x\" concat <-count concat print\n");
+        File.WriteAllText(scripts + "Bad.prpl", ":awake\n\"x\" print\n  1 2 nosuchword\n");
+
+        string shown = StartHarness.Run("call " + Panes + "/ScriptEditorPane CompileScriptsClicked\nshow " + Panes + "/ScriptEditorPane");
+        Assert.Contains("ERROR in Bad.prpl at line 3", shown);
+        Assert.Contains("text  \"Hello\"", shown);
+
+        const string Unit = Panes + "/CommonUnitEditor";
+        StartHarness.Run("call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\n" +
+            "call " + Unit + " Refresh\nset " + Unit + "/scriptsDropdown 1\ncall " + Unit + " AddButtonClicked\n" +
+            "click " + Unit + "/scriptsListPanel/ScriptListOnUnitItem(Clone)\nset " + Unit + "/varListPanel/VarListEntry(Clone)/varValue hello\n" +
+            "call " + Unit + " Apply\ncall " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60\n" +
+            "call " + Editor + " EditEntryClicked Gamma\nframes 30");
+        Assert.Contains("[20,20] Hello.prpl: hello x3", File.ReadAllText(FileManager.GetPrintFile()));
+    }
+}

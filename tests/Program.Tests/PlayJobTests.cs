@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using SkywardRay.FileBrowser;
+using UnityEngine;
+using Xunit;
+
+// Issue 12: the jobs of playing a mission (J3, J5, J6, J7), run through the start's builders and the
+// player loop with the typed commands a player uses.
+public class PlayJobTests
+{
+    // From the story spinner into 1Story: the opening panel shows; then start play.
+    const string Launch = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
+        "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LaunchMission\nframes 30";
+    const string Begin = "call UICanvas/OpeningPanel StartClicked\nframes 30";
+    const string EndTalk = "call UICanvas/ConversationPanel OnNextClicked\nframes 5";
+    const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
+
+    static string SavesDir()
+    {
+        return FileManager.GetSavesDir("1Story", GameSpace.CATEGORY.STORY, false);
+    }
+
+    [Fact]
+    public void J3_StoryMissionLoadsShowsItsOpeningAndTalkThenTicks()
+    {
+        string shown = StartHarness.Start(Launch + "\nshow UICanvas/OpeningPanel\n" + Begin + "\nshow UICanvas/ConversationPanel");
+        Assert.Contains("OpeningPanel", shown);
+        string talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START").GetPageAt(0).message;
+        Assert.Contains("uiText  \"" + talk.Substring(0, 20), shown);
+
+        shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText");
+        Assert.Contains("GameTimeText  \"0:10.", shown);
+        int particles = int.Parse(shown.Split("redParticlesText  \"")[1].Split('"')[0]);
+        Assert.True(particles > 0, "the emitter emits");
+    }
+
+    [Fact]
+    public void J5_PauseStepAndScreenshotByKey()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 30\nkey P");
+        Assert.DoesNotContain("ConversationPanel", StartHarness.Run("show UICanvas"));
+        int paused = GameSpace.instance.updateCount;
+        StartHarness.Run("frames 30");
+        Assert.Equal(paused, GameSpace.instance.updateCount);
+        StartHarness.Run("key N");
+        Assert.Equal(paused + 1, GameSpace.instance.updateCount);
+
+        string dir = Path.GetDirectoryName(FileManager.GetScreenShotFileName());
+        int before = Directory.GetFiles(dir, "*.jpg").Length;
+        StartHarness.Run("key F12");
+        string[] shots = Directory.GetFiles(dir, "*.jpg");
+        Assert.Equal(before + 1, shots.Length);
+        byte[] jpg = File.ReadAllBytes(shots[shots.Length - 1]);
+        Assert.True(jpg.Length > 2 && jpg[0] == 0xFF && jpg[1] == 0xD8, "a JPG");
+    }
+
+    [Fact]
+    public void J6_DestroyingTheGoalEnemyCompletesRestartReloadsAndExitReturnsToTheStoryScreen()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        int destroyed = Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val;
+        string shown = StartHarness.Run("call Emitter DestroyUnit false\nframes 30\nshow UICanvas/GameControls/missionCompletePanel");
+        Assert.Contains("resultText  \"VICTORY !\"", shown);
+        Assert.True(File.Exists(FileManager.GetBaseDataDir() + "mcs.dat"));
+        Assert.True(MissionCompletionStats.IsMissionComplete("1Story"));
+        Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_2).achieved);
+
+        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel Restart\nframes 30\nshow UICanvas/OpeningPanel\nshow Emitter");
+        Assert.Contains("OpeningPanel", shown);
+        Assert.Contains("Emitter", shown);
+
+        shown = StartHarness.Run(Begin + "\n" + EndTalk + "\ncall Emitter DestroyUnit false\nframes 30\n" +
+            "call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel2");
+        Assert.Contains("2Story", shown);
+        Assert.DoesNotContain("LockCover", shown);
+        Assert.True(Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val > destroyed);
+    }
+
+    [Fact]
+    public void J7_SaveLoadQuickSaveOpenFromDiskAndDelete()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\ncall UICanvas/GameControls MenuButtonClicked\n" +
+            "set " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false");
+        int units = GameSpace.instance.units.Count;
+        Assert.True(File.Exists(SavesDir() + "mysave.pf1"));
+
+        string shown = StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu ShowMissions true\nframes 30\n" +
+            "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LoadSavedMissionClicked\nframes 10\n" +
+            "show PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer\n" +
+            "call \"PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer/LoadGamePanel(Clone)\" LoadGameClicked false\nframes 30\n" +
+            Begin + "\nshow GameSpace/redParticlesText");
+        Assert.Contains("text  \"mysave\"", shown);
+        Assert.Equal(units, GameSpace.instance.units.Count);
+        Assert.True(int.Parse(shown.Split("redParticlesText  \"")[1].Split('"')[0]) > 0);
+
+        StartHarness.Run("key F5\nframes 5");
+        Assert.True(File.Exists(SavesDir() + "QuickSave.pf1"));
+        GameSpace before = GameSpace.instance;
+        shown = StartHarness.Run("key F8\nframes 30\nshow UICanvas/OpeningPanel");
+        Assert.NotSame(before, GameSpace.instance);
+        Assert.Contains("OpeningPanel", shown);
+        Assert.Equal(units, GameSpace.instance.units.Count);
+
+        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField mysave\ncall " + Menu + " ConfirmDeleteClicked");
+        Assert.False(File.Exists(SavesDir() + "mysave.pf1"));
+
+        StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu LoadMissionClicked");
+        Assert.True(SkywardFileBrowser.Pick(SavesDir() + "QuickSave.pf1"));
+        shown = StartHarness.Run("frames 30\nshow UICanvas/OpeningPanel");
+        Assert.Contains("OpeningPanel", shown);
+        Assert.Equal("1Story", GameSpace.instance.GUID);
+    }
+
+    [Fact]
+    public void GoalNotMetWhileTheGoalEnemyStands()
+    {
+        string shown = StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 150\nshow UICanvas/GameControls");
+        Assert.DoesNotContain("missionCompletePanel", shown);
+        Assert.Contains("Emitter", StartHarness.Run("show Emitter"));
+    }
+
+    [Fact]
+    public void MissingQuickSaveKeepsTheGameAndADamagedSaveOpensAnEmptyDefaultMap()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        GameSpace game = GameSpace.instance;
+        if (File.Exists(SavesDir() + "QuickSave.pf1"))
+            File.Delete(SavesDir() + "QuickSave.pf1");
+        StartHarness.Run("key F8\nframes 30");
+        Assert.Same(game, GameSpace.instance);
+
+        // A damaged save preloads as the default 100 x 100 map and loads nothing onto it.
+        Directory.CreateDirectory(SavesDir());
+        File.WriteAllBytes(SavesDir() + "damaged.pf1", new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField damaged\n" +
+            "call " + Menu + " LoadGameEntryClicked false\nframes 30");
+        Assert.NotSame(game, GameSpace.instance);
+        Assert.Equal(100, GameSpace.GAMESPACE_WIDTH);
+        Assert.Empty(GameSpace.instance.units);
+    }
+}
