@@ -1,4 +1,4 @@
-// The start's typed commands: frames, call, click, set, mouse, key, show, quit (one a line).
+// The start's typed commands: frames, call, click, set, mouse, pick, key, show, quit (one a line).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -36,6 +36,10 @@ public static class Commands
                     break;
                 case "mouse":
                     Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0);
+                    PlayerLoop.RunFrame();
+                    break;
+                case "pick":
+                    SkywardRay.FileBrowser.SkywardFileBrowser.Pick(string.Join(" ", words.Skip(1)));
                     PlayerLoop.RunFrame();
                     break;
                 case "key":
