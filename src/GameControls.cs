@@ -211,6 +211,14 @@ public class GameControls : MonoBehaviour
         menuPanel.SetActive(!menuPanel.activeSelf);
     }
 
+    // The ship control panel shows while ships are selected.
+    void Update()
+    {
+        bool ships = GameSpace.instance != null && GameSpace.instance.selectedShips.Count > 0;
+        if (shipControlPanel != null && shipControlPanel.gameObject.activeSelf != ships)
+            shipControlPanel.gameObject.SetActive(ships);
+    }
+
     #region Pointer over UI
 
     // The scene's pointer-enter and pointer-exit events call these. Panels that close under the

@@ -33,6 +33,7 @@ public static partial class Scenes
         UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
         UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
         UiPrefab("VarListEntry", typeof(VarListEntry));
+        Resources.RegisterPrefab("Prefabs/ConversationPageEditPanel", BuildConversationPageEditPanel);
         Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
         foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
             typeof(Phasic), typeof(LandPack), typeof(LandCollectionEffectPack) })
@@ -74,6 +75,8 @@ public static partial class Scenes
         }
         else if (field == "totemDamageEffectPrefab")
             go.AddComponent<ParticleSystem>();
+        else if (field == "shipGhostPrefab")
+            go.GetComponent<ShipGhostDisplay>().moduleRangeIndicatorPrefab.AddComponent<ModuleRangeIndicator>();
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             if (ps.GetComponent<ParticleSystemManager>() == null)
                 ps.gameObject.AddComponent<ParticleSystemManager>();
@@ -174,6 +177,7 @@ public static partial class Scenes
         gs.canvases = new Canvas[] { ui.GetComponent<Canvas>(), flat.GetComponent<Canvas>() };
 
         new GameObject("GameEventManager").AddComponent<GameEventManager>();
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         GameObject debugText = new GameObject("DebugText");
         debugText.transform.SetParent(ui, false);
         debugText.AddComponent<DebugText>();
@@ -203,6 +207,7 @@ public static partial class Scenes
         GameControls controls = Place(gs.gameControls, "GameControls", ui, true).GetComponent<GameControls>();
         controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
         controls.openingPanel.elop.gameObject.SetActive(false);   // opened for a ship design only
+        MissionDataPanels(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
         ScoreTable scores = controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>();
         scores.scoreRowPrefab = Swap(scores.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
@@ -217,6 +222,8 @@ public static partial class Scenes
         menu.SetActive(false);
         MenuManager manager = menu.AddComponent<MenuManager>();
         SettingsPanels(manager, menu.transform);
+        ShipButtons(controls.shipControlPanel);
+        UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);
 
         BuildPanel build = Place(gs.buildPanel, "BuildPanel", ui, true).GetComponent<BuildPanel>();
         build.buildSlotPrefab = Swap(build.buildSlotPrefab, Asset("Prefabs/InventoryBuildSlot"));
@@ -232,6 +239,30 @@ public static partial class Scenes
                 pool.prefab = Asset("Prefabs/Pool/" + PoolClass(f.Name));
             }
 
+    }
+
+    // The ship control panel's module buttons: each an Image with a StatusText (shown while ships are selected).
+    static void ShipButtons(ShipControlPanel panel)
+    {
+        foreach (GameObject button in new GameObject[] { panel.destroyButton, panel.latheButton, panel.cannonsButton, panel.lasersButton,
+            panel.missilesButton, panel.particleBeamsButton, panel.portsButton, panel.tanksButton, panel.cargoButton, panel.dischargeButton,
+            panel.shieldsButton, panel.particleGrabbersButton, panel.fightersButton, panel.mk7Button, panel.hullRepairButton })
+        {
+            button.AddComponent<Image>();
+            Label("StatusText", button.transform, "");
+        }
+    }
+
+    // The tech panel (opened by the HUD's tech button) holds the UpgradePanel, one UpgradeBar a row.
+    static void UpgradeRows(GameObject techPanel, TechUpgradesButtonManager techButton)
+    {
+        techPanel.AddComponent<UpgradePanel>();
+        for (int i = 0; i < (int)UpgradeType.LAST; i++)
+        {
+            UpgradeBar bar = Ui(((UpgradeType)i).ToString(), techPanel.transform).AddComponent<UpgradeBar>();
+            bar.upgradeType = (UpgradeType)i;
+        }
+        techButton.gameObject.AddComponent<Button>().onClick.AddListener(delegate { techPanel.SetActive(!techPanel.activeSelf); });
     }
 
     // The editor's panes under EditorPanel (shown in edit mode): the map's scripts and the common unit's settings.
@@ -253,6 +284,44 @@ public static partial class Scenes
 
         // Saving the map (the game menu's edit-mode panel, reached here without the menu key).
         Ui("EditModePanel", editorPanel).AddComponent<EditModePanel>();
+    }
+
+    // The mission's title and description (GameControls.setMissionDataPanel) and its conversations, each
+    // opened by a button of the editor panel; a field's end of edit applies it.
+    static void MissionDataPanels(GameControls controls, Transform ui, Transform editorPanel)
+    {
+        GameObject dataGo = Place(controls.setMissionDataPanel, "SetMissionDataPanel", ui, false);
+        MetadataPanel metadata = dataGo.AddComponent<MetadataPanel>();
+        metadata.gameControls = Host(metadata.gameControls, controls.gameObject);
+        metadata.titleInputField.onEndEdit.AddListener(metadata.OnTitleApplied);
+        metadata.descInputField.onEndEdit.AddListener(metadata.OnDescApplied);
+        Label("MissionDataButton", editorPanel, "Title").gameObject.AddComponent<Button>().onClick.AddListener(delegate { dataGo.SetActive(true); });
+
+        GameObject convGo = Ui("EditConversationsPanel", ui);
+        convGo.SetActive(false);
+        EditConversationsPanel conv = convGo.AddComponent<EditConversationsPanel>();
+        conv.gameControls = Host(conv.gameControls, controls.gameObject);
+        conv.ConversationPageEditPanelPrefab = Swap(conv.ConversationPageEditPanelPrefab, Asset("Prefabs/ConversationPageEditPanel"));
+        conv.chosenConversation.onValueChanged.AddListener(conv.OnChosenConversationChanged);
+        conv.missionStartEnabledToggle.onValueChanged.AddListener(conv.OnMissionStartChanged);
+        conv.missionEndEnabledToggle.onValueChanged.AddListener(conv.OnMissionEndChanged);
+        Label("ConversationsButton", editorPanel, "Conversations").gameObject.AddComponent<Button>().onClick.AddListener(delegate { convGo.SetActive(true); });
+    }
+
+    // One page of a conversation in the editor: its speaker, its line and its buttons.
+    static GameObject BuildConversationPageEditPanel()
+    {
+        GameObject go = Ui("ConversationPageEditPanel", null);
+        ConversationPageEditPanel page = go.AddComponent<ConversationPageEditPanel>();
+        foreach (string name in ConversationPanel.characterNames)
+            page.characterDropdown.options.Add(new Dropdown.OptionData(name));
+        page.characterDropdown.onValueChanged.AddListener(page.OnCharacterChanged);
+        page.message.onEndEdit.AddListener(page.OnMessageChanged);
+        page.deleteButton.onClick.AddListener(page.OnDeleteClicked);
+        page.moveUpButton.onClick.AddListener(page.OnMoveUpClicked);
+        page.moveDownButton.onClick.AddListener(page.OnMoveDownClicked);
+        page.addButton.onClick.AddListener(page.OnAddClicked);
+        return go;
     }
 
     // The achievements and stats keeper (the first one made stays for the whole run).

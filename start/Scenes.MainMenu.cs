@@ -26,7 +26,7 @@ public static partial class Scenes
         UiPrefab("CNRow", typeof(CNRow));
         UiPrefab("StatRow", typeof(StatRow));
         UiPrefab("AchievementRow", typeof(AchievementRow));
-        UiPrefab("ScoreRow", typeof(ScoreRow));
+        UiPrefab("ScoreRow", typeof(Image), typeof(ScoreRow));   // the row's Image takes its colour
         // An Exchange box: its colour is its Image; its favourite toggle calls OnFavChanged.
         Resources.RegisterPrefab("Prefabs/GridMissionHeapBox", delegate
         {
@@ -108,9 +108,8 @@ public static partial class Scenes
         LogoPanel logoPanel = logo.AddComponent<LogoPanel>();
         Place(logoPanel.bone0, "Bone0", logo.transform, true);
         Place(logoPanel.bone1, "Bone1", logo.transform, true);
-        // The corporation ad asks a real outside host, so it waits until it is shown.
+        // The corporation ad: one corporation from the game's server (the stand-in, PROGRAM_SERVER).
         AdPanel ad = Ui("AdPanel", main.transform).AddComponent<AdPanel>();
-        ad.gameObject.SetActive(false);
         ad.logo.texture = new Texture2D(32, 32);
         ad.defaultLogo = new Texture2D(32, 32);
 
@@ -147,6 +146,9 @@ public static partial class Scenes
         cn.defaultCorpIcon = new Texture2D(32, 32);
         Place(cn.editorPanel, "CNEditor", corporate.transform, false);
         cn.editorPanel.mainCamera = cam;
+        // The logo painter: a 32 x 32 logo, its notices and uploads go through this CNPanel.
+        cn.editorPanel.corpLogo.texture = new Texture2D(32, 32);
+        cn.editorPanel.cnpanel = Host(cn.editorPanel.cnpanel, corporate);
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
         CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();

@@ -60,6 +60,8 @@ namespace UnityEngine
         // Holds a key down (GetKeyDown on the first frame) or releases it (GetKeyUp on the next frame).
         public static void SetKey(KeyCode key, bool down)
         {
+            if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6)   // as in Unity, the mouse buttons' key codes
+                SetMouseButton(key - KeyCode.Mouse0, down);
             if (down)
             {
                 if (s_keys.Add(key))

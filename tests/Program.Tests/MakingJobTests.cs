@@ -105,4 +105,48 @@ public class MakingJobTests
             "call " + Editor + " EditEntryClicked Gamma\nframes 30");
         Assert.Contains("[20,20] Hello.prpl: hello x3", File.ReadAllText(FileManager.GetPrintFile()));
     }
+
+    // Paints with a GameControls brush at the screen point (as the held mouse does); returns the mouse cell.
+    static int[] PaintAt(int screenX, int screenY, string brush)
+    {
+        StartHarness.Run("mouse " + screenX + " " + screenY + "\ncall UICanvas/GameControls " + brush);
+        int x, y;
+        GameSpace.instance.gameControls.GetMouseCell(out x, out y);
+        return new int[] { x, y };
+    }
+
+    // J12: land, terrain, walls (structure) and fields painted at the mouse cell, the title and description,
+    // a conversation's page and a unit's settings are saved with the map and come back when it is reopened.
+    [Fact]
+    public void EditorPaintingAndMissionDataAreSavedAndReloaded()
+    {
+        CreateMap("Delta");
+        int[] land = PaintAt(800, 500, "CreateLands 3 2");
+        int[] terrain = PaintAt(800, 650, "CreateTerrains 11 2 false");
+        int[] wall = PaintAt(900, 500, "CreateStrucs false 2 2 false");
+        int[] field = PaintAt(1000, 600, "CreatePointFields 1.5 2 false");
+        const string Settings = Panes + "/CommonUnitEditor/unitCommonSettingsPanel";
+        const string Pages = "UICanvas/EditConversationsPanel/conversationPagesGO/ConversationPageEditPanel(Clone)";
+        StartHarness.Run("click " + Panes + "/MissionDataButton\ncall UICanvas/SetMissionDataPanel OnTitleApplied \"Red Hills\"\n" +
+            "call UICanvas/SetMissionDataPanel OnDescApplied \"Hold the hills.\"\ncall UICanvas/SetMissionDataPanel OnCloseClicked\n" +
+            "click " + Panes + "/ConversationsButton\nset UICanvas/EditConversationsPanel/createTextField Intro\n" +
+            "call UICanvas/EditConversationsPanel OnCreateClicked\ncall " + Pages + " OnMessageChanged \"Welcome, commander.\"\n" +
+            "call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\n" +
+            "set " + Settings + "/maxHealthInput 50\ncall " + Panes + "/CommonUnitEditor Apply\n" +
+            "call " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60\n" +
+            "call " + Editor + " EditEntryClicked Delta\nframes 30");
+
+        Assert.Equal(3, Land.instance.GetLand(land[0], land[1]));
+        Assert.Equal(0, Land.instance.GetLand(land[0] + 3, land[1]));
+        Assert.Equal(11, GameSpace.instance.plasma.GetTerrain(terrain[0], terrain[1]));
+        Assert.Equal(2, GameSpace.instance.blueStruc.GetStruc(wall[0], wall[1]));
+        Assert.True(GameSpace.instance.fields.forceVectorField[field[0] + 1 + field[1] * GameSpace.GRID_WIDTH].x > 0);
+        string shown = StartHarness.Run("click " + Panes + "/MissionDataButton\nshow UICanvas/SetMissionDataPanel\n" +
+            "click " + Panes + "/ConversationsButton\nset UICanvas/EditConversationsPanel/chosenConversation 2\nframes 2\n" +
+            "show UICanvas/EditConversationsPanel\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\nshow " + Settings);
+        Assert.Contains("titleInputField  \"Red Hills\"", shown);
+        Assert.Contains("descInputField  \"Hold the hills.\"", shown);
+        Assert.Contains("message  \"Welcome, commander.\"", shown);
+        Assert.Contains("maxHealthInput  \"50\"", shown);
+    }
 }

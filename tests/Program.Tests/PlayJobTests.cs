@@ -14,10 +14,19 @@ public class PlayJobTests
     const string Begin = "call UICanvas/OpeningPanel StartClicked\nframes 30";
     const string EndTalk = "call UICanvas/ConversationPanel OnNextClicked\nframes 5";
     const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
+    const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
+    const string Ships = "UICanvas/GameControls/shipControlPanel";
+    const string Tech = "UICanvas/GameControls/techPanel";
 
     static string SavesDir()
     {
         return FileManager.GetSavesDir("1Story", GameSpace.CATEGORY.STORY, false);
+    }
+
+    // The count the mission's unit script shows as its text ("ticks N"), one a game tick.
+    static int Ticks(string shown)
+    {
+        return int.Parse(shown.Split("InGameText(Clone)  \"ticks ")[1].Split('"')[0]);
     }
 
     [Fact]
@@ -28,16 +37,34 @@ public class PlayJobTests
         string talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START").GetPageAt(0).message;
         Assert.Contains("uiText  \"" + talk.Substring(0, 20), shown);
 
-        shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText");
+        shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText\nshow InGameCanvas");
         Assert.Contains("GameTimeText  \"0:10.", shown);
         int particles = int.Parse(shown.Split("redParticlesText  \"")[1].Split('"')[0]);
         Assert.True(particles > 0, "the emitter emits");
+        Assert.InRange(Ticks(shown), 290, 310);   // the unit's CRPL core ran each tick
     }
 
     [Fact]
-    public void J5_PauseStepAndScreenshotByKey()
+    public void J5_BuildPlaceAndOrderAShipBuyAnUpgradePauseStepAndScreenshot()
     {
-        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 30\nkey P");
+        // The lathe ship of the build panel, placed with the mouse at the map's middle, then selected
+        // by its button: the ship control panel shows its lathe and cycles the lathe's mode.
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 960 540\nkey Mouse0\nframes 30");
+        Assert.Equal(2, GameSpace.instance.commandModules.Count);
+        string shown = StartHarness.Run("show \"" + Slot + "\"\nclick \"" + Slot + "\"\nshow " + Ships);
+        Assert.Contains("energySlider", shown);   // the button follows its built ship
+        Assert.Contains("latheButton\n    StatusText  \"ON\"", shown.Replace("\r", ""));
+        Assert.Contains("StatusText  \"EMITTERS\"", StartHarness.Run("call " + Ships + " LatheClicked\nshow " + Ships + "/latheButton"));
+
+        // The tech button opens the upgrade panel (play pauses); the mission's phasic buys a level.
+        shown = StartHarness.Run("click GameSpace/techUpgradeButtonManager\ncall " + Tech + "/MINE_PRODUCTION OnBuyClicked\nshow " + Tech);
+        Assert.Contains("remnantText  \"Available Phasic: 2\"", shown);
+        Assert.Contains("MINE_PRODUCTION\n    levelText  \"1 / 5\"", shown.Replace("\r", ""));
+        Assert.True(GameSpace.instance.paused);
+        StartHarness.Run("click GameSpace/techUpgradeButtonManager");
+        Assert.False(GameSpace.instance.paused);
+
+        StartHarness.Run("frames 30\nkey P");
         Assert.DoesNotContain("ConversationPanel", StartHarness.Run("show UICanvas"));
         int paused = GameSpace.instance.updateCount;
         StartHarness.Run("frames 30");
@@ -79,8 +106,8 @@ public class PlayJobTests
     [Fact]
     public void J7_SaveLoadQuickSaveOpenFromDiskAndDelete()
     {
-        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\ncall UICanvas/GameControls MenuButtonClicked\n" +
-            "set " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false");
+        int saved = Ticks(StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\nshow InGameCanvas\ncall UICanvas/GameControls MenuButtonClicked\n" +
+            "set " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false"));
         int units = GameSpace.instance.units.Count;
         Assert.True(File.Exists(SavesDir() + "mysave.pf1"));
 
@@ -88,10 +115,11 @@ public class PlayJobTests
             "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LoadSavedMissionClicked\nframes 10\n" +
             "show PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer\n" +
             "call \"PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer/LoadGamePanel(Clone)\" LoadGameClicked false\nframes 30\n" +
-            Begin + "\nshow GameSpace/redParticlesText");
+            Begin + "\nshow GameSpace/redParticlesText\nshow InGameCanvas");
         Assert.Contains("text  \"mysave\"", shown);
         Assert.Equal(units, GameSpace.instance.units.Count);
         Assert.True(int.Parse(shown.Split("redParticlesText  \"")[1].Split('"')[0]) > 0);
+        Assert.True(Ticks(shown) > saved, "the unit's script goes on counting from the saved count");
 
         StartHarness.Run("key F5\nframes 5");
         Assert.True(File.Exists(SavesDir() + "QuickSave.pf1"));

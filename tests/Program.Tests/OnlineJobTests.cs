@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The online jobs through the start, each against a fresh server stand-in of its own.
+public class OnlineJobTests : IDisposable
+{
+    readonly GameServer.Server server;
+    readonly string folder;
+    readonly string previous = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
+
+    public OnlineJobTests()
+    {
+        folder = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
+        server = new GameServer.Server(folder);
+        server.Start();
+        Environment.SetEnvironmentVariable("PROGRAM_SERVER", server.BaseUrl);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("PROGRAM_SERVER", previous);
+        server.Stop();
+        Directory.Delete(folder, true);
+    }
+
+    // An exchange map: a story mission without its fixed GUID tag, so the game takes the file's MD5
+    // as its guid, as the server does.
+    static byte[] ExchangeMap(string story)
+    {
+        byte[] raw = SaveGameManager.ReadDataEmbedded(story);
+        byte[] key = Encoding.ASCII.GetBytes("\u0008\u0000\u0004GUID");
+        for (int i = 0; i + key.Length <= raw.Length; i++)
+        {
+            if (raw.AsSpan(i, key.Length).SequenceEqual(key))
+            {
+                raw[i + 3] = (byte)'X';
+                break;
+            }
+        }
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pf1");
+        SaveGameManager.WriteData(raw, file);
+        byte[] map = File.ReadAllBytes(file);
+        File.Delete(file);
+        return map;
+    }
+
+    // Frames until a reply that comes back on another thread (WebClient) has shown.
+    static string RunUntil(string commands, string expected)
+    {
+        string shown = "";
+        for (int i = 0; i < 200 && !shown.Contains(expected); i++)
+        {
+            Thread.Sleep(20);
+            shown = StartHarness.Run(commands);
+        }
+        return shown;
+    }
+
+    const string Grid = "Canvas/GridMissionHeapPanel/";
+    const string Box = Grid + "boxContainer/GridMissionHeapBox(Clone)";
+    const string Detail = Grid + "gridMissionHeapDetailPanel";
+
+    [Fact]
+    public void ExchangeBrowseFilterSortFavouriteHideReportDownloadAndPlay()
+    {
+        server.AddMap("Ann", "Big One", 300, 300, "Large #hard", "7", ExchangeMap("2Story"), null);
+        server.AddMap("Bob", "Red Shift", 120, 80, "Small #easy", "8", ExchangeMap("1Story"), null);
+        string shown = StartHarness.Start("frames 60\ncall MainMenu ShowHeapGrid\nframes 10\nshow " + Grid + "boxContainer");
+        // Newest first, then by size.
+        Assert.True(shown.IndexOf("\"Red Shift\"") >= 0 && shown.IndexOf("\"Red Shift\"") < shown.IndexOf("\"Big One\""), shown);
+        shown = StartHarness.Run("set " + Grid + "missionHeapSort/sizeToggle true\nframes 2\nshow " + Grid + "boxContainer");
+        Assert.True(shown.IndexOf("\"Big One\"") < shown.IndexOf("\"Red Shift\""), shown);
+        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/textInput author:bob\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2\nshow " + Grid + "boxContainer");
+        Assert.DoesNotContain("Big One", shown);
+        Assert.Contains("\"Red Shift\"", shown);
+
+        // Favourite, then only favourites.
+        StartHarness.Run("set " + Grid + "missionHeapFilters/textInput \"\"\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2");
+        StartHarness.Run("click " + Box + "/favToggle");
+        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle true\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2\nshow " + Grid + "boxContainer");
+        Assert.Contains("\"Big One\"", shown);
+        Assert.DoesNotContain("Red Shift", shown);
+        StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle false\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2");
+
+        // Report the first box's map; the server keeps the reason.
+        StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnReportMapClicked\nset " + Grid + "gridMissionHeapReportPanel/reportReason \" Broken map \"\ncall " + Grid + "gridMissionHeapReportPanel OnReportClicked\nframes 3");
+        Assert.Contains("reason=\"Broken map\"", File.ReadAllText(Path.Combine(folder, "reports.xml")));
+
+        // Hide it: it leaves the grid.
+        shown = StartHarness.Run("call " + Grid + "gridMissionHeapReportPanel OnCloseClicked\ncall " + Box + " OnDetailsClicked\nset " + Detail + "/hiddenToggle true\nframes 2\nshow " + Grid + "boxContainer");
+        Assert.DoesNotContain("Big One", shown);
+        Assert.Contains("\"Red Shift\"", shown);
+
+        // Download the other and play it: the game loads it as an Exchange mission.
+        shown = StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnDownladClicked\nframes 5\nshow " + Detail);
+        Assert.Contains("playButton", shown);
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "missionheap", "maps", "0", "2.pf1")));
+        StartHarness.Run("call " + Detail + " OnPlayClicked\nframes 60");
+        Assert.NotNull(GameSpace.instance);
+        Assert.Equal(GameSpace.CATEGORY.HEAP, GameSpace.launchCategory);
+        Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
+    }
+
+    [Fact]
+    public void ScoreTableSubmitsACompletedExchangeMissionAndListsIt()
+    {
+        server.AddMap("Ann", "Red Shift", 120, 80, "Small", "7", ExchangeMap("1Story"), null);
+        StartHarness.Start("frames 60\ncall MainMenu ShowHeapGrid\nframes 10\ncall " + Box + " OnDetailsClicked\ncall " + Detail + " OnDownladClicked\nframes 5\ncall " + Detail + " OnPlayClicked\nframes 60\ncall GameSpace MissionComplete true\nframes 5");
+        const string Scores = "UICanvas/GameControls/missionCompletePanel/scoresGameObject";
+        StartHarness.Run("set " + Scores + "/submitNameInputField Zed\ncall " + Scores + " OnSubmitScore");
+        string shown = RunUntil("frames 1\nshow " + Scores + "/scoreRowsContainer", "\"Zed\"");
+        Assert.Contains("rankText  \"1\"", shown);
+        Assert.Contains("nameText  \"Zed\"", shown);
+
+        // Back on the Exchange the map's times list it, and the player can rate it.
+        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\ncall " + Box + " OnTimesClicked\nframes 3\nshow " + Grid + "gridMissionHeapTimesPanel/scoreTable/scoreRowsContainer");
+        Assert.Contains("nameText  \"Zed\"", shown);
+        shown = StartHarness.Run("call " + Grid + "gridMissionHeapTimesPanel OnCloseClicked\ncall " + Detail + "/ratingWidget RateClicked 8\nshow " + Detail + "/ratingWidget");
+        Assert.Contains("ratingText  \"8\"", shown);
+    }
+
+    // A 32 x 32 logo as base64 PNG.
+    static string Logo()
+    {
+        Texture2D tex = new Texture2D(32, 32);
+        return Convert.ToBase64String(tex.EncodeToPNG());
+    }
+
+    [Fact]
+    public void CorporateNameRefusesAKeyAndEditsAndViewsWhatTheServerHolds()
+    {
+        // A key entered on an earlier install, and its record on the server.
+        File.WriteAllText(Path.Combine(folder, "cn.xml"), "<cns><cn key=\"ABCD-1234\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Acme Corp\" ceo=\"Ann\" ts=\"0\" /></cns>");
+        FileManager.SaveCNKey("ABCD-1234");
+        const string Panel = "Canvas/CorporateNamePanel";
+        StartHarness.Start("frames 60\ncall MainMenu ShowCorporateName true");
+        string shown = RunUntil("frames 1\nshow " + Panel + "/rowContainer", "\"Acme Corp\"");
+        Assert.Contains("ceoText  \"Ann\"", shown);
+
+        shown = StartHarness.Run("set " + Panel + "/keyInputField AAAA-BBBB-CCCC\ncall " + Panel + " OnEnterKey\nshow " + Panel + "/NotifyPanel");
+        Assert.Contains("Invalid Key", shown);
+
+        StartHarness.Run("call " + Panel + "/rowContainer/CNRow(Clone) OnEdit\nset " + Panel + "/CNEditor/corpName \"Zeta Works\"\ncall " + Panel + "/CNEditor OnUpload");
+        shown = RunUntil("frames 1\nshow " + Panel + "/rowContainer", "\"Zeta Works\"");
+        Assert.Contains("\"Zeta Works\"", shown);
+        Assert.Contains("name=\"Zeta Works\"", File.ReadAllText(Path.Combine(folder, "cn.xml")));
+
+        StartHarness.Run("call " + Panel + "/CNViewerPanel Refresh");
+        shown = RunUntil("frames 1\nshow " + Panel + "/CNViewerPanel", "\"Zeta Works\"");
+        Assert.Contains("ceoText  \"Ann\"", shown);
+        File.Delete(Path.Combine(Application.persistentDataPath, "cnkeys.txt"));
+    }
+
+    [Fact]
+    public void MainMenuAdShowsACorporationFromTheServer()
+    {
+        File.WriteAllText(Path.Combine(folder, "cn.xml"), "<cns><cn key=\"K1\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Acme Corp\" ceo=\"Ann\" ts=\"0\" /></cns>");
+        StartHarness.Start("frames 1");
+        string shown = RunUntil("frames 1\nshow Canvas/MainMenuPanel/AdPanel", "\"Acme Corp\"");
+        Assert.Contains("corpText  \"Acme Corp\"", shown);
+    }
+}
