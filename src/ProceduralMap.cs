@@ -164,7 +164,7 @@ public class ProceduralMap
 	/// <summary>
 	/// Land is simplex noise seeded from the land generator: the multipliers set the feature size in
 	/// cells, pan shifts the field, cells below the cutoff (0 to 100 scale) stay empty and the
-	/// amplitude sets how fast the rest climbs through levels 1 to 10. Each side's starting struc is
+	/// amplitude sets how fast the rest climbs through levels 1 to 5 (the heights Land takes). Each side's starting struc is
 	/// a disc of its LandStruc radius on the empty cells around the centre of its location box.
 	/// </summary>
 	void GenerateLandData()
@@ -187,7 +187,7 @@ public class ProceduralMap
 				if (height > settings.mapCutoff)
 				{
 					int level = 1 + (int)((height - settings.mapCutoff) * settings.mapAmplitude / 250f);
-					landData[x + y * w] = Mathf.Min(level, 10);
+					landData[x + y * w] = Mathf.Min(level, 5);
 				}
 			}
 		}

@@ -453,5 +453,29 @@ public static partial class Scenes
         foreach (GameObject panel in new GameObject[] { elop.coverPanel, elop.confirmCancelPanel, elop.customGraphicsPanel,
             elop.confirmPanel.gameObject, elop.openingPanel.gameObject })
             panel.SetActive(false);
+        ShipGrid(elop);
+    }
+
+    // The hull and module grid: its canvas draws as an overlay (screen points map onto the grid without a
+    // camera), the hull shape buttons show the chosen one by their outline, and a click on the grid lands
+    // on the module held under the pointer.
+    static void ShipGrid(EditLoadoutPanel elop)
+    {
+        UnityEngine.Object.DestroyImmediate(elop.renderingCamera.gameObject);
+        elop.renderingCamera = null;
+        HullEditPanel hull = elop.hullEditPanel;
+        foreach (GameObject b in new GameObject[] { hull.hullFullButton, hull.hullHalfButton, hull.hullQuarterButton, hull.armorButton })
+            b.AddComponent<Outline>();
+        hull.editSubpanel.SetActive(false);
+        hull.selectedHullPiece.gameObject.SetActive(false);
+        Label("Text", elop.statusText.transform, "");   // why an apply was refused
+        elop.statusText.SetActive(false);
+        Label("Text", elop.appliedText.transform, "APPLIED");
+        elop.appliedText.SetActive(false);
+        elop.modulePanel.AddComponent<Button>().onClick.AddListener(delegate
+        {
+            if (elop.grabbedInventoryModule != null)
+                elop.grabbedInventoryModule.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        });
     }
 }
