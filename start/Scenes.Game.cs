@@ -77,6 +77,20 @@ public static partial class Scenes
             go.AddComponent<ParticleSystem>();
         else if (field == "shipGhostPrefab")
             go.GetComponent<ShipGhostDisplay>().moduleRangeIndicatorPrefab.AddComponent<ModuleRangeIndicator>();
+        else if (field == "stunnerSpawnerPrefab" || field == "doppelSpawnerPrefab" || field == "shipSpawnerPrefab")
+        {
+            // A spawner's tinted top sprite and its two turning arms.
+            foreach (string part in new string[] { "top", "arms1", "arms2" })
+            {
+                GameObject p = (GameObject)unit.GetType().GetField(part).GetValue(unit);
+                if (part == "top")
+                    p.AddComponent<tk2dSprite>();
+                else
+                    p.AddComponent<MeshRenderer>();
+            }
+        }
+        else if (field == "energyMinePrefab")
+            go.GetComponent<EnergyMine>().rangeIndicator.AddComponent<Disk>();
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             if (ps.GetComponent<ParticleSystemManager>() == null)
                 ps.gameObject.AddComponent<ParticleSystemManager>();
@@ -208,6 +222,7 @@ public static partial class Scenes
         controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
         controls.openingPanel.elop.gameObject.SetActive(false);   // opened for a ship design only
         MissionDataPanels(controls, ui, gs.editorPanel.transform);
+        MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
         ScoreTable scores = controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>();
         scores.scoreRowPrefab = Swap(scores.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
@@ -306,6 +321,22 @@ public static partial class Scenes
         conv.missionStartEnabledToggle.onValueChanged.AddListener(conv.OnMissionStartChanged);
         conv.missionEndEnabledToggle.onValueChanged.AddListener(conv.OnMissionEndChanged);
         Label("ConversationsButton", editorPanel, "Conversations").gameObject.AddComponent<Button>().onClick.AddListener(delegate { convGo.SetActive(true); });
+    }
+
+    // The mission editor's ship browser (opened by a button of the editor panel) with GameControls'
+    // EditLoadoutPanel: a ship chosen in it joins the mission's build inventory.
+    static void MapEditorShipBrowser(GameControls controls, Transform ui, Transform editorPanel)
+    {
+        GameObject go = Ui("ShipBrowserPanel", ui);
+        go.SetActive(false);
+        ShipBrowserPanel browser = go.AddComponent<ShipBrowserPanel>();
+        browser.mode = ShipBrowserPanel.MODE.MAPEDITOR;
+        browser.shipEntryPrefab = Swap(browser.shipEntryPrefab, Asset("Prefabs/ShipEntry"));
+        browser.buildShipContainerPrefab = Swap(browser.buildShipContainerPrefab, Asset("Prefabs/BuildShipContainer"));
+        Place(browser.modalPanel, "ShipBrowserModalPanel", go.transform, false);
+        browser.gameControls = Host(browser.gameControls, controls.gameObject);
+        ShipLoadout(browser, Place(controls.editLoadoutPanel, "EditLoadoutPanel", go.transform, false));
+        Label("ShipsButton", editorPanel, "Ships").gameObject.AddComponent<Button>().onClick.AddListener(delegate { go.SetActive(true); });
     }
 
     // One page of a conversation in the editor: its speaker, its line and its buttons.

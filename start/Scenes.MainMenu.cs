@@ -19,7 +19,14 @@ public static partial class Scenes
         UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
         UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
         UiPrefab("EditorListEntry", typeof(EditorListEntry));
-        UiPrefab("ShipEntry", typeof(ShipEntry), typeof(BuildShipItem));
+        Resources.RegisterPrefab("Prefabs/ShipEntry", delegate
+        {
+            GameObject go = Ui("ShipEntry", null, typeof(BuildShipItem), typeof(ShipEntry));
+            ShipEntry entry = go.GetComponent<ShipEntry>();
+            entry.bsi = Host(entry.bsi, go);   // the row's own ship, the one a click on it hands over
+            entry.deleteButton.AddComponent<Button>().onClick.AddListener(entry.OnDeleteClicked);
+            return go;
+        });
         UiPrefab("BuildShipContainer", typeof(BuildShipContainer));
         UiPrefab("InventoryModule", typeof(InventoryModule));
         UiPrefab("HullSectionImage", typeof(HullSectionImage));
@@ -324,6 +331,7 @@ public static partial class Scenes
         historyPanel.missionMakerManager = Host(historyPanel.missionMakerManager, maker);
         historyPanel.historyRowPrefab = Swap(historyPanel.historyRowPrefab, Asset("Prefabs/SimulacrumHistoryRow"));
         ScoreRows(historyPanel.scoreTable);
+        historyPanel.loadGamePanel.rowPrefab = Swap(historyPanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
         historyPanel.loadGamePanel.gameObject.SetActive(false);
 
         GameObject online = Ui("OnlinePanel", maker.transform);
@@ -332,7 +340,27 @@ public static partial class Scenes
         onlinePanel.missionMakerManager = Host(onlinePanel.missionMakerManager, maker);
         onlinePanel.onlineCacheRowPrefab = Swap(onlinePanel.onlineCacheRowPrefab, Asset("Prefabs/SimulacrumOnlineCacheRow"));
         ScoreRows(onlinePanel.scoreTable);
+        onlinePanel.loadGamePanel.rowPrefab = Swap(onlinePanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
         onlinePanel.loadGamePanel.gameObject.SetActive(false);
+        historyPanel.uploadMapManager.gameObject.SetActive(false);
+
+        // The maker's tabs (EditorTab, HistoryTab, OnlineTab): turning one on shows its panel and turns the others off.
+        GameObject[] tabPanels = { editor, history, online };
+        Toggle[] tabs = new Toggle[tabPanels.Length];
+        for (int i = 0; i < tabs.Length; i++)
+            tabs[i] = Ui(tabPanels[i].name.Replace("Panel", "Tab"), maker.transform).AddComponent<Toggle>();
+        tabs[0].isOn = true;
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            int n = i;
+            tabs[n].onValueChanged.AddListener(delegate (bool on)
+            {
+                tabPanels[n].SetActive(on);
+                foreach (Toggle other in tabs)
+                    if (on && other != tabs[n])
+                        other.isOn = false;
+            });
+        }
     }
 
     // A dropdown with count entries "0", "1", ...
@@ -438,9 +466,15 @@ public static partial class Scenes
 
         GameObject loadout = Ui("EditLoadoutPanel", shipEditor.transform);
         loadout.SetActive(false);
+        ShipLoadout(browser, loadout);
+    }
+
+    // The browser's EditLoadoutPanel (on loadout): its prefabs, module counts, panels and grid.
+    static void ShipLoadout(ShipBrowserPanel browser, GameObject loadout)
+    {
         EditLoadoutPanel elop = Host(browser.elop, loadout);
         browser.elop = elop;
-        elop.shipBrowserPanel = Host(elop.shipBrowserPanel, shipEditor);
+        elop.shipBrowserPanel = Host(elop.shipBrowserPanel, browser.gameObject);
         elop.hullEditPanel.elop = Host(elop.hullEditPanel.elop, loadout);
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));
@@ -468,6 +502,7 @@ public static partial class Scenes
             b.AddComponent<Outline>();
         hull.editSubpanel.SetActive(false);
         hull.selectedHullPiece.gameObject.SetActive(false);
+        hull.selectedHullPiece.elop = Host(hull.selectedHullPiece.elop, elop.gameObject);
         Label("Text", elop.statusText.transform, "");   // why an apply was refused
         elop.statusText.SetActive(false);
         Label("Text", elop.appliedText.transform, "APPLIED");

@@ -7,22 +7,59 @@ public class ShipEditorJobTests
 {
     const string Browser = "Canvas/ShipEditorPanel";
     const string Loadout = Browser + "/EditLoadoutPanel";
+    const string Hull = Loadout + "/hullEditPanel";
 
+    // A ship is created in the browser; hull is painted with the mouse on the grid (a piece that does not
+    // reach the command module is refused on apply, then erased); two lasers are placed; the applied
+    // ship's .dat holds them and its base64 code goes to the clipboard. The list sorts by name and by
+    // time and deletes a ship; a fresh start reopens the ship with its modules, and the mission editor's
+    // browser adds it to the mission's build inventory.
     [Fact]
-    public void Explore()
+    public void ShipIsDesignedSavedListedAndAddedToAMission()
     {
+        string ships = FileManager.GetShipsDir();
+        foreach (string name in new string[] { "Zed", "Zulu" })
+            File.Delete(ships + name + ".dat");
         StartHarness.Start("frames 60\ncall MainMenu ShowShipEditor true\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
             "set " + Browser + "/createShipText Zed\ncall " + Browser + " CreateShipButtonClicked\nframes 3\n" +
-            "call " + Loadout + "/hullEditPanel OnEditHullToggle true\ncall " + Loadout + "/hullEditPanel OnHullButtonClicked FULL");
-        EditLoadoutPanel elop = Object.FindObjectOfType<EditLoadoutPanel>();
-        foreach (InventoryModule m in elop.inventoryModules)
-            System.Console.Error.WriteLine("DBG module " + m.moduleType + " " + m.GetCellPosition().x + "," + m.GetCellPosition().y);
-        System.Console.Error.WriteLine("DBG hull " + elop.hullWidth + "x" + elop.hullHeight + " panel " + elop.hullPanel.transform.position);
-        foreach (string p in new string[] { "0 0", "100 100", "300 300", "500 500" })
-        {
-            StartHarness.Run("mouse " + p);
-            IntPair c = elop.hullEditPanel.selectedHullPiece.GetCellPosition();
-            System.Console.Error.WriteLine("DBG mouse " + p + " -> " + c.x + "," + c.y);
-        }
+            "call " + Hull + " OnEditHullToggle true\ncall " + Hull + " OnHullButtonClicked FULL\n" +
+            "mouse 293 268\nkey Mouse0\nmouse 307 268\nkey Mouse0\nmouse 377 268\nkey Mouse0");
+        string shown = StartHarness.Run("call " + Loadout + " ApplyButtonClicked\nshow " + Loadout + "/statusText");
+        Assert.Contains("ALL HULL MUST CONNECT TO THE COMMAND MODULE", shown);
+
+        shown = StartHarness.Run("key Mouse1\ncall " + Hull + " OnEditHullToggle false\n" +
+            "call " + Loadout + " BuildInventoryModuleButtonClicked PARTICLEBEAM\nmouse 293 268\nclick " + Loadout + "/modulePanel\n" +
+            "mouse 307 268\nclick " + Loadout + "/modulePanel\ncall " + Loadout + " ApplyButtonClicked\n" +
+            "call " + Loadout + " B64ButtonClicked\nshow " + Loadout);
+        Assert.Contains("appliedText", shown);
+        BuildShipData saved = new BuildShipData();
+        Assert.True(saved.LoadShip(ships + "Zed.dat"));
+        Assert.Equal(2, saved.modulePlans.FindAll(m => m.moduleType == ShipPlan.ModuleType.PARTICLEBEAM).Count);
+        Assert.Equal(5, saved.hullPlan.GetLength(0));
+        BuildShipData copied = new BuildShipData();
+        Assert.True(copied.LoadShipBase64(GUIUtility.systemCopyBuffer));
+        Assert.Equal(2, copied.modulePlans.Count);
+
+        StartHarness.Run("set " + Browser + "/createShipText Zulu\ncall " + Browser + " CreateShipButtonClicked");
+        shown = StartHarness.Run("call " + Browser + " NameSortClicked\nshow " + Browser + "/shipFilePanel");
+        Assert.True(shown.IndexOf("\"Zed\"") < shown.IndexOf("\"Zulu\""));
+        shown = StartHarness.Run("call " + Browser + " TimeSortClicked\nshow " + Browser + "/shipFilePanel");
+        Assert.True(shown.IndexOf("\"Zulu\"") < shown.IndexOf("\"Zed\""));
+        StartHarness.Run("click " + Browser + "/shipFilePanel/ShipEntry(Clone)/deleteButton\ncall " + Browser + "/ShipBrowserModalPanel OnYesCalled\nframes 2");
+        Assert.False(File.Exists(ships + "Zulu.dat"));
+
+        shown = StartHarness.Start("frames 60\ncall MainMenu ShowShipEditor true\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
+            "call " + Browser + "/shipFilePanel/ShipEntry(Clone) OnClick\nshow " + Loadout);
+        Assert.Contains("modulesCostText  \"Modules = 20\"", shown);
+        Assert.Contains("hullSizeText  \"5 X 3\"", shown);
+
+        shown = StartHarness.Run("call MainMenu ShowShipEditor false\ncall MainMenu ShowEditor true\n" +
+            "set Canvas/EditorMenuPanel/CreateMapPanel/nameInput Ships\nset Canvas/EditorMenuPanel/CreateMapPanel/widthInput 64\n" +
+            "set Canvas/EditorMenuPanel/CreateMapPanel/heightInput 48\ncall Canvas/EditorMenuPanel/CreateMapPanel CreateMapButtonClicked\nframes 30\n" +
+            "show UICanvas/BuildPanel\nclick UICanvas/EditorPanel/ShipsButton\ncall UICanvas/ShipBrowserPanel CustomClicked\nframes 3\n" +
+            "call UICanvas/ShipBrowserPanel/shipFilePanel/ShipEntry(Clone) OnClick\ncall UICanvas/ShipBrowserPanel OnCloseClicked\nshow UICanvas/BuildPanel");
+        int before = shown.IndexOf("hqShipBuildButton");
+        Assert.DoesNotContain("\"CUSTOM\"", shown.Substring(0, before));
+        Assert.Contains("\"CUSTOM\"", shown.Substring(before));
     }
 }
