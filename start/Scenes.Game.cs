@@ -85,6 +85,8 @@ public static partial class Scenes
                 GameObject p = (GameObject)unit.GetType().GetField(part).GetValue(unit);
                 if (part == "top")
                     p.AddComponent<tk2dSprite>();
+                else if (part == "arms1" && field == "shipSpawnerPrefab")
+                    p.AddComponent<Torus>();   // the ship spawner's ring, with its renderer
                 else
                     p.AddComponent<MeshRenderer>();
             }
