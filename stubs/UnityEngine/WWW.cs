@@ -12,20 +12,19 @@ namespace UnityEngine
 {
     /// <summary>
     /// The one setting for the game's web server: when the environment variable PROGRAM_SERVER is
-    /// set (e.g. http://127.0.0.1:PORT), a request to one of the game's server hosts goes to
-    /// PROGRAM_SERVER + the original path instead; without it the game's own addresses stand. WWW
-    /// maps its URL here; the game's WebClient calls come through the WebRequest prefixes
-    /// registered when this assembly loads.
+    /// set (e.g. http://127.0.0.1:PORT), every web request the game makes (all of them go to its own
+    /// server) is sent to PROGRAM_SERVER + the original path instead; without it the game's own
+    /// addresses stand. WWW maps its URL here; the game's WebClient calls come through the
+    /// WebRequest prefixes registered when this assembly loads.
     /// </summary>
     internal static class GameServerAddress
     {
-        private static readonly string[] hosts = { "maps.example", "games.example", "scores.example", "daltador.example", "daltador.com" };
-
         public static string Map(string url)
         {
             string server = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
             Uri uri;
-            if (string.IsNullOrEmpty(server) || !Uri.TryCreate(url, UriKind.Absolute, out uri) || Array.IndexOf(hosts, uri.Host.ToLowerInvariant()) < 0)
+            if (string.IsNullOrEmpty(server) || url.StartsWith(server, StringComparison.OrdinalIgnoreCase)
+                || !Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
                 return url;
             return server.TrimEnd('/') + uri.PathAndQuery;
         }
@@ -41,11 +40,8 @@ namespace UnityEngine
         [ModuleInitializer]
         internal static void RegisterHosts()
         {
-            foreach (string host in hosts)
-            {
-                WebRequest.RegisterPrefix("http://" + host + "/", new Creator());
-                WebRequest.RegisterPrefix("https://" + host + "/", new Creator());
-            }
+            WebRequest.RegisterPrefix("http://", new Creator());
+            WebRequest.RegisterPrefix("https://", new Creator());
         }
     }
 
