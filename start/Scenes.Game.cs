@@ -39,7 +39,7 @@ public static partial class Scenes
             typeof(Phasic), typeof(LandPack), typeof(LandCollectionEffectPack) })
         {
             Type holds = t;
-            Resources.RegisterPrefab("Prefabs/Pool/" + t.Name, delegate { return new GameObject(holds.Name, holds); });
+            Resources.RegisterPrefab("Prefabs/Pool/" + t.Name, delegate { return new GameObject(holds.Name, holds, typeof(SpriteRenderer)); });
         }
     }
 
@@ -50,10 +50,19 @@ public static partial class Scenes
         Component unit = go.GetComponent<UnitManager>();
         if (unit == null)
             unit = go.GetComponent<Module>();
-        if (unit != null && go.GetComponent<tk2dSprite>() == null)
+        if ((unit != null || go.GetComponent<UnitGhost>() != null) && go.GetComponent<tk2dSprite>() == null)
             go.AddComponent<tk2dSprite>();
-        if (field == "moduleLathePrefab")
+        if (field == "moduleLathePrefab" || field == "landLathePrefab" || field == "landOmniPrefab")
             go.AddComponent<LatheWeapon>();
+        else if (field == "mireSpawnerPrefab")
+        {
+            go.GetComponent<MireSpawner>().arms1.AddComponent<tk2dSprite>();
+            go.GetComponent<MireSpawner>().arms2.AddComponent<tk2dSprite>();
+        }
+        else if (field == "shipPickupPrefab")
+            go.GetComponent<ShipPickup>().sprite.AddComponent<SpriteRenderer>();
+        else if (field == "packPathPrefab")
+            go.AddComponent<MeshFilter>();
         else if (field == "moduleParticleBeamPrefab")
             go.AddComponent<ParticleBeamLineManager>();
         else if (field == "moduleSpacePrefab")

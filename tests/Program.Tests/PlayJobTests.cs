@@ -166,4 +166,31 @@ public class PlayJobTests
         Assert.Equal(100, GameSpace.GAMESPACE_WIDTH);
         Assert.Empty(GameSpace.instance.units);
     }
+
+    // Issue 9: the game scene holds a prefab for each unit GameControls creates; each one, placed at
+    // the mouse in a running mission, plays 300 ticks without an error.
+    [Fact]
+    public void EveryUnitTheEditorCreatesRunsInAMissionWithoutErrors()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            int i = 0;
+            foreach (System.Reflection.MethodInfo m in typeof(GameControls).GetMethods())
+                if (m.Name.StartsWith("Create") && m.GetParameters().Length == 0 && m.ReturnType == typeof(void))
+                {
+                    StartHarness.Run("mouse " + (300 + (i % 8) * 170) + " " + (250 + (i / 8) * 150) + "\ncall UICanvas/GameControls " + m.Name);
+                    i++;
+                }
+            StartHarness.Run("frames 300");
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.Equal("", errors.ToString());
+    }
 }
