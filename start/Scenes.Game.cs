@@ -61,8 +61,8 @@ public static partial class Scenes
         }
         else if (field == "shipPickupPrefab")
             go.GetComponent<ShipPickup>().sprite.AddComponent<SpriteRenderer>();
-        else if (field == "packPathPrefab")
-            go.AddComponent<MeshFilter>();
+        else if (field.EndsWith("PathPrefab") && go.GetComponent<MeshFilter>() == null)
+            go.AddComponent<MeshFilter>();   // pack, packet and ship-ghost paths draw a mesh
         else if (field == "moduleParticleBeamPrefab")
             go.AddComponent<ParticleBeamLineManager>();
         else if (field == "moduleSpacePrefab")

@@ -17,6 +17,9 @@ public class PlayJobTests
     const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
     const string Ships = "UICanvas/GameControls/shipControlPanel";
     const string Tech = "UICanvas/GameControls/techPanel";
+    // The HQ (cell 10,16: screen 852,544; a cell is 8 pixels) is picked up with the left button and
+    // set down at cell 28,16, ten cells short of the emitter: its own lathe wears the emitter down.
+    const string Win = "mouse 852 544\nkey Mouse0\nmouse 1000 544\nkey Mouse0\nframes 900";
 
     static string SavesDir()
     {
@@ -82,11 +85,11 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void J6_DestroyingTheGoalEnemyCompletesRestartReloadsAndExitReturnsToTheStoryScreen()
+    public void J6_LathingTheGoalEnemyCompletesRestartReloadsAndExitReturnsToTheStoryScreen()
     {
         StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
         int destroyed = Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val;
-        string shown = StartHarness.Run("call Emitter DestroyUnit false\nframes 30\nshow UICanvas/GameControls/missionCompletePanel");
+        string shown = StartHarness.Run(Win + "\nshow UICanvas/GameControls/missionCompletePanel");
         Assert.Contains("resultText  \"VICTORY !\"", shown);
         Assert.True(File.Exists(FileManager.GetBaseDataDir() + "mcs.dat"));
         Assert.True(MissionCompletionStats.IsMissionComplete("1Story"));
@@ -96,7 +99,7 @@ public class PlayJobTests
         Assert.Contains("OpeningPanel", shown);
         Assert.Contains("Emitter", shown);
 
-        shown = StartHarness.Run(Begin + "\n" + EndTalk + "\ncall Emitter DestroyUnit false\nframes 30\n" +
+        shown = StartHarness.Run(Begin + "\n" + EndTalk + "\n" + Win + "\n" +
             "call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel2");
         Assert.Contains("2Story", shown);
         Assert.DoesNotContain("LockCover", shown);
