@@ -15,6 +15,7 @@ public class AchievementsTests
     [Fact]
     public void StatsAndAchievementsSurviveSaveAndLoad()
     {
+        System.IO.File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");   // what earlier tests saved
         Achievements a = Wake();
         a.AddToStat("STAT_REDSHIPSDESTROYED", 5);
         a.AddToStat("STAT_REDSHIPSDESTROYED", 2);

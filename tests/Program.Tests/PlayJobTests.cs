@@ -50,9 +50,9 @@ public class PlayJobTests
     [Fact]
     public void J5_BuildPlaceAndOrderAShipBuyAnUpgradePauseStepAndScreenshot()
     {
-        // The lathe ship of the build panel, placed with the mouse at the map's middle, then selected
-        // by its button: the ship control panel shows its lathe and cycles the lathe's mode.
-        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 960 540\nkey Mouse0\nframes 30");
+        // The lathe ship of the build panel, placed with the mouse above the HQ (cell 9,26), then
+        // selected by its button: the ship control panel shows its lathe and cycles the lathe's mode.
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 624\nkey Mouse0\nframes 30");
         Assert.Equal(2, GameSpace.instance.commandModules.Count);
         string shown = StartHarness.Run("show \"" + Slot + "\"\nclick \"" + Slot + "\"\nshow " + Ships);
         Assert.Contains("energySlider", shown);   // the button follows its built ship
@@ -66,6 +66,19 @@ public class PlayJobTests
         Assert.True(GameSpace.instance.paused);
         StartHarness.Run("click GameSpace/techUpgradeButtonManager");
         Assert.False(GameSpace.instance.paused);
+
+        // The mission's energy mine sends the placed ship packs: its hull and modules get built
+        // and its build button turns green.
+        CommandModule ship = null;
+        foreach (CommandModule cm in GameSpace.instance.commandModules)
+            if (!GameSpace.instance.headquartersShips.Contains(cm))
+                ship = cm;
+        Assert.True(ship.isBuilding);
+        StartHarness.Run("frames 1500");
+        Assert.False(ship.isBuilding);
+        Assert.True(ship.GetAIBuildComplete(), "the hull is built");
+        Assert.Equal(CommandModule.ALERT_STATUS.GREEN, ship.alertStatus);   // and every module
+        Assert.Equal(Color.green, GameObject.Find(Slot).GetComponent<BuildShipButton>().image.color);
 
         StartHarness.Run("frames 30\nkey P");
         Assert.DoesNotContain("ConversationPanel", StartHarness.Run("show UICanvas"));
