@@ -6,27 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // The online jobs through the start, each against a fresh server stand-in of its own.
-public class OnlineJobTests : IDisposable
+public class OnlineJobTests : ServerJobTest
 {
-    readonly GameServer.Server server;
-    readonly string folder;
-    readonly string previous = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
-
-    public OnlineJobTests()
-    {
-        folder = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
-        server = new GameServer.Server(folder);
-        server.Start();
-        Environment.SetEnvironmentVariable("PROGRAM_SERVER", server.BaseUrl);
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PROGRAM_SERVER", previous);
-        server.Stop();
-        Directory.Delete(folder, true);
-    }
-
     // An exchange map: a story mission without its fixed GUID tag, so the game takes the file's MD5
     // as its guid, as the server does.
     static byte[] ExchangeMap(string story)
@@ -46,18 +27,6 @@ public class OnlineJobTests : IDisposable
         byte[] map = File.ReadAllBytes(file);
         File.Delete(file);
         return map;
-    }
-
-    // Frames until a reply that comes back on another thread (WebClient) has shown.
-    static string RunUntil(string commands, string expected)
-    {
-        string shown = "";
-        for (int i = 0; i < 200 && !shown.Contains(expected); i++)
-        {
-            Thread.Sleep(20);
-            shown = StartHarness.Run(commands);
-        }
-        return shown;
     }
 
     const string Grid = "Canvas/GridMissionHeapPanel/";

@@ -4,39 +4,8 @@ using System.Threading;
 using Xunit;
 
 // Issue 14 item 4 (J9): the Simulacrum history, rename, upload and the online list, against a fresh server stand-in.
-public class SimulacrumJobTests : IDisposable
+public class SimulacrumJobTests : ServerJobTest
 {
-    readonly GameServer.Server server;
-    readonly string folder;
-    readonly string previous = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
-
-    public SimulacrumJobTests()
-    {
-        folder = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
-        server = new GameServer.Server(folder);
-        server.Start();
-        Environment.SetEnvironmentVariable("PROGRAM_SERVER", server.BaseUrl);
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PROGRAM_SERVER", previous);
-        server.Stop();
-        Directory.Delete(folder, true);
-    }
-
-    // Frames until a reply that comes back on another thread has shown.
-    static string RunUntil(string commands, string expected)
-    {
-        string shown = "";
-        for (int i = 0; i < 200 && !shown.Contains(expected); i++)
-        {
-            Thread.Sleep(20);
-            shown = StartHarness.Run(commands);
-        }
-        return shown;
-    }
-
     const string Maker = "Canvas/MissionMakerPanel";
     const string History = Maker + "/HistoryPanel";
 
