@@ -552,8 +552,10 @@ public class MissionMakerManager : MonoBehaviour
     {
         suppressRefresh = true;
 
-        // The values are written straight into the settings, then copied to the UI.
-        // RandLandSeedClicked then changes the seed and refreshes.
+        OnSettingsRandChanging();
+
+        // The values are written straight into the settings, then copied to the UI, and the seed
+        // changes with them.
         map.settings.RandomizeSetting("mapPanX", -1, -1);
         map.settings.RandomizeSetting("mapPanY", -1, -1);
         map.settings.RandomizeSetting("mapMultiplierX", 25, 126);
@@ -563,7 +565,11 @@ public class MissionMakerManager : MonoBehaviour
 
         SetUIFromSettings();
 
-        RandLandSeedClicked();
+        landSeedPanelManager.SetSeed(UnityEngine.Random.Range(0, int.MaxValue));
+
+        suppressRefresh = false;
+
+        Refresh();
     }
 
     public void RandPlayerSeedClicked()
@@ -583,6 +589,8 @@ public class MissionMakerManager : MonoBehaviour
     {
         suppressRefresh = true;
 
+        OnSettingsRandChanging();
+
         map.settings.RandomizeSetting("playerLocation", 0, 8);
         map.settings.RandomizeSetting("energySources", 1, 11);
         map.settings.RandomizeSetting("energySourceRate", 1, 5);
@@ -598,7 +606,11 @@ public class MissionMakerManager : MonoBehaviour
 
         SetUIFromSettings();
 
-        RandPlayerSeedClicked();
+        playerSeedPanelManager.SetSeed(UnityEngine.Random.Range(0, int.MaxValue));
+
+        suppressRefresh = false;
+
+        Refresh();
     }
 
     public void RandEnemySeedClicked()
@@ -617,6 +629,8 @@ public class MissionMakerManager : MonoBehaviour
     public void RandEnemyAllClicked()
     {
         suppressRefresh = true;
+
+        OnSettingsRandChanging();
 
         // Only the enemy location is limited to 8 to 9. Settings given -1, -1 are randomized by
         // RandomizeSetting's own rule.
@@ -639,7 +653,11 @@ public class MissionMakerManager : MonoBehaviour
 
         SetUIFromSettings();
 
-        RandEnemySeedClicked();
+        enemySeedPanelManager.SetSeed(UnityEngine.Random.Range(0, int.MaxValue));
+
+        suppressRefresh = false;
+
+        Refresh();
     }
 
     public void RandAllSeedsClicked()
@@ -658,13 +676,15 @@ public class MissionMakerManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Each step refreshes, saves and pushes an undo snapshot of its own.
+    /// Each step refreshes and saves; one undo snapshot, the first step's, covers all three.
     /// </summary>
     public void RandEverythingClicked()
     {
         RandLandAllClicked();
         RandPlayerAllClicked();
         RandEnemyAllClicked();
+        previousSettings.Pop();
+        previousSettings.Pop();
     }
 
     public void ResetDefault()

@@ -7,7 +7,7 @@ public class MakingJobTests
 {
     const string Maker = "Canvas/MissionMakerPanel";
 
-    // J8: randomise, change a slider, undo, copy and paste the code (a foreign code is refused), launch:
+    // J8: randomise, change a slider, undo (also after each randomise-all), copy and paste the code (a foreign code is refused), launch:
     // the history records the mission and the game scene holds the map generated from its settings.
     [Fact]
     public void SimulacrumIsMadeCopiedAndLaunched()
@@ -19,6 +19,14 @@ public class MakingJobTests
             "call " + Maker + " PreviousClicked");
         Assert.Equal("60", StartHarness.Run("call " + Maker + "/mapCutoff GetByteValue").Trim());
         string code = GameSettings.missionMakerData;
+        // Previous after a randomise-all (issue 19 item 2) brings back every setting, not only the seed.
+        foreach (string rand in new string[] { "RandLandAllClicked", "RandPlayerAllClicked", "RandEnemyAllClicked", "RandEverythingClicked" })
+        {
+            StartHarness.Run("call " + Maker + " " + rand);
+            Assert.NotEqual(code, GameSettings.missionMakerData);
+            StartHarness.Run("call " + Maker + " PreviousClicked");
+            Assert.Equal(code, GameSettings.missionMakerData);
+        }
 
         GUIUtility.systemCopyBuffer = "not a mission code";
         StartHarness.Run("call " + Maker + " PasteFromClipboardClicked");
