@@ -239,6 +239,22 @@ public class MissionSimulacrumPanel : MonoBehaviour, ICarouselPanelDataProvider 
 	}
 	public void Show(bool show)
 	{
+		gameObject.SetActive(show);
+		// A coroutine stopped mid-download when the panel was disabled leaves the lock set.
+		loadThumbnail = false;
+		favoriteFilter = GameSettings.ms_favoriteFilter;
+		inprogressFilter = GameSettings.ms_inprogressFilter;
+		completedFilter = GameSettings.ms_completedFilter;
+		notPlayedFilter = GameSettings.ms_notPlayedFilter;
+		textFilter = GameSettings.ms_textFilter;
+		startNum = GameSettings.ms_startNum;
+		minRating = GameSettings.ms_minRating;
+		myRatingsFilter = GameSettings.ms_myRatingsFilter;
+		minNumRatings = GameSettings.ms_minNumRatings;
+		sortBy = GameSettings.ms_sortBy;
+		reverseSort = GameSettings.ms_reverseSort;
+		if (show)
+			RetrieveMetadata();
 	}
 
     int updateCount = 0;
@@ -277,8 +293,14 @@ public class MissionSimulacrumPanel : MonoBehaviour, ICarouselPanelDataProvider 
 	}
     string reportReason;
 
+	/// <summary>
+	/// The mission code goes into the maker, which launches it as its own Launch button does.
+	/// </summary>
 	public void PlayMission(MapEntry me)
 	{
+		missionMakerManager.SetData(Convert.ToBase64String(me.code));
+		missionMakerManager.SetMapName(me.title);
+		missionMakerManager.LaunchClicked();
 	}
 
 	/// <summary>
@@ -376,12 +398,29 @@ public class MissionSimulacrumPanel : MonoBehaviour, ICarouselPanelDataProvider 
 	}
 	#region RetrieveThumbnail
 
+	// One thumbnail at a time; one on disk is read instead of fetched.
 	private void ProcessThumbnailRetrievalList()
 	{
+		if (loadThumbnail || thumbnailRetrievalQueue.Count == 0)
+			return;
+		MapEntry me = thumbnailRetrievalQueue.Dequeue();
+		if (IsThumbnailCached(me))
+			thumbnailCache[me.guid] = GetThumbnailTexture(me.guid);
+		else
+			RetrieveThumbnail(me.guid);
 	}
 
+	// One map at a time; one already downloaded is skipped.
 	private void ProcessMapRetrievalList()
 	{
+		if (loadMap || mapRetrievalQueue.Count == 0)
+			return;
+		KeyValuePair<string, string> kvp = mapRetrievalQueue.Dequeue();
+		if (!IsMapDownloaded(kvp.Value))
+		{
+			currentMapDownloading = kvp;
+			RetrieveMap(kvp.Key, kvp.Value);
+		}
 	}
 
 	// FILES
@@ -399,7 +438,7 @@ public class MissionSimulacrumPanel : MonoBehaviour, ICarouselPanelDataProvider 
 
 	private bool IsThumbnailCached(MapEntry me)
 	{
-		return false;
+		return File.Exists(GetThumbnailFile(me.guid));
 	}
 
 	private byte[] GetThumbnailData(string guid)

@@ -44,6 +44,21 @@ public static partial class Scenes
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
         UiPrefab("ComboBoxItem", typeof(ComboBoxItem));
         UiPrefab("CarouselPanel", typeof(CarouselPanel));
+        // A card of the Simulacrum carousel: its box opens the card's own detail, times and report panels.
+        Resources.RegisterPrefab("Prefabs/CarouselSimulacrumPanel", delegate
+        {
+            CarouselSimulacrumPanel card = Ui("CarouselSimulacrumPanel", null, typeof(CarouselSimulacrumPanel)).GetComponent<CarouselSimulacrumPanel>();
+            MissionSimulacrumBox box = card.mainPanel;
+            box.detailsPanel = Host(box.detailsPanel, card.detailsPanel.gameObject);
+            box.timesPanel = Host(box.timesPanel, card.timesPanel.gameObject);
+            box.reportPanel = Host(box.reportPanel, card.reportPanel.gameObject);
+            box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
+            card.detailsPanel.hiddenToggle.onValueChanged.AddListener(card.detailsPanel.OnHideMapChanged);
+            ScoreRows(card.timesPanel.scoreTable);
+            foreach (GameObject part in new GameObject[] { card.detailsPanel.loadGamePanel.gameObject, card.detailsPanel.gameObject, card.timesPanel.gameObject, card.reportPanel.gameObject })
+                part.SetActive(false);
+            return card.gameObject;
+        });
         UiPrefab("FileBrowserPanel", typeof(SkywardRay.FileBrowser.SkywardFileBrowser));
     }
 
@@ -344,8 +359,26 @@ public static partial class Scenes
         onlinePanel.loadGamePanel.gameObject.SetActive(false);
         historyPanel.uploadMapManager.gameObject.SetActive(false);
 
-        // The maker's tabs (EditorTab, HistoryTab, OnlineTab): turning one on shows its panel and turns the others off.
-        GameObject[] tabPanels = { editor, history, online };
+        // The carousel browser of the shared missions: its filters and sort work on it; the sort toggles are one group.
+        GameObject browser = Ui("SimulacrumPanel", maker.transform);
+        browser.SetActive(false);
+        MissionSimulacrumPanel simulacrum = browser.AddComponent<MissionSimulacrumPanel>();
+        simulacrum.missionMakerManager = Host(simulacrum.missionMakerManager, maker);
+        simulacrum.carousel.panelPrefab = Swap(simulacrum.carousel.panelPrefab, Asset("Prefabs/CarouselSimulacrumPanel"));
+        simulacrum.missionSimulacrumFilters.missionSimulacrumPanel = Host(simulacrum.missionSimulacrumFilters.missionSimulacrumPanel, browser);
+        MissionSimulacrumSort sort = simulacrum.missionSimulacrumSort;
+        sort.missionSimulacrumPanel = Host(sort.missionSimulacrumPanel, browser);
+        Toggle[] group = { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle };
+        foreach (Toggle t in group)
+        {
+            Toggle self = t;
+            t.onValueChanged.AddListener(delegate(bool on) { if (on) foreach (Toggle other in group) if (other != self) other.isOn = false; });
+            t.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
+        }
+        sort.reverseToggle.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
+
+        // The maker's tabs (EditorTab, HistoryTab, OnlineTab, SimulacrumTab): turning one on shows its panel and turns the others off.
+        GameObject[] tabPanels = { editor, history, online, browser };
         Toggle[] tabs = new Toggle[tabPanels.Length];
         for (int i = 0; i < tabs.Length; i++)
             tabs[i] = Ui(tabPanels[i].name.Replace("Panel", "Tab"), maker.transform).AddComponent<Toggle>();

@@ -3,11 +3,12 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-// Issue 14 item 4 (J9): the Simulacrum history, rename, upload and the online list, against a fresh server stand-in.
+// Issue 14 item 4 (J9): the Simulacrum history, rename, upload, the online list and the carousel browser, against a fresh server stand-in.
 public class SimulacrumJobTests : ServerJobTest
 {
     const string Maker = "Canvas/MissionMakerPanel";
     const string History = Maker + "/HistoryPanel";
+    const string Card = Maker + "/SimulacrumPanel/carousel/CarouselSimulacrumPanel(Clone)";
 
     // A generated mission is played (it runs without errors up to the demo gate) and completed through the game's own
     // MissionComplete; the history lists it, renames it and uploads it, and the online list shows it from the server.
@@ -56,5 +57,17 @@ public class SimulacrumJobTests : ServerJobTest
         shown = RunUntil("frames 1\nshow " + Maker + "/OnlinePanel/tableContent", "\"Blue Lagoon\"");
         Assert.Contains("nameText  \"Blue Lagoon\"", shown);
         Assert.Contains("authorText  \"Zed\"", shown);
+
+        // The carousel browser (issue 19 item 1): its tab lists the mission from the server; with the maker changed, the
+        // card's detail panel plays it, and the game runs the mission's own code under its name.
+        string code = GameSettings.missionMakerData;
+        StartHarness.Run("set " + Maker + "/mapCutoff/slider 10\nset " + Maker + "/SimulacrumTab true");
+        Assert.NotEqual(code, GameSettings.missionMakerData);
+        shown = RunUntil("frames 1\nshow " + Card, "\"Blue Lagoon\"");
+        Assert.Contains("titleText  \"Blue Lagoon\"", shown);
+        Assert.Contains("authorText  \"Zed\"", shown);
+        shown = StartHarness.Run("call " + Card + "/mainPanel OnDetailsClicked\ncall " + Card + "/detailsPanel OnPlayClicked\nframes 60\nshow GameSpace");
+        Assert.Contains("titleText  \"Blue Lagoon\"", shown);
+        Assert.Equal(code, GameSettings.missionMakerData);
     }
 }
