@@ -1,6 +1,7 @@
 // The MainMenu scene: the object "MainMenu" with MainMenu, its canvases and the screens its Show* handlers open.
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -88,8 +89,12 @@ public static partial class Scenes
         MainMenuButtonPanel buttonPanel = buttons.AddComponent<MainMenuButtonPanel>();
         Place(buttonPanel.loadFromFileButton, "LoadFromFileButton", buttons.transform, true).AddComponent<Button>();
         Place(buttonPanel.citgButton, "CitgButton", buttons.transform, true).AddComponent<Button>();
-        foreach (string name in new string[] { "Missions", "Inception", "Simulacrum", "Exchange", "ShipEditor", "MissionEditor", "Settings", "Achievements", "CorporateName", "Credits", "HowTo", "Quit" })
-            Label(name + "Button", buttons.transform, name).gameObject.AddComponent<Button>();
+        string[] names = { "Missions", "Inception", "Simulacrum", "Exchange", "ShipEditor", "MissionEditor", "Settings", "Achievements", "CorporateName", "Credits", "HowTo", "Quit" };
+        UnityAction[] shows = { delegate { mm.ShowMissions(true); }, delegate { mm.ShowInception(true); }, delegate { mm.ShowMissionMaker(true); },
+            delegate { mm.ShowMissionHeap(true); }, delegate { mm.ShowShipEditor(true); }, delegate { mm.ShowEditor(true); }, delegate { mm.ShowSettings(true); },
+            delegate { mm.ShowAchievements(true); }, delegate { mm.ShowCorporateName(true); }, delegate { mm.ShowCredits(true); }, delegate { mm.ShowHowTo(true); }, mm.QuitGame };
+        for (int i = 0; i < names.Length; i++)
+            Label(names[i] + "Button", buttons.transform, names[i]).gameObject.AddComponent<Button>().onClick.AddListener(shows[i]);
         // The section cards turn on a spinner; each shows its movie and its lock.
         GameObject sections = Ui("Sections", main.transform);
         StoryPanelSpinner sectionSpinner = sections.AddComponent<StoryPanelSpinner>();
@@ -156,6 +161,7 @@ public static partial class Scenes
         // The logo painter: a 32 x 32 logo, its notices and uploads go through this CNPanel.
         cn.editorPanel.corpLogo.texture = new Texture2D(32, 32);
         cn.editorPanel.cnpanel = Host(cn.editorPanel.cnpanel, corporate);
+        cn.editorPanel.colorPicker.onValueChanged.AddListener(cn.editorPanel.OnColorSelected);
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
         CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();
@@ -186,10 +192,10 @@ public static partial class Scenes
         GameObject menu = Place(mm.menuGameObject, "Menu", canvas, false);
         MenuManager manager = Host(mm.menuManager, menu);
         mm.menuManager = manager;
-        Place(mm.graphicsMenuButton, "GraphicsButton", menu.transform, true).AddComponent<Button>();
-        Place(mm.soundMenuButton, "SoundButton", menu.transform, true).AddComponent<Button>();
-        Place(mm.miscMenuButton, "MiscButton", menu.transform, true).AddComponent<Button>();
-        Label("ControlsButton", menu.transform, "Controls").gameObject.AddComponent<Button>();
+        Place(mm.graphicsMenuButton, "GraphicsButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.GraphicsPanelShow);
+        Place(mm.soundMenuButton, "SoundButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.SoundPanelShow);
+        Place(mm.miscMenuButton, "MiscButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.MiscPanelShow);
+        Label("ControlsButton", menu.transform, "Controls").gameObject.AddComponent<Button>().onClick.AddListener(manager.ControlsPanelShow);
 
         GraphicsMenuManager graphics = SettingsPanels(manager, menu.transform);
         graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
@@ -204,6 +210,8 @@ public static partial class Scenes
         graphics.uiscaleSlider.maxValue = 15f;
         graphics.uiscaleSlider.wholeNumbers = true;
         graphics.uiscaleSlider.onValueChanged.AddListener(graphics.UIScaleChange);
+        graphics.uileanSlider.maxValue = 90f;   // the lean, 0 to 90 degrees (45 by default)
+        graphics.uileanSlider.onValueChanged.AddListener(graphics.UILeanChange);
         SoundMenuManager sound = Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
         sound.masterVolumeSlider.onValueChanged.AddListener(sound.OnMasterVolumeChange);
         sound.musicVolumeSlider.onValueChanged.AddListener(sound.OnMusicVolumeChange);
@@ -215,7 +223,10 @@ public static partial class Scenes
         saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
         saveLoad.saveGameInputField.AddComponent<InputField>();
         foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })
+        {
             box.comboBoxItemPrefab = Swap(box.comboBoxItemPrefab, Asset("Prefabs/ComboBoxItem"));
+            box.comboBoxChoice.AddComponent<Text>();   // shows the chosen item
+        }
         return graphics;
     }
 
@@ -257,9 +268,13 @@ public static partial class Scenes
             card.missionManager = Host(card.missionManager, missions.gameObject);
             Place(card.titleText, "TitleText", cardGo.transform, true);
             card.titleText.text = missionNames[i];
-            Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>();
+            Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>().onClick.AddListener(card.LaunchMission);
             Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>();
+            // The lock cover is drawn over the whole card (stretched, a later sibling), so the pointer
+            // hits it rather than the launch button under it while it shows (PointerClick.Send).
             Place(card.lockCover, "LockCover", cardGo.transform, false).AddComponent<Image>();
+            ((RectTransform)card.lockCover.transform).anchorMin = Vector2.zero;
+            ((RectTransform)card.lockCover.transform).anchorMax = Vector2.one;
             card.loadGamePanelPrefab = Swap(card.loadGamePanelPrefab, Asset("Prefabs/LoadGamePanel"));
             card.loadGamePanelContainer = Swap(card.loadGamePanelContainer, container);
         }
@@ -487,6 +502,8 @@ public static partial class Scenes
         foreach (GameObject panel in new GameObject[] { elop.coverPanel, elop.confirmCancelPanel, elop.customGraphicsPanel,
             elop.confirmPanel.gameObject, elop.openingPanel.gameObject })
             panel.SetActive(false);
+        CustomGraphicsPanel graphics = elop.customGraphicsPanel.AddComponent<CustomGraphicsPanel>();
+        graphics.elop = Host(graphics.elop, loadout);
         ShipGrid(elop);
     }
 

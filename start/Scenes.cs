@@ -1,6 +1,7 @@
 // The scenes and prefabs the engine would load from its asset files: builders that create the game's
 // real classes, name the objects the code finds, and wire what the jobs use beyond the blanks that the
-// stand-in's Inspector fills in (see DESIGN.md). One part per scene: Scenes.MainMenu.cs, Scenes.Game.cs.
+// stand-in's Inspector fills in (see README.md; stubs/UnityEngine/Inspector.cs). One part per scene:
+// Scenes.MainMenu.cs, Scenes.Game.cs.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -186,16 +187,20 @@ public static partial class Scenes
         Place(panel.background1, "Background1", root.transform, true);
         Place(panel.buttonText, "AutoButtonText", root.transform, true);
         Place(panel.carousel, "Carousel", root.transform, true);
-        Place(panel.leftButton, "LeftButton", root.transform, true).AddComponent<Button>();
-        Place(panel.rightButton, "RightButton", root.transform, true).AddComponent<Button>();
-        Place(panel.autoToggle, "AutoToggle", root.transform, true).AddComponent<Toggle>();
+        // Right steps on the way auto-advance does (DecrementSlot), left steps back; the toggle starts on, as autoAdvance does.
+        Place(panel.leftButton, "LeftButton", root.transform, true).AddComponent<Button>().onClick.AddListener(panel.spinner.IncrementSlot);
+        Place(panel.rightButton, "RightButton", root.transform, true).AddComponent<Button>().onClick.AddListener(panel.spinner.DecrementSlot);
+        Toggle auto = Place(panel.autoToggle, "AutoToggle", root.transform, true).AddComponent<Toggle>();
+        auto.isOn = true;
+        auto.onValueChanged.AddListener(panel.OnAutoAdvanceChange);
         StoryPanelSpinner spinner = Place(panel.spinner, "Spinner", panel.carousel.transform, true).GetComponent<StoryPanelSpinner>();
         spinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.CREDITS;
         spinner.emptyPanelPrefab = Swap(spinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
         spinner.panels = new RectTransform[] {
             (RectTransform)Label("Credits0", spinner.transform, "Credits").transform,
             (RectTransform)Label("Credits1", spinner.transform, "Thanks").transform,
-            (RectTransform)Label("Credits2", spinner.transform, "Music").transform };
+            (RectTransform)Label("Credits2", spinner.transform, "Music").transform,
+            (RectTransform)Label("Credits3", spinner.transform, "Testers").transform };   // 4 or more: with 3, N / 2 - 1 = 0 stops every step
         return root;
     }
 

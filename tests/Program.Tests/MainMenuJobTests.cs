@@ -8,6 +8,8 @@ using Xunit;
 // the player loop with the typed commands a player uses.
 public class MainMenuJobTests
 {
+    const string Buttons = "Canvas/MainMenuPanel/MenuButtons/";
+    const string Credits = "PerspectiveOverlayCanvas/CreditsPanelHolder/CreditsPanel(Clone)";
     static string SettingsFile()
     {
         return File.ReadAllText(Path.Combine(Application.persistentDataPath, "GameSettings.xml"));
@@ -37,9 +39,22 @@ public class MainMenuJobTests
         Assert.Contains("ErrorText  \"Invalid key.\"", shown);
         Assert.NotEqual("ABCD-1234-EFGH-5678", FileManager.GetKey());
         // Settings open beside the menu: without a valid key the menu stays shown.
-        shown = StartHarness.Run("call MainMenu ShowSettings true\nshow Canvas");
+        shown = StartHarness.Run("click " + Buttons + "SettingsButton\nshow Canvas");
         Assert.Contains("VersionText  \"1.0\"", shown);
         Assert.Contains("GraphicsPanel", shown);
+
+        // A locked story card's cover (6Story: the demo's) takes the click on its launch button; the first mission launches.
+        const string Cards = "PerspectiveCanvas/ModalStoryPanel/Spinner/";
+        shown = StartHarness.Run("click " + Buttons + "MissionsButton\nshow " + Cards + "Panel6\nclick " + Cards + "Panel6/6Story/LaunchButton\nshow");
+        Assert.Contains("LockCover", shown);
+        Assert.Contains("ModalStoryPanel", shown);
+        shown = StartHarness.Run("click " + Cards + "Panel1/1Story/LaunchButton\nshow");
+        Assert.DoesNotContain("ModalStoryPanel", shown);
+        Assert.Equal("1Story", GameSpace.fileToLoad);
+
+        StartHarness.Start("frames 60\nclick " + Buttons + "QuitButton");
+        Assert.True(Application.quitRequested);
+        Application.quitRequested = false;
     }
 
     [Fact]
@@ -49,23 +64,34 @@ public class MainMenuJobTests
         Directory.CreateDirectory(custom);
         try
         {
-            string shown = StartHarness.Start("frames 60\ncall MainMenu ShowSettings true\nset Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
-                "call Canvas/Menu SoundPanelShow\nset Canvas/Menu/SoundPanel/musicVolumeSlider 0.3\n" +
-                "call Canvas/Menu MiscPanelShow\nset Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "-missing\n" +
+            // Graphics: a window size picked from its list, health colouring and no creepify are applied; lean and UI scale are kept at once.
+            string shown = StartHarness.Start("frames 60\nclick " + Buttons + "SettingsButton\nset Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
+                "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsPanel/ComboBoxItem(Clone)\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
+                "set Canvas/Menu/GraphicsPanel/particleRenderingCreepifyToggle false\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\ncall Canvas/Menu/GraphicsPanel ApplySettings\n" +
+                "click Canvas/Menu/SoundButton\nset Canvas/Menu/SoundPanel/musicVolumeSlider 0.3\n" +
+                "click Canvas/Menu/MiscButton\nset Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "-missing\n" +
                 "set Canvas/Menu/MiscPanel/useStorageLocationToggle true\ncall Canvas/Menu/MiscPanel OnApply\nshow Canvas/Menu/MiscPanel");
             Assert.Contains("errorText  \"The folder does not exist.\"", shown);
             Assert.Equal(0, PlayerPrefs.GetInt("USEDATASTORAGELOCATION"));
             Assert.Equal(1.3f, Commands.Find("Canvas").GetComponent<CanvasScaler>().scaleFactor, 3);
-            StartHarness.Run("set Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "\ncall Canvas/Menu/MiscPanel OnApply\ncall Canvas/Menu ControlsPanelShow");
+            Assert.Equal(1280, Screen.width);
+            StartHarness.Run("set Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "\ncall Canvas/Menu/MiscPanel OnApply\nclick Canvas/Menu/ControlsButton");
+            Assert.True(Commands.Find("Canvas/Menu/ControlsPanel").activeSelf);
             string settings = SettingsFile();
             Assert.Contains("<UIScale>1.3</UIScale>", settings);
             Assert.Contains("<MusicVolume>0.3</MusicVolume>", settings);
+            Assert.Contains("<WindowWidth>1280</WindowWidth>", settings);
+            Assert.Contains("<UILean>-30</UILean>", settings);
+            Assert.Contains("<Creepified>False</Creepified>", settings);
+            Assert.Contains("<HealthColoring>True</HealthColoring>", settings);
 
             // The next start reads them from the file, not from what this run left in memory.
             GameSettings.uiscale = 1f;
             GameSettings.musicVolume = 1f;
-            shown = StartHarness.Start("frames 60\ncall MainMenu ShowSettings true\ncall Canvas/Menu SoundPanelShow\nshow Canvas/Menu/SoundPanel\n" +
-                "call Canvas/Menu MiscPanelShow\ncall Canvas/Menu/MiscPanel/dataStorageLocation get_text\ncall Canvas/Menu/MiscPanel/useStorageLocationToggle get_isOn");
+            GameSettings.uilean = -45f;
+            shown = StartHarness.Start("frames 60\nclick " + Buttons + "SettingsButton\n" +
+                "click Canvas/Menu/SoundButton\nshow Canvas/Menu/SoundPanel\nclick Canvas/Menu/MiscButton\ncall Canvas/Menu/MiscPanel/dataStorageLocation get_text\ncall Canvas/Menu/MiscPanel/useStorageLocationToggle get_isOn");
+            Assert.Equal(-30f, GameSettings.uilean);
             Assert.Contains("musicVolumeText  \"30%\"", shown);
             Assert.Contains(custom + "\nTrue", shown);
             Assert.Equal(1.3f, Commands.Find("PerspectiveCanvas").GetComponent<CanvasScaler>().scaleFactor, 3);
@@ -77,7 +103,11 @@ public class MainMenuJobTests
             PlayerPrefs.DeleteKey("DATASTORAGELOCATION");
             FileManager.RefreshPlayerPrefs();
             GameSettings.uiscale = 1f;
+            GameSettings.uilean = -45f;
+            GameSettings.creepified = true;
+            GameSettings.healthColoring = false;
             GameSettings.Write();
+            Screen.SetResolution(1920, 1080, false);
             Directory.Delete(custom, true);
         }
     }
@@ -113,14 +143,14 @@ public class MainMenuJobTests
     public void J16_AchievementsPanelShowsTheSavedStatsAndZerosWithoutAFile()
     {
         File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");
-        string shown = StartHarness.Start("frames 60\ncall MainMenu ShowAchievements true\nshow Canvas/AchievementsPanel");
+        string shown = StartHarness.Start("frames 60\nclick " + Buttons + "AchievementsButton\nshow Canvas/AchievementsPanel");
         Assert.Equal("statVal  \"0\"", NextLineAfter(shown, "statName  \"Red ships destroyed\""));
         Assert.Equal("progressText  \"0%\"", NextLineAfter(shown, "progressContainer"));
 
         Achievements.instance.SetStat("STAT_REDSHIPSDESTROYED", 7);
         Achievements.instance.SetStat("STAT_STORYMISSIONSCOMPLETED", 2);
         SaveGameManager.SaveAchievementsAndStats();
-        shown = StartHarness.Start("frames 60\ncall MainMenu ShowAchievements true\nshow Canvas/AchievementsPanel");
+        shown = StartHarness.Start("frames 60\nclick " + Buttons + "AchievementsButton\nshow Canvas/AchievementsPanel");
         Assert.Equal("statVal  \"7\"", NextLineAfter(shown, "statName  \"Red ships destroyed\""));
         Assert.Equal("statVal  \"0\"", NextLineAfter(shown, "statName  \"Blue ships lost\""));
         Assert.Equal("progressText  \"11%\"", NextLineAfter(shown, "progressContainer"));
@@ -130,16 +160,29 @@ public class MainMenuJobTests
     [Fact]
     public void J17_CreditsOpenFromResourcesAndCloseAndTheHowToOpens()
     {
-        string shown = StartHarness.Start("frames 60\ncall MainMenu ShowCredits true\nframes 5\nshow PerspectiveOverlayCanvas\nshow AudioController");
+        string shown = StartHarness.Start("frames 60\nclick " + Buttons + "CreditsButton\nframes 5\nshow PerspectiveOverlayCanvas\nshow AudioController");
         Assert.Contains("CreditsPanel(Clone)", shown);
         Assert.Contains("Credits0  \"Credits\"", shown);
         Assert.Contains("AudioObject Credits", shown);
 
-        shown = StartHarness.Run("call PerspectiveOverlayCanvas/CreditsPanelHolder/CreditsPanel(Clone) OnCloseClicked\nshow");
+        // The carousel of name cards turns a card (90 degrees) right and back left, on its own every
+        // 5 s (300 frames), and no more once auto-advance is off.
+        Transform spinner = Commands.Find(Credits + "/Carousel/Spinner").transform;
+        Assert.Equal(90f, spinner.eulerAngles.y, 0);
+        StartHarness.Run("click " + Credits + "/RightButton\nframes 60");
+        Assert.Equal(180f, spinner.eulerAngles.y, 0);
+        StartHarness.Run("click " + Credits + "/LeftButton\nframes 60");
+        Assert.Equal(90f, spinner.eulerAngles.y, 0);
+        StartHarness.Run("frames 300");
+        Assert.Equal(180f, spinner.eulerAngles.y, 0);
+        StartHarness.Run("set " + Credits + "/AutoToggle false\nframes 300");
+        Assert.Equal(180f, spinner.eulerAngles.y, 0);
+
+        shown = StartHarness.Run("call " + Credits + " OnCloseClicked\nshow");
         Assert.DoesNotContain("CreditsPanel(Clone)", shown);
         Assert.Contains("VersionText  \"1.0\"", shown);
 
-        shown = StartHarness.Run("call MainMenu ShowHowTo true\nshow Canvas");
+        shown = StartHarness.Run("click " + Buttons + "HowToButton\nshow Canvas");
         Assert.Contains("HowToPanel", shown);
         Assert.DoesNotContain("MainMenuPanel", shown);
     }

@@ -12,15 +12,16 @@ public class ShipEditorJobTests
     // A ship is created in the browser; hull is painted with the mouse on the grid (a piece that does not
     // reach the command module is refused on apply, then erased); two lasers are placed; the applied
     // ship's .dat holds them and its base64 code goes to the clipboard. The list sorts by name and by
-    // time and deletes a ship; a fresh start reopens the ship with its modules, and the mission editor's
-    // browser adds it to the mission's build inventory.
+    // time and deletes a ship; a fresh start reopens the ship with its modules (its hull template is exported
+    // and loaded back as its custom texture), and the mission editor's browser adds it to the mission's
+    // build inventory.
     [Fact]
     public void ShipIsDesignedSavedListedAndAddedToAMission()
     {
         string ships = FileManager.GetShipsDir();
         foreach (string name in new string[] { "Zed", "Zulu" })
             File.Delete(ships + name + ".dat");
-        StartHarness.Start("frames 60\ncall MainMenu ShowShipEditor true\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
+        StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/ShipEditorButton\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
             "set " + Browser + "/createShipText Zed\ncall " + Browser + " CreateShipButtonClicked\nframes 3\n" +
             "call " + Hull + " OnEditHullToggle true\ncall " + Hull + " OnHullButtonClicked FULL\n" +
             "mouse 293 268\nkey Mouse0\nmouse 307 268\nkey Mouse0\nmouse 377 268\nkey Mouse0");
@@ -48,12 +49,18 @@ public class ShipEditorJobTests
         StartHarness.Run("click " + Browser + "/shipFilePanel/ShipEntry(Clone)/deleteButton\ncall " + Browser + "/ShipBrowserModalPanel OnYesCalled\nframes 2");
         Assert.False(File.Exists(ships + "Zulu.dat"));
 
-        shown = StartHarness.Start("frames 60\ncall MainMenu ShowShipEditor true\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
+        shown = StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/ShipEditorButton\nframes 5\ncall " + Browser + " CustomClicked\nframes 3\n" +
             "call " + Browser + "/shipFilePanel/ShipEntry(Clone) OnClick\nshow " + Loadout);
         Assert.Contains("modulesCostText  \"Modules = 20\"", shown);
         Assert.Contains("hullSizeText  \"5 X 3\"", shown);
+        // The custom graphics panel exports the hull's template and loads it back as the ship's texture.
+        File.Delete(FileManager.GetBaseDataDir() + "ShipTemplate.png");
+        shown = StartHarness.Run("call " + Loadout + " CustomGraphicsButtonClicked\ncall " + Loadout + "/customGraphicsPanel ExportTemplateButtonClicked\n" +
+            "call " + Loadout + "/customGraphicsPanel LoadCustomTextureClicked\npick ShipTemplate.png\nshow " + Loadout + "/customGraphicsPanel");
+        Assert.True(File.Exists(FileManager.GetBaseDataDir() + "ShipTemplate.png"));
+        Assert.Contains("customTextureImage", shown);
 
-        shown = StartHarness.Run("call MainMenu ShowShipEditor false\ncall MainMenu ShowEditor true\n" +
+        shown = StartHarness.Run("call MainMenu ShowShipEditor false\nclick Canvas/MainMenuPanel/MenuButtons/MissionEditorButton\n" +
             "set Canvas/EditorMenuPanel/CreateMapPanel/nameInput Ships\nset Canvas/EditorMenuPanel/CreateMapPanel/widthInput 64\n" +
             "set Canvas/EditorMenuPanel/CreateMapPanel/heightInput 48\ncall Canvas/EditorMenuPanel/CreateMapPanel CreateMapButtonClicked\nframes 30\n" +
             "show UICanvas/BuildPanel\nclick UICanvas/EditorPanel/ShipsButton\ncall UICanvas/ShipBrowserPanel CustomClicked\nframes 3\n" +

@@ -11,6 +11,7 @@ namespace UnityEngine.EventSystems
         {
             if (go == null || !go.activeInHierarchy)
                 return;
+            go = Top(go);
             PointerEventData data = new PointerEventData(EventSystem.current);
             data.button = PointerEventData.InputButton.Left;
             data.position = Input.mousePosition;
@@ -21,6 +22,22 @@ namespace UnityEngine.EventSystems
                 h.OnPointerUp(data);
             foreach (IPointerClickHandler h in Handlers<IPointerClickHandler>(go))
                 h.OnPointerClick(data);
+        }
+
+        // As Unity's raycast takes the topmost graphic at the pointer: nothing is laid out here, so
+        // only a cover is known to lie over go, a graphic stretched over the whole of its parent and
+        // drawn after go or one of go's parents (a later active sibling). The cover takes the click.
+        static GameObject Top(GameObject go)
+        {
+            GameObject top = go;
+            for (Transform t = go.transform; t.parent != null; t = t.parent)
+                for (int i = t.GetSiblingIndex() + 1; i < t.parent.childCount; i++)
+                {
+                    RectTransform c = t.parent.GetChild(i) as RectTransform;
+                    if (c != null && c.gameObject.activeSelf && c.anchorMin == Vector2.zero && c.anchorMax == Vector2.one && c.GetComponent<UI.Graphic>() != null)
+                        top = c.gameObject;
+                }
+            return top;
         }
 
         static List<T> Handlers<T>(GameObject go) where T : class
