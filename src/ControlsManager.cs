@@ -53,11 +53,6 @@ public static class ControlsManager
             return true;
         }
 
-        public override string ToString()
-        {
-            return (ctrl ? "Ctrl+" : "") + (shift ? "Shift+" : "") + (alt ? "Alt+" : "") + key.ToString();
-        }
-
         /// <summary>
         /// Parses "Ctrl+Shift+F9" style text; null when the key name is unknown.
         /// </summary>
@@ -195,44 +190,6 @@ public static class ControlsManager
             if (nameAttr == null || !bindings.ContainsKey(nameAttr.Value)) continue;
             bindings[nameAttr.Value] = ParseList(a.InnerText);
         }
-    }
-
-    public static void Write()
-    {
-        if (bindings == null) Defaults();
-
-        XmlDocument doc = new XmlDocument();
-        XmlElement root = doc.CreateElement("Controls");
-        doc.AppendChild(root);
-        AddNode(doc, root, "Wheel", wheel.ToString());
-        AddNode(doc, root, "RightClick", rightClick.ToString());
-        AddNode(doc, root, "MiddleClick", middleClick.ToString());
-        AddNode(doc, root, "DragRotate", dragRotate.ToString());
-        AddNode(doc, root, "KeyboardScroll", keyboardScroll.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        AddNode(doc, root, "BumpScroll", bumpScroll.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        foreach (KeyValuePair<string, List<Binding>> kvp in bindings)
-        {
-            List<string> parts = new List<string>();
-            foreach (Binding b in kvp.Value) parts.Add(b.ToString());
-            XmlElement e = AddNode(doc, root, "Action", string.Join(",", parts.ToArray()));
-            e.SetAttribute("name", kvp.Key);
-        }
-        try
-        {
-            doc.Save(FilePath());
-        }
-        catch (Exception e)
-        {
-            Debug.Log("Controls Write: " + e.Message);
-        }
-    }
-
-    static XmlElement AddNode(XmlDocument doc, XmlElement root, string name, string value)
-    {
-        XmlElement e = doc.CreateElement(name);
-        e.InnerText = value;
-        root.AppendChild(e);
-        return e;
     }
 
     static List<Binding> Get(string action)
