@@ -5,7 +5,7 @@ using NBT.Tags;
 /// <summary>
 /// Per-mission completion records keyed by mission GUID ("0Prelude", "nStory", a heap or
 /// Simulacrum GUID, "Codex", "Epilogue"). Loaded from mcs.dat on first access and saved after
-/// every change. A record with playCount 0 is a mission in progress (e.g. rated, not finished).
+/// every change.
 /// </summary>
 public static class MissionCompletionStats
 {
@@ -95,16 +95,6 @@ public static class MissionCompletionStats
             return;
         }
         d.submittedScore = submitted;
-        SaveGameManager.SaveMissionCompletionStats();
-    }
-
-    /// <summary>
-    /// The player's own rating of a mission (for RatingWidget). Creates the record when needed.
-    /// </summary>
-    public static void SetRating(string guid, float rating)
-    {
-        MissionCompletionData d = GetOrCreate(guid);
-        d.rating = rating;
         SaveGameManager.SaveMissionCompletionStats();
     }
 
