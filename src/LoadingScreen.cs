@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using System.IO;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -18,13 +17,6 @@ public class LoadingScreen : MonoBehaviour
 
     public static void LoadGame(string file, bool embeddedLoad, bool editMode, GameSpace.CATEGORY category, int heapID)
     {
-        // GameSpace.LoadGame keeps the previous mission when a file is missing, so the scene is
-        // not switched either.
-        if (!embeddedLoad && file != null && !File.Exists(file))
-        {
-            Debug.LogError("Mission file not found: " + file);
-            return;
-        }
         GameSpace.LoadGame(file, embeddedLoad, editMode, category, heapID);
         SceneManager.LoadScene(LOADING_SCENE);
     }

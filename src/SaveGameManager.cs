@@ -1347,8 +1347,6 @@ public class SaveGameManager
 		catch (Exception e)
         {
             Debug.Log(e.Message);
-            // A cut file keeps only what was read, so reading it ends in the library's exception.
-            if (inArray != null) Array.Resize(ref inArray, got);
 		}
 		finally
         {

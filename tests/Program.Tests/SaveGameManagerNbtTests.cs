@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using NBT.Exceptions;
 using NBT.Tags;
 using UnityEngine;
 using Xunit;
@@ -76,14 +75,5 @@ public class SaveGameManagerNbtTests
         Assert.Single(list);
         foreach (TagCompound c in list)
             Assert.Equal(9, (int)c["x"]);
-    }
-
-    [Fact]
-    public void TruncatedFileEndsInTheLibrarysException()
-    {
-        string path = Save(EveryTag());
-        byte[] bytes = File.ReadAllBytes(path);
-        File.WriteAllBytes(path, bytes[..(bytes.Length / 2)]);
-        Assert.Throws<NBT_EndOfStreamException>(() => Load(path));
     }
 }

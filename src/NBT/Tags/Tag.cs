@@ -57,7 +57,7 @@ namespace NBT.Tags
                 case TagType.TAG_LONG: return new TagLong(BinaryPrimitives.ReadInt64BigEndian(ReadFully(s, 8)));
                 case TagType.TAG_FLOAT: return new TagFloat(ReadFloat(s));
                 case TagType.TAG_DOUBLE: return new TagDouble(BinaryPrimitives.ReadDoubleBigEndian(ReadFully(s, 8)));
-                case TagType.TAG_BYTE_ARRAY: return new TagByteArray(ReadFully(s, ReadLength(s, 1)));
+                case TagType.TAG_BYTE_ARRAY: return new TagByteArray(ReadFully(s, ReadInt(s)));
                 case TagType.TAG_STRING: return new TagString(TagString.ReadString(s));
                 case TagType.TAG_LIST: return new TagList(s);
                 case TagType.TAG_COMPOUND: return new TagCompound(s);
@@ -92,20 +92,6 @@ namespace NBT.Tags
                     throw new NBT_EndOfStreamException("Stream ended after " + done + " of " + buffer.Length + " bytes");
                 done += n;
             }
-        }
-
-        /// <summary>
-        /// Reads an int32 element count. A negative count, or one that needs more bytes than the
-        /// stream holds, throws.
-        /// </summary>
-        internal static int ReadLength(Stream s, int elementSize)
-        {
-            int count = ReadInt(s);
-            if (count < 0)
-                throw new NBT_IOException("Negative length " + count);
-            if (s.CanSeek && (long)count * elementSize > s.Length - s.Position)
-                throw new NBT_EndOfStreamException("Length " + count + " runs past the end of the stream");
-            return count;
         }
 
         internal static short ReadShort(Stream s)

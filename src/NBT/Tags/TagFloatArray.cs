@@ -30,7 +30,7 @@ namespace NBT.Tags
 
         internal static TagFloatArray Read(Stream s)
         {
-            float[] values = new float[ReadLength(s, 4)];
+            float[] values = new float[ReadInt(s)];
             for (int i = 0; i < values.Length; i++)
                 values[i] = ReadFloat(s);
             return new TagFloatArray(values);

@@ -30,7 +30,7 @@ namespace NBT.Tags
 
         internal static TagIntArray Read(Stream s)
         {
-            int[] values = new int[ReadLength(s, 4)];
+            int[] values = new int[ReadInt(s)];
             for (int i = 0; i < values.Length; i++)
                 values[i] = ReadInt(s);
             return new TagIntArray(values);

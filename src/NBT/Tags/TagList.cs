@@ -25,7 +25,7 @@ namespace NBT.Tags
         internal TagList(Stream s)
         {
             elementType = ReadFully(s, 1)[0];
-            int count = ReadLength(s, 0);
+            int count = ReadInt(s);
             for (int i = 0; i < count; i++)
                 tags.Add(ReadPayload(elementType, s));
         }

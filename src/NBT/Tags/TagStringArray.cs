@@ -30,7 +30,7 @@ namespace NBT.Tags
 
         internal static TagStringArray Read(Stream s)
         {
-            string[] values = new string[ReadLength(s, 2)];
+            string[] values = new string[ReadInt(s)];
             for (int i = 0; i < values.Length; i++)
                 values[i] = TagString.ReadString(s);
             return new TagStringArray(values);

@@ -31,7 +31,7 @@ namespace NBT.Tags
 
         internal static TagVector2Array Read(Stream s)
         {
-            Vector2[] values = new Vector2[ReadLength(s, 8)];
+            Vector2[] values = new Vector2[ReadInt(s)];
             for (int i = 0; i < values.Length; i++)
                 values[i] = ReadVector2(s);
             return new TagVector2Array(values);

@@ -31,7 +31,7 @@ namespace NBT.Tags
 
         internal static TagVector3Array Read(Stream s)
         {
-            Vector3[] values = new Vector3[ReadLength(s, 12)];
+            Vector3[] values = new Vector3[ReadInt(s)];
             for (int i = 0; i < values.Length; i++)
                 values[i] = ReadVector3(s);
             return new TagVector3Array(values);
