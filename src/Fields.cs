@@ -20,7 +20,7 @@ public class Fields : MonoBehaviour {
 	[System.NonSerialized]
 	public Vector3[] blueModuleForceVectorField;
 
-	// What the arrows were last drawn from; a cell whose painted vector differs is redrawn.
+	// The painted field as UpdateSubmeshes last copied it.
 	private Vector3[] drawnField;
 
 	void Awake() {
@@ -34,7 +34,10 @@ public class Fields : MonoBehaviour {
 		blueModuleForceVectorField = new Vector3[moduleGridSize];
 	}
 
-	/// <summary>Redraws the arrows of the cells whose painted vector changed since the last call.</summary>
+	/// <summary>
+	/// Copies into drawnField the cells whose painted vector changed since the last call. No arrows
+	/// are drawn: the engine stand-in draws nothing.
+	/// </summary>
 	public void UpdateSubmeshes() {
 		for (int i = 0; i < forceVectorField.Length; i++) {
 			if (forceVectorField[i] != drawnField[i]) {

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Sits on the particle camera, which draws the particle system. Before the camera renders into a
-/// texture that is not the screen (map screenshots and thumbnails), GameSpace tells it that
-/// target's size in pixels and the zoom, so particles are placed and sized for it.
+/// Sits on the particle camera. Before the camera renders into a texture that is not the screen
+/// (map screenshots and thumbnails), GameSpace gives SetData that target's size in pixels and the
+/// zoom, which it only keeps: the engine stand-in draws no particles.
 /// </summary>
 public class ParticleRenderer : MonoBehaviour {
 	[System.NonSerialized]
