@@ -39,8 +39,7 @@ public class CannonModule : Module {
 		LAND,
 		SHIPS,
 		DEFENSE,
-		OFF,
-		FULL_POWER = ON
+		OFF
 	}
 
 	public GameObject barrel;

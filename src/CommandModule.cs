@@ -1031,7 +1031,7 @@ public class CommandModule : Module, IBehaviorControllable
         {
 			// AUTO keeps shields up for 90 updates after the last hull damage. The >= 0 test
 			// excludes the int.MinValue "never damaged" marker, whose subtraction would overflow.
-			if (shieldsMode == ShieldModule.FIRE_MODE.ALWAYS || (shieldsMode == ShieldModule.FIRE_MODE.AUTO && this.lastHullDamageUpdateCount >= 0 && GameSpace.instance.updateCount - this.lastHullDamageUpdateCount <= 90))
+			if (shieldsMode == ShieldModule.FIRE_MODE.ON || (shieldsMode == ShieldModule.FIRE_MODE.AUTO && this.lastHullDamageUpdateCount >= 0 && GameSpace.instance.updateCount - this.lastHullDamageUpdateCount <= 90))
             {
                 this.shieldIsActive = true;
                 // The fixed per-update cost is split over the shields that can pay it. With 2

@@ -14,8 +14,7 @@ public class LatheWeapon : MonoBehaviour {
 		MINES,
 		STRUCTURES,
 		OTHER,
-		OFF,
-		FULL_POWER = ON
+		OFF
 	};
 
 

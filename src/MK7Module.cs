@@ -37,8 +37,7 @@ public class MK7Module : Module
 		DOPPELS,
 		SHIPS,
 		DOP_SHIP,
-		OFF,
-		FULL_POWER = ON
+		OFF
 	}
 	
 	public override bool isBuilding

@@ -62,7 +62,7 @@ public class ParticleGrabberModule : Module
 		UpdateIndicator();
 	}
 
-	public enum FIRE_MODE { ON, IN, OFF, FULL_POWER = ON };
+	public enum FIRE_MODE { ON, IN, OFF };
 
 	/// <summary>
 	/// Scales the fill indicator by stored count over capacity, e.g. 150 of 300 gives 0.5; with no

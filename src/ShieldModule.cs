@@ -13,9 +13,7 @@ public class ShieldModule : Module
     {
         ON,
         AUTO,
-        OFF,
-        ALWAYS = ON,
-        FULL_POWER = ON
+        OFF
     }
 
 

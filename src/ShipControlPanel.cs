@@ -170,7 +170,7 @@ public class ShipControlPanel : MonoBehaviour
 			latheButton.SetActive(true);
 			Text statusText = latheButton.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((LatheWeapon.FIRE_MODE)state).ToString();
-			if (state == (int)LatheWeapon.FIRE_MODE.FULL_POWER)
+			if (state == (int)LatheWeapon.FIRE_MODE.ON)
 				latheButton.GetComponent<Image>().color = onColor;
 			else if (state == (int)LatheWeapon.FIRE_MODE.OFF)
 				latheButton.GetComponent<Image>().color = offColor;
@@ -183,7 +183,7 @@ public class ShipControlPanel : MonoBehaviour
 			cannonsButton.SetActive(true);
 			Text statusText = cannonsButton.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((CannonModule.FIRE_MODE)state).ToString();
-			if (state == (int)CannonModule.FIRE_MODE.FULL_POWER)
+			if (state == (int)CannonModule.FIRE_MODE.ON)
 				cannonsButton.GetComponent<Image>().color = onColor;
 			else if (state == (int)CannonModule.FIRE_MODE.OFF)
 				cannonsButton.GetComponent<Image>().color = offColor;
@@ -216,7 +216,7 @@ public class ShipControlPanel : MonoBehaviour
 			particleBeamsButton.SetActive(true);
 			Text statusText = particleBeamsButton.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((SpaceModule.FIRE_MODE)state).ToString();
-			if (state == (int)SpaceModule.FIRE_MODE.FULL_POWER)
+			if (state == (int)SpaceModule.FIRE_MODE.ON)
 				particleBeamsButton.GetComponent<Image>().color = onColor;
 			else if (state == (int)SpaceModule.FIRE_MODE.OFF)
 				particleBeamsButton.GetComponent<Image>().color = offColor;
@@ -261,7 +261,7 @@ public class ShipControlPanel : MonoBehaviour
 			shieldsButton.SetActive(true);
 			Text statusText = shieldsButton.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((ShieldModule.FIRE_MODE)state).ToString();
-			if (state == (int)ShieldModule.FIRE_MODE.FULL_POWER)
+			if (state == (int)ShieldModule.FIRE_MODE.ON)
 				shieldsButton.GetComponent<Image>().color = onColor;
 			else if (state == (int)ShieldModule.FIRE_MODE.OFF)
 				shieldsButton.GetComponent<Image>().color = offColor;
@@ -274,7 +274,7 @@ public class ShipControlPanel : MonoBehaviour
 			particleGrabbersButton.SetActive(true);
 			Text statusText = particleGrabbersButton.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((ParticleGrabberModule.FIRE_MODE)state).ToString();
-			if (state == (int)ParticleGrabberModule.FIRE_MODE.FULL_POWER)
+			if (state == (int)ParticleGrabberModule.FIRE_MODE.ON)
 				particleGrabbersButton.GetComponent<Image>().color = onColor;
 			else if (state == (int)ParticleGrabberModule.FIRE_MODE.OFF)
 				particleGrabbersButton.GetComponent<Image>().color = offColor;
@@ -295,7 +295,7 @@ public class ShipControlPanel : MonoBehaviour
 			mk7Button.SetActive(true);
 			Text statusText = mk7Button.transform.Find("StatusText").GetComponent<Text>();
 			statusText.text = ((MK7Module.FIRE_MODE)state).ToString();
-			if (state == (int)MK7Module.FIRE_MODE.FULL_POWER)
+			if (state == (int)MK7Module.FIRE_MODE.ON)
 				mk7Button.GetComponent<Image>().color = onColor;
 			else if (state == (int)MK7Module.FIRE_MODE.OFF)
 				mk7Button.GetComponent<Image>().color = offColor;
@@ -469,8 +469,9 @@ public class ShipControlPanel : MonoBehaviour
 				// Every ship moves to one past the shared highest mode, so mixed ships end up in
 				// sync. For example, modes 0 and 2 with 4 names both become 3.
 				int currentLatheStateForCM = latheState + 1;
-				// Wraps to the first mode once past OFF, the last distinct value (FULL_POWER is ON).
-				if (currentLatheStateForCM >= (int)LatheWeapon.FIRE_MODE.OFF + 1)
+				// Wraps to the first enum value once past the last name; this assumes the enum
+				// values run 0..n-1.
+				if (currentLatheStateForCM >= System.Enum.GetNames(typeof(LatheWeapon.FIRE_MODE)).Length)
 				{
 					currentLatheStateForCM = 0;
 				}
@@ -507,7 +508,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.CANNON))
 			{
 				int currentCannonStateForCM = cannonState + 1;
-				if (currentCannonStateForCM >= (int)CannonModule.FIRE_MODE.OFF + 1)
+				if (currentCannonStateForCM >= System.Enum.GetNames(typeof(CannonModule.FIRE_MODE)).Length)
 				{
 					currentCannonStateForCM = 0;
 				}
@@ -516,7 +517,7 @@ public class ShipControlPanel : MonoBehaviour
 				while (CannonModule.IsFireModeLegal((CannonModule.FIRE_MODE)currentCannonStateForCM) == false)
 				{
 					currentCannonStateForCM = currentCannonStateForCM + 1;
-					if (currentCannonStateForCM >= (int)CannonModule.FIRE_MODE.OFF + 1)
+					if (currentCannonStateForCM >= System.Enum.GetNames(typeof(CannonModule.FIRE_MODE)).Length)
 					{
 						currentCannonStateForCM = 0;
 					}
@@ -553,7 +554,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.SPACE))
 			{
 				int currentPBeamStateForCM = particleBeamState + 1;
-				if (currentPBeamStateForCM >= (int)SpaceModule.FIRE_MODE.OFF + 1)
+				if (currentPBeamStateForCM >= System.Enum.GetNames(typeof(SpaceModule.FIRE_MODE)).Length)
 				{
 					currentPBeamStateForCM = 0;
 				}
@@ -637,7 +638,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.SHIELD))
 			{
 				int currentShieldStateForCM = shieldState + 1;
-				if (currentShieldStateForCM >= (int)ShieldModule.FIRE_MODE.OFF + 1)
+				if (currentShieldStateForCM >= System.Enum.GetNames(typeof(ShieldModule.FIRE_MODE)).Length)
 				{
 					currentShieldStateForCM = 0;
 				}
@@ -657,7 +658,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.PARTICLEGRABBER))
 			{
 				int currentPgrabStateForCM = pgrabState + 1;
-				if (currentPgrabStateForCM >= (int)ParticleGrabberModule.FIRE_MODE.OFF + 1)
+				if (currentPgrabStateForCM >= System.Enum.GetNames(typeof(ParticleGrabberModule.FIRE_MODE)).Length)
 				{
 					currentPgrabStateForCM = 0;
 				}
@@ -693,7 +694,7 @@ public class ShipControlPanel : MonoBehaviour
 			if (cm.shipPlan.ContainsModulePlan(ShipPlan.ModuleType.MK7))
 			{
 				int currentmk7StateForCM = mk7State + 1;
-				if (currentmk7StateForCM >= (int)MK7Module.FIRE_MODE.OFF + 1)
+				if (currentmk7StateForCM >= System.Enum.GetNames(typeof(MK7Module.FIRE_MODE)).Length)
 				{
 					currentmk7StateForCM = 0;
 				}

@@ -45,7 +45,6 @@ public class SpaceModule : Module
 		PLASMA,
 		PARTICLES,
         OFF,
-        FULL_POWER = ON
     }
 
     public override void Init(ShipPlan shipPlan, int anchorCellX, int anchorCellY) {
