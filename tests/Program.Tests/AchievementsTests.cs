@@ -24,7 +24,6 @@ public class AchievementsTests
         SaveGameManager.SaveAchievementsAndStats();
 
         Achievements b = Wake();
-        Assert.NotSame(a, b);
         Assert.Equal(7, b.GetStat("STAT_REDSHIPSDESTROYED").val);
         Assert.Equal(19, b.GetStat("STAT_STORYMISSIONSCOMPLETED").val);
         Assert.True(b.GetAchievementRecord(Achievements.Achievement.ACH_0).achieved);

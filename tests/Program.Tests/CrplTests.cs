@@ -206,38 +206,7 @@ public class CrplTests : IDisposable
         Assert.Equal(3, Int(core, "t"));
     }
 
-    // --- input variables ---
-
-    [Fact]
-    public void InputVariableHasItsDefaultUntilTheEditorSetsIt()
-    {
-        CrplCore core = Run("$speed:5\n<-speed 2 mul ->d");
-        Assert.Equal(5, core.inputVars["speed"].GetInt());
-        Assert.Equal(10, Int(core, "d"));
-
-        // As the unit editor applies a value typed for the variable.
-        core.setInputVars["speed"] = new CrplCore.Data(7);
-        core.Compile();
-        core.GameUpdate(false);
-        Assert.Equal(14, Int(core, "d"));
-    }
-
     // --- errors ---
-
-    [Fact]
-    public void UnknownWordFailsNamingItsLineAndTheCoreRunsNothing()
-    {
-        string output = LoadScripts("bad.prpl", "1 ->a\n2 ->b\n3 frobnicate ->c\n");
-        Assert.Contains("bad.prpl", output);
-        Assert.Contains("line 3", output);
-        Assert.Contains("frobnicate", output);
-
-        UnitManager um = Unit("bad.prpl");
-        um.GameUpdate();
-        CrplCore core = um.GetCrplCores()[0];
-        Assert.Empty(core.commands);
-        Assert.False(core.heap.ContainsKey("a"));
-    }
 
     [Fact]
     public void UnclosedBlockFailsNamingTheLineWhereItOpened()

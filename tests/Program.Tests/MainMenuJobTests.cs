@@ -83,10 +83,11 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J4_CodexOpensPagesAndEngageRecordsTheAchievement()
+    public void J4_CodexAndEpilogueOpenPagesAndEngageRecordsTheAchievement()
     {
         File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");
         MissionCompletionStats.SetData("15Story", 9000);   // the story completion the Codex needs, in mcs.dat
+        MissionCompletionStats.SetData("16Story", 9000);   // and the one the Epilogue needs
         string shown = StartHarness.Start("frames 60\ncall MainMenu ShowMissions true\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel17");
         Assert.DoesNotContain("LockCover", shown);
 
@@ -107,6 +108,18 @@ public class MainMenuJobTests
         // A new start loads ach_stat.dat with the Codex achievement in it.
         StartHarness.Start("frames 60");
         Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_17).achieved);
+
+        // The Epilogue card opens its pages the same way; its engage records ACH_19.
+        shown = StartHarness.Run("call MainMenu ShowMissions true\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18");
+        Assert.DoesNotContain("LockCover", shown);
+        shown = StartHarness.Run("call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18/Epilogue LaunchMission\nframes 5\n" +
+            "call Canvas/EpiloguePanel OnNextClicked\ncall Canvas/EpiloguePanel OnNextClicked\nshow Canvas");
+        Assert.Contains("Page2", shown);
+        Assert.Contains("EngageButton", shown);
+        StartHarness.Run("call Canvas/EpiloguePanel OnEngageClicked\nframes 60");
+        Assert.True(MissionCompletionStats.IsMissionComplete("Epilogue"));
+        StartHarness.Start("frames 60");
+        Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_19).achieved);
     }
 
     [Fact]
