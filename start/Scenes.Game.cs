@@ -370,6 +370,10 @@ public static partial class Scenes
     static void AchievementsObject()
     {
         Achievements achievements = Ui("Achievements", null).AddComponent<Achievements>();
+        // Each achievement's colour icon (earned) and greyscale one (not yet earned).
+        string[] names = Enum.GetNames(typeof(Achievements.Achievement));
+        achievements.achievementSprites = Array.ConvertAll(names, name => NewSprite(name));
+        achievements.achievementBWSprites = Array.ConvertAll(names, name => NewSprite(name + "_BW"));
         foreach (Component blank in new Component[] { achievements.popupTitle, achievements.popupDesc })
             if (blank != null)
                 blank.transform.SetParent(achievements.transform, false);

@@ -119,12 +119,17 @@ public class MainMenuJobTests
 
         Achievements.instance.SetStat("STAT_REDSHIPSDESTROYED", 7);
         Achievements.instance.SetStat("STAT_STORYMISSIONSCOMPLETED", 2);
+        Achievements.instance.UnlockAchievement(Achievements.Achievement.ACH_16, true);
         SaveGameManager.SaveAchievementsAndStats();
         shown = StartHarness.Start("frames 60\ncall MainMenu ShowAchievements true\nshow Canvas/AchievementsPanel");
         Assert.Equal("statVal  \"7\"", NextLineAfter(shown, "statName  \"Red ships destroyed\""));
         Assert.Equal("statVal  \"0\"", NextLineAfter(shown, "statName  \"Blue ships lost\""));
         Assert.Equal("progressText  \"11%\"", NextLineAfter(shown, "progressContainer"));
         Assert.Contains("achievementName  \"Epilogue\"", shown);
+        // An earned achievement shows its colour icon, one not yet earned its greyscale one.
+        AchievementRow[] rows = Commands.Find("Canvas/AchievementsPanel").GetComponentsInChildren<AchievementRow>();
+        Assert.Equal("ACH_16", Array.Find(rows, r => r.achievementName.text == "Story 15").image.sprite.name);
+        Assert.Equal("ACH_18_BW", Array.Find(rows, r => r.achievementName.text == "Story 16").image.sprite.name);
     }
 
     [Fact]
