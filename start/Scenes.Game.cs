@@ -235,8 +235,7 @@ public static partial class Scenes
         MissionDataPanels(controls, ui, gs.editorPanel.transform);
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
-        ScoreTable scores = controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>();
-        scores.scoreRowPrefab = Swap(scores.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
+        ScoreRows(controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>(), true);
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
             controls.specialMissionCompletePanel, controls.shipControlPanel })
             panel.gameObject.SetActive(false);

@@ -43,7 +43,27 @@ public static partial class Scenes
         });
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
         UiPrefab("ComboBoxItem", typeof(ComboBoxItem));
-        UiPrefab("CarouselPanel", typeof(CarouselPanel));
+        // A carousel slot of the Exchange: its box shows a map; the box's details, times and report panels are the slot's own.
+        Resources.RegisterPrefab("Prefabs/CarouselExchangePanel", delegate
+        {
+            CarouselExchangePanel panel = Ui("CarouselExchangePanel", null).AddComponent<CarouselExchangePanel>();
+            MissionHeapBox box = panel.mainPanel;
+            box.gameObject.AddComponent<Image>();
+            box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
+            box.cep = Host(box.cep, panel.gameObject);
+            box.detailsPanel = Host(box.detailsPanel, panel.detailsPanel.gameObject);
+            box.timesPanel = Host(box.timesPanel, panel.timesPanel.gameObject);
+            box.reportPanel = Host(box.reportPanel, panel.reportPanel.gameObject);
+            MissionHeapDetailPanel detail = panel.detailsPanel;
+            detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
+            detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
+            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
+            detail.loadGamePanel.gameObject.SetActive(false);
+            ScoreRows(panel.timesPanel.scoreTable);
+            foreach (Component part in new Component[] { detail, panel.timesPanel, panel.reportPanel })
+                part.gameObject.SetActive(false);
+            return panel.gameObject;
+        });
         UiPrefab("FileBrowserPanel", typeof(SkywardRay.FileBrowser.SkywardFileBrowser));
     }
 
@@ -371,10 +391,19 @@ public static partial class Scenes
         return dropdown;
     }
 
-    static void ScoreRows(ScoreTable table)
+    // A score table's rows and time buttons (the chosen one outlined); its submit fields are on its submit
+    // panel, shown only where a finished mission submits its time (a menu's table queries when a map is picked).
+    static void ScoreRows(ScoreTable table, bool missionComplete = false)
     {
         table.scoreRowPrefab = Swap(table.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
-        table.refreshOnStart = false;
+        table.refreshOnStart = missionComplete;
+        table.submitNameInputField.transform.SetParent(table.submitScoreGO.transform, false);
+        table.submitGroupInputField.transform.SetParent(table.submitScoreGO.transform, false);
+        table.showSubmitScore = missionComplete;
+        table.timeButtonAll.AddComponent<Outline>();
+        table.timeButtonRecent.AddComponent<Outline>();
+        table.timeButtonAll.AddComponent<Button>().onClick.AddListener(table.OnTimeAll);
+        table.timeButtonRecent.AddComponent<Button>().onClick.AddListener(table.OnTimeRecent);
     }
 
     // The Exchange: carousel (perspective) and grid views of the mission heap.
@@ -396,7 +425,7 @@ public static partial class Scenes
             heap.gridMissionHeapBoxPrefab = Swap(heap.gridMissionHeapBoxPrefab, Asset("Prefabs/GridMissionHeapBox"));
             heap.exchangeSpinnerPanelPrefab = Swap(heap.exchangeSpinnerPanelPrefab, Asset("Prefabs/ExchangeSpinnerPanel"));
             if (heap.carousel != null)
-                heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselPanel"));
+                heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselExchangePanel"));
             heap.pannelSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.EXCHANGE;
             heap.pannelSpinner.emptyPanelPrefab = Swap(heap.pannelSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
             // A page of the grid: the panel and its box container hold 4 x 3 boxes.
@@ -409,6 +438,8 @@ public static partial class Scenes
             GridMissionHeapDetailPanel detail = heap.gridMissionHeapDetailPanel;
             detail.missionHeapPanel = Host(detail.missionHeapPanel, screen);
             detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
+            detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
+            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
             detail.loadGamePanel.gameObject.SetActive(false);
             heap.gridMissionHeapTimesPanel.missionHeapPanel = Host(heap.gridMissionHeapTimesPanel.missionHeapPanel, screen);
             ScoreRows(heap.gridMissionHeapTimesPanel.scoreTable);

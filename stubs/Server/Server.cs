@@ -169,6 +169,8 @@ namespace GameServer
                     return Text("1 Unknown query.");
                 case "reportMap.php":
                     return Text(store.Report(Field(form, "guid"), Field(form, "reason"), Field(form, "key"), Field(form, "user"), Field(form, "group")));
+                case "rateMap.php":
+                    return Text(store.Rate(Field(form, "guid"), Field(form, "rating"), Field(form, "key")));
                 case "simulacrumQuery.php":
                     return Text(store.SimulacrumList(Field(form, "gameUID")));
                 case "simulacrumUpload.php":

@@ -126,7 +126,7 @@ namespace GameServer
         /// <summary>
         /// The exchange list, newest first, gzip of &lt;maps&gt;&lt;m&gt; records as
         /// MissionHeapPanel.GetMapListFromMetadata reads them. Scores and median time come from the
-        /// stored scores of each map's guid. The game sends no ratings, so r and n stay 0.
+        /// stored scores of each map's guid; r and n are the average and count of its ratings.
         /// </summary>
         public byte[] MapList()
         {
@@ -154,8 +154,8 @@ namespace GameServer
                     new XElement("o", Attr(m, "downloads")),
                     new XElement("s", best.Count),
                     new XElement("d", median),
-                    new XElement("r", 0),
-                    new XElement("n", 0),
+                    new XElement("r", m.Elements("rating").Any() ? Math.Round(m.Elements("rating").Average(x => IntAttr(x, "value")), 1).ToString(CultureInfo.InvariantCulture) : "0"),
+                    new XElement("n", m.Elements("rating").Count()),
                     new XElement("p", Attr(m, "topic")),
                     new XElement("u", tn.Exists ? tn.Length : 0),
                     new XElement("f", mf.Exists ? mf.Length : 0)));
@@ -205,6 +205,23 @@ namespace GameServer
                 new XAttribute("user", user),
                 new XAttribute("group", group)));
             Save("reports.xml", reports);
+            return "0";
+        }
+
+        /// <summary>
+        /// A player's rating (1 to 10) of a map, kept in the map's record; a new rating from the same
+        /// key replaces the old one.
+        /// </summary>
+        public string Rate(string guid, string rating, string key)
+        {
+            XElement maps = Load("maps.xml", "maps");
+            XElement m = FindMap(maps, guid);
+            int value;
+            if (m == null || !int.TryParse(rating, out value) || value < 1 || value > 10)
+                return "1 Unknown map or rating.";
+            m.Elements("rating").Where(x => Attr(x, "key") == key).Remove();
+            m.Add(new XElement("rating", new XAttribute("key", key), new XAttribute("value", value)));
+            Save("maps.xml", maps);
             return "0";
         }
 

@@ -72,24 +72,63 @@ public class OnlineJobTests : ServerJobTest
         Assert.NotNull(GameSpace.instance);
         Assert.Equal(GameSpace.CATEGORY.HEAP, GameSpace.launchCategory);
         Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
+
+        // A save of it is listed on its detail panel, and loads.
+        const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
+        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false\ncall " + Menu + " LeaveMission\nframes 60");
+        shown = StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnLoadSavedMissionClicked\nframes 5\nshow " + Detail + "/loadGamePanel");
+        Assert.Contains("\"mysave\"", shown);
+        GameSpace played = GameSpace.instance;
+        StartHarness.Run("call " + Detail + "/loadGamePanel LoadGameClicked false\nframes 60");
+        Assert.NotSame(played, GameSpace.instance);
+        Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
+
+        // The carousel view shows the map in a slot of its own, whose details play it.
+        const string Slot = "PerspectiveCanvas/MissionHeapPanel/carousel/CarouselExchangePanel(Clone)";
+        shown = StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\ncall " + Menu + " LeaveMission\nframes 60\n" +
+            "call MainMenu ShowHeapCarousel\nframes 10\ncall " + Slot + "/mainPanel OnDetailsClicked\nframes 2\nshow " + Slot);
+        Assert.Contains("titleText  \"Red Shift\"", shown);
+        Assert.Contains("playButton", shown.Substring(shown.IndexOf("detailsPanel")));
+        played = GameSpace.instance;
+        StartHarness.Run("call " + Slot + "/detailsPanel OnPlayClicked\nframes 60");
+        Assert.NotSame(played, GameSpace.instance);
+        Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
     }
 
     [Fact]
     public void ScoreTableSubmitsACompletedExchangeMissionAndListsIt()
     {
         server.AddMap("Ann", "Red Shift", 120, 80, "Small", "7", ExchangeMap("1Story"), null);
+        // A time set on it long ago, in the all-time table but not the recent one.
+        string guid = System.Xml.Linq.XElement.Load(Path.Combine(folder, "maps.xml")).Element("map").Attribute("guid").Value;
+        File.WriteAllText(Path.Combine(folder, "scores.xml"), "<scores><score ts=\"0\" guid=\"" + guid + "\" user=\"Old\" group=\"\" time=\"500\" plays=\"1\" /></scores>");
         StartHarness.Start("frames 60\ncall MainMenu ShowHeapGrid\nframes 10\ncall " + Box + " OnDetailsClicked\ncall " + Detail + " OnDownladClicked\nframes 5\ncall " + Detail + " OnPlayClicked\nframes 60\ncall GameSpace MissionComplete true\nframes 5");
         const string Scores = "UICanvas/GameControls/missionCompletePanel/scoresGameObject";
-        StartHarness.Run("set " + Scores + "/submitNameInputField Zed\ncall " + Scores + " OnSubmitScore");
+        StartHarness.Run("set " + Scores + "/submitScoreGO/submitNameInputField Zed\ncall " + Scores + " OnSubmitScore");
         string shown = RunUntil("frames 1\nshow " + Scores + "/scoreRowsContainer", "\"Zed\"");
         Assert.Contains("rankText  \"1\"", shown);
         Assert.Contains("nameText  \"Zed\"", shown);
 
-        // Back on the Exchange the map's times list it, and the player can rate it.
-        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\ncall " + Box + " OnTimesClicked\nframes 3\nshow " + Grid + "gridMissionHeapTimesPanel/scoreTable/scoreRowsContainer");
+        // Back on the Exchange the map's times list it (no submit there), everyone's when the name filter is
+        // cleared, and the recent ones without the old time.
+        const string Times = Grid + "gridMissionHeapTimesPanel/scoreTable";
+        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\ncall " + Box + " OnTimesClicked\nframes 3\nshow " + Times);
         Assert.Contains("nameText  \"Zed\"", shown);
+        Assert.DoesNotContain("submitNameInputField", shown);
+        shown = StartHarness.Run("set " + Times + "/filterNameInputField \"\"\ncall " + Times + " OnFilterNameChanged\nframes 2\nshow " + Times + "/scoreRowsContainer");
+        Assert.Contains("nameText  \"Old\"", shown);
+        shown = StartHarness.Run("click " + Times + "/timeButtonRecent\nframes 2\nshow " + Times + "/scoreRowsContainer");
+        Assert.Contains("nameText  \"Zed\"", shown);
+        Assert.DoesNotContain("Old", shown);
+        shown = StartHarness.Run("click " + Times + "/timeButtonAll\nframes 2\nshow " + Times + "/scoreRowsContainer");
+        Assert.Contains("nameText  \"Old\"", shown);
+
+        // The player rates it: the server counts the rating, and the list shows it.
         shown = StartHarness.Run("call " + Grid + "gridMissionHeapTimesPanel OnCloseClicked\ncall " + Detail + "/ratingWidget RateClicked 8\nshow " + Detail + "/ratingWidget");
         Assert.Contains("ratingText  \"8\"", shown);
+        shown = StartHarness.Run("frames 130\nshow " + Box);
+        Assert.Contains("ratingText  \"8\"", shown);
+        Assert.Contains("ratingNumText  \"1\"", shown);
     }
 
     // A 32 x 32 logo as base64 PNG.
