@@ -235,8 +235,7 @@ public static partial class Scenes
         MissionDataPanels(controls, ui, gs.editorPanel.transform);
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
-        ScoreTable scores = controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>();
-        scores.scoreRowPrefab = Swap(scores.scoreRowPrefab, Asset("Prefabs/ScoreRow"));
+        ScoreRows(controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>(), true);
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
             controls.specialMissionCompletePanel, controls.shipControlPanel })
             panel.gameObject.SetActive(false);
@@ -370,6 +369,10 @@ public static partial class Scenes
     static void AchievementsObject()
     {
         Achievements achievements = Ui("Achievements", null).AddComponent<Achievements>();
+        // Each achievement's colour icon (earned) and greyscale one (not yet earned).
+        string[] names = Enum.GetNames(typeof(Achievements.Achievement));
+        achievements.achievementSprites = Array.ConvertAll(names, name => NewSprite(name));
+        achievements.achievementBWSprites = Array.ConvertAll(names, name => NewSprite(name + "_BW"));
         foreach (Component blank in new Component[] { achievements.popupTitle, achievements.popupDesc })
             if (blank != null)
                 blank.transform.SetParent(achievements.transform, false);
