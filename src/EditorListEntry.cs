@@ -13,9 +13,8 @@ public class EditorListEntry: MonoBehaviour {
 		}
 		set{
 			_directory=value;
-			// This drops everything after the last dot in the folder name, so "Level.v2" shows as
-			// "Level". Setting null throws.
-			text.text=Path.GetFileNameWithoutExtension(_directory.Name);
+			// The folder's whole name, so "Level.v2" shows as "Level.v2". Setting null throws.
+			text.text=_directory.Name;
             dateText.text = _directory.LastWriteTime.ToString();
         }
 	}

@@ -19,7 +19,7 @@ public class ScriptEditorPaneManager : MonoBehaviour{
     
     public void EditScriptClicked(String s ) {
         try {
-            System.Diagnostics.Process.Start(s);
+            System.Diagnostics.Process.Start(new ProcessStartInfo(s) { UseShellExecute = true });
         } catch( Exception ex ) {
             UnityEngine.Debug.Log( "Exception: " + ex );
         }
