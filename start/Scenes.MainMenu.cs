@@ -210,8 +210,11 @@ public static partial class Scenes
         MiscMenuManager misc = Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
         misc.errorText.AddComponent<Text>().text = "The folder does not exist.";
         Place(manager.controlsPanel, "ControlsPanel", menu, false);
-        Place(manager.editModePanel, "EditModePanel", menu, false);
+        Place(manager.editModePanel, "EditModePanel", menu, false).AddComponent<EditModePanel>();   // saves the edited map
         SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu, false).AddComponent<SaveLoadMenuManager>();
+        saveLoad.confirmSavePanel.SetActive(false);     // shown when the name is taken, or by the delete button
+        saveLoad.confirmDeletePanel.SetActive(false);
+        Label("DeleteButton", saveLoad.transform, "Delete").gameObject.AddComponent<Button>().onClick.AddListener(delegate { saveLoad.confirmDeletePanel.SetActive(true); });
         saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
         saveLoad.saveGameInputField.AddComponent<InputField>();
         foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })
@@ -448,7 +451,9 @@ public static partial class Scenes
         EditorMenuManager list = editor.AddComponent<EditorMenuManager>();
         list.editorListEntryPrefab = Swap(list.editorListEntryPrefab, Asset("Prefabs/EditorListEntry"));
         Place(list.confirmDeletePanel, "ConfirmDeletePanel", editor.transform, false);
-        Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
+        CreateMapMenuManager create = Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
+        create.presetAspectRatio.onValueChanged.AddListener(create.AspectRatioToggled);
+        create.presetAspectRatio.isOn = true;   // the size buttons show the preset ratios first
     }
 
     // The ship editor: the ship browser and its child EditLoadoutPanel (found by name).

@@ -126,6 +126,10 @@ public class PlayJobTests
             "set " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false"));
         int units = GameSpace.instance.units.Count;
         Assert.True(File.Exists(SavesDir() + "mysave.pf1"));
+        // The same name again asks first; the confirm panel saves over it and closes.
+        Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("show " + Menu));
+        Assert.Contains("confirmSavePanel", StartHarness.Run("call " + Menu + " SaveGameEntryClicked false\nshow " + Menu));
+        Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("call " + Menu + " ConfirmSaveClicked\nshow " + Menu));
 
         string shown = StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu ShowMissions true\nframes 30\n" +
             "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LoadSavedMissionClicked\nframes 10\n" +
@@ -145,7 +149,11 @@ public class PlayJobTests
         Assert.Contains("OpeningPanel", shown);
         Assert.Equal(units, GameSpace.instance.units.Count);
 
-        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField mysave\ncall " + Menu + " ConfirmDeleteClicked");
+        // Delete asks first too.
+        Assert.DoesNotContain("confirmDeletePanel", StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu +
+            "/saveGameInputField mysave\nshow " + Menu));
+        Assert.Contains("confirmDeletePanel", StartHarness.Run("click " + Menu + "/DeleteButton\nshow " + Menu));
+        StartHarness.Run("call " + Menu + " ConfirmDeleteClicked");
         Assert.False(File.Exists(SavesDir() + "mysave.pf1"));
 
         StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu LoadMissionClicked");
