@@ -63,6 +63,7 @@ public class CommonUnitEditor : MonoBehaviour
 
     public void OnEnable()
     {
+        Refresh();   // shown when a common unit is selected: its values
     }
 
     /// <summary>

@@ -39,6 +39,7 @@ public class EmitterEditor : MonoBehaviour {
     void OnEnable() {
 			if (particleType!=null) { particleType.Hide(); } // due to Unity bug
 			if (particleShape!=null) { particleShape.Hide(); } // due to Unity bug
+			Refresh();   // shown when an emitter is selected: its values
 		}
 
 	public void Apply() {

@@ -55,6 +55,8 @@ public class GameControls : MonoBehaviour
     public Text landPhalanxAmtText;
     public Text landRelayAmtText;
     public Toggle redBuildStrucVisibleToggle;
+    // The editor's unit panes, one for each EDITOR_PANES after NONE, in that order.
+    public GameObject[] editorPanes;
 
     // Ghosts
     [NonSerialized]
@@ -160,6 +162,12 @@ public class GameControls : MonoBehaviour
         {
             _selectedUnit = value;
             showingEditorPane = GetEditorPane(value);
+            // Only the pane of the selected unit's kind shows, turned off and on so that it reads the new unit.
+            for (int i = 0; i < editorPanes.Length; i++)
+            {
+                editorPanes[i].SetActive(false);
+                editorPanes[i].SetActive(i + 1 == (int)showingEditorPane);
+            }
         }
     }
 

@@ -33,6 +33,7 @@ public static partial class Scenes
         UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
         UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
         UiPrefab("VarListEntry", typeof(VarListEntry));
+        UiPrefab("CustomImageBox", typeof(CustomImageBox));
         Resources.RegisterPrefab("Prefabs/ConversationPageEditPanel", BuildConversationPageEditPanel);
         Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
         foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
@@ -172,6 +173,9 @@ public static partial class Scenes
             else if (f.FieldType == typeof(Sprite) && f.GetValue(gs) == null)
                 f.SetValue(gs, NewSprite(f.Name));
         }
+        gs.fileBrowserPanelPrefab = Swap(gs.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));   // picks a custom image
+        gs.customImageAtlas = new Texture2D(2048, 2048);     // the custom images' atlases, 2048 pixels square
+        gs.customImagePPAtlas = new Texture2D(2048, 2048);
 
         // The singletons: mesh-drawn layers (Plasma and Land find their 16 submeshes by name).
         Layer(gs.particles, "Particles");
@@ -193,6 +197,7 @@ public static partial class Scenes
         foreach (Camera c in new Camera[] { gs.uiPerspectiveCamera, gs.flatCanvasCamera, gs.backgroundCamera, gs.powerAreaCamera,
             gs.plasmaCamera, gs.rangeIndicatorCamera, gs.particleCamera, gs.landCamera })
             c.transform.SetParent(cam.transform, false);
+        gs.particleCamera.gameObject.AddComponent<ParticleRenderer>();   // told the target size before a screenshot's pass
 
         // The canvases (UI scale applies to each).
         Transform ui = Canvas(Place(gs.UICanvas, "UICanvas", null, true));
@@ -207,7 +212,7 @@ public static partial class Scenes
         debugText.transform.SetParent(ui, false);
         debugText.AddComponent<DebugText>();
         Place(gs.editorPanel, "EditorPanel", ui, false);
-        EditorPanes(gs.editorPanel.transform);
+        EditorPanes(gs.gameControls, gs.editorPanel.transform);
         Place(gs.debugPanel, "DebugPanel", ui, false);
         Place(gs.specialOpeningPanel, "SpecialOpening", ui, false);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
@@ -291,25 +296,92 @@ public static partial class Scenes
         techButton.gameObject.AddComponent<Button>().onClick.AddListener(delegate { techPanel.SetActive(!techPanel.activeSelf); });
     }
 
-    // The editor's panes under EditorPanel (shown in edit mode): the map's scripts and the common unit's settings.
-    static void EditorPanes(Transform editorPanel)
+    // The editor's panes under EditorPanel (shown in edit mode): the map's scripts; the settings of the selected
+    // unit (GameControls.editorPanes, in EDITOR_PANES order: the pane of the unit's kind shows); and the panels
+    // GameControls holds, opened by the editor's buttons (structures, units to add, space settings, custom images).
+    static void EditorPanes(GameControls controls, Transform editorPanel)
     {
         ScriptEditorPaneManager scripts = Ui("ScriptEditorPane", editorPanel).AddComponent<ScriptEditorPaneManager>();
         scripts.scriptListEntryPrefab = Swap(scripts.scriptListEntryPrefab, Asset("Prefabs/ScriptListEntry"));
         scripts.confirmDeletePanel.SetActive(false);
 
-        GameObject unitEditorGo = Ui("CommonUnitEditor", null);
-        unitEditorGo.SetActive(false);      // its settings panel reads the game's selection when shown
-        CommonUnitEditor unitEditor = unitEditorGo.AddComponent<CommonUnitEditor>();
-        Place(unitEditorGo, "CommonUnitEditor", editorPanel, true);
+        Type[] editors = { typeof(CommonUnitEditor), typeof(EmitterEditor), typeof(EnergySourceEditor), typeof(LandEnergySourceEditor),
+            typeof(ShipSpawnerEditor), typeof(DoppelSpawnerEditor), typeof(StunnerSpawnerEditor), typeof(MireSpawnerEditor),
+            typeof(AmpGemEditor), typeof(AmpGemFactoryEditor), typeof(InfoPickupEditor), typeof(ShipPickupEditor) };
+        controls.editorPanes = new GameObject[editors.Length];
+        for (int i = 0; i < editors.Length; i++)
+        {
+            controls.editorPanes[i] = Ui(editors[i].Name, editorPanel);
+            controls.editorPanes[i].SetActive(false);   // each reads the game's selection when shown
+            controls.editorPanes[i].AddComponent(editors[i]);
+        }
+        CommonUnitEditor unitEditor = controls.editorPanes[0].GetComponent<CommonUnitEditor>();
         unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
         unitEditor.varListItemPrefab = Swap(unitEditor.varListItemPrefab, Asset("Prefabs/VarListEntry"));
         unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("NONE"));
         unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("DEFAULT"));
         unitEditor.imageLayerName.options.Add(new Dropdown.OptionData("Default"));
+        // The dropdowns' options in the order the editors read them (particle type FREE, TRIANGLE, SQUARE; the
+        // emitter's pattern by ENEMYPATTERN value; spawned ship types and behaviours by name).
+        EmitterEditor emitter = controls.editorPanes[1].GetComponent<EmitterEditor>();
+        foreach (string o in "FREE TRIANGLE SQUARE".Split(' '))
+            emitter.particleType.options.Add(new Dropdown.OptionData(o));
+        foreach (string o in "SINGLE CHAIN BOX CENTI BAR WHEEL".Split(' '))
+            emitter.particleShape.options.Add(new Dropdown.OptionData(o));
+        ShipSpawnerEditor ship = controls.editorPanes[4].GetComponent<ShipSpawnerEditor>();
+        DoppelSpawnerEditor doppel = controls.editorPanes[5].GetComponent<DoppelSpawnerEditor>();
+        foreach (Dropdown d in new Dropdown[] { ship.shipType, doppel.shipType })
+            foreach (string o in ("CUSTOM MIRROR RANDOM RAND_MED RAND_SMALL " + string.Join(" ", ShipBrowserPanel.shipNames)).Split(' '))
+                d.options.Add(new Dropdown.OptionData(o));
+        foreach (Dropdown d in new Dropdown[] { ship.shipBehavior, doppel.shipBehavior })
+            foreach (string o in Enum.GetNames(typeof(ShipBehaviors.BEHAVIOR)))
+                d.options.Add(new Dropdown.OptionData(o));
+        ship.shipType.onValueChanged.AddListener(ship.ShipTypeChanged);
+        doppel.shipType.onValueChanged.AddListener(doppel.ShipTypeChanged);
 
-        // Saving the map (the game menu's edit-mode panel, reached here without the menu key).
-        Ui("EditModePanel", editorPanel).AddComponent<EditModePanel>();
+        // The structure brush (the edit-structure button opens it): each button marks its choice with an Outline.
+        StrucPanel struc = controls.strucPanel.AddComponent<StrucPanel>();
+        Button[] directions = { struc.rightToggle, struc.topRightToggle, struc.topToggle, struc.topLeftToggle, struc.leftToggle,
+            struc.bottomLeftToggle, struc.bottomToggle, struc.bottomRightToggle, struc.centerToggle };   // CDirection order
+        for (int i = 0; i < directions.Length; i++)
+        {
+            int dir = i;
+            directions[i].gameObject.AddComponent<Outline>();
+            directions[i].onClick.AddListener(delegate { struc.SetDirection(dir); });
+        }
+        struc.strucButton.gameObject.AddComponent<Outline>();
+        struc.armorButton.gameObject.AddComponent<Outline>();
+        struc.strucButton.onClick.AddListener(struc.StrucButtonClicked);
+        struc.armorButton.onClick.AddListener(struc.ArmorButtonClicked);
+        controls.editStrucButton.AddComponent<Button>().onClick.AddListener(delegate { controls.strucPanel.SetActive(!controls.strucPanel.activeSelf); });
+
+        // The units to add, a button each (a ghost follows the mouse until a click places it).
+        AddStructuresPanel add = controls.addStructuresPanel.AddComponent<AddStructuresPanel>();
+        add.gameControls = Host(add.gameControls, controls.gameObject);
+        foreach (string unit in new string[] { "CommonUnit", "Emitter", "EnergySource", "LandEnergySource", "ShipSpawner", "DoppelSpawner",
+            "StunnerSpawner", "MireSpawner", "AmpGem", "AmpGemFactory", "InfoPickup", "ShipPickup" })
+            Label(unit + "Button", add.transform, unit).gameObject.AddComponent<Button>().onClick.AddListener(delegate { controls.BuildUnitClicked(unit); });
+        controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
+
+        // The map's custom images: a box for each of the 326 images, in six groups that its group buttons switch.
+        GameObject imagesGo = Ui("CustomImagesPanel", editorPanel.parent);
+        imagesGo.SetActive(false);
+        CustomImagesPanel images = imagesGo.AddComponent<CustomImagesPanel>();
+        images.customImageBoxPrefab = Swap(images.customImageBoxPrefab, Asset("Prefabs/CustomImageBox"));
+        images.customImageBoxContainers = new Transform[6];
+        images.imageGroupButtons = new Button[6];
+        for (int i = 0; i < 6; i++)
+        {
+            int group = i;
+            images.customImageBoxContainers[i] = Ui("Group" + i, imagesGo.transform).transform;
+            images.imageGroupButtons[i] = Ui("GroupButton" + i, imagesGo.transform, typeof(Button)).GetComponent<Button>();
+            Ui("SelectedImage", images.imageGroupButtons[i].transform, typeof(Image));
+            images.imageGroupButtons[i].onClick.AddListener(delegate { images.imageGroup = group; });
+        }
+        images.imageGroup = 0;
+
+        foreach (GameObject panel in new GameObject[] { controls.addStructuresPanel, controls.generalSettingsPanel, imagesGo })
+            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(true); });
     }
 
     // The mission's title and description (GameControls.setMissionDataPanel) and its conversations, each

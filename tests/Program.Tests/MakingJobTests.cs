@@ -38,6 +38,8 @@ public class MakingJobTests
 
     const string Editor = "Canvas/EditorMenuPanel";
     const string Panes = "UICanvas/EditorPanel";
+    // Saving the map: the game's menu button opens the menu on its edit-mode panel.
+    const string Save = "call UICanvas/GameControls MenuButtonClicked\ncall UICanvas/GameControls/menuPanel/EditModePanel SaveClicked";
 
     // Opens the editor's map list and creates a 64x48 map; returns what the start printed.
     static string CreateMap(string name)
@@ -56,28 +58,32 @@ public class MakingJobTests
     }
 
     // J12 (and issue 8): a map is created, GameControls.CreateEmitter puts an emitter at the cell (through
-    // UnitManager.CreateUnit), the map is saved and reopened from the list with it; the same name again
-    // is refused; the list deletes the map.
+    // UnitManager.CreateUnit); selected, it shows the emitter's editor pane, whose setting is applied; the map
+    // is saved through the menu button and reopened from the list (by its whole name, dot and all) with the
+    // emitter and its setting; the same name again is refused; the list deletes the map.
     [Fact]
     public void EditorMapIsCreatedSavedReopenedAndDeleted()
     {
-        CreateMap("Beta");
-        StartHarness.Run("call UICanvas/GameControls CreateEmitter 10 12\nframes 2");
+        const string Emitter = Panes + "/EmitterEditor";
+        CreateMap("Beta.2");
+        StartHarness.Run("call UICanvas/GameControls CreateEmitter 10 12\nframes 2\ncall Emitter set_selected true");
         Assert.NotNull(EmitterAt(10, 12));
-        StartHarness.Run("call " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60");
+        Assert.Contains("maxParticles  \"" + EmitterAt(10, 12).MAX_PARTICLE_COUNT + "\"", StartHarness.Run("show " + Emitter));
+        StartHarness.Run("set " + Emitter + "/maxParticles 123\ncall " + Emitter + " Apply\n" + Save + "\ncall GameSpace LeaveGame\nframes 60");
 
-        string shown = StartHarness.Run("set " + Editor + "/CreateMapPanel/nameInput Beta\nset " + Editor + "/CreateMapPanel/widthInput 64\n" +
+        string shown = StartHarness.Run("set " + Editor + "/CreateMapPanel/nameInput Beta.2\nset " + Editor + "/CreateMapPanel/widthInput 64\n" +
             "set " + Editor + "/CreateMapPanel/heightInput 48\ncall " + Editor + "/CreateMapPanel CreateMapButtonClicked\nshow " + Editor);
         Assert.Contains("errorText  \"Map already exists.\"", shown);
-        Assert.Contains("text  \"Beta\"", shown);
+        Assert.Contains("text  \"Beta.2\"", shown);
 
         StartHarness.Run("call " + Editor + "/filePanel/EditorListEntry(Clone) EditButtonClicked\nframes 30");
         Assert.True(GameSpace.editMode);
         Assert.NotNull(EmitterAt(10, 12));
+        Assert.Contains("maxParticles  \"123\"", StartHarness.Run("call Emitter set_selected true\nshow " + Emitter));
 
         StartHarness.Run("call GameSpace LeaveGame\nframes 60\ncall " + Editor + "/filePanel/EditorListEntry(Clone) DeleteButtonClicked\n" +
             "call " + Editor + " DeleteConfirmedClicked\nframes 2");
-        Assert.False(Directory.Exists(FileManager.GetEditorBaseDir() + "Beta"));
+        Assert.False(Directory.Exists(FileManager.GetEditorBaseDir() + "Beta.2"));
     }
 
     // J13: a script is created in the map's scripts folder and written (as the player's editor would),
@@ -101,7 +107,7 @@ public class MakingJobTests
         StartHarness.Run("call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\n" +
             "call " + Unit + " Refresh\nset " + Unit + "/scriptsDropdown 1\ncall " + Unit + " AddButtonClicked\n" +
             "click " + Unit + "/scriptsListPanel/ScriptListOnUnitItem(Clone)\nset " + Unit + "/varListPanel/VarListEntry(Clone)/varValue hello\n" +
-            "call " + Unit + " Apply\ncall " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60\n" +
+            "call " + Unit + " Apply\n" + Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
             "call " + Editor + " EditEntryClicked Gamma\nframes 30");
         Assert.Contains("[20,20] Hello.prpl: hello x3", File.ReadAllText(FileManager.GetPrintFile()));
     }
@@ -133,7 +139,7 @@ public class MakingJobTests
             "call UICanvas/EditConversationsPanel OnCreateClicked\ncall " + Pages + " OnMessageChanged \"Welcome, commander.\"\n" +
             "call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\n" +
             "set " + Settings + "/maxHealthInput 50\ncall " + Panes + "/CommonUnitEditor Apply\n" +
-            "call " + Panes + "/EditModePanel SaveClicked\ncall GameSpace LeaveGame\nframes 60\n" +
+            Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
             "call " + Editor + " EditEntryClicked Delta\nframes 30");
 
         Assert.Equal(3, Land.instance.GetLand(land[0], land[1]));
