@@ -29,19 +29,9 @@ namespace UnityEngine
             Out(Text(message));
         }
 
-        public static void Log(object message, Object context)
-        {
-            Out(Text(message));
-        }
-
         public static void LogWarning(object message)
         {
             Out("Warning: " + Text(message));
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogError(object message)

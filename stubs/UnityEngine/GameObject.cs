@@ -85,12 +85,6 @@ namespace UnityEngine
             }
         }
 
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         public void SetActive(bool value)
         {
             if (m_activeSelf == value)
@@ -176,29 +170,12 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type))
-                    return c;
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> list = new List<T>();
             foreach (Component c in m_components)
                 if (c is T && !c.m_destroyed)
                     list.Add((T)(object)c);
-            return list.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            foreach (Component c in m_components)
-                if (Fits(c, type))
-                    list.Add(c);
             return list.ToArray();
         }
 
@@ -259,15 +236,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> list = new List<T>();
-            for (Transform t = m_transform; (object)t != null; t = t.m_parent)
-                if (t.m_gameObject.activeInHierarchy)
-                    list.AddRange(t.m_gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
         // Name, or a path "a/b/c" ("/a/b" from a root), active objects only.
         public static GameObject Find(string name)
         {
@@ -296,28 +264,6 @@ namespace UnityEngine
                     return t.m_gameObject;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in PlayerLoop.AllObjects())
-                if (go.m_tag == tag && go.activeInHierarchy)
-                    return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in PlayerLoop.AllObjects())
-                if (go.m_tag == tag && go.activeInHierarchy)
-                    list.Add(go);
-            return list.ToArray();
         }
 
         internal override void DestroyNow()

@@ -11,7 +11,7 @@ namespace UnityEngine
         {
             if (routine == null)
                 return null;
-            return PlayerLoop.StartCoroutine(this, routine, null);
+            return PlayerLoop.StartCoroutine(this, routine);
         }
 
         public Coroutine StartCoroutine(string methodName)
@@ -37,62 +37,17 @@ namespace UnityEngine
                 Debug.LogException(ex.InnerException ?? ex, this);
                 return null;
             }
-            return PlayerLoop.StartCoroutine(this, e, methodName);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            PlayerLoop.StopCoroutine(this, routine, null, null);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            PlayerLoop.StopCoroutine(this, null, routine, null);
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            PlayerLoop.StopCoroutine(this, null, null, methodName);
-        }
-
-        public void StopAllCoroutines()
-        {
-            PlayerLoop.StopAllCoroutines(this);
+            return PlayerLoop.StartCoroutine(this, e);
         }
 
         public void Invoke(string methodName, float time)
         {
-            PlayerLoop.AddInvoke(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            PlayerLoop.CancelInvoke(this, null);
+            PlayerLoop.AddInvoke(this, methodName, time);
         }
 
         public void CancelInvoke(string methodName)
         {
             PlayerLoop.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return PlayerLoop.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return PlayerLoop.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -111,11 +111,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
@@ -128,52 +123,17 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return Cloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, null, false, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
+            return Cloner.Clone(original, null, null);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, null, null);
+            return (T)Cloner.Clone(original, null, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
+            return (T)Cloner.Clone(original, position, rotation);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -195,11 +155,6 @@ namespace UnityEngine
                 list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(PlayerLoop.FindActive(type, false)).ToArray();
-        }
     }
 
     // Instantiate: deep clone of a GameObject tree; references inside the tree point at the clone's parts.
@@ -207,7 +162,7 @@ namespace UnityEngine
     {
         const int MaxDepth = 7;
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
         {
             if ((object)original == null || original.m_destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -229,17 +184,12 @@ namespace UnityEngine
                     CopyFields(p[0], p[1], map, 0);
                 Transform t = clone.m_transform;
                 Transform st = src.m_transform;
-                if ((object)parent != null)
-                {
-                    t.m_parent = parent;
-                    parent.m_children.Add(t);
-                }
                 if (pos.HasValue)
                 {
                     t.position = pos.Value;
                     t.rotation = rot.Value;
                 }
-                else if ((object)parent == null || worldStays)
+                else
                 {
                     t.position = st.position;
                     t.rotation = st.rotation;

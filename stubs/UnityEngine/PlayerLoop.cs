@@ -16,7 +16,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string name;
             public float due;
-            public float repeat;
             public bool cancelled;
         }
 
@@ -315,7 +314,7 @@ namespace UnityEngine
             {
                 object r = m.Invoke(b, null);
                 if (msg == Msg.Start && r is IEnumerator)
-                    StartCoroutine((MonoBehaviour)b, (IEnumerator)r, null);
+                    StartCoroutine((MonoBehaviour)b, (IEnumerator)r);
             }
             catch (TargetInvocationException e)
             {
@@ -352,7 +351,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (owner.m_destroyed || (object)owner.m_gameObject == null || !owner.m_gameObject.activeInHierarchy)
             {
@@ -361,8 +360,6 @@ namespace UnityEngine
             }
             Coroutine co = new Coroutine();
             co.m_owner = owner;
-            co.m_routine = routine;
-            co.m_methodName = methodName;
             co.m_stack.Push(routine);
             s_coroutines.Add(co);
             Step(co);
@@ -407,9 +404,6 @@ namespace UnityEngine
                     continue;
                 }
                 co.m_wait = cur;
-                WaitForSeconds w = cur as WaitForSeconds;
-                if (w != null)
-                    co.m_resumeAt = Time.time + w.m_Seconds;
                 return;
             }
         }
@@ -423,8 +417,6 @@ namespace UnityEngine
                 return false;
             if (w == null)
                 return true;
-            if (w is WaitForSeconds)
-                return Time.time >= co.m_resumeAt;
             if (w is Coroutine)
                 return ((Coroutine)w).m_done;
             if (w is AsyncOperation)
@@ -451,16 +443,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine, IEnumerator e, string name)
-        {
-            foreach (Coroutine co in s_coroutines)
-                if ((object)co.m_owner == (object)owner &&
-                    (((object)routine != null && (object)co == (object)routine) ||
-                     (e != null && co.m_routine == e) ||
-                     (name != null && co.m_methodName == name)))
-                    co.m_done = true;
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in s_coroutines)
@@ -470,13 +452,12 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string name, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string name, float time)
         {
             InvokeEntry e = new InvokeEntry();
             e.owner = owner;
             e.name = name;
             e.due = Time.time + time;
-            e.repeat = repeat;
             s_invokes.Add(e);
         }
 
@@ -485,14 +466,6 @@ namespace UnityEngine
             foreach (InvokeEntry e in s_invokes)
                 if ((object)e.owner == (object)owner && (name == null || e.name == name))
                     e.cancelled = true;
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (InvokeEntry e in s_invokes)
-                if (!e.cancelled && (object)e.owner == (object)owner && (name == null || e.name == name))
-                    return true;
-            return false;
         }
 
         static void InvokePass()
@@ -506,10 +479,7 @@ namespace UnityEngine
                     e.cancelled = true;
                     continue;
                 }
-                if (e.repeat > 0f)
-                    e.due += e.repeat;
-                else
-                    e.cancelled = true;
+                e.cancelled = true;
                 MethodInfo m = FindMethod(e.owner.GetType(), e.name, 0);
                 if (m == null)
                 {

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public sealed class PlayerPrefs
     {
-        // key -> (type letter i/f/s, value)
+        // key -> (type letter i/s, value)
         static Dictionary<string, KeyValuePair<char, string>> s_values;
         static string s_file;
 
@@ -71,11 +71,6 @@ namespace UnityEngine
             Set(key, 'i', value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
         public static void SetString(string key, string value)
         {
             Set(key, 's', value ?? "");
@@ -90,17 +85,6 @@ namespace UnityEngine
         {
             string v = Get(key, 'i');
             return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string v = Get(key, 'f');
-            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
         }
 
         public static string GetString(string key)
@@ -123,12 +107,6 @@ namespace UnityEngine
         {
             if (key != null && Values().Remove(key))
                 Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values().Clear();
-            Save();
         }
 
         public static void Save()

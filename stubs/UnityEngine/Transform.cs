@@ -89,12 +89,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_children.ToArray())
-                c.SetParent(null, true);
-        }
-
         public Vector3 localPosition
         {
             get { return m_localPosition; }
@@ -153,27 +147,12 @@ namespace UnityEngine
             get { return rotation * new Vector3(1f, 0f, 0f); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * new Vector3(0f, 1f, 0f); }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * new Vector3(0f, 0f, 1f); }
-        }
-
         // Local point -> parent space (T * R * S), then up the chain.
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 s = new Vector3(p.x * m_localScale.x, p.y * m_localScale.y, p.z * m_localScale.z);
             Vector3 q = m_localRotation * s + m_localPosition;
             return (object)m_parent == null ? q : m_parent.TransformPoint(q);
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -188,16 +167,6 @@ namespace UnityEngine
             return InverseTransformPoint(new Vector3(x, y, z));
         }
 
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
         public void Rotate(Vector3 eulerAngles)
         {
             m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles);
@@ -206,11 +175,6 @@ namespace UnityEngine
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
             Rotate(new Vector3(xAngle, yAngle, zAngle));
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position = position + TransformDirection(translation);
         }
 
         public Transform Find(string name)
@@ -259,11 +223,6 @@ namespace UnityEngine
             if (index > list.Count)
                 index = list.Count;
             list.Insert(index, this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         public void SetAsLastSibling()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's yield instructions: YieldInstruction, WaitForEndOfFrame, WaitForSeconds, Coroutine, AsyncOperation.
+// Stand-in for UnityEngine's yield instructions: YieldInstruction, WaitForEndOfFrame, Coroutine, AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,24 +19,11 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float m_Seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            m_Seconds = seconds;
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
-        internal IEnumerator m_routine;
-        internal string m_methodName;
         internal Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_wait;
-        internal float m_resumeAt;
         internal int m_lastStepFrame = -1;
         internal bool m_done;
 
@@ -67,7 +54,5 @@ namespace UnityEngine
             get { return m_allowSceneActivation; }
             set { m_allowSceneActivation = value; }
         }
-
-        public int priority { get; set; }
     }
 }

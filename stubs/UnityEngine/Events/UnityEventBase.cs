@@ -19,21 +19,10 @@ namespace UnityEngine.Events
                 m_Calls.Add(call);
         }
 
-        internal void RemoveCall(Delegate call)
-        {
-            // Removes every registration of the same method on the same target, as Unity does.
-            m_Calls.RemoveAll(d => d.Equals(call));
-        }
-
         // Listeners added while an Invoke runs are called from the next Invoke on.
         internal Delegate[] Calls()
         {
             return m_Calls.ToArray();
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
         }
 
         void ISerializationCallbackReceiver.OnBeforeSerialize()
