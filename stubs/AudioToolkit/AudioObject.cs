@@ -7,21 +7,8 @@ public class AudioObject : MonoBehaviour
 
     public AudioEventDelegate completelyPlayedDelegate;
 
-    string m_AudioID;
-    float m_Volume = 1f;
     float m_Pitch = 1f;
     bool m_Playing;
-
-    public string audioID
-    {
-        get { return m_AudioID; }
-    }
-
-    public float volume
-    {
-        get { return m_Volume; }
-        set { m_Volume = value; }
-    }
 
     public float pitch
     {
@@ -34,9 +21,8 @@ public class AudioObject : MonoBehaviour
         return m_Playing && this != null;
     }
 
-    internal void Begin(string audioID)
+    internal void Begin()
     {
-        m_AudioID = audioID;
         m_Playing = true;
     }
 

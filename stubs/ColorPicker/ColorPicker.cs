@@ -16,7 +16,6 @@ public class ColorPicker : MonoBehaviour
 
     public Color CurrentColor
     {
-        get { return m_Color; }
         set
         {
             if (m_Color == value)

@@ -1,6 +1,5 @@
-// Stand-in for SkywardRay's SkywardFileBrowser: lists real folders and files, and hands back the path the start or a test picks.
+// Stand-in for SkywardRay's SkywardFileBrowser: hands back the real file or folder the start or a test picks.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -29,16 +28,6 @@ namespace SkywardRay.FileBrowser
             get { return m_Settings; }
         }
 
-        public string CurrentFolder
-        {
-            get { return m_Folder; }
-        }
-
-        public bool IsOpen
-        {
-            get { return m_Open; }
-        }
-
         // Extensions are given without the dot ("png"); none means every file.
         public void OpenFile(string startFolder, Action<string[]> onOutput, Action onClosed, params string[] extensions)
         {
@@ -53,33 +42,6 @@ namespace SkywardRay.FileBrowser
             gameObject.SetActive(true);
             m_Open = true;
             Current = this;
-        }
-
-        // The sub-folders of the current folder, then its files that have one of the extensions.
-        public string[] ListFolder()
-        {
-            List<string> list = new List<string>();
-            if (m_Folder == null || !Directory.Exists(m_Folder))
-                return list.ToArray();
-            string[] dirs = Directory.GetDirectories(m_Folder);
-            Array.Sort(dirs, StringComparer.Ordinal);
-            list.AddRange(dirs);
-            string[] files = Directory.GetFiles(m_Folder);
-            Array.Sort(files, StringComparer.Ordinal);
-            foreach (string f in files)
-                if (Fits(f))
-                    list.Add(f);
-            return list.ToArray();
-        }
-
-        // Moves into a folder (absolute, or relative to the current one).
-        public bool OpenFolder(string folder)
-        {
-            string full = Path.GetFullPath(Path.Combine(m_Folder ?? Directory.GetCurrentDirectory(), folder));
-            if (!Directory.Exists(full))
-                return false;
-            m_Folder = full;
-            return true;
         }
 
         bool Fits(string file)

@@ -35,11 +35,6 @@ namespace Steamworks
     {
         public ulong m_GameID;
 
-        public CGameID(ulong GameID)
-        {
-            m_GameID = GameID;
-        }
-
         public CGameID(AppId_t nAppID)
         {
             m_GameID = nAppID.m_AppId & 0xFFFFFFul;

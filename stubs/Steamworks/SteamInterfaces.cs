@@ -42,20 +42,9 @@ namespace Steamworks
             return false;
         }
 
-        public static bool SetStat(string pchName, float fData)
-        {
-            return false;
-        }
-
         public static bool GetStat(string pchName, out int pData)
         {
             pData = 0;
-            return false;
-        }
-
-        public static bool GetStat(string pchName, out float pData)
-        {
-            pData = 0f;
             return false;
         }
 

@@ -1,19 +1,9 @@
-// Stand-in for the community TextureScale script: resamples a texture in place to a new size (nearest or bilinear).
+// Stand-in for the community TextureScale script: resamples a texture in place to a new size (bilinear).
 using UnityEngine;
 
 public class TextureScale
 {
-    public static void Point(Texture2D tex, int newWidth, int newHeight)
-    {
-        Scale(tex, newWidth, newHeight, false);
-    }
-
     public static void Bilinear(Texture2D tex, int newWidth, int newHeight)
-    {
-        Scale(tex, newWidth, newHeight, true);
-    }
-
-    static void Scale(Texture2D tex, int newWidth, int newHeight, bool bilinear)
     {
         int w = tex.width;
         int h = tex.height;
@@ -25,13 +15,6 @@ public class TextureScale
         {
             for (int x = 0; x < newWidth; x++)
             {
-                if (!bilinear)
-                {
-                    int px = Mathf.Min(w - 1, (int)(x * rx));
-                    int py = Mathf.Min(h - 1, (int)(y * ry));
-                    dst[y * newWidth + x] = src[py * w + px];
-                    continue;
-                }
                 // The destination pixel's centre, in source pixel coordinates.
                 float sx = Mathf.Clamp((x + 0.5f) * rx - 0.5f, 0f, w - 1);
                 float sy = Mathf.Clamp((y + 0.5f) * ry - 0.5f, 0f, h - 1);

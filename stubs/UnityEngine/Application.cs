@@ -42,11 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
-        }
-
         public static int targetFrameRate
         {
             get { return s_targetFrameRate; }
@@ -56,16 +51,6 @@ namespace UnityEngine
         public static RuntimePlatform platform
         {
             get { return RuntimePlatform.LinuxPlayer; }
-        }
-
-        public static bool isEditor
-        {
-            get { return false; }
-        }
-
-        public static string version
-        {
-            get { return "1.0"; }
         }
 
         public static void Quit()

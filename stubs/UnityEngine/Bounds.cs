@@ -15,8 +15,8 @@ namespace UnityEngine
             m_Extents = size * 0.5F;
         }
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+        public Vector3 center { get { return m_Center; } }
+        public Vector3 extents { get { return m_Extents; } }
 
         public override bool Equals(object other)
         {

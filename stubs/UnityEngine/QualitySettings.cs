@@ -17,11 +17,6 @@ namespace UnityEngine
             return s_level;
         }
 
-        public static void SetQualityLevel(int index)
-        {
-            SetQualityLevel(index, true);
-        }
-
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             if (index < 0)

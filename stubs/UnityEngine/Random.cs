@@ -1,24 +1,11 @@
-// Stand-in for UnityEngine's Random: a seedable, deterministic generator (a System.Random inside).
+// Stand-in for UnityEngine's Random: a generator (a System.Random inside).
 using System;
 
 namespace UnityEngine
 {
     public sealed class Random
     {
-        private static int s_Seed = Environment.TickCount;
-        private static System.Random s_Rng = new System.Random(s_Seed);
-
-        public static void InitState(int seed)
-        {
-            s_Seed = seed;
-            s_Rng = new System.Random(seed);
-        }
-
-        public static int seed
-        {
-            get { return s_Seed; }
-            set { InitState(value); }
-        }
+        private static System.Random s_Rng = new System.Random(Environment.TickCount);
 
         // A float in [0, 1], both ends included as in Unity.
         public static float value

@@ -19,40 +19,34 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public float x { get { return m_XMin; } set { m_XMin = value; } }
-        public float y { get { return m_YMin; } set { m_YMin = value; } }
-        public float width { get { return m_Width; } set { m_Width = value; } }
-        public float height { get { return m_Height; } set { m_Height = value; } }
+        public float x { get { return m_XMin; } }
+        public float y { get { return m_YMin; } }
+        public float width { get { return m_Width; } }
+        public float height { get { return m_Height; } }
 
         public Vector2 size
         {
             get { return new Vector2(m_Width, m_Height); }
-            set { m_Width = value.x; m_Height = value.y; }
         }
 
-        // Setting a min edge keeps the max edge where it is, as in Unity.
         public float xMin
         {
             get { return m_XMin; }
-            set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; }
         }
 
         public float yMin
         {
             get { return m_YMin; }
-            set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; }
         }
 
         public float xMax
         {
             get { return m_Width + m_XMin; }
-            set { m_Width = value - m_XMin; }
         }
 
         public float yMax
         {
             get { return m_Height + m_YMin; }
-            set { m_Height = value - m_YMin; }
         }
 
         public bool Contains(Vector2 point)

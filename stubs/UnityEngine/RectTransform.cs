@@ -22,12 +22,6 @@ namespace UnityEngine
             set { Vector2 a = anchoredPosition; m_anchorMax = value; anchoredPosition = a; }
         }
 
-        public Vector2 pivot
-        {
-            get { return m_pivot; }
-            set { Vector2 a = anchoredPosition; m_pivot = value; anchoredPosition = a; }
-        }
-
         public Vector2 sizeDelta
         {
             get { return m_sizeDelta; }

@@ -31,11 +31,6 @@ namespace UnityEngine
             get { return s_height; }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
         public static bool fullScreen
         {
             get { return s_fullScreen; }
@@ -72,11 +67,6 @@ namespace UnityEngine
     public sealed class Display
     {
         public static Display[] displays = new Display[] { new Display() };
-
-        public static Display main
-        {
-            get { return displays[0]; }
-        }
 
         public int renderingWidth
         {

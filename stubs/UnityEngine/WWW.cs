@@ -87,15 +87,7 @@ namespace UnityEngine
         private byte[] m_Bytes = new byte[0];
         private string m_Error;
 
-        public WWW(string url) : this(url, (byte[])null, null)
-        {
-        }
-
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
-        {
-        }
-
-        public WWW(string url, byte[] postData) : this(url, postData, null)
         {
         }
 
@@ -150,8 +142,6 @@ namespace UnityEngine
             }
             m_Done = true;
         }
-
-        public bool isDone { get { return m_Done; } }
 
         // A frame that waits on the request lasts until its reply (at most 10 s), so the coroutine
         // goes on in the next frame whatever the network's speed.

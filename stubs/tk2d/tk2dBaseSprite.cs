@@ -1,4 +1,4 @@
-// Stand-in for 2D Toolkit's tk2dBaseSprite: keeps the sprite's current name, tint colour and own scale (nothing is drawn).
+// Stand-in for 2D Toolkit's tk2dBaseSprite: keeps the sprite's tint colour and own scale (nothing is drawn).
 using UnityEngine;
 
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]   // as 2D Toolkit: a sprite is a mesh the renderer draws
@@ -6,7 +6,6 @@ public class tk2dBaseSprite : MonoBehaviour
 {
     [SerializeField] Color _color = Color.white;
     [SerializeField] Vector3 _scale = Vector3.one;
-    [SerializeField] string _spriteName;
 
     public Color color
     {
@@ -20,14 +19,7 @@ public class tk2dBaseSprite : MonoBehaviour
         set { _scale = value; }
     }
 
-    // The name of the shown sprite in the collection.
-    public string CurrentSpriteName
-    {
-        get { return _spriteName; }
-    }
-
     public void SetSprite(string spriteName)
     {
-        _spriteName = spriteName;
     }
 }

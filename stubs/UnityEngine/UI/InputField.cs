@@ -32,7 +32,6 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] ContentType m_ContentType = ContentType.Standard;
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] string m_Text = "";
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
@@ -41,12 +40,6 @@ namespace UnityEngine.UI
         {
             get { return m_ContentType; }
             set { m_ContentType = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); }
         }
 
         public SubmitEvent onEndEdit
@@ -61,8 +54,8 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        // As in Unity: number fields keep only the characters a number may have, then the
-        // character limit applies; onValueChanged fires when the text changes.
+        // As in Unity: number fields keep only the characters a number may have; onValueChanged
+        // fires when the text changes.
         public string text
         {
             get { return m_Text; }
@@ -75,16 +68,10 @@ namespace UnityEngine.UI
                 {
                     StringBuilder sb = new StringBuilder();
                     foreach (char c in v)
-                    {
-                        if (m_CharacterLimit > 0 && sb.Length >= m_CharacterLimit)
-                            break;
                         if (NumberCharFits(sb, c))
                             sb.Append(c);
-                    }
                     v = sb.ToString();
                 }
-                else if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit)
-                    v = v.Substring(0, m_CharacterLimit);
                 if (m_Text == v)
                     return;
                 m_Text = v;
