@@ -14,6 +14,7 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero { get { return new Vector2(0F, 0F); } }
+        public static Vector2 one { get { return new Vector2(1F, 1F); } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 
