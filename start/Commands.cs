@@ -1,4 +1,4 @@
-// The start's typed commands: frames, call, click, set, mouse, pick, key, show, quit (one a line).
+// The start's typed commands: frames, call, click, set, mouse, pick, key, hold, release, wheel, show, quit (one a line).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -45,6 +45,17 @@ public static class Commands
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                     PlayerLoop.RunFrames(2);
+                    break;
+                case "hold":
+                case "release":
+                    Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[0] == "hold");
+                    PlayerLoop.RunFrame();
+                    break;
+                case "wheel":   // the wheel turned by D for one frame
+                    Input.SetAxis("Mouse ScrollWheel", float.Parse(words[1], CultureInfo.InvariantCulture));
+                    PlayerLoop.RunFrame();
+                    Input.SetAxis("Mouse ScrollWheel", 0f);
+                    PlayerLoop.RunFrame();
                     break;
                 case "show":
                     if (words.Length > 1)
