@@ -47,6 +47,13 @@ public class GameControls : MonoBehaviour
     public SpecialMissionCompletePanel specialMissionCompletePanel;
     public OpeningPanel openingPanel;
     public ShipControlPanel shipControlPanel;
+    public EnergyMineControlPanel energyMineControlPanel;
+    public LandEnergyMineControlPanel landEnergyMineControlPanel;
+    public LandOmniControlPanel landOmniControlPanel;
+    public LandHarvesterControlPanel landHarvesterControlPanel;
+    public EmitterControlPanel emitterControlPanel;
+    public AmpGemFactoryControlPanel ampGemFactoryControlPanel;
+    public AmpGemControlPanel ampGemControlPanel;
     public Text omnisAvailableText;
     public Text landBogAmtText;
     public Text landHarvesterAmtText;
@@ -211,12 +218,25 @@ public class GameControls : MonoBehaviour
         menuPanel.SetActive(!menuPanel.activeSelf);
     }
 
-    // The ship control panel shows while ships are selected.
+    // The ship control panel shows while ships are selected, a structure's panel while it is the
+    // selected unit (in the editor, a unit with an editor pane shows that pane instead).
     void Update()
     {
         bool ships = GameSpace.instance != null && GameSpace.instance.selectedShips.Count > 0;
-        if (shipControlPanel != null && shipControlPanel.gameObject.activeSelf != ships)
-            shipControlPanel.gameObject.SetActive(ships);
+        ShowPanel(shipControlPanel, ships);
+        UnitManager unit = showingEditorPane == EDITOR_PANES.NONE ? selectedUnit : null;
+        ShowPanel(energyMineControlPanel, unit is EnergyMine);
+        ShowPanel(landEnergyMineControlPanel, unit is LandEnergyMine);
+        ShowPanel(landOmniControlPanel, unit is LandOmni);
+        ShowPanel(landHarvesterControlPanel, unit is LandHarvester);
+        ShowPanel(emitterControlPanel, unit is GravityWell);
+        ShowPanel(ampGemFactoryControlPanel, unit is AmpGemFactory);
+    }
+
+    static void ShowPanel(Component panel, bool show)
+    {
+        if (panel != null && panel.gameObject.activeSelf != show)
+            panel.gameObject.SetActive(show);
     }
 
     #region Pointer over UI

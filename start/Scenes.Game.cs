@@ -29,7 +29,7 @@ public static partial class Scenes
                 });
             }
         UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot));
-        UiPrefab("BuildShipButton", typeof(BuildShipButton));
+        UiPrefab("BuildShipButton", typeof(Image), typeof(BuildShipButton));   // the loadout editor tints the chosen one
         UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
         UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
         UiPrefab("VarListEntry", typeof(VarListEntry));
@@ -100,6 +100,8 @@ public static partial class Scenes
                     p.AddComponent<MeshRenderer>();
             }
         }
+        else if (field == "shipBuildButtonPrefab")
+            go.AddComponent<Image>();   // the loadout editor tints the chosen one
         else if (field == "energyMinePrefab")
             go.GetComponent<EnergyMine>().rangeIndicator.AddComponent<Disk>();
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
@@ -231,7 +233,7 @@ public static partial class Scenes
         // GameControls: the UI root with its panels, the opening one shared with GameSpace.
         GameControls controls = Place(gs.gameControls, "GameControls", ui, true).GetComponent<GameControls>();
         controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
-        controls.openingPanel.elop.gameObject.SetActive(false);   // opened for a ship design only
+        OpeningLoadout(controls.openingPanel);
         MissionDataPanels(controls, ui, gs.editorPanel.transform);
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
@@ -250,6 +252,7 @@ public static partial class Scenes
         SettingsPanels(manager, menu.transform);
         ShipButtons(controls.shipControlPanel);
         UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);
+        StructurePanels(controls, ui);
 
         BuildPanel build = Place(gs.buildPanel, "BuildPanel", ui, true).GetComponent<BuildPanel>();
         build.buildSlotPrefab = Swap(build.buildSlotPrefab, Asset("Prefabs/InventoryBuildSlot"));
@@ -289,6 +292,66 @@ public static partial class Scenes
             bar.upgradeType = (UpgradeType)i;
         }
         techButton.gameObject.AddComponent<Button>().onClick.AddListener(delegate { techPanel.SetActive(!techPanel.activeSelf); });
+    }
+
+    // The structure panels under GameControls (each shown while its unit is selected) with their upgrade
+    // slots, toggles and emitter control; the tech canvas, a button a tech opening the tech's help.
+    static void StructurePanels(GameControls controls, Transform ui)
+    {
+        foreach (Component panel in new Component[] { controls.energyMineControlPanel, controls.landEnergyMineControlPanel,
+            controls.landOmniControlPanel, controls.landHarvesterControlPanel, controls.emitterControlPanel, controls.ampGemFactoryControlPanel })
+            panel.gameObject.SetActive(false);
+        EnergyMineControlPanel mine = controls.energyMineControlPanel;
+        mine.energyMineUpgradeSlots = new EnergyMineUpgradeSlot[12];   // an energy mine's most upgrades
+        for (int i = 0; i < mine.energyMineUpgradeSlots.Length; i++)
+        {
+            mine.energyMineUpgradeSlots[i] = Ui("UpgradeSlot" + i, mine.transform).AddComponent<EnergyMineUpgradeSlot>();
+            mine.energyMineUpgradeSlots[i].deleteButton.SetActive(false);   // shown under the pointer
+        }
+        LandOmniControlPanel omni = controls.landOmniControlPanel;
+        omni.confirmationPanel.SetActive(false);
+        omni.latheEmitters.onValueChanged.AddListener(omni.LatheEmittersToggled);
+        omni.latheEnergySources.onValueChanged.AddListener(omni.LatheEnergySourcesToggled);
+        omni.latheStructures.onValueChanged.AddListener(omni.LatheStructuresToggled);
+        omni.latheOther.onValueChanged.AddListener(omni.LatheOtherToggled);
+        omni.fireAtParticles.onValueChanged.AddListener(omni.FireAtParticlesToggled);
+        omni.fireAtMire.onValueChanged.AddListener(omni.FireAtMireToggled);
+        omni.fireAtStruc.onValueChanged.AddListener(omni.FireAtStrucToggled);
+        omni.mireEnabled.onValueChanged.AddListener(omni.MireEnabledToggled);
+        LandHarvesterControlPanel harvester = controls.landHarvesterControlPanel;
+        harvester.level2Toggle.onValueChanged.AddListener(harvester.Level2Toggled);
+        harvester.level3Toggle.onValueChanged.AddListener(harvester.Level3Toggled);
+        harvester.level4Toggle.onValueChanged.AddListener(harvester.Level4Toggled);
+        harvester.level5Toggle.onValueChanged.AddListener(harvester.Level5Toggled);
+        controls.ampGemFactoryControlPanel.unitEnabled.onValueChanged.AddListener(controls.ampGemFactoryControlPanel.UnitEnabledToggled);
+        EmitterControlPanel emitter = controls.emitterControlPanel;
+        emitter.emitterControl.transform.SetParent(emitter.emitterControlGO.transform, false);   // shown while the emitter is controllable
+        emitter.emitterControl.dropdown = Host(emitter.emitterControl.dropdown, emitter.emitterControl.gameObject);
+        emitter.emitterControl.SetOptions(Enum.GetNames(typeof(EmitterController.FIRE_MODE)));
+        emitter.emitterControl.dropdown.onValueChanged.AddListener(delegate { emitter.ControlChanged(); });
+
+        TechCanvas tech = Ui("TechCanvas", ui).AddComponent<TechCanvas>();
+        tech.techItems = new TechItem2[Enum.GetValues(typeof(TechType)).Length];
+        for (int i = 0; i < tech.techItems.Length; i++)
+        {
+            tech.techItems[i] = Ui(((TechType)i).ToString(), tech.transform).AddComponent<TechItem2>();
+            tech.techItems[i].techType = (TechType)i;
+            tech.techItems[i].techCanvas = Host(tech.techItems[i].techCanvas, tech.gameObject);
+        }
+        foreach (FieldInfo f in typeof(TechCanvas).GetFields())
+            if (f.Name.StartsWith("help"))
+                ((GameObject)f.GetValue(tech)).SetActive(false);
+    }
+
+    // The opening panel's loadout editor, shown with it: the ship of a build slot chosen there is edited
+    // in it, and applied or dropped in its confirm panel when another is chosen.
+    static void OpeningLoadout(OpeningPanel opening)
+    {
+        GameObject loadout = Ui("EditLoadoutPanel", opening.transform);
+        opening.elop = Host(opening.elop, loadout);
+        UnityEngine.Object.DestroyImmediate(opening.elop.shipBrowserPanel.gameObject);   // no ship browser here
+        opening.elop.openingPanel = Host(opening.elop.openingPanel, opening.gameObject);
+        LoadoutParts(opening.elop, loadout);
     }
 
     // The editor's panes under EditorPanel (shown in edit mode): the map's scripts and the common unit's settings.

@@ -475,6 +475,13 @@ public static partial class Scenes
         EditLoadoutPanel elop = Host(browser.elop, loadout);
         browser.elop = elop;
         elop.shipBrowserPanel = Host(elop.shipBrowserPanel, browser.gameObject);
+        LoadoutParts(elop, loadout);
+    }
+
+    // An EditLoadoutPanel's prefabs, module counts, panels (its confirm panel applies or drops its changes) and grid.
+    static void LoadoutParts(EditLoadoutPanel elop, GameObject loadout)
+    {
+        elop.confirmPanel.elop = elop;
         elop.hullEditPanel.elop = Host(elop.hullEditPanel.elop, loadout);
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));

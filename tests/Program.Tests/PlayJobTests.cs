@@ -17,6 +17,8 @@ public class PlayJobTests
     const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
     const string Ships = "UICanvas/GameControls/shipControlPanel";
     const string Tech = "UICanvas/GameControls/techPanel";
+    const string Mine = "UICanvas/GameControls/energyMineControlPanel";
+    const string Loadout = "UICanvas/OpeningPanel/EditLoadoutPanel";
     // The HQ (cell 10,16: screen 852,544; a cell is 8 pixels) is picked up with the left button and
     // set down at cell 28,16, ten cells short of the emitter: its own lathe wears the emitter down.
     const string Win = "mouse 852 544\nkey Mouse0\nmouse 1000 544\nkey Mouse0\nframes 900";
@@ -52,9 +54,16 @@ public class PlayJobTests
     {
         // The lathe ship of the build panel, placed with the mouse above the HQ (cell 9,26), then
         // selected by its button: the ship control panel shows its lathe and cycles the lathe's mode.
-        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 624\nkey Mouse0\nframes 30");
+        // First the opening's loadout editor, on the first slot's ship: closing it with the ship
+        // renamed asks to apply, and the confirm panel applies it.
+        string shown = StartHarness.Start(Launch + "\ncall " + Loadout + " OnNameEditFinished Lathe2\ncall " + Loadout + " CloseClicked\nshow " + Loadout);
+        Assert.Contains("confirmPanel", shown);
+        StartHarness.Run("call " + Loadout + "/confirmPanel ApplyClicked");
+        Assert.False(GameSpace.instance.openingPanel.elop.gameObject.activeSelf);
+        Assert.False(GameSpace.instance.openingPanel.elop.buildShipContainerDirty);
+        StartHarness.Run(Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 624\nkey Mouse0\nframes 30");
         Assert.Equal(2, GameSpace.instance.commandModules.Count);
-        string shown = StartHarness.Run("show \"" + Slot + "\"\nclick \"" + Slot + "\"\nshow " + Ships);
+        shown = StartHarness.Run("show \"" + Slot + "\"\nclick \"" + Slot + "\"\nshow " + Ships);
         Assert.Contains("energySlider", shown);   // the button follows its built ship
         Assert.Contains("latheButton\n    StatusText  \"ON\"", shown.Replace("\r", ""));
         Assert.Contains("StatusText  \"EMITTERS\"", StartHarness.Run("call " + Ships + " LatheClicked\nshow " + Ships + "/latheButton"));
@@ -95,6 +104,23 @@ public class PlayJobTests
         Assert.Equal(before + 1, shots.Length);
         byte[] jpg = File.ReadAllBytes(shots[shots.Length - 1]);
         Assert.True(jpg.Length > 2 && jpg[0] == 0xFF && jpg[1] == 0xD8, "a JPG");
+
+        // Escape lets the ship go; a click on the mission's energy mine shows the mine's panel, whose
+        // range button queues an upgrade in the first slot; Escape closes it again.
+        EnergyMine mine = UnityEngine.Object.FindObjectOfType<EnergyMine>();
+        Vector3 at = GameSpace.instance.mainCamera.WorldToScreenPoint(mine.transform.position);
+        shown = StartHarness.Run("key Escape\nmouse " + (int)at.x + " " + (int)at.y + "\nkey Mouse0\nshow UICanvas/GameControls");
+        Assert.Contains("energyMineControlPanel", shown);
+        Assert.DoesNotContain("shipControlPanel", shown);
+        StartHarness.Run("call " + Mine + " RangeButtonClicked\nframes 1");
+        Assert.Equal(EnergyMine.UPGRADE_TYPE.RANGE, mine.upgradeSlots[0].upgradeType);
+        Assert.Equal(GameSpace.instance.upgradeRangeSprite, GameObject.Find(Mine + "/UpgradeSlot0").GetComponent<EnergyMineUpgradeSlot>().image.sprite);
+        Assert.DoesNotContain("energyMineControlPanel", StartHarness.Run("key Escape\nshow UICanvas/GameControls"));
+
+        // The wheel turned up zooms the map in a notch.
+        float zoom = GameSpace.instance.zoomLevel;
+        StartHarness.Run("wheel 1");
+        Assert.True(GameSpace.instance.zoomLevel < zoom, "zoomed in");
     }
 
     [Fact]
