@@ -210,6 +210,15 @@ public static partial class Scenes
         EditorPanes(gs.editorPanel.transform);
         Place(gs.debugPanel, "DebugPanel", ui, false);
         Place(gs.specialOpeningPanel, "SpecialOpening", ui, false);
+        // The prelude's opening shows T0-T6 in turn; each fades in and out, then turns itself off.
+        SpecialOpening opening = gs.specialOpeningPanel;
+        foreach (GameObject t in new GameObject[] { opening.T0, opening.T1, opening.T2, opening.T3, opening.T4, opening.T5, opening.T6 })
+            t.AddComponent<FadeOut>().gameObject.SetActive(false);
+        opening.backgroundCanvas.AddComponent<SpecialOpeningBackground>();
+        // The special and final complete panels show their message and exit button as they fade in.
+        foreach (GameObject reveal in new GameObject[] { gs.gameControls.specialMissionCompletePanel.message, gs.gameControls.specialMissionCompletePanel.exitButton,
+            gs.gameControls.finalMissionCompletePanel.message, gs.gameControls.finalMissionCompletePanel.exitButton })
+            reveal.SetActive(false);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
         Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
         gs.conversationPanel.characterImages = new Sprite[ConversationPanel.characterNames.Length];

@@ -11,8 +11,11 @@ public class PlayJobTests
     // From the story spinner into 1Story: the opening panel shows; then start play.
     const string Launch = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
         "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LaunchMission\nframes 30";
+    // From the story spinner into the prelude: its opening plays.
+    const string Prelude = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
+        "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel0/0Prelude LaunchMission\nframes 30";
     const string Begin = "call UICanvas/OpeningPanel StartClicked\nframes 30";
-    const string EndTalk = "call UICanvas/ConversationPanel OnNextClicked\nframes 5";
+    const string EndTalk = "call UICanvas/ConversationPanel OnSkipClicked\nframes 5";
     const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
     const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
     const string Ships = "UICanvas/GameControls/shipControlPanel";
@@ -37,14 +40,26 @@ public class PlayJobTests
     {
         string shown = StartHarness.Start(Launch + "\nshow UICanvas/OpeningPanel\n" + Begin + "\nshow UICanvas/ConversationPanel");
         Assert.Contains("OpeningPanel", shown);
-        string talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START").GetPageAt(0).message;
-        Assert.Contains("uiText  \"" + talk.Substring(0, 20), shown);
+        Conversation talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START");
+        Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
+        // Next and Prev turn its pages; Skip (EndTalk) ends it.
+        shown = StartHarness.Run("call UICanvas/ConversationPanel OnNextClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        Assert.Contains("uiText  \"" + talk.GetPageAt(1).message.Substring(0, 20), shown);
+        shown = StartHarness.Run("call UICanvas/ConversationPanel OnPrevClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
 
         shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText\nshow InGameCanvas");
         Assert.Contains("GameTimeText  \"0:10.", shown);
         int particles = int.Parse(shown.Split("redParticlesText  \"")[1].Split('"')[0]);
         Assert.True(particles > 0, "the emitter emits");
         Assert.InRange(Ticks(shown), 290, 310);   // the unit's CRPL core ran each tick
+
+        // The prelude's opening shows its panels in turn, each turning itself off, then hands play back.
+        Assert.Contains("SpecialOpening\n    T0", StartHarness.Start(Prelude + "\nshow UICanvas").Replace("\r", ""));
+        Assert.True(GameSpace.instance.paused);
+        Assert.DoesNotContain("SpecialOpening", StartHarness.Run("frames 600\nshow UICanvas"));
+        Assert.False(GameSpace.instance.paused);
+        Assert.True(GameSpace.instance.updateCount > 0);
     }
 
     [Fact]
@@ -117,6 +132,21 @@ public class PlayJobTests
         Assert.Contains("2Story", shown);
         Assert.DoesNotContain("LockCover", shown);
         Assert.True(Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val > destroyed);
+
+        // The prelude is won by play: its HQ's lathe reaches the emitter. The special complete panel
+        // fades in, shows its message at 6 s and its exit button at 10 s; exit goes on to 1Story.
+        StartHarness.Start(Prelude);
+        Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_1).achieved = false;
+        const string Special = "UICanvas/GameControls/specialMissionCompletePanel";
+        shown = StartHarness.Run("frames 1200\nshow " + Special);
+        Assert.Contains("specialMissionCompletePanel", shown);
+        Assert.DoesNotContain("message", shown);
+        Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_1).achieved);
+        shown = StartHarness.Run("frames 180\nshow " + Special);
+        Assert.Contains("message", shown);
+        Assert.DoesNotContain("exitButton", shown);
+        Assert.Contains("exitButton", StartHarness.Run("frames 120\nshow " + Special));
+        Assert.Contains("1Story", StartHarness.Run("call " + Special + " ExitMission\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1"));
     }
 
     [Fact]
