@@ -678,7 +678,12 @@ public class GameControls : MonoBehaviour
 
     public void AddChosenCustomShipToInventory(BuildShipItem bsi)
     {
-        GameSpace.instance.buildPanel.AddBuildButton(bsi);
+        // The loadout editor then holds the inventory's button, not the browser's row: a refresh
+        // destroys the row, and the browser would choose (and add) a first row again.
+        BuildPanel panel = GameSpace.instance.buildPanel;
+        int slot = panel.GetBuildSlots().FindIndex(s => s.buildShipButton == null);
+        if (panel.AddBuildButton(bsi.GetBuildShipData(), slot))
+            editLoadoutPanel.GetComponent<EditLoadoutPanel>().buildShipContainer = panel.GetBuildSlot(slot).buildShipButton;
     }
 
     /// <summary>

@@ -56,10 +56,11 @@ public class ShipEditorJobTests
         shown = StartHarness.Run("call MainMenu ShowShipEditor false\ncall MainMenu ShowEditor true\n" +
             "set Canvas/EditorMenuPanel/CreateMapPanel/nameInput Ships\nset Canvas/EditorMenuPanel/CreateMapPanel/widthInput 64\n" +
             "set Canvas/EditorMenuPanel/CreateMapPanel/heightInput 48\ncall Canvas/EditorMenuPanel/CreateMapPanel CreateMapButtonClicked\nframes 30\n" +
-            "show UICanvas/BuildPanel\nclick UICanvas/EditorPanel/ShipsButton\ncall UICanvas/ShipBrowserPanel CustomClicked\nframes 3\n" +
-            "call UICanvas/ShipBrowserPanel/shipFilePanel/ShipEntry(Clone) OnClick\ncall UICanvas/ShipBrowserPanel OnCloseClicked\nshow UICanvas/BuildPanel");
+            "show UICanvas/BuildPanel\nclick UICanvas/EditorPanel/ShipsButton\nframes 3\ncall UICanvas/ShipBrowserPanel CustomClicked\nframes 3\n" +
+            "call UICanvas/ShipBrowserPanel/shipFilePanel/ShipEntry(Clone) OnClick\ncall UICanvas/ShipBrowserPanel StockClicked\nframes 3\n" +
+            "call UICanvas/ShipBrowserPanel CustomClicked\nframes 3\ncall UICanvas/ShipBrowserPanel OnCloseClicked\nshow UICanvas/BuildPanel");
         int before = shown.IndexOf("hqShipBuildButton");
         Assert.DoesNotContain("\"CUSTOM\"", shown.Substring(0, before));
-        Assert.Contains("\"CUSTOM\"", shown.Substring(before));
+        Assert.Single(shown.Substring(before).Split("\"CUSTOM\"")[1..]);   // one click, one button; a refresh adds none
     }
 }
