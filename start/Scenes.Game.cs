@@ -105,8 +105,6 @@ public static partial class Scenes
             go.AddComponent<Image>();   // the loadout editor tints the chosen one
         else if (field == "energyMinePrefab")
             go.GetComponent<EnergyMine>().rangeIndicator.AddComponent<Disk>();
-        else if (field == "shipBuildButtonPrefab")
-            go.AddComponent<Image>();   // the loadout editor highlights the button it holds
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             if (ps.GetComponent<ParticleSystemManager>() == null)
                 ps.gameObject.AddComponent<ParticleSystemManager>();
