@@ -490,7 +490,11 @@ public static partial class Scenes
         Place(browser.modalPanel, "ShipBrowserModalPanel", go.transform, false);
         browser.gameControls = Host(browser.gameControls, controls.gameObject);
         ShipLoadout(browser, Place(controls.editLoadoutPanel, "EditLoadoutPanel", go.transform, false));
-        Label("ShipsButton", editorPanel, "Ships").gameObject.AddComponent<Button>().onClick.AddListener(delegate { go.SetActive(true); });
+        Label("ShipsButton", editorPanel, "Ships").gameObject.AddComponent<Button>().onClick.AddListener(delegate
+        {
+            go.SetActive(true);
+            controls.editLoadoutPanel.SetActive(true);   // shown with the browser, as the main menu's ship editor; it edits the first build button
+        });
     }
 
     // One page of a conversation in the editor: its speaker, its line and its buttons.
