@@ -228,6 +228,9 @@ public static partial class Scenes
             reveal.SetActive(false);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
         Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
+        gs.conversationPanel.prevButton.onClick.AddListener(gs.conversationPanel.OnPrevClicked);
+        gs.conversationPanel.nextButton.onClick.AddListener(gs.conversationPanel.OnNextClicked);
+        gs.conversationPanel.skipButton.onClick.AddListener(gs.conversationPanel.OnSkipClicked);
         gs.conversationPanel.characterImages = new Sprite[ConversationPanel.characterNames.Length];
         for (int i = 0; i < ConversationPanel.characterNames.Length; i++)
             gs.conversationPanel.characterImages[i] = NewSprite(ConversationPanel.characterNames[i]);

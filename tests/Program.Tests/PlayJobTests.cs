@@ -45,9 +45,9 @@ public class PlayJobTests
         Conversation talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START");
         Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
         // Next and Prev turn its pages; Skip (EndTalk) ends it.
-        shown = StartHarness.Run("call UICanvas/ConversationPanel OnNextClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        shown = StartHarness.Run("click UICanvas/ConversationPanel/nextButton\nframes 30\nshow UICanvas/ConversationPanel");
         Assert.Contains("uiText  \"" + talk.GetPageAt(1).message.Substring(0, 20), shown);
-        shown = StartHarness.Run("call UICanvas/ConversationPanel OnPrevClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        shown = StartHarness.Run("click UICanvas/ConversationPanel/prevButton\nframes 30\nshow UICanvas/ConversationPanel");
         Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
 
         shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText\nshow InGameCanvas");
