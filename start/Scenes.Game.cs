@@ -263,6 +263,7 @@ public static partial class Scenes
         menu.SetActive(false);
         MenuManager manager = menu.AddComponent<MenuManager>();
         SettingsPanels(manager, menu.transform);
+        Label("MenuButton", controls.transform, "Menu").gameObject.AddComponent<Button>().onClick.AddListener(controls.MenuButtonClicked);   // opens and closes it
         ShipButtons(controls.shipControlPanel);
         UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);
         StructurePanels(controls, ui);

@@ -16,7 +16,13 @@ public static partial class Scenes
             panel.rowPrefab = Swap(panel.rowPrefab, Asset("Prefabs/SaveGameEntry"));   // a row per save
             return panel.gameObject;
         });
-        UiPrefab("SaveGameEntry", typeof(Image), typeof(SaveGameEntry));   // the row's background shows its selection
+        Resources.RegisterPrefab("Prefabs/SaveGameEntry", delegate
+        {
+            // The row's background shows its selection; a click selects it (or copies its name), a double click loads it.
+            SaveGameEntry entry = Ui("SaveGameEntry", null, typeof(Image), typeof(SaveGameEntry)).GetComponent<SaveGameEntry>();
+            entry.gameObject.AddComponent<Button>().onClick.AddListener(entry.OnClick);
+            return entry.gameObject;
+        });
         UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
         UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
         UiPrefab("EditorListEntry", typeof(EditorListEntry));
@@ -31,7 +37,12 @@ public static partial class Scenes
         UiPrefab("BuildShipContainer", typeof(BuildShipContainer));
         UiPrefab("InventoryModule", typeof(InventoryModule));
         UiPrefab("HullSectionImage", typeof(HullSectionImage));
-        UiPrefab("CNRow", typeof(CNRow));
+        Resources.RegisterPrefab("Prefabs/CNRow", delegate
+        {
+            CNRow row = Ui("CNRow", null, typeof(CNRow)).GetComponent<CNRow>();
+            row.editButton.onClick.AddListener(row.OnEdit);   // shown when the server allows editing
+            return row.gameObject;
+        });
         UiPrefab("StatRow", typeof(StatRow));
         UiPrefab("AchievementRow", typeof(AchievementRow));
         UiPrefab("ScoreRow", typeof(Image), typeof(ScoreRow));   // the row's Image takes its colour
@@ -40,6 +51,8 @@ public static partial class Scenes
         {
             GridMissionHeapBox box = Ui("GridMissionHeapBox", null, typeof(Image), typeof(GridMissionHeapBox)).GetComponent<GridMissionHeapBox>();
             box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
+            Label("DetailsButton", box.transform, "Details").gameObject.AddComponent<Button>().onClick.AddListener(box.OnDetailsClicked);
+            Label("TimesButton", box.transform, "Times").gameObject.AddComponent<Button>().onClick.AddListener(box.OnTimesClicked);
             return box.gameObject;
         });
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
@@ -75,6 +88,11 @@ public static partial class Scenes
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
             detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
             detail.loadGamePanel.gameObject.SetActive(false);
+            panel.detailsButtonBackground.gameObject.AddComponent<Button>().onClick.AddListener(box.OnDetailsClicked);
+            detail.downloadButton.AddComponent<Button>().onClick.AddListener(detail.OnDownladClicked);
+            detail.playButton.AddComponent<Button>().onClick.AddListener(detail.OnPlayClicked);
+            detail.loadSavedMissionButton.AddComponent<Button>().onClick.AddListener(detail.OnLoadSavedMissionClicked);
+            detail.reportButton.AddComponent<Button>().onClick.AddListener(box.OnReportClicked);
             ScoreRows(panel.timesPanel.scoreTable);
             foreach (Component part in new Component[] { detail, panel.timesPanel, panel.reportPanel })
                 part.gameObject.SetActive(false);
@@ -197,6 +215,10 @@ public static partial class Scenes
         cn.editorPanel.corpLogo.texture = new Texture2D(32, 32);
         cn.editorPanel.cnpanel = Host(cn.editorPanel.cnpanel, corporate);
         cn.editorPanel.colorPicker.onValueChanged.AddListener(cn.editorPanel.OnColorSelected);
+        // The paint, background and grid swatches open the picker on their colour.
+        cn.editorPanel.paintColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnPaintColorClicked);
+        cn.editorPanel.backgroundColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnBackgroundColorClicked);
+        cn.editorPanel.gridColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnGridColorClicked);
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
         CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();
@@ -247,17 +269,24 @@ public static partial class Scenes
         graphics.uiscaleSlider.onValueChanged.AddListener(graphics.UIScaleChange);
         graphics.uileanSlider.maxValue = 90f;   // the lean, 0 to 90 degrees (45 by default)
         graphics.uileanSlider.onValueChanged.AddListener(graphics.UILeanChange);
+        Label("ApplyButton", graphics.transform, "Apply").gameObject.AddComponent<Button>().onClick.AddListener(graphics.ApplySettings);   // window, lighting and particle settings
         SoundMenuManager sound = Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
         sound.masterVolumeSlider.onValueChanged.AddListener(sound.OnMasterVolumeChange);
         sound.musicVolumeSlider.onValueChanged.AddListener(sound.OnMusicVolumeChange);
         MiscMenuManager misc = Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
         misc.errorText.AddComponent<Text>().text = "The folder does not exist.";
         Place(manager.controlsPanel, "ControlsPanel", menu, false);
-        Place(manager.editModePanel, "EditModePanel", menu, false).AddComponent<EditModePanel>();   // saves the edited map
+        EditModePanel editMode = Place(manager.editModePanel, "EditModePanel", menu, false).AddComponent<EditModePanel>();   // saves the edited map
+        Label("SaveButton", editMode.transform, "Save").gameObject.AddComponent<Button>().onClick.AddListener(editMode.SaveClicked);
+        Label("LeaveButton", editMode.transform, "Leave").gameObject.AddComponent<Button>().onClick.AddListener(delegate { GameSpace.instance.LeaveGame(); });
         SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu, false).AddComponent<SaveLoadMenuManager>();
         saveLoad.confirmSavePanel.SetActive(false);     // shown when the name is taken, or by the delete button
         saveLoad.confirmDeletePanel.SetActive(false);
         Label("DeleteButton", saveLoad.transform, "Delete").gameObject.AddComponent<Button>().onClick.AddListener(delegate { saveLoad.confirmDeletePanel.SetActive(true); });
+        Label("SaveButton", saveLoad.transform, "Save").gameObject.AddComponent<Button>().onClick.AddListener(delegate { saveLoad.SaveGameEntryClicked(false); });
+        Label("LeaveButton", saveLoad.transform, "Leave").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.LeaveMission);
+        Label("YesButton", saveLoad.confirmSavePanel.transform, "Yes").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.ConfirmSaveClicked);
+        Label("YesButton", saveLoad.confirmDeletePanel.transform, "Yes").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.ConfirmDeleteClicked);
         saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
         saveLoad.saveGameInputField.AddComponent<InputField>();
         foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })
@@ -307,7 +336,7 @@ public static partial class Scenes
             Place(card.titleText, "TitleText", cardGo.transform, true);
             card.titleText.text = missionNames[i];
             Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>().onClick.AddListener(card.LaunchMission);
-            Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>();
+            Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>().onClick.AddListener(card.LoadSavedMissionClicked);
             // The lock cover is drawn over the whole card (stretched, a later sibling), so the pointer
             // hits it rather than the launch button under it while it shows (PointerClick.Send).
             Place(card.lockCover, "LockCover", cardGo.transform, false).AddComponent<Image>();
@@ -492,6 +521,10 @@ public static partial class Scenes
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
             detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
             detail.loadGamePanel.gameObject.SetActive(false);
+            detail.downloadButton.AddComponent<Button>().onClick.AddListener(detail.OnDownladClicked);
+            detail.playButton.AddComponent<Button>().onClick.AddListener(detail.OnPlayClicked);
+            detail.loadSavedMissionButton.AddComponent<Button>().onClick.AddListener(detail.OnLoadSavedMissionClicked);
+            detail.reportButton.AddComponent<Button>().onClick.AddListener(detail.OnReportMapClicked);
             heap.gridMissionHeapTimesPanel.missionHeapPanel = Host(heap.gridMissionHeapTimesPanel.missionHeapPanel, screen);
             ScoreRows(heap.gridMissionHeapTimesPanel.scoreTable);
             heap.gridMissionHeapReportPanel.missionHeapPanel = Host(heap.gridMissionHeapReportPanel.missionHeapPanel, screen);
@@ -533,6 +566,13 @@ public static partial class Scenes
         CreateMapMenuManager create = Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
         create.presetAspectRatio.onValueChanged.AddListener(create.AspectRatioToggled);
         create.presetAspectRatio.isOn = true;   // the size buttons show the preset ratios first
+        Text[] sizes = { create.button0Text, create.button1Text, create.button2Text, create.button3Text, create.button4Text, create.button5Text };
+        for (int i = 0; i < sizes.Length; i++)
+        {
+            int n = i;
+            sizes[i].gameObject.AddComponent<Button>().onClick.AddListener(delegate { create.AspectRatioButtonClicked(n); });   // fills in the size
+        }
+        Label("CreateButton", create.transform, "Create").gameObject.AddComponent<Button>().onClick.AddListener(create.CreateMapButtonClicked);
     }
 
     // The ship editor: the ship browser and its child EditLoadoutPanel (found by name).
@@ -580,6 +620,7 @@ public static partial class Scenes
             panel.SetActive(false);
         CustomGraphicsPanel graphics = elop.customGraphicsPanel.AddComponent<CustomGraphicsPanel>();
         graphics.elop = Host(graphics.elop, loadout);
+        graphics.manualBumpMapToggle.onValueChanged.AddListener(graphics.ManualBumpMapToggleChanged);
         ShipGrid(elop);
     }
 

@@ -67,7 +67,7 @@ public class MainMenuJobTests
             // Graphics: a window size picked from its list, health colouring and no creepify are applied; lean and UI scale are kept at once.
             string shown = StartHarness.Start("frames 60\nclick " + Buttons + "SettingsButton\nset Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
                 "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsPanel/ComboBoxItem(Clone)\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
-                "set Canvas/Menu/GraphicsPanel/particleRenderingCreepifyToggle false\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\ncall Canvas/Menu/GraphicsPanel ApplySettings\n" +
+                "set Canvas/Menu/GraphicsPanel/particleRenderingCreepifyToggle false\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\nclick Canvas/Menu/GraphicsPanel/ApplyButton\n" +
                 "click Canvas/Menu/SoundButton\nset Canvas/Menu/SoundPanel/musicVolumeSlider 0.3\n" +
                 "click Canvas/Menu/MiscButton\nset Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "-missing\n" +
                 "set Canvas/Menu/MiscPanel/useStorageLocationToggle true\ncall Canvas/Menu/MiscPanel OnApply\nshow Canvas/Menu/MiscPanel");

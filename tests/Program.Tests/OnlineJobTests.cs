@@ -75,11 +75,11 @@ public class OnlineJobTests : ServerJobTest
 
         // A save of it is listed on its detail panel, and loads.
         const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
-        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false\ncall " + Menu + " LeaveMission\nframes 60");
-        shown = StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnLoadSavedMissionClicked\nframes 5\nshow " + Detail + "/loadGamePanel");
+        StartHarness.Run("click UICanvas/GameControls/MenuButton\nset " + Menu + "/saveGameInputField mysave\nclick " + Menu + "/SaveButton\nclick " + Menu + "/LeaveButton\nframes 60");
+        shown = StartHarness.Run("click " + Box + "/DetailsButton\nclick " + Detail + "/loadSavedMissionButton\nframes 5\nshow " + Detail + "/loadGamePanel");
         Assert.Contains("\"mysave\"", shown);
         GameSpace played = GameSpace.instance;
-        StartHarness.Run("call " + Detail + "/loadGamePanel LoadGameClicked false\nframes 60");
+        StartHarness.Run("click " + Detail + "/loadGamePanel/filePanel/SaveGameEntry(Clone)\nclick " + Detail + "/loadGamePanel/filePanel/SaveGameEntry(Clone)\nframes 60");   // a double click
         Assert.NotSame(played, GameSpace.instance);
         Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
 
@@ -152,7 +152,7 @@ public class OnlineJobTests : ServerJobTest
         shown = StartHarness.Run("set " + Panel + "/keyInputField AAAA-BBBB-CCCC\ncall " + Panel + " OnEnterKey\nshow " + Panel + "/NotifyPanel");
         Assert.Contains("Invalid Key", shown);
 
-        StartHarness.Run("call " + Panel + "/rowContainer/CNRow(Clone) OnEdit\nset " + Panel + "/CNEditor/corpName \"Zeta Works\"\ncall " + Panel + "/CNEditor OnUpload");
+        StartHarness.Run("click " + Panel + "/rowContainer/CNRow(Clone)/editButton\nset " + Panel + "/CNEditor/corpName \"Zeta Works\"\ncall " + Panel + "/CNEditor OnUpload");
         shown = RunUntil("frames 1\nshow " + Panel + "/rowContainer", "\"Zeta Works\"");
         Assert.Contains("\"Zeta Works\"", shown);
         Assert.Contains("name=\"Zeta Works\"", File.ReadAllText(Path.Combine(folder, "cn.xml")));

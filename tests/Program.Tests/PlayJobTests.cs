@@ -178,14 +178,14 @@ public class PlayJobTests
     [Fact]
     public void J7_SaveLoadQuickSaveOpenFromDiskAndDelete()
     {
-        int saved = Ticks(StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\nshow InGameCanvas\ncall UICanvas/GameControls MenuButtonClicked\n" +
-            "set " + Menu + "/saveGameInputField mysave\ncall " + Menu + " SaveGameEntryClicked false"));
+        int saved = Ticks(StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\nshow InGameCanvas\nclick UICanvas/GameControls/MenuButton\n" +
+            "set " + Menu + "/saveGameInputField mysave\nclick " + Menu + "/SaveButton"));
         int units = GameSpace.instance.units.Count;
         Assert.True(File.Exists(SavesDir() + "mysave.pf1"));
         // The same name again asks first; the confirm panel saves over it and closes.
         Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("show " + Menu));
-        Assert.Contains("confirmSavePanel", StartHarness.Run("call " + Menu + " SaveGameEntryClicked false\nshow " + Menu));
-        Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("call " + Menu + " ConfirmSaveClicked\nshow " + Menu));
+        Assert.Contains("confirmSavePanel", StartHarness.Run("click " + Menu + "/SaveButton\nshow " + Menu));
+        Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("click " + Menu + "/confirmSavePanel/YesButton\nshow " + Menu));
 
         string shown = StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu ShowMissions true\nframes 30\n" +
             "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LoadSavedMissionClicked\nframes 10\n" +
@@ -209,7 +209,7 @@ public class PlayJobTests
         Assert.DoesNotContain("confirmDeletePanel", StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu +
             "/saveGameInputField mysave\nshow " + Menu));
         Assert.Contains("confirmDeletePanel", StartHarness.Run("click " + Menu + "/DeleteButton\nshow " + Menu));
-        StartHarness.Run("call " + Menu + " ConfirmDeleteClicked");
+        StartHarness.Run("click " + Menu + "/confirmDeletePanel/YesButton");
         Assert.False(File.Exists(SavesDir() + "mysave.pf1"));
 
         StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu LoadMissionClicked");
