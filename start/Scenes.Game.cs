@@ -104,7 +104,16 @@ public static partial class Scenes
         else if (field == "shipBuildButtonPrefab")
             go.AddComponent<Image>();   // the loadout editor tints the chosen one
         else if (field == "energyMinePrefab")
-            go.GetComponent<EnergyMine>().rangeIndicator.AddComponent<Disk>();
+        {
+            EnergyMine mine = go.GetComponent<EnergyMine>();
+            mine.rangeIndicator.AddComponent<Disk>();
+            mine.upgradeSlotImages = new tk2dSprite[12];   // where each upgrade slot's packs go
+            for (int i = 0; i < 12; i++)
+            {
+                mine.upgradeSlotImages[i] = new GameObject("upgradeSlot" + i).AddComponent<tk2dSprite>();
+                mine.upgradeSlotImages[i].transform.SetParent(go.transform, false);
+            }
+        }
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             if (ps.GetComponent<ParticleSystemManager>() == null)
                 ps.gameObject.AddComponent<ParticleSystemManager>();
@@ -226,8 +235,13 @@ public static partial class Scenes
         foreach (GameObject reveal in new GameObject[] { gs.gameControls.specialMissionCompletePanel.message, gs.gameControls.specialMissionCompletePanel.exitButton,
             gs.gameControls.finalMissionCompletePanel.message, gs.gameControls.finalMissionCompletePanel.exitButton })
             reveal.SetActive(false);
+        gs.gameControls.specialMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.specialMissionCompletePanel.ExitMission);
+        gs.gameControls.finalMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.finalMissionCompletePanel.ExitMission);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
         Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
+        gs.conversationPanel.prevButton.onClick.AddListener(gs.conversationPanel.OnPrevClicked);
+        gs.conversationPanel.nextButton.onClick.AddListener(gs.conversationPanel.OnNextClicked);
+        gs.conversationPanel.skipButton.onClick.AddListener(gs.conversationPanel.OnSkipClicked);
         gs.conversationPanel.characterImages = new Sprite[ConversationPanel.characterNames.Length];
         for (int i = 0; i < ConversationPanel.characterNames.Length; i++)
             gs.conversationPanel.characterImages[i] = NewSprite(ConversationPanel.characterNames[i]);
@@ -252,6 +266,9 @@ public static partial class Scenes
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
         ScoreRows(controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>(), true);
+        controls.missionCompletePanel.exitMissionButton.onClick.AddListener(controls.missionCompletePanel.ExitMission);
+        controls.missionCompletePanel.keepPlayingButton.onClick.AddListener(controls.missionCompletePanel.KeepPlaying);
+        controls.missionCompletePanel.restartPlayingButton.onClick.AddListener(controls.missionCompletePanel.Restart);
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
             controls.specialMissionCompletePanel, controls.shipControlPanel })
             panel.gameObject.SetActive(false);
@@ -320,9 +337,18 @@ public static partial class Scenes
         {
             mine.energyMineUpgradeSlots[i] = Ui("UpgradeSlot" + i, mine.transform).AddComponent<EnergyMineUpgradeSlot>();
             mine.energyMineUpgradeSlots[i].deleteButton.SetActive(false);   // shown under the pointer
+            int slot = i;
+            mine.energyMineUpgradeSlots[i].deleteButton.AddComponent<Button>().onClick.AddListener(delegate { mine.DeleteButtonClicked(slot); });
         }
+        Label("RangeButton", mine.transform, "RANGE").gameObject.AddComponent<Button>().onClick.AddListener(mine.RangeButtonClicked);
+        Label("AmpButton", mine.transform, "AMP").gameObject.AddComponent<Button>().onClick.AddListener(mine.AmpButtonClicked);
+        Label("PhalanxButton", mine.transform, "PHALANX").gameObject.AddComponent<Button>().onClick.AddListener(mine.PhalanxButtonClicked);
+        mine.ampGemButton.AddComponent<Button>().onClick.AddListener(mine.AmpGemClicked);
+        controls.landEnergyMineControlPanel.ampGemButton.AddComponent<Button>().onClick.AddListener(controls.landEnergyMineControlPanel.AmpGemClicked);
+        controls.omniBuildButton.AddComponent<Button>().onClick.AddListener(controls.BuildLandOmniClicked);
         LandOmniControlPanel omni = controls.landOmniControlPanel;
         omni.confirmationPanel.SetActive(false);
+        omni.transmuteButton.AddComponent<Button>().onClick.AddListener(omni.OnTransmuteClicked);
         omni.latheEmitters.onValueChanged.AddListener(omni.LatheEmittersToggled);
         omni.latheEnergySources.onValueChanged.AddListener(omni.LatheEnergySourcesToggled);
         omni.latheStructures.onValueChanged.AddListener(omni.LatheStructuresToggled);
@@ -350,10 +376,15 @@ public static partial class Scenes
             tech.techItems[i] = Ui(((TechType)i).ToString(), tech.transform).AddComponent<TechItem2>();
             tech.techItems[i].techType = (TechType)i;
             tech.techItems[i].techCanvas = Host(tech.techItems[i].techCanvas, tech.gameObject);
+            tech.techItems[i].gameObject.AddComponent<Button>().onClick.AddListener(tech.techItems[i].OnClick);
         }
         foreach (FieldInfo f in typeof(TechCanvas).GetFields())
             if (f.Name.StartsWith("help"))
-                ((GameObject)f.GetValue(tech)).SetActive(false);
+            {
+                GameObject help = (GameObject)f.GetValue(tech);
+                help.SetActive(false);
+                help.AddComponent<Button>().onClick.AddListener(delegate { help.SetActive(false); });   // a click closes it
+            }
     }
 
     // The opening panel's loadout editor, shown with it: the ship of a build slot chosen there is edited

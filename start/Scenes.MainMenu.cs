@@ -566,6 +566,11 @@ public static partial class Scenes
     static void LoadoutParts(EditLoadoutPanel elop, GameObject loadout)
     {
         elop.confirmPanel.elop = elop;
+        elop.closeButton.AddComponent<Button>().onClick.AddListener(elop.CloseClicked);
+        elop.applyButton.AddComponent<Button>().onClick.AddListener(elop.ApplyButtonClicked);
+        elop.cancelButton.AddComponent<Button>().onClick.AddListener(elop.CancelButtonClicked);
+        Label("ApplyButton", elop.confirmPanel.transform, "APPLY").gameObject.AddComponent<Button>().onClick.AddListener(elop.confirmPanel.ApplyClicked);
+        Label("CancelButton", elop.confirmPanel.transform, "CANCEL").gameObject.AddComponent<Button>().onClick.AddListener(elop.confirmPanel.CancelClicked);
         elop.hullEditPanel.elop = Host(elop.hullEditPanel.elop, loadout);
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));

@@ -15,7 +15,7 @@ public class PlayJobTests
     const string Prelude = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
         "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel0/0Prelude LaunchMission\nframes 30";
     const string Begin = "call UICanvas/OpeningPanel StartClicked\nframes 30";
-    const string EndTalk = "call UICanvas/ConversationPanel OnSkipClicked\nframes 5";
+    const string EndTalk = "click UICanvas/ConversationPanel/skipButton\nframes 5";
     const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
     const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
     const string Ships = "UICanvas/GameControls/shipControlPanel";
@@ -45,9 +45,9 @@ public class PlayJobTests
         Conversation talk = GameSpace.instance.conversationsManager.GetConversation("MISSION_START");
         Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
         // Next and Prev turn its pages; Skip (EndTalk) ends it.
-        shown = StartHarness.Run("call UICanvas/ConversationPanel OnNextClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        shown = StartHarness.Run("click UICanvas/ConversationPanel/nextButton\nframes 30\nshow UICanvas/ConversationPanel");
         Assert.Contains("uiText  \"" + talk.GetPageAt(1).message.Substring(0, 20), shown);
-        shown = StartHarness.Run("call UICanvas/ConversationPanel OnPrevClicked\nframes 30\nshow UICanvas/ConversationPanel");
+        shown = StartHarness.Run("click UICanvas/ConversationPanel/prevButton\nframes 30\nshow UICanvas/ConversationPanel");
         Assert.Contains("uiText  \"" + talk.GetPageAt(0).message.Substring(0, 20), shown);
 
         shown = StartHarness.Run(EndTalk + "\nframes 300\nshow UICanvas/GameTimeText\nshow GameSpace/redParticlesText\nshow InGameCanvas");
@@ -71,9 +71,9 @@ public class PlayJobTests
         // selected by its button: the ship control panel shows its lathe and cycles the lathe's mode.
         // First the opening's loadout editor, on the first slot's ship: closing it with the ship
         // renamed asks to apply, and the confirm panel applies it.
-        string shown = StartHarness.Start(Launch + "\ncall " + Loadout + " OnNameEditFinished Lathe2\ncall " + Loadout + " CloseClicked\nshow " + Loadout);
+        string shown = StartHarness.Start(Launch + "\ncall " + Loadout + " OnNameEditFinished Lathe2\nclick " + Loadout + "/closeButton\nshow " + Loadout);
         Assert.Contains("confirmPanel", shown);
-        StartHarness.Run("call " + Loadout + "/confirmPanel ApplyClicked");
+        StartHarness.Run("click " + Loadout + "/confirmPanel/ApplyButton");
         Assert.False(GameSpace.instance.openingPanel.elop.gameObject.activeSelf);
         Assert.False(GameSpace.instance.openingPanel.elop.buildShipContainerDirty);
         StartHarness.Run(Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 624\nkey Mouse0\nframes 30");
@@ -127,7 +127,7 @@ public class PlayJobTests
         shown = StartHarness.Run("key Escape\nmouse " + (int)at.x + " " + (int)at.y + "\nkey Mouse0\nshow UICanvas/GameControls");
         Assert.Contains("energyMineControlPanel", shown);
         Assert.DoesNotContain("shipControlPanel", shown);
-        StartHarness.Run("call " + Mine + " RangeButtonClicked\nframes 1");
+        StartHarness.Run("click " + Mine + "/RangeButton\nframes 1");
         Assert.Equal(EnergyMine.UPGRADE_TYPE.RANGE, mine.upgradeSlots[0].upgradeType);
         Assert.Equal(GameSpace.instance.upgradeRangeSprite, GameObject.Find(Mine + "/UpgradeSlot0").GetComponent<EnergyMineUpgradeSlot>().image.sprite);
         Assert.DoesNotContain("energyMineControlPanel", StartHarness.Run("key Escape\nshow UICanvas/GameControls"));
@@ -172,7 +172,7 @@ public class PlayJobTests
         Assert.Contains("message", shown);
         Assert.DoesNotContain("exitButton", shown);
         Assert.Contains("exitButton", StartHarness.Run("frames 120\nshow " + Special));
-        Assert.Contains("1Story", StartHarness.Run("call " + Special + " ExitMission\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1"));
+        Assert.Contains("1Story", StartHarness.Run("click " + Special + "/exitButton\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1"));
     }
 
     [Fact]
