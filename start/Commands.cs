@@ -169,7 +169,7 @@ public static class Commands
         Toggle toggle = go.GetComponent<Toggle>();
         Slider slider = go.GetComponent<Slider>();
         Dropdown dropdown = go.GetComponent<Dropdown>();
-        if (input != null) input.text = value;
+        if (input != null) { input.text = value; input.onEndEdit.Invoke(input.text); }   // typed, then the field left
         else if (toggle != null) toggle.isOn = bool.Parse(value);
         else if (slider != null) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
         else if (dropdown != null) dropdown.value = int.Parse(value);

@@ -33,7 +33,13 @@ public static partial class Scenes
         UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
         UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
         UiPrefab("VarListEntry", typeof(VarListEntry));
-        UiPrefab("CustomImageBox", typeof(CustomImageBox));
+        Resources.RegisterPrefab("Prefabs/CustomImageBox", delegate
+        {
+            CustomImageBox box = Ui("CustomImageBox", null).AddComponent<CustomImageBox>();   // its image picked in the file browser, or cleared
+            Label("SelectButton", box.transform, "Select").gameObject.AddComponent<Button>().onClick.AddListener(box.SelectButtonClicked);
+            Label("ClearButton", box.transform, "Clear").gameObject.AddComponent<Button>().onClick.AddListener(box.ClearButtonClicked);
+            return box.gameObject;
+        });
         Resources.RegisterPrefab("Prefabs/ConversationPageEditPanel", BuildConversationPageEditPanel);
         Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
         foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
@@ -415,7 +421,9 @@ public static partial class Scenes
         {
             controls.editorPanes[i] = Ui(editors[i].Name, editorPanel);
             controls.editorPanes[i].SetActive(false);   // each reads the game's selection when shown
-            controls.editorPanes[i].AddComponent(editors[i]);
+            Component pane = controls.editorPanes[i].AddComponent(editors[i]);
+            MethodInfo apply = editors[i].GetMethod("Apply");
+            Label("ApplyButton", pane.transform, "Apply").gameObject.AddComponent<Button>().onClick.AddListener(delegate { apply.Invoke(pane, null); });
         }
         CommonUnitEditor unitEditor = controls.editorPanes[0].GetComponent<CommonUnitEditor>();
         unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
@@ -463,7 +471,13 @@ public static partial class Scenes
         foreach (string unit in new string[] { "CommonUnit", "Emitter", "EnergySource", "LandEnergySource", "ShipSpawner", "DoppelSpawner",
             "StunnerSpawner", "MireSpawner", "AmpGem", "AmpGemFactory", "InfoPickup", "ShipPickup" })
             Label(unit + "Button", add.transform, unit).gameObject.AddComponent<Button>().onClick.AddListener(delegate { controls.BuildUnitClicked(unit); });
-        controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
+        SpaceSettingsPanel space = controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
+        space.blueSpeedPercent.onEndEdit.AddListener(space.BlueSpeedPercentEdit);
+        space.redSpeedPercent.onEndEdit.AddListener(space.RedSpeedPercentEdit);
+        space.blueDurability.onEndEdit.AddListener(space.BlueDurabilityEdit);
+        space.redDurability.onEndEdit.AddListener(space.RedDurabilityEdit);
+        space.blueDecayToggle.onValueChanged.AddListener(space.BlueCanDecayToggle);
+        space.redDecayToggle.onValueChanged.AddListener(space.RedCanDecayToggle);
 
         // The map's custom images: a box for each of the 326 images, in six groups that its group buttons switch.
         GameObject imagesGo = Ui("CustomImagesPanel", editorPanel.parent);
@@ -483,7 +497,7 @@ public static partial class Scenes
         images.imageGroup = 0;
 
         foreach (GameObject panel in new GameObject[] { controls.addStructuresPanel, controls.generalSettingsPanel, imagesGo })
-            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(true); });
+            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(!panel.activeSelf); });
     }
 
     // The mission's title and description (GameControls.setMissionDataPanel) and its conversations, each

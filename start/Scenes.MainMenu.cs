@@ -533,6 +533,7 @@ public static partial class Scenes
         CreateMapMenuManager create = Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
         create.presetAspectRatio.onValueChanged.AddListener(create.AspectRatioToggled);
         create.presetAspectRatio.isOn = true;   // the size buttons show the preset ratios first
+        Label("CreateButton", create.transform, "Create").gameObject.AddComponent<Button>().onClick.AddListener(create.CreateMapButtonClicked);
     }
 
     // The ship editor: the ship browser and its child EditLoadoutPanel (found by name).
@@ -566,6 +567,7 @@ public static partial class Scenes
     static void LoadoutParts(EditLoadoutPanel elop, GameObject loadout)
     {
         elop.confirmPanel.elop = elop;
+        elop.nameInputField.onEndEdit.AddListener(elop.OnNameEditFinished);
         elop.closeButton.AddComponent<Button>().onClick.AddListener(elop.CloseClicked);
         elop.applyButton.AddComponent<Button>().onClick.AddListener(elop.ApplyButtonClicked);
         elop.cancelButton.AddComponent<Button>().onClick.AddListener(elop.CancelButtonClicked);

@@ -77,7 +77,7 @@ public class MakingJobTests
         StartHarness.Run("call UICanvas/GameControls CreateEmitter 10 12\nframes 2\ncall Emitter set_selected true");
         Assert.NotNull(EmitterAt(10, 12));
         Assert.Contains("maxParticles  \"" + EmitterAt(10, 12).MAX_PARTICLE_COUNT + "\"", StartHarness.Run("show " + Emitter));
-        StartHarness.Run("set " + Emitter + "/maxParticles 123\ncall " + Emitter + " Apply\n" + Save + "\ncall GameSpace LeaveGame\nframes 60");
+        StartHarness.Run("set " + Emitter + "/maxParticles 123\nclick " + Emitter + "/ApplyButton\n" + Save + "\ncall GameSpace LeaveGame\nframes 60");
 
         string shown = StartHarness.Run("set " + Editor + "/CreateMapPanel/nameInput Beta.2\nset " + Editor + "/CreateMapPanel/widthInput 64\n" +
             "set " + Editor + "/CreateMapPanel/heightInput 48\ncall " + Editor + "/CreateMapPanel CreateMapButtonClicked\nshow " + Editor);
@@ -141,18 +141,26 @@ public class MakingJobTests
         int[] field = PaintAt(1000, 600, "CreatePointFields 1.5 2 false");
         const string Settings = Panes + "/CommonUnitEditor/unitCommonSettingsPanel";
         const string Pages = "UICanvas/EditConversationsPanel/conversationPagesGO/ConversationPageEditPanel(Clone)";
+        // A custom image picked in the file browser from its box's Select button.
+        const string Box = "UICanvas/CustomImagesPanel/Group0/CustomImageBox(Clone)";
+        Texture2D red = new Texture2D(32, 32);
+        red.SetPixels(0, 0, 32, 32, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(Color.red, 32 * 32)));
+        string png = FileManager.GetBaseDataDir() + "red.png";
+        File.WriteAllBytes(png, red.EncodeToPNG());
         StartHarness.Run("click " + Panes + "/MissionDataButton\ncall UICanvas/SetMissionDataPanel OnTitleApplied \"Red Hills\"\n" +
             "call UICanvas/SetMissionDataPanel OnDescApplied \"Hold the hills.\"\ncall UICanvas/SetMissionDataPanel OnCloseClicked\n" +
             "click " + Panes + "/ConversationsButton\nset UICanvas/EditConversationsPanel/createTextField Intro\n" +
             "call UICanvas/EditConversationsPanel OnCreateClicked\ncall " + Pages + " OnMessageChanged \"Welcome, commander.\"\n" +
             "call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\n" +
-            "set " + Settings + "/maxHealthInput 50\ncall " + Panes + "/CommonUnitEditor Apply\n" +
-            Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
+            "set " + Settings + "/maxHealthInput 50\nclick " + Panes + "/CommonUnitEditor/ApplyButton\n" +
+            "click " + Panes + "/CustomImagesPanelButton\nclick \"" + Box + "/SelectButton\"\npick " + png + "\n" + Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
             "call " + Editor + " EditEntryClicked Delta\nframes 30");
 
         Assert.Equal(3, Land.instance.GetLand(land[0], land[1]));
         Assert.Equal(0, Land.instance.GetLand(land[0] + 3, land[1]));
         Assert.Equal(11, GameSpace.instance.plasma.GetTerrain(terrain[0], terrain[1]));
+        Assert.NotNull(GameSpace.instance.customImages.GetUnitImage(0));
+        Assert.Equal(Color.red, GameSpace.instance.customImageAtlas.GetPixel(10, 80));   // in the atlas at image 0's place
         Assert.Equal(2, GameSpace.instance.blueStruc.GetStruc(wall[0], wall[1]));
         Assert.True(GameSpace.instance.fields.forceVectorField[field[0] + 1 + field[1] * GameSpace.GRID_WIDTH].x > 0);
         string shown = StartHarness.Run("click " + Panes + "/MissionDataButton\nshow UICanvas/SetMissionDataPanel\n" +
