@@ -57,10 +57,17 @@ public static partial class Scenes
         Component unit = go.GetComponent<UnitManager>();
         if (unit == null)
             unit = go.GetComponent<Module>();
-        if ((unit != null || go.GetComponent<UnitGhost>() != null) && go.GetComponent<tk2dSprite>() == null)
+        if ((unit != null || go.GetComponent<UnitGhost>() != null || go.GetComponent<LandUnitMoveGhost>() != null) && go.GetComponent<tk2dSprite>() == null)
             go.AddComponent<tk2dSprite>();
         if (field == "moduleLathePrefab" || field == "landLathePrefab" || field == "landOmniPrefab")
+        {
             go.AddComponent<LatheWeapon>();
+            if (field == "landOmniPrefab")
+            {
+                go.GetComponent<LandOmni>().landMovable = true;   // an omni lifts off and lands where it is sent
+                go.GetComponent<LandOmni>().barrel.AddComponent<MeshRenderer>();   // drawn above the land while it flies
+            }
+        }
         else if (field == "mireSpawnerPrefab")
         {
             go.GetComponent<MireSpawner>().arms1.AddComponent<tk2dSprite>();
@@ -142,7 +149,7 @@ public static partial class Scenes
     {
         string name = char.ToUpperInvariant(field[0]) + field.Substring(1, field.Length - "Prefab".Length - 1);
         if (name.StartsWith("Ghost"))
-            return name == "GhostPiece" ? typeof(PieceGhost) : typeof(UnitGhost);
+            return name == "GhostPiece" ? typeof(PieceGhost) : name.EndsWith("Move") ? typeof(LandUnitMoveGhost) : typeof(UnitGhost);
         if (name == "Emitter")
             return typeof(GravityWell);
         if (name == "ShipGhost")

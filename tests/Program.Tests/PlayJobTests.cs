@@ -132,6 +132,21 @@ public class PlayJobTests
         Assert.Equal(GameSpace.instance.upgradeRangeSprite, GameObject.Find(Mine + "/UpgradeSlot0").GetComponent<EnergyMineUpgradeSlot>().image.sprite);
         Assert.DoesNotContain("energyMineControlPanel", StartHarness.Run("key Escape\nshow UICanvas/GameControls"));
 
+        // Play goes on; an omni from the omni button, once built at cell 16,18, is sent on with a waypoint
+        // clicked while Ctrl is held and a last click, and flies there.
+        Func<int, int, string> cell = (cx, cy) =>
+        {
+            Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
+            return "mouse " + (int)p.x + " " + (int)p.y + "\nkey Mouse0\n";
+        };
+        StartHarness.Run("key P\nclick UICanvas/GameControls/omniBuildButton\n" + cell(16, 18) + "key Escape\nframes 900\n" + cell(16, 18) +
+            "hold LeftControl\n" + cell(21, 18) + "release LeftControl\n" + cell(26, 23));
+        LandOmni omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
+        Assert.Equal(2, omni.landMoveTargets.Count);
+        StartHarness.Run("frames 1500");
+        Assert.Equal(26, omni.gameSpaceX);
+        Assert.Equal(23, omni.gameSpaceY);
+
         // The wheel turned up zooms the map in a notch.
         float zoom = GameSpace.instance.zoomLevel;
         StartHarness.Run("wheel 1");
