@@ -54,7 +54,7 @@ public class MakingJobTests
     {
         return StartHarness.Start("frames 60\ncall MainMenu ShowEditor true\nset " + Editor + "/CreateMapPanel/nameInput " + name +
             "\nset " + Editor + "/CreateMapPanel/widthInput 64\nset " + Editor + "/CreateMapPanel/heightInput 48\n" +
-            "call " + Editor + "/CreateMapPanel CreateMapButtonClicked\nframes 30\nshow " + Editor);
+            "click " + Editor + "/CreateMapPanel/CreateButton\nframes 30\nshow " + Editor);
     }
 
     static GravityWell EmitterAt(int cellX, int cellY)

@@ -71,7 +71,7 @@ public class PlayJobTests
         // selected by its button: the ship control panel shows its lathe and cycles the lathe's mode.
         // First the opening's loadout editor, on the first slot's ship: closing it with the ship
         // renamed asks to apply, and the confirm panel applies it.
-        string shown = StartHarness.Start(Launch + "\ncall " + Loadout + " OnNameEditFinished Lathe2\nclick " + Loadout + "/closeButton\nshow " + Loadout);
+        string shown = StartHarness.Start(Launch + "\nset " + Loadout + "/nameInputField Lathe2\nclick " + Loadout + "/closeButton\nshow " + Loadout);
         Assert.Contains("confirmPanel", shown);
         StartHarness.Run("click " + Loadout + "/confirmPanel/ApplyButton");
         Assert.False(GameSpace.instance.openingPanel.elop.gameObject.activeSelf);
