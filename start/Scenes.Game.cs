@@ -33,7 +33,13 @@ public static partial class Scenes
         UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
         UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
         UiPrefab("VarListEntry", typeof(VarListEntry));
-        UiPrefab("CustomImageBox", typeof(CustomImageBox));
+        Resources.RegisterPrefab("Prefabs/CustomImageBox", delegate
+        {
+            CustomImageBox box = Ui("CustomImageBox", null).AddComponent<CustomImageBox>();   // its image picked in the file browser, or cleared
+            Label("SelectButton", box.transform, "Select").gameObject.AddComponent<Button>().onClick.AddListener(box.SelectButtonClicked);
+            Label("ClearButton", box.transform, "Clear").gameObject.AddComponent<Button>().onClick.AddListener(box.ClearButtonClicked);
+            return box.gameObject;
+        });
         Resources.RegisterPrefab("Prefabs/ConversationPageEditPanel", BuildConversationPageEditPanel);
         Resources.RegisterPrefab("Prefabs/Game/InGameText", delegate { return Ui("InGameText", null, typeof(Text)); });
         foreach (Type t in new Type[] { typeof(SimpleTKFrameAnimator), typeof(HullBuildEffectManager), typeof(Packet), typeof(Pack),
@@ -51,10 +57,17 @@ public static partial class Scenes
         Component unit = go.GetComponent<UnitManager>();
         if (unit == null)
             unit = go.GetComponent<Module>();
-        if ((unit != null || go.GetComponent<UnitGhost>() != null) && go.GetComponent<tk2dSprite>() == null)
+        if ((unit != null || go.GetComponent<UnitGhost>() != null || go.GetComponent<LandUnitMoveGhost>() != null) && go.GetComponent<tk2dSprite>() == null)
             go.AddComponent<tk2dSprite>();
         if (field == "moduleLathePrefab" || field == "landLathePrefab" || field == "landOmniPrefab")
+        {
             go.AddComponent<LatheWeapon>();
+            if (field == "landOmniPrefab")
+            {
+                go.GetComponent<LandOmni>().landMovable = true;   // an omni lifts off and lands where it is sent
+                go.GetComponent<LandOmni>().barrel.AddComponent<MeshRenderer>();   // drawn above the land while it flies
+            }
+        }
         else if (field == "mireSpawnerPrefab")
         {
             go.GetComponent<MireSpawner>().arms1.AddComponent<tk2dSprite>();
@@ -104,7 +117,16 @@ public static partial class Scenes
         else if (field == "shipBuildButtonPrefab")
             go.AddComponent<Image>();   // the loadout editor tints the chosen one
         else if (field == "energyMinePrefab")
-            go.GetComponent<EnergyMine>().rangeIndicator.AddComponent<Disk>();
+        {
+            EnergyMine mine = go.GetComponent<EnergyMine>();
+            mine.rangeIndicator.AddComponent<Disk>();
+            mine.upgradeSlotImages = new tk2dSprite[12];   // where each upgrade slot's packs go
+            for (int i = 0; i < 12; i++)
+            {
+                mine.upgradeSlotImages[i] = new GameObject("upgradeSlot" + i).AddComponent<tk2dSprite>();
+                mine.upgradeSlotImages[i].transform.SetParent(go.transform, false);
+            }
+        }
         foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             if (ps.GetComponent<ParticleSystemManager>() == null)
                 ps.gameObject.AddComponent<ParticleSystemManager>();
@@ -127,7 +149,7 @@ public static partial class Scenes
     {
         string name = char.ToUpperInvariant(field[0]) + field.Substring(1, field.Length - "Prefab".Length - 1);
         if (name.StartsWith("Ghost"))
-            return name == "GhostPiece" ? typeof(PieceGhost) : typeof(UnitGhost);
+            return name == "GhostPiece" ? typeof(PieceGhost) : name.EndsWith("Move") ? typeof(LandUnitMoveGhost) : typeof(UnitGhost);
         if (name == "Emitter")
             return typeof(GravityWell);
         if (name == "ShipGhost")
@@ -226,6 +248,8 @@ public static partial class Scenes
         foreach (GameObject reveal in new GameObject[] { gs.gameControls.specialMissionCompletePanel.message, gs.gameControls.specialMissionCompletePanel.exitButton,
             gs.gameControls.finalMissionCompletePanel.message, gs.gameControls.finalMissionCompletePanel.exitButton })
             reveal.SetActive(false);
+        gs.gameControls.specialMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.specialMissionCompletePanel.ExitMission);
+        gs.gameControls.finalMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.finalMissionCompletePanel.ExitMission);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
         Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
         gs.conversationPanel.prevButton.onClick.AddListener(gs.conversationPanel.OnPrevClicked);
@@ -255,6 +279,9 @@ public static partial class Scenes
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
         ScoreRows(controls.missionCompletePanel.scoresGameObject.AddComponent<ScoreTable>(), true);
+        controls.missionCompletePanel.exitMissionButton.onClick.AddListener(controls.missionCompletePanel.ExitMission);
+        controls.missionCompletePanel.keepPlayingButton.onClick.AddListener(controls.missionCompletePanel.KeepPlaying);
+        controls.missionCompletePanel.restartPlayingButton.onClick.AddListener(controls.missionCompletePanel.Restart);
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
             controls.specialMissionCompletePanel, controls.shipControlPanel })
             panel.gameObject.SetActive(false);
@@ -324,9 +351,18 @@ public static partial class Scenes
         {
             mine.energyMineUpgradeSlots[i] = Ui("UpgradeSlot" + i, mine.transform).AddComponent<EnergyMineUpgradeSlot>();
             mine.energyMineUpgradeSlots[i].deleteButton.SetActive(false);   // shown under the pointer
+            int slot = i;
+            mine.energyMineUpgradeSlots[i].deleteButton.AddComponent<Button>().onClick.AddListener(delegate { mine.DeleteButtonClicked(slot); });
         }
+        Label("RangeButton", mine.transform, "RANGE").gameObject.AddComponent<Button>().onClick.AddListener(mine.RangeButtonClicked);
+        Label("AmpButton", mine.transform, "AMP").gameObject.AddComponent<Button>().onClick.AddListener(mine.AmpButtonClicked);
+        Label("PhalanxButton", mine.transform, "PHALANX").gameObject.AddComponent<Button>().onClick.AddListener(mine.PhalanxButtonClicked);
+        mine.ampGemButton.AddComponent<Button>().onClick.AddListener(mine.AmpGemClicked);
+        controls.landEnergyMineControlPanel.ampGemButton.AddComponent<Button>().onClick.AddListener(controls.landEnergyMineControlPanel.AmpGemClicked);
+        controls.omniBuildButton.AddComponent<Button>().onClick.AddListener(controls.BuildLandOmniClicked);
         LandOmniControlPanel omni = controls.landOmniControlPanel;
         omni.confirmationPanel.SetActive(false);
+        omni.transmuteButton.AddComponent<Button>().onClick.AddListener(omni.OnTransmuteClicked);
         omni.latheEmitters.onValueChanged.AddListener(omni.LatheEmittersToggled);
         omni.latheEnergySources.onValueChanged.AddListener(omni.LatheEnergySourcesToggled);
         omni.latheStructures.onValueChanged.AddListener(omni.LatheStructuresToggled);
@@ -354,10 +390,15 @@ public static partial class Scenes
             tech.techItems[i] = Ui(((TechType)i).ToString(), tech.transform).AddComponent<TechItem2>();
             tech.techItems[i].techType = (TechType)i;
             tech.techItems[i].techCanvas = Host(tech.techItems[i].techCanvas, tech.gameObject);
+            tech.techItems[i].gameObject.AddComponent<Button>().onClick.AddListener(tech.techItems[i].OnClick);
         }
         foreach (FieldInfo f in typeof(TechCanvas).GetFields())
             if (f.Name.StartsWith("help"))
-                ((GameObject)f.GetValue(tech)).SetActive(false);
+            {
+                GameObject help = (GameObject)f.GetValue(tech);
+                help.SetActive(false);
+                help.AddComponent<Button>().onClick.AddListener(delegate { help.SetActive(false); });   // a click closes it
+            }
     }
 
     // The opening panel's loadout editor, shown with it: the ship of a build slot chosen there is edited
@@ -388,7 +429,9 @@ public static partial class Scenes
         {
             controls.editorPanes[i] = Ui(editors[i].Name, editorPanel);
             controls.editorPanes[i].SetActive(false);   // each reads the game's selection when shown
-            controls.editorPanes[i].AddComponent(editors[i]);
+            Component pane = controls.editorPanes[i].AddComponent(editors[i]);
+            MethodInfo apply = editors[i].GetMethod("Apply");
+            Label("ApplyButton", pane.transform, "Apply").gameObject.AddComponent<Button>().onClick.AddListener(delegate { apply.Invoke(pane, null); });
         }
         CommonUnitEditor unitEditor = controls.editorPanes[0].GetComponent<CommonUnitEditor>();
         unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
@@ -436,7 +479,13 @@ public static partial class Scenes
         foreach (string unit in new string[] { "CommonUnit", "Emitter", "EnergySource", "LandEnergySource", "ShipSpawner", "DoppelSpawner",
             "StunnerSpawner", "MireSpawner", "AmpGem", "AmpGemFactory", "InfoPickup", "ShipPickup" })
             Label(unit + "Button", add.transform, unit).gameObject.AddComponent<Button>().onClick.AddListener(delegate { controls.BuildUnitClicked(unit); });
-        controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
+        SpaceSettingsPanel space = controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
+        space.blueSpeedPercent.onEndEdit.AddListener(space.BlueSpeedPercentEdit);
+        space.redSpeedPercent.onEndEdit.AddListener(space.RedSpeedPercentEdit);
+        space.blueDurability.onEndEdit.AddListener(space.BlueDurabilityEdit);
+        space.redDurability.onEndEdit.AddListener(space.RedDurabilityEdit);
+        space.blueDecayToggle.onValueChanged.AddListener(space.BlueCanDecayToggle);
+        space.redDecayToggle.onValueChanged.AddListener(space.RedCanDecayToggle);
 
         // The map's custom images: a box for each of the 326 images, in six groups that its group buttons switch.
         GameObject imagesGo = Ui("CustomImagesPanel", editorPanel.parent);
@@ -456,7 +505,7 @@ public static partial class Scenes
         images.imageGroup = 0;
 
         foreach (GameObject panel in new GameObject[] { controls.addStructuresPanel, controls.generalSettingsPanel, imagesGo })
-            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(true); });
+            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(!panel.activeSelf); });
     }
 
     // The mission's title and description (GameControls.setMissionDataPanel) and its conversations, each
