@@ -435,14 +435,7 @@ public static partial class Scenes
         simulacrum.missionSimulacrumFilters.missionSimulacrumPanel = Host(simulacrum.missionSimulacrumFilters.missionSimulacrumPanel, browser);
         MissionSimulacrumSort sort = simulacrum.missionSimulacrumSort;
         sort.missionSimulacrumPanel = Host(sort.missionSimulacrumPanel, browser);
-        Toggle[] group = { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle };
-        foreach (Toggle t in group)
-        {
-            Toggle self = t;
-            t.onValueChanged.AddListener(delegate(bool on) { if (on) foreach (Toggle other in group) if (other != self) other.isOn = false; });
-            t.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
-        }
-        sort.reverseToggle.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
+        SortToggles(new Toggle[] { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle }, sort.reverseToggle, sort.ToggleChanged);
 
         // The maker's tabs (EditorTab, HistoryTab, OnlineTab, SimulacrumTab): turning one on shows its panel and turns the others off.
         GameObject[] tabPanels = { editor, history, online, browser };
@@ -545,15 +538,20 @@ public static partial class Scenes
             MissionHeapSort sort = heap.missionHeapSort;
             sort.missionHeapPanel = Host(sort.missionHeapPanel, mm.missionHeapGameObject);
             sort.gridMissionHeapPanel = Host(sort.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
-            Toggle[] group = { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle };
-            foreach (Toggle t in group)
-            {
-                Toggle self = t;
-                t.onValueChanged.AddListener(delegate(bool on) { if (on) foreach (Toggle other in group) if (other != self) other.isOn = false; });
-                t.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
-            }
-            sort.reverseToggle.onValueChanged.AddListener(delegate { sort.ToggleChanged(); });
+            SortToggles(new Toggle[] { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle }, sort.reverseToggle, sort.ToggleChanged);
         }
+    }
+
+    // The sort toggles are one group (turning one on turns the others off); a change, or the reverse toggle, re-sorts.
+    static void SortToggles(Toggle[] group, Toggle reverse, UnityEngine.Events.UnityAction changed)
+    {
+        foreach (Toggle t in group)
+        {
+            Toggle self = t;
+            t.onValueChanged.AddListener(delegate(bool on) { if (on) foreach (Toggle other in group) if (other != self) other.isOn = false; });
+            t.onValueChanged.AddListener(delegate { changed(); });
+        }
+        reverse.onValueChanged.AddListener(delegate { changed(); });
     }
 
     // The mission editor: the list of maps and the map creation panel.
