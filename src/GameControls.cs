@@ -709,7 +709,7 @@ public class GameControls : MonoBehaviour
         // The loadout editor then holds the inventory's button, not the browser's row: a refresh
         // destroys the row, and the browser would choose (and add) a first row again.
         BuildPanel panel = GameSpace.instance.buildPanel;
-        int slot = panel.GetBuildSlots().FindIndex(s => s.buildShipButton == null);
+        int slot = panel.FindOpenBuildSlot();
         if (panel.AddBuildButton(bsi.GetBuildShipData(), slot))
             editLoadoutPanel.GetComponent<EditLoadoutPanel>().buildShipContainer = panel.GetBuildSlot(slot).buildShipButton;
     }

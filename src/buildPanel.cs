@@ -405,7 +405,7 @@ public class BuildPanel : MonoBehaviour {
 	/// returns 3. Slot 0 is returned only when empty and no later empty slot follows a filled one.
 	/// Returns -1 when every slot is filled.
 	/// </summary>
-	int FindOpenBuildSlot() {
+	public int FindOpenBuildSlot() {
 		for(int i=buildSlots.Count-1;i>=0;--i) {
 			if(i == 0) {
 				if(buildSlots[i].buildShipButton == null) {

@@ -283,7 +283,8 @@ public static partial class Scenes
         controls.missionCompletePanel.keepPlayingButton.onClick.AddListener(controls.missionCompletePanel.KeepPlaying);
         controls.missionCompletePanel.restartPlayingButton.onClick.AddListener(controls.missionCompletePanel.Restart);
         foreach (Component panel in new Component[] { controls.missionCompletePanel, controls.finalMissionCompletePanel,
-            controls.specialMissionCompletePanel, controls.shipControlPanel })
+            controls.specialMissionCompletePanel, controls.shipControlPanel, controls.energyMineControlPanel, controls.landEnergyMineControlPanel,
+            controls.landOmniControlPanel, controls.landHarvesterControlPanel, controls.emitterControlPanel, controls.ampGemFactoryControlPanel })
             panel.gameObject.SetActive(false);
         foreach (GameObject panel in new GameObject[] { controls.editLoadoutPanel, controls.strucPanel, controls.terraformPanel,
             controls.techPanel, controls.telepadDeployerObject, controls.addStructuresPanel, controls.setMissionDataPanel,
@@ -342,9 +343,6 @@ public static partial class Scenes
     // slots, toggles and emitter control; the tech canvas, a button a tech opening the tech's help.
     static void StructurePanels(GameControls controls, Transform ui)
     {
-        foreach (Component panel in new Component[] { controls.energyMineControlPanel, controls.landEnergyMineControlPanel,
-            controls.landOmniControlPanel, controls.landHarvesterControlPanel, controls.emitterControlPanel, controls.ampGemFactoryControlPanel })
-            panel.gameObject.SetActive(false);
         EnergyMineControlPanel mine = controls.energyMineControlPanel;
         mine.energyMineUpgradeSlots = new EnergyMineUpgradeSlot[12];   // an energy mine's most upgrades
         for (int i = 0; i < mine.energyMineUpgradeSlots.Length; i++)
