@@ -47,7 +47,7 @@ public class MakingJobTests
     const string Editor = "Canvas/EditorMenuPanel";
     const string Panes = "UICanvas/EditorPanel";
     // Saving the map: the game's menu button opens the menu on its edit-mode panel.
-    const string Save = "click UICanvas/GameControls/MenuButton\nclick UICanvas/GameControls/menuPanel/EditModePanel/SaveButton";
+    internal const string Save = "click UICanvas/GameControls/MenuButton\nclick UICanvas/GameControls/menuPanel/EditModePanel/SaveButton";
 
     // Opens the editor's map list and creates a 64x48 map; returns what the start printed.
     static string CreateMap(string name)

@@ -71,8 +71,7 @@ public class ShipEditorJobTests
         Assert.Single(shown.Substring(before).Split("\"CUSTOM\"")[1..]);   // one click, one button; a refresh adds none
 
         // Saved and reopened, the map's browser opens on its first build button and adds no ship.
-        shown = StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\ncall UICanvas/GameControls/menuPanel/EditModePanel SaveClicked\n" +
-            "call GameSpace LeaveGame\nframes 60\ncall Canvas/EditorMenuPanel EditEntryClicked Ships\nframes 30\n" +
+        shown = StartHarness.Run(MakingJobTests.Save + "\ncall GameSpace LeaveGame\nframes 60\ncall Canvas/EditorMenuPanel EditEntryClicked Ships\nframes 30\n" +
             "click UICanvas/EditorPanel/ShipsButton\nframes 5\ncall UICanvas/ShipBrowserPanel OnCloseClicked\nshow UICanvas/BuildPanel");
         Assert.Single(shown.Split("\"LATHE\"")[1..]);
         Assert.Single(shown.Split("\"CUSTOM\"")[1..]);
