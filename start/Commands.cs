@@ -121,10 +121,17 @@ public static class Commands
         throw new ArgumentException("no active object at " + path);
     }
 
+    // The active child of that name; "NAME#N" the N-th of several (from 1), e.g. "ComboBoxItem(Clone)#2".
     static Transform Child(Transform t, string name)
     {
+        int n = 1;
+        int mark = name.LastIndexOf('#');
+        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out n))
+            name = name.Substring(0, mark);
+        else
+            n = 1;
         foreach (Transform c in t)
-            if (c.name == name && c.gameObject.activeSelf)
+            if (c.name == name && c.gameObject.activeSelf && --n == 0)
                 return c;
         return null;
     }
@@ -162,18 +169,21 @@ public static class Commands
         return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
     }
 
-    // An InputField's text, a Toggle, a Slider or a Dropdown value.
+    // An InputField's text, a Toggle, a Slider or a Dropdown value, or a ColorPicker's colour (#RRGGBB).
     static void Set(GameObject go, string value)
     {
         InputField input = go.GetComponent<InputField>();
         Toggle toggle = go.GetComponent<Toggle>();
         Slider slider = go.GetComponent<Slider>();
         Dropdown dropdown = go.GetComponent<Dropdown>();
+        ColorPicker picker = go.GetComponent<ColorPicker>();
+        Color color;
         if (input != null) { input.text = value; input.onEndEdit.Invoke(input.text); }   // typed, then the field left
         else if (toggle != null) toggle.isOn = bool.Parse(value);
         else if (slider != null) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
         else if (dropdown != null) dropdown.value = int.Parse(value);
-        else throw new ArgumentException(go.name + " has no InputField, Toggle, Slider or Dropdown");
+        else if (picker != null && ColorUtility.TryParseHtmlString(value, out color)) picker.CurrentColor = color;
+        else throw new ArgumentException(go.name + " has no InputField, Toggle, Slider, Dropdown or ColorPicker for " + value);
         PlayerLoop.RunFrame();
     }
 

@@ -36,8 +36,8 @@ public static partial class Scenes
         Resources.RegisterPrefab("Prefabs/CustomImageBox", delegate
         {
             CustomImageBox box = Ui("CustomImageBox", null).AddComponent<CustomImageBox>();   // its image picked in the file browser, or cleared
-            Label("SelectButton", box.transform, "Select").gameObject.AddComponent<Button>().onClick.AddListener(box.SelectButtonClicked);
-            Label("ClearButton", box.transform, "Clear").gameObject.AddComponent<Button>().onClick.AddListener(box.ClearButtonClicked);
+            LabelledButton("SelectButton", box.transform, "Select", box.SelectButtonClicked);
+            LabelledButton("ClearButton", box.transform, "Clear", box.ClearButtonClicked);
             return box.gameObject;
         });
         Resources.RegisterPrefab("Prefabs/ConversationPageEditPanel", BuildConversationPageEditPanel);
@@ -248,8 +248,8 @@ public static partial class Scenes
         foreach (GameObject reveal in new GameObject[] { gs.gameControls.specialMissionCompletePanel.message, gs.gameControls.specialMissionCompletePanel.exitButton,
             gs.gameControls.finalMissionCompletePanel.message, gs.gameControls.finalMissionCompletePanel.exitButton })
             reveal.SetActive(false);
-        gs.gameControls.specialMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.specialMissionCompletePanel.ExitMission);
-        gs.gameControls.finalMissionCompletePanel.exitButton.AddComponent<Button>().onClick.AddListener(gs.gameControls.finalMissionCompletePanel.ExitMission);
+        OnClick(gs.gameControls.specialMissionCompletePanel.exitButton, gs.gameControls.specialMissionCompletePanel.ExitMission);
+        OnClick(gs.gameControls.finalMissionCompletePanel.exitButton, gs.gameControls.finalMissionCompletePanel.ExitMission);
         Place(gs.conversationPanel, "ConversationPanel", ui, false);
         Label("Text", gs.conversationPanel.nextButton.transform, "NEXT >");
         gs.conversationPanel.prevButton.onClick.AddListener(gs.conversationPanel.OnPrevClicked);
@@ -294,7 +294,7 @@ public static partial class Scenes
         menu.SetActive(false);
         MenuManager manager = menu.AddComponent<MenuManager>();
         SettingsPanels(manager, menu.transform);
-        Label("MenuButton", controls.transform, "Menu").gameObject.AddComponent<Button>().onClick.AddListener(controls.MenuButtonClicked);   // opens and closes it
+        LabelledButton("MenuButton", controls.transform, "Menu", controls.MenuButtonClicked);   // opens and closes it
         ShipButtons(controls.shipControlPanel);
         UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);
         StructurePanels(controls, ui);
@@ -336,7 +336,7 @@ public static partial class Scenes
             UpgradeBar bar = Ui(((UpgradeType)i).ToString(), techPanel.transform).AddComponent<UpgradeBar>();
             bar.upgradeType = (UpgradeType)i;
         }
-        techButton.gameObject.AddComponent<Button>().onClick.AddListener(delegate { techPanel.SetActive(!techPanel.activeSelf); });
+        OnClick(techButton.gameObject, delegate { techPanel.SetActive(!techPanel.activeSelf); });
     }
 
     // The structure panels under GameControls (each shown while its unit is selected) with their upgrade
@@ -350,17 +350,17 @@ public static partial class Scenes
             mine.energyMineUpgradeSlots[i] = Ui("UpgradeSlot" + i, mine.transform).AddComponent<EnergyMineUpgradeSlot>();
             mine.energyMineUpgradeSlots[i].deleteButton.SetActive(false);   // shown under the pointer
             int slot = i;
-            mine.energyMineUpgradeSlots[i].deleteButton.AddComponent<Button>().onClick.AddListener(delegate { mine.DeleteButtonClicked(slot); });
+            OnClick(mine.energyMineUpgradeSlots[i].deleteButton, delegate { mine.DeleteButtonClicked(slot); });
         }
-        Label("RangeButton", mine.transform, "RANGE").gameObject.AddComponent<Button>().onClick.AddListener(mine.RangeButtonClicked);
-        Label("AmpButton", mine.transform, "AMP").gameObject.AddComponent<Button>().onClick.AddListener(mine.AmpButtonClicked);
-        Label("PhalanxButton", mine.transform, "PHALANX").gameObject.AddComponent<Button>().onClick.AddListener(mine.PhalanxButtonClicked);
-        mine.ampGemButton.AddComponent<Button>().onClick.AddListener(mine.AmpGemClicked);
-        controls.landEnergyMineControlPanel.ampGemButton.AddComponent<Button>().onClick.AddListener(controls.landEnergyMineControlPanel.AmpGemClicked);
-        controls.omniBuildButton.AddComponent<Button>().onClick.AddListener(controls.BuildLandOmniClicked);
+        LabelledButton("RangeButton", mine.transform, "RANGE", mine.RangeButtonClicked);
+        LabelledButton("AmpButton", mine.transform, "AMP", mine.AmpButtonClicked);
+        LabelledButton("PhalanxButton", mine.transform, "PHALANX", mine.PhalanxButtonClicked);
+        OnClick(mine.ampGemButton, mine.AmpGemClicked);
+        OnClick(controls.landEnergyMineControlPanel.ampGemButton, controls.landEnergyMineControlPanel.AmpGemClicked);
+        OnClick(controls.omniBuildButton, controls.BuildLandOmniClicked);
         LandOmniControlPanel omni = controls.landOmniControlPanel;
         omni.confirmationPanel.SetActive(false);
-        omni.transmuteButton.AddComponent<Button>().onClick.AddListener(omni.OnTransmuteClicked);
+        OnClick(omni.transmuteButton, omni.OnTransmuteClicked);
         omni.latheEmitters.onValueChanged.AddListener(omni.LatheEmittersToggled);
         omni.latheEnergySources.onValueChanged.AddListener(omni.LatheEnergySourcesToggled);
         omni.latheStructures.onValueChanged.AddListener(omni.LatheStructuresToggled);
@@ -388,14 +388,14 @@ public static partial class Scenes
             tech.techItems[i] = Ui(((TechType)i).ToString(), tech.transform).AddComponent<TechItem2>();
             tech.techItems[i].techType = (TechType)i;
             tech.techItems[i].techCanvas = Host(tech.techItems[i].techCanvas, tech.gameObject);
-            tech.techItems[i].gameObject.AddComponent<Button>().onClick.AddListener(tech.techItems[i].OnClick);
+            OnClick(tech.techItems[i].gameObject, tech.techItems[i].OnClick);
         }
         foreach (FieldInfo f in typeof(TechCanvas).GetFields())
             if (f.Name.StartsWith("help"))
             {
                 GameObject help = (GameObject)f.GetValue(tech);
                 help.SetActive(false);
-                help.AddComponent<Button>().onClick.AddListener(delegate { help.SetActive(false); });   // a click closes it
+                OnClick(help, delegate { help.SetActive(false); });   // a click closes it
             }
     }
 
@@ -429,7 +429,7 @@ public static partial class Scenes
             controls.editorPanes[i].SetActive(false);   // each reads the game's selection when shown
             Component pane = controls.editorPanes[i].AddComponent(editors[i]);
             MethodInfo apply = editors[i].GetMethod("Apply");
-            Label("ApplyButton", pane.transform, "Apply").gameObject.AddComponent<Button>().onClick.AddListener(delegate { apply.Invoke(pane, null); });
+            LabelledButton("ApplyButton", pane.transform, "Apply", delegate { apply.Invoke(pane, null); });
         }
         CommonUnitEditor unitEditor = controls.editorPanes[0].GetComponent<CommonUnitEditor>();
         unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
@@ -469,14 +469,14 @@ public static partial class Scenes
         struc.armorButton.gameObject.AddComponent<Outline>();
         struc.strucButton.onClick.AddListener(struc.StrucButtonClicked);
         struc.armorButton.onClick.AddListener(struc.ArmorButtonClicked);
-        controls.editStrucButton.AddComponent<Button>().onClick.AddListener(delegate { controls.strucPanel.SetActive(!controls.strucPanel.activeSelf); });
+        OnClick(controls.editStrucButton, delegate { controls.strucPanel.SetActive(!controls.strucPanel.activeSelf); });
 
         // The units to add, a button each (a ghost follows the mouse until a click places it).
         AddStructuresPanel add = controls.addStructuresPanel.AddComponent<AddStructuresPanel>();
         add.gameControls = Host(add.gameControls, controls.gameObject);
         foreach (string unit in new string[] { "CommonUnit", "Emitter", "EnergySource", "LandEnergySource", "ShipSpawner", "DoppelSpawner",
             "StunnerSpawner", "MireSpawner", "AmpGem", "AmpGemFactory", "InfoPickup", "ShipPickup" })
-            Label(unit + "Button", add.transform, unit).gameObject.AddComponent<Button>().onClick.AddListener(delegate { controls.BuildUnitClicked(unit); });
+            LabelledButton(unit + "Button", add.transform, unit, delegate { controls.BuildUnitClicked(unit); });
         SpaceSettingsPanel space = controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
         space.blueSpeedPercent.onEndEdit.AddListener(space.BlueSpeedPercentEdit);
         space.redSpeedPercent.onEndEdit.AddListener(space.RedSpeedPercentEdit);
@@ -503,7 +503,7 @@ public static partial class Scenes
         images.imageGroup = 0;
 
         foreach (GameObject panel in new GameObject[] { controls.addStructuresPanel, controls.generalSettingsPanel, imagesGo })
-            Label(panel.name + "Button", editorPanel, panel.name).gameObject.AddComponent<Button>().onClick.AddListener(delegate { panel.SetActive(!panel.activeSelf); });
+            LabelledButton(panel.name + "Button", editorPanel, panel.name, delegate { panel.SetActive(!panel.activeSelf); });
     }
 
     // The mission's title and description (GameControls.setMissionDataPanel) and its conversations, each
@@ -515,7 +515,7 @@ public static partial class Scenes
         metadata.gameControls = Host(metadata.gameControls, controls.gameObject);
         metadata.titleInputField.onEndEdit.AddListener(metadata.OnTitleApplied);
         metadata.descInputField.onEndEdit.AddListener(metadata.OnDescApplied);
-        Label("MissionDataButton", editorPanel, "Title").gameObject.AddComponent<Button>().onClick.AddListener(delegate { dataGo.SetActive(true); });
+        LabelledButton("MissionDataButton", editorPanel, "Title", delegate { dataGo.SetActive(true); });
 
         GameObject convGo = Ui("EditConversationsPanel", ui);
         convGo.SetActive(false);
@@ -525,7 +525,7 @@ public static partial class Scenes
         conv.chosenConversation.onValueChanged.AddListener(conv.OnChosenConversationChanged);
         conv.missionStartEnabledToggle.onValueChanged.AddListener(conv.OnMissionStartChanged);
         conv.missionEndEnabledToggle.onValueChanged.AddListener(conv.OnMissionEndChanged);
-        Label("ConversationsButton", editorPanel, "Conversations").gameObject.AddComponent<Button>().onClick.AddListener(delegate { convGo.SetActive(true); });
+        LabelledButton("ConversationsButton", editorPanel, "Conversations", delegate { convGo.SetActive(true); });
     }
 
     // The mission editor's ship browser (opened by a button of the editor panel) with GameControls'
@@ -541,7 +541,7 @@ public static partial class Scenes
         Place(browser.modalPanel, "ShipBrowserModalPanel", go.transform, false);
         browser.gameControls = Host(browser.gameControls, controls.gameObject);
         ShipLoadout(browser, Place(controls.editLoadoutPanel, "EditLoadoutPanel", go.transform, false));
-        Label("ShipsButton", editorPanel, "Ships").gameObject.AddComponent<Button>().onClick.AddListener(delegate
+        LabelledButton("ShipsButton", editorPanel, "Ships", delegate
         {
             go.SetActive(true);
             controls.editLoadoutPanel.SetActive(true);   // shown with the browser, as the main menu's ship editor; it edits the first build button

@@ -20,7 +20,7 @@ public static partial class Scenes
         {
             // The row's background shows its selection; a click selects it (or copies its name), a double click loads it.
             SaveGameEntry entry = Ui("SaveGameEntry", null, typeof(Image), typeof(SaveGameEntry)).GetComponent<SaveGameEntry>();
-            entry.gameObject.AddComponent<Button>().onClick.AddListener(entry.OnClick);
+            OnClick(entry.gameObject, entry.OnClick);
             return entry.gameObject;
         });
         UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
@@ -31,7 +31,7 @@ public static partial class Scenes
             GameObject go = Ui("ShipEntry", null, typeof(BuildShipItem), typeof(ShipEntry));
             ShipEntry entry = go.GetComponent<ShipEntry>();
             entry.bsi = Host(entry.bsi, go);   // the row's own ship, the one a click on it hands over
-            entry.deleteButton.AddComponent<Button>().onClick.AddListener(entry.OnDeleteClicked);
+            OnClick(entry.deleteButton, entry.OnDeleteClicked);
             return go;
         });
         UiPrefab("BuildShipContainer", typeof(BuildShipContainer));
@@ -51,8 +51,8 @@ public static partial class Scenes
         {
             GridMissionHeapBox box = Ui("GridMissionHeapBox", null, typeof(Image), typeof(GridMissionHeapBox)).GetComponent<GridMissionHeapBox>();
             box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
-            Label("DetailsButton", box.transform, "Details").gameObject.AddComponent<Button>().onClick.AddListener(box.OnDetailsClicked);
-            Label("TimesButton", box.transform, "Times").gameObject.AddComponent<Button>().onClick.AddListener(box.OnTimesClicked);
+            LabelledButton("DetailsButton", box.transform, "Details", box.OnDetailsClicked);
+            LabelledButton("TimesButton", box.transform, "Times", box.OnTimesClicked);
             return box.gameObject;
         });
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
@@ -88,11 +88,11 @@ public static partial class Scenes
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
             detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
             detail.loadGamePanel.gameObject.SetActive(false);
-            panel.detailsButtonBackground.gameObject.AddComponent<Button>().onClick.AddListener(box.OnDetailsClicked);
-            detail.downloadButton.AddComponent<Button>().onClick.AddListener(detail.OnDownladClicked);
-            detail.playButton.AddComponent<Button>().onClick.AddListener(detail.OnPlayClicked);
-            detail.loadSavedMissionButton.AddComponent<Button>().onClick.AddListener(detail.OnLoadSavedMissionClicked);
-            detail.reportButton.AddComponent<Button>().onClick.AddListener(box.OnReportClicked);
+            OnClick(panel.detailsButtonBackground.gameObject, box.OnDetailsClicked);
+            OnClick(detail.downloadButton, detail.OnDownladClicked);
+            OnClick(detail.playButton, detail.OnPlayClicked);
+            OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
+            OnClick(detail.reportButton, box.OnReportClicked);
             ScoreRows(panel.timesPanel.scoreTable);
             foreach (Component part in new Component[] { detail, panel.timesPanel, panel.reportPanel })
                 part.gameObject.SetActive(false);
@@ -147,7 +147,7 @@ public static partial class Scenes
             delegate { mm.ShowMissionHeap(true); }, delegate { mm.ShowShipEditor(true); }, delegate { mm.ShowEditor(true); }, delegate { mm.ShowSettings(true); },
             delegate { mm.ShowAchievements(true); }, delegate { mm.ShowCorporateName(true); }, delegate { mm.ShowCredits(true); }, delegate { mm.ShowHowTo(true); }, mm.QuitGame };
         for (int i = 0; i < names.Length; i++)
-            Label(names[i] + "Button", buttons.transform, names[i]).gameObject.AddComponent<Button>().onClick.AddListener(shows[i]);
+            LabelledButton(names[i] + "Button", buttons.transform, names[i], shows[i]);
         // The section cards turn on a spinner; each shows its movie and its lock.
         GameObject sections = Ui("Sections", main.transform);
         StoryPanelSpinner sectionSpinner = sections.AddComponent<StoryPanelSpinner>();
@@ -190,7 +190,7 @@ public static partial class Scenes
         Place(eula.licenseText, "LicenseText", eula.transform, true);
         key.eula = Swap(key.eula, eula.gameObject);
         // A menu button shows the key entry (and the licence) again; Awake, which hid it, runs only once.
-        Label("EnterKeyButton", main.transform, "Enter key").gameObject.AddComponent<Button>().onClick.AddListener(delegate { keyEntry.SetActive(true); });
+        LabelledButton("EnterKeyButton", main.transform, "Enter key", delegate { keyEntry.SetActive(true); });
 
         BuildSettingsMenu(mm, canvas);
         BuildStoryScreens(mm, perspective);
@@ -216,9 +216,9 @@ public static partial class Scenes
         cn.editorPanel.cnpanel = Host(cn.editorPanel.cnpanel, corporate);
         cn.editorPanel.colorPicker.onValueChanged.AddListener(cn.editorPanel.OnColorSelected);
         // The paint, background and grid swatches open the picker on their colour.
-        cn.editorPanel.paintColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnPaintColorClicked);
-        cn.editorPanel.backgroundColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnBackgroundColorClicked);
-        cn.editorPanel.gridColorImage.gameObject.AddComponent<Button>().onClick.AddListener(cn.editorPanel.OnGridColorClicked);
+        OnClick(cn.editorPanel.paintColorImage.gameObject, cn.editorPanel.OnPaintColorClicked);
+        OnClick(cn.editorPanel.backgroundColorImage.gameObject, cn.editorPanel.OnBackgroundColorClicked);
+        OnClick(cn.editorPanel.gridColorImage.gameObject, cn.editorPanel.OnGridColorClicked);
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
         CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();
@@ -249,10 +249,10 @@ public static partial class Scenes
         GameObject menu = Place(mm.menuGameObject, "Menu", canvas, false);
         MenuManager manager = Host(mm.menuManager, menu);
         mm.menuManager = manager;
-        Place(mm.graphicsMenuButton, "GraphicsButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.GraphicsPanelShow);
-        Place(mm.soundMenuButton, "SoundButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.SoundPanelShow);
-        Place(mm.miscMenuButton, "MiscButton", menu.transform, true).AddComponent<Button>().onClick.AddListener(manager.MiscPanelShow);
-        Label("ControlsButton", menu.transform, "Controls").gameObject.AddComponent<Button>().onClick.AddListener(manager.ControlsPanelShow);
+        OnClick(Place(mm.graphicsMenuButton, "GraphicsButton", menu.transform, true), manager.GraphicsPanelShow);
+        OnClick(Place(mm.soundMenuButton, "SoundButton", menu.transform, true), manager.SoundPanelShow);
+        OnClick(Place(mm.miscMenuButton, "MiscButton", menu.transform, true), manager.MiscPanelShow);
+        LabelledButton("ControlsButton", menu.transform, "Controls", manager.ControlsPanelShow);
 
         GraphicsMenuManager graphics = SettingsPanels(manager, menu.transform);
         graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
@@ -269,7 +269,7 @@ public static partial class Scenes
         graphics.uiscaleSlider.onValueChanged.AddListener(graphics.UIScaleChange);
         graphics.uileanSlider.maxValue = 90f;   // the lean, 0 to 90 degrees (45 by default)
         graphics.uileanSlider.onValueChanged.AddListener(graphics.UILeanChange);
-        Label("ApplyButton", graphics.transform, "Apply").gameObject.AddComponent<Button>().onClick.AddListener(graphics.ApplySettings);   // window, lighting and particle settings
+        LabelledButton("ApplyButton", graphics.transform, "Apply", graphics.ApplySettings);   // window, lighting and particle settings
         SoundMenuManager sound = Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
         sound.masterVolumeSlider.onValueChanged.AddListener(sound.OnMasterVolumeChange);
         sound.musicVolumeSlider.onValueChanged.AddListener(sound.OnMusicVolumeChange);
@@ -277,16 +277,16 @@ public static partial class Scenes
         misc.errorText.AddComponent<Text>().text = "The folder does not exist.";
         Place(manager.controlsPanel, "ControlsPanel", menu, false);
         EditModePanel editMode = Place(manager.editModePanel, "EditModePanel", menu, false).AddComponent<EditModePanel>();   // saves the edited map
-        Label("SaveButton", editMode.transform, "Save").gameObject.AddComponent<Button>().onClick.AddListener(editMode.SaveClicked);
-        Label("LeaveButton", editMode.transform, "Leave").gameObject.AddComponent<Button>().onClick.AddListener(delegate { GameSpace.instance.LeaveGame(); });
+        LabelledButton("SaveButton", editMode.transform, "Save", editMode.SaveClicked);
+        LabelledButton("LeaveButton", editMode.transform, "Leave", delegate { GameSpace.instance.LeaveGame(); });
         SaveLoadMenuManager saveLoad = Place(manager.saveLoadPanel, "SaveLoadPanel", menu, false).AddComponent<SaveLoadMenuManager>();
         saveLoad.confirmSavePanel.SetActive(false);     // shown when the name is taken, or by the delete button
         saveLoad.confirmDeletePanel.SetActive(false);
-        Label("DeleteButton", saveLoad.transform, "Delete").gameObject.AddComponent<Button>().onClick.AddListener(delegate { saveLoad.confirmDeletePanel.SetActive(true); });
-        Label("SaveButton", saveLoad.transform, "Save").gameObject.AddComponent<Button>().onClick.AddListener(delegate { saveLoad.SaveGameEntryClicked(false); });
-        Label("LeaveButton", saveLoad.transform, "Leave").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.LeaveMission);
-        Label("YesButton", saveLoad.confirmSavePanel.transform, "Yes").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.ConfirmSaveClicked);
-        Label("YesButton", saveLoad.confirmDeletePanel.transform, "Yes").gameObject.AddComponent<Button>().onClick.AddListener(saveLoad.ConfirmDeleteClicked);
+        LabelledButton("DeleteButton", saveLoad.transform, "Delete", delegate { saveLoad.confirmDeletePanel.SetActive(true); });
+        LabelledButton("SaveButton", saveLoad.transform, "Save", delegate { saveLoad.SaveGameEntryClicked(false); });
+        LabelledButton("LeaveButton", saveLoad.transform, "Leave", saveLoad.LeaveMission);
+        LabelledButton("YesButton", saveLoad.confirmSavePanel.transform, "Yes", saveLoad.ConfirmSaveClicked);
+        LabelledButton("YesButton", saveLoad.confirmDeletePanel.transform, "Yes", saveLoad.ConfirmDeleteClicked);
         saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
         saveLoad.saveGameInputField.AddComponent<InputField>();
         foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })
@@ -335,8 +335,8 @@ public static partial class Scenes
             card.missionManager = Host(card.missionManager, missions.gameObject);
             Place(card.titleText, "TitleText", cardGo.transform, true);
             card.titleText.text = missionNames[i];
-            Place(card.launchButton, "LaunchButton", cardGo.transform, true).AddComponent<Button>().onClick.AddListener(card.LaunchMission);
-            Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false).AddComponent<Button>().onClick.AddListener(card.LoadSavedMissionClicked);
+            OnClick(Place(card.launchButton, "LaunchButton", cardGo.transform, true), card.LaunchMission);
+            OnClick(Place(card.loadLastSaveButton, "LoadLastSaveButton", cardGo.transform, false), card.LoadSavedMissionClicked);
             // The lock cover is drawn over the whole card (stretched, a later sibling), so the pointer
             // hits it rather than the launch button under it while it shows (PointerClick.Send).
             Place(card.lockCover, "LockCover", cardGo.transform, false).AddComponent<Image>();
@@ -475,8 +475,8 @@ public static partial class Scenes
         table.showSubmitScore = missionComplete;
         table.timeButtonAll.AddComponent<Outline>();
         table.timeButtonRecent.AddComponent<Outline>();
-        table.timeButtonAll.AddComponent<Button>().onClick.AddListener(table.OnTimeAll);
-        table.timeButtonRecent.AddComponent<Button>().onClick.AddListener(table.OnTimeRecent);
+        OnClick(table.timeButtonAll, table.OnTimeAll);
+        OnClick(table.timeButtonRecent, table.OnTimeRecent);
     }
 
     // The Exchange: carousel (perspective) and grid views of the mission heap.
@@ -514,10 +514,10 @@ public static partial class Scenes
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
             detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
             detail.loadGamePanel.gameObject.SetActive(false);
-            detail.downloadButton.AddComponent<Button>().onClick.AddListener(detail.OnDownladClicked);
-            detail.playButton.AddComponent<Button>().onClick.AddListener(detail.OnPlayClicked);
-            detail.loadSavedMissionButton.AddComponent<Button>().onClick.AddListener(detail.OnLoadSavedMissionClicked);
-            detail.reportButton.AddComponent<Button>().onClick.AddListener(detail.OnReportMapClicked);
+            OnClick(detail.downloadButton, detail.OnDownladClicked);
+            OnClick(detail.playButton, detail.OnPlayClicked);
+            OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
+            OnClick(detail.reportButton, detail.OnReportMapClicked);
             heap.gridMissionHeapTimesPanel.missionHeapPanel = Host(heap.gridMissionHeapTimesPanel.missionHeapPanel, screen);
             ScoreRows(heap.gridMissionHeapTimesPanel.scoreTable);
             heap.gridMissionHeapReportPanel.missionHeapPanel = Host(heap.gridMissionHeapReportPanel.missionHeapPanel, screen);
@@ -568,9 +568,9 @@ public static partial class Scenes
         for (int i = 0; i < sizes.Length; i++)
         {
             int n = i;
-            sizes[i].gameObject.AddComponent<Button>().onClick.AddListener(delegate { create.AspectRatioButtonClicked(n); });   // fills in the size
+            OnClick(sizes[i].gameObject, delegate { create.AspectRatioButtonClicked(n); });   // fills in the size
         }
-        Label("CreateButton", create.transform, "Create").gameObject.AddComponent<Button>().onClick.AddListener(create.CreateMapButtonClicked);
+        LabelledButton("CreateButton", create.transform, "Create", create.CreateMapButtonClicked);
     }
 
     // The ship editor: the ship browser and its child EditLoadoutPanel (found by name).
@@ -605,11 +605,11 @@ public static partial class Scenes
     {
         elop.confirmPanel.elop = elop;
         elop.nameInputField.onEndEdit.AddListener(elop.OnNameEditFinished);
-        elop.closeButton.AddComponent<Button>().onClick.AddListener(elop.CloseClicked);
-        elop.applyButton.AddComponent<Button>().onClick.AddListener(elop.ApplyButtonClicked);
-        elop.cancelButton.AddComponent<Button>().onClick.AddListener(elop.CancelButtonClicked);
-        Label("ApplyButton", elop.confirmPanel.transform, "APPLY").gameObject.AddComponent<Button>().onClick.AddListener(elop.confirmPanel.ApplyClicked);
-        Label("CancelButton", elop.confirmPanel.transform, "CANCEL").gameObject.AddComponent<Button>().onClick.AddListener(elop.confirmPanel.CancelClicked);
+        OnClick(elop.closeButton, elop.CloseClicked);
+        OnClick(elop.applyButton, elop.ApplyButtonClicked);
+        OnClick(elop.cancelButton, elop.CancelButtonClicked);
+        LabelledButton("ApplyButton", elop.confirmPanel.transform, "APPLY", elop.confirmPanel.ApplyClicked);
+        LabelledButton("CancelButton", elop.confirmPanel.transform, "CANCEL", elop.confirmPanel.CancelClicked);
         elop.hullEditPanel.elop = Host(elop.hullEditPanel.elop, loadout);
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));
@@ -645,7 +645,7 @@ public static partial class Scenes
         elop.statusText.SetActive(false);
         Label("Text", elop.appliedText.transform, "APPLIED");
         elop.appliedText.SetActive(false);
-        elop.modulePanel.AddComponent<Button>().onClick.AddListener(delegate
+        OnClick(elop.modulePanel, delegate
         {
             if (elop.grabbedInventoryModule != null)
                 elop.grabbedInventoryModule.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));

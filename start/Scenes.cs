@@ -88,6 +88,22 @@ public static partial class Scenes
         return t;
     }
 
+    // go made a button (or its own Button) that calls action when clicked.
+    static Button OnClick(GameObject go, UnityAction action)
+    {
+        Button button = go.GetComponent<Button>();
+        if (button == null)
+            button = go.AddComponent<Button>();
+        button.onClick.AddListener(action);
+        return button;
+    }
+
+    // A button under parent labelled text, calling action when clicked.
+    static Button LabelledButton(string name, Transform parent, string text, UnityAction action)
+    {
+        return OnClick(Label(name, parent, text).gameObject, action);
+    }
+
     static Canvas NewCanvas(string name)
     {
         GameObject go = Ui(name, null);
@@ -188,8 +204,8 @@ public static partial class Scenes
         Place(panel.buttonText, "AutoButtonText", root.transform, true);
         Place(panel.carousel, "Carousel", root.transform, true);
         // Right steps on the way auto-advance does (DecrementSlot), left steps back; the toggle starts on, as autoAdvance does.
-        Place(panel.leftButton, "LeftButton", root.transform, true).AddComponent<Button>().onClick.AddListener(panel.spinner.IncrementSlot);
-        Place(panel.rightButton, "RightButton", root.transform, true).AddComponent<Button>().onClick.AddListener(panel.spinner.DecrementSlot);
+        OnClick(Place(panel.leftButton, "LeftButton", root.transform, true), panel.spinner.IncrementSlot);
+        OnClick(Place(panel.rightButton, "RightButton", root.transform, true), panel.spinner.DecrementSlot);
         Toggle auto = Place(panel.autoToggle, "AutoToggle", root.transform, true).AddComponent<Toggle>();
         auto.isOn = true;
         auto.onValueChanged.AddListener(panel.OnAutoAdvanceChange);
