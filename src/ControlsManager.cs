@@ -120,7 +120,8 @@ public static class ControlsManager
         {
             if (part.Trim() == string.Empty) continue;
             Binding b = Binding.Parse(part);
-            if (b != null) list.Add(b);
+            if (b == null) return null;   // an unknown key name: the whole value is damaged
+            list.Add(b);
         }
         return list;
     }
@@ -188,7 +189,8 @@ public static class ControlsManager
         {
             XmlAttribute nameAttr = a.Attributes["name"];
             if (nameAttr == null || !bindings.ContainsKey(nameAttr.Value)) continue;
-            bindings[nameAttr.Value] = ParseList(a.InnerText);
+            List<Binding> list = ParseList(a.InnerText);
+            if (list != null) bindings[nameAttr.Value] = list;
         }
     }
 

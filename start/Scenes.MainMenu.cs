@@ -14,6 +14,10 @@ public static partial class Scenes
         {
             LoadGamePanel panel = Ui("LoadGamePanel", null).AddComponent<LoadGamePanel>();
             panel.rowPrefab = Swap(panel.rowPrefab, Asset("Prefabs/SaveGameEntry"));   // a row per save
+            LabelledButton("LoadButton", panel.transform, "Load", panel.LoadSelected);
+            LabelledButton("CancelButton", panel.transform, "Cancel", panel.CancelClicked);
+            LabelledButton("TimeSortButton", panel.transform, "Time", panel.TimeSortClicked);
+            LabelledButton("NameSortButton", panel.transform, "Name", panel.NameSortClicked);
             return panel.gameObject;
         });
         Resources.RegisterPrefab("Prefabs/SaveGameEntry", delegate
@@ -140,7 +144,7 @@ public static partial class Scenes
         Place(mm.demoSign, "DemoSign", main.transform, true);
         GameObject buttons = Ui("MenuButtons", main.transform);
         MainMenuButtonPanel buttonPanel = buttons.AddComponent<MainMenuButtonPanel>();
-        Place(buttonPanel.loadFromFileButton, "LoadFromFileButton", buttons.transform, true).AddComponent<Button>();
+        OnClick(Place(buttonPanel.loadFromFileButton, "LoadFromFileButton", buttons.transform, true), mm.LoadMissionClicked);
         Place(buttonPanel.citgButton, "CitgButton", buttons.transform, true).AddComponent<Button>();
         string[] names = { "Missions", "Inception", "Simulacrum", "Exchange", "ShipEditor", "MissionEditor", "Settings", "Achievements", "CorporateName", "Credits", "HowTo", "Quit" };
         UnityAction[] shows = { delegate { mm.ShowMissions(true); }, delegate { mm.ShowInception(true); }, delegate { mm.ShowMissionMaker(true); },
@@ -163,7 +167,7 @@ public static partial class Scenes
             MainMenuPanel card = Ui(categories[i], slot.transform).AddComponent<MainMenuPanel>();
             card.category = categories[i];
             Place(card.lockPanel, "LockPanel", card.transform, false);
-            Place(card.enterButton, "EnterButton", card.transform, true).AddComponent<Button>();
+            OnClick(Place(card.enterButton, "EnterButton", card.transform, true), shows[i]);   // as the menu button of its category
             RawImage cardMovie = Ui("Movie", card.transform).AddComponent<RawImage>();
             cardMovie.texture = new MovieTexture();
             cardMovie.gameObject.AddComponent<MouseOverMoviePlayer>();
@@ -183,11 +187,14 @@ public static partial class Scenes
         KeyEntryManager key = keyEntry.AddComponent<KeyEntryManager>();
         Place(key.errorGO, "ErrorText", keyEntry.transform, false).AddComponent<Text>().text = "Invalid key.";
         Place(key.keyEntryInputField, "KeyInputField", keyEntry.transform, true);
+        key.keyEntryInputField.onEndEdit.AddListener(delegate { key.OnKeyEntered(); });
         Place(key.preview, "Preview", keyEntry.transform, true);
         key.menuButtons = Swap(key.menuButtons, buttons);
         key.mainMenu = Swap(key.mainMenu, main);
         Eula eula = Ui("EulaPanel", keyEntry.transform).AddComponent<Eula>();
         Place(eula.licenseText, "LicenseText", eula.transform, true);
+        LabelledButton("AcceptButton", eula.transform, "Accept", key.OnEulaAccepted);
+        LabelledButton("HomepageButton", keyEntry.transform, "Homepage", mm.VisitHomepage);
         key.eula = Swap(key.eula, eula.gameObject);
         // A menu button shows the key entry (and the licence) again; Awake, which hid it, runs only once.
         LabelledButton("EnterKeyButton", main.transform, "Enter key", delegate { keyEntry.SetActive(true); });
@@ -203,6 +210,7 @@ public static partial class Scenes
         MissionAchievementsPanel map = achievements.AddComponent<MissionAchievementsPanel>();
         map.statItemPrefab = Swap(map.statItemPrefab, Asset("Prefabs/StatRow"));
         map.achievementItemPrefab = Swap(map.achievementItemPrefab, Asset("Prefabs/AchievementRow"));
+        LabelledButton("BackButton", achievements.transform, "Back", delegate { mm.ShowAchievements(false); });
 
         GameObject corporate = Place(mm.corporateNameGameObject, "CorporateNamePanel", canvas, false);
         CNPanel cn = corporate.AddComponent<CNPanel>();
@@ -232,6 +240,7 @@ public static partial class Scenes
         RawImage movie = Ui("Movie", howTo.transform).AddComponent<RawImage>();
         movie.texture = new MovieTexture();
         movie.gameObject.AddComponent<MouseOverMoviePlayer>();
+        LabelledButton("BackButton", howTo.transform, "Back", delegate { mm.ShowHowTo(false); });
     }
 
     static Transform Canvas(GameObject go)
@@ -253,6 +262,7 @@ public static partial class Scenes
         OnClick(Place(mm.soundMenuButton, "SoundButton", menu.transform, true), manager.SoundPanelShow);
         OnClick(Place(mm.miscMenuButton, "MiscButton", menu.transform, true), manager.MiscPanelShow);
         LabelledButton("ControlsButton", menu.transform, "Controls", manager.ControlsPanelShow);
+        LabelledButton("BackButton", menu.transform, "Back", delegate { mm.ShowSettings(false); });
 
         GraphicsMenuManager graphics = SettingsPanels(manager, menu.transform);
         graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
@@ -270,11 +280,21 @@ public static partial class Scenes
         graphics.uileanSlider.maxValue = 90f;   // the lean, 0 to 90 degrees (45 by default)
         graphics.uileanSlider.onValueChanged.AddListener(graphics.UILeanChange);
         LabelledButton("ApplyButton", graphics.transform, "Apply", graphics.ApplySettings);   // window, lighting and particle settings
+        // Each pair is one choice, as a toggle group makes it: turning one on turns the other off
+        // (the window mode starts on; Start turns full screen on from the settings).
+        graphics.windowToggle.isOn = true;
+        foreach (Toggle[] pair in new Toggle[][] { new Toggle[] { graphics.particleRenderingDiscreteToggle, graphics.particleRenderingCreepifyToggle },
+            new Toggle[] { graphics.particleColoringVelocityToggle, graphics.particleColoringHealthToggle }, new Toggle[] { graphics.windowToggle, graphics.fullScreenToggle } })
+        {
+            pair[0].onValueChanged.AddListener(delegate (bool on) { if (on) pair[1].isOn = false; });
+            pair[1].onValueChanged.AddListener(delegate (bool on) { if (on) pair[0].isOn = false; });
+        }
         SoundMenuManager sound = Place(manager.soundPanel, "SoundPanel", menu, false).AddComponent<SoundMenuManager>();
         sound.masterVolumeSlider.onValueChanged.AddListener(sound.OnMasterVolumeChange);
         sound.musicVolumeSlider.onValueChanged.AddListener(sound.OnMusicVolumeChange);
         MiscMenuManager misc = Place(manager.miscPanel, "MiscPanel", menu, false).AddComponent<MiscMenuManager>();
         misc.errorText.AddComponent<Text>().text = "The folder does not exist.";
+        LabelledButton("ApplyButton", misc.transform, "Apply", misc.OnApply);
         Place(manager.controlsPanel, "ControlsPanel", menu, false);
         EditModePanel editMode = Place(manager.editModePanel, "EditModePanel", menu, false).AddComponent<EditModePanel>();   // saves the edited map
         LabelledButton("SaveButton", editMode.transform, "Save", editMode.SaveClicked);
@@ -293,7 +313,9 @@ public static partial class Scenes
         {
             box.comboBoxItemPrefab = Swap(box.comboBoxItemPrefab, Asset("Prefabs/ComboBoxItem"));
             box.comboBoxChoice.AddComponent<Text>();   // shows the chosen item
+            OnClick(box.comboBoxChoice, box.ToggleItemsList);   // opens or closes the list
         }
+        graphics.windowResloutionComboBox.sortItems = false;   // "Current" (inserted at 0) stays first, the choice kept when none is made
         return graphics;
     }
 
@@ -308,12 +330,16 @@ public static partial class Scenes
             story[i] = i + "Story";
         story[17] = "Codex";
         story[18] = "Epilogue";
-        Spinner(Place(mm.missionsGameObject, "ModalStoryPanel", perspective, false), StoryPanelSpinner.SPINNER_CASE.STORY, story, missions);
+        GameObject storyModal = Place(mm.missionsGameObject, "ModalStoryPanel", perspective, false);
+        Spinner(storyModal, StoryPanelSpinner.SPINNER_CASE.STORY, story, missions);
+        LabelledButton("BackButton", storyModal.transform, "Back", delegate { mm.ShowMissions(false); });
 
         string[] inception = new string[8];
         for (int i = 0; i < inception.Length; i++)
             inception[i] = (i + 1) + "Inception";
-        Spinner(Place(mm.inceptionGameObject, "ModalInceptionPanel", perspective, false), StoryPanelSpinner.SPINNER_CASE.INCEPTION, inception, missions);
+        GameObject inceptionModal = Place(mm.inceptionGameObject, "ModalInceptionPanel", perspective, false);
+        Spinner(inceptionModal, StoryPanelSpinner.SPINNER_CASE.INCEPTION, inception, missions);
+        LabelledButton("BackButton", inceptionModal.transform, "Back", delegate { mm.ShowInception(false); });
     }
 
     static void Spinner(GameObject modal, StoryPanelSpinner.SPINNER_CASE spinnerCase, string[] missionNames, MissionsManager missions)
@@ -346,6 +372,15 @@ public static partial class Scenes
             card.loadGamePanelContainer = Swap(card.loadGamePanelContainer, container);
         }
         spinner.panels = panels;
+        // The arrows give the ring a spin that way (left as the wheel up, IncrementSlot, right as the wheel down).
+        LabelledButton("LeftButton", modal.transform, "<", spinner.KickIncrement);
+        LabelledButton("RightButton", modal.transform, ">", spinner.KickDecrement);
+    }
+
+    // The load panel's Load button: LoadGameClicked with no forced edit, as a method of the panel (a clone's button calls its own panel).
+    static void LoadSelected(this LoadGamePanel panel)
+    {
+        panel.LoadGameClicked();
     }
 
     // Simulacrum: the map maker with its history and online panels.

@@ -164,9 +164,9 @@ public static partial class Scenes
         CodexConvPanel panel = panelGo.AddComponent<CodexConvPanel>();
         panel.audioControllerRef = Swap(panel.audioControllerRef, Asset("Prefabs/AudioController"));
         Place(panel.codex, "CodexText", panelGo.transform, true);
-        Place(panel.prevButton, "PrevButton", panelGo.transform, true).AddComponent<Button>();
-        Place(panel.nextButton, "NextButton", panelGo.transform, true).AddComponent<Button>();
-        Place(panel.engageButton, "EngageButton", panelGo.transform, true).AddComponent<Button>();
+        OnClick(Place(panel.prevButton, "PrevButton", panelGo.transform, true), panel.OnPrevClicked);
+        OnClick(Place(panel.nextButton, "NextButton", panelGo.transform, true), panel.OnNextClicked);
+        OnClick(Place(panel.engageButton, "EngageButton", panelGo.transform, true), panel.OnEngageClicked);
         panel.panels = Pages(panelGo.transform, 3);
     }
 
@@ -177,9 +177,9 @@ public static partial class Scenes
         GameObject panelGo = Ui("EpiloguePanel", canvas.transform);
         EpilogueConvPanel panel = panelGo.AddComponent<EpilogueConvPanel>();
         panel.audioControllerRef = Swap(panel.audioControllerRef, Asset("Prefabs/AudioController"));
-        Place(panel.prevButton, "PrevButton", panelGo.transform, true).AddComponent<Button>();
-        Place(panel.nextButton, "NextButton", panelGo.transform, true).AddComponent<Button>();
-        Place(panel.engageButton, "EngageButton", panelGo.transform, true).AddComponent<Button>();
+        OnClick(Place(panel.prevButton, "PrevButton", panelGo.transform, true), panel.OnPrevClicked);
+        OnClick(Place(panel.nextButton, "NextButton", panelGo.transform, true), panel.OnNextClicked);
+        OnClick(Place(panel.engageButton, "EngageButton", panelGo.transform, true), panel.OnEngageClicked);
         panel.panels = Pages(panelGo.transform, 3);
     }
 
@@ -201,7 +201,8 @@ public static partial class Scenes
         panel.images = new Sprite[] { NewSprite("Credits0"), NewSprite("Credits1"), NewSprite("Credits2") };
         Place(panel.background0, "Background0", root.transform, true);
         Place(panel.background1, "Background1", root.transform, true);
-        Place(panel.buttonText, "AutoButtonText", root.transform, true);
+        OnClick(Place(panel.buttonText, "AutoButtonText", root.transform, true), panel.ToggleCarousel);   // shows or hides the carousel
+        LabelledButton("CloseButton", root.transform, "Close", panel.OnCloseClicked);
         Place(panel.carousel, "Carousel", root.transform, true);
         // Right steps on the way auto-advance does (DecrementSlot), left steps back; the toggle starts on, as autoAdvance does.
         OnClick(Place(panel.leftButton, "LeftButton", root.transform, true), panel.spinner.IncrementSlot);

@@ -32,10 +32,10 @@ public class MainMenuJobTests
 
         shown = StartHarness.Run("frames 60\nclick Canvas/MainMenuPanel/EnterKeyButton\ncall Canvas/KeyEntryPanel/EulaPanel/LicenseText get_text");
         Assert.Contains(((TextAsset)Resources.Load("license")).text, shown);
-        StartHarness.Run("call Canvas/KeyEntryPanel OnEulaAccepted");
+        StartHarness.Run("click Canvas/KeyEntryPanel/EulaPanel/AcceptButton");
         Assert.Contains("<LicenseAccepted>True</LicenseAccepted>", SettingsFile());
 
-        shown = StartHarness.Run("click Canvas/MainMenuPanel/EnterKeyButton\nset Canvas/KeyEntryPanel/KeyInputField abcd-1234-efgh-5678\ncall Canvas/KeyEntryPanel OnKeyEntered\nshow Canvas");
+        shown = StartHarness.Run("click Canvas/MainMenuPanel/EnterKeyButton\nset Canvas/KeyEntryPanel/KeyInputField abcd-1234-efgh-5678\nshow Canvas");
         Assert.Contains("ErrorText  \"Invalid key.\"", shown);
         Assert.NotEqual("ABCD-1234-EFGH-5678", FileManager.GetKey());
         // Settings open beside the menu: without a valid key the menu stays shown.
@@ -64,18 +64,22 @@ public class MainMenuJobTests
         Directory.CreateDirectory(custom);
         try
         {
-            // Graphics: a window size picked from its list, health colouring and no creepify are applied; lean and UI scale are kept at once.
-            string shown = StartHarness.Start("frames 60\nclick " + Buttons + "SettingsButton\nset Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
-                "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsPanel/ComboBoxItem(Clone)\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
-                "set Canvas/Menu/GraphicsPanel/particleRenderingCreepifyToggle false\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\nclick Canvas/Menu/GraphicsPanel/ApplyButton\n" +
+            // Apply without a window size picked keeps the window ("Current", the list's first item).
+            int width = Screen.width;
+            StartHarness.Start("frames 60\nclick " + Buttons + "SettingsButton\nclick Canvas/Menu/GraphicsPanel/ApplyButton");
+            Assert.Equal(width, Screen.width);
+            // Graphics: a window size picked from its list, health colouring and discrete (not creepify) are applied; lean and UI scale are kept at once.
+            string shown = StartHarness.Run("set Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
+                "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsPanel/ComboBoxItem(Clone)#2\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
+                "set Canvas/Menu/GraphicsPanel/particleRenderingDiscreteToggle true\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\nclick Canvas/Menu/GraphicsPanel/ApplyButton\n" +
                 "click Canvas/Menu/SoundButton\nset Canvas/Menu/SoundPanel/musicVolumeSlider 0.3\n" +
                 "click Canvas/Menu/MiscButton\nset Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "-missing\n" +
-                "set Canvas/Menu/MiscPanel/useStorageLocationToggle true\ncall Canvas/Menu/MiscPanel OnApply\nshow Canvas/Menu/MiscPanel");
+                "set Canvas/Menu/MiscPanel/useStorageLocationToggle true\nclick Canvas/Menu/MiscPanel/ApplyButton\nshow Canvas/Menu/MiscPanel");
             Assert.Contains("errorText  \"The folder does not exist.\"", shown);
             Assert.Equal(0, PlayerPrefs.GetInt("USEDATASTORAGELOCATION"));
             Assert.Equal(1.3f, Commands.Find("Canvas").GetComponent<CanvasScaler>().scaleFactor, 3);
             Assert.Equal(1280, Screen.width);
-            StartHarness.Run("set Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "\ncall Canvas/Menu/MiscPanel OnApply\nclick Canvas/Menu/ControlsButton");
+            StartHarness.Run("set Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "\nclick Canvas/Menu/MiscPanel/ApplyButton\nclick Canvas/Menu/ControlsButton");
             Assert.True(Commands.Find("Canvas/Menu/ControlsPanel").activeSelf);
             string settings = SettingsFile();
             Assert.Contains("<UIScale>1.3</UIScale>", settings);
@@ -118,21 +122,21 @@ public class MainMenuJobTests
         File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");
         MissionCompletionStats.SetData("15Story", 9000);   // the story completion the Codex needs, in mcs.dat
         MissionCompletionStats.SetData("16Story", 9000);   // and the one the Epilogue needs
-        string shown = StartHarness.Start("frames 60\ncall MainMenu ShowMissions true\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel17");
+        string shown = StartHarness.Start("frames 60\nclick " + Buttons + "MissionsButton\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel17");
         Assert.DoesNotContain("LockCover", shown);
 
-        shown = StartHarness.Run("call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel17/Codex LaunchMission\nframes 5\nshow Canvas\ncall Canvas/CodexPanel/CodexText get_text");
+        shown = StartHarness.Run("click PerspectiveCanvas/ModalStoryPanel/Spinner/Panel17/Codex/LaunchButton\nframes 5\nshow Canvas\ncall Canvas/CodexPanel/CodexText get_text");
         Assert.Contains("Page0", shown);
         Assert.DoesNotContain("PrevButton", shown);
         Assert.Contains(((TextAsset)Resources.Load("Codex")).text, shown);
-        shown = StartHarness.Run("call Canvas/CodexPanel OnNextClicked\ncall Canvas/CodexPanel OnNextClicked\nshow Canvas");
+        shown = StartHarness.Run("click Canvas/CodexPanel/NextButton\nclick Canvas/CodexPanel/NextButton\nshow Canvas");
         Assert.Contains("Page2", shown);
         Assert.Contains("EngageButton", shown);
-        shown = StartHarness.Run("call Canvas/CodexPanel OnPrevClicked\nshow Canvas");
+        shown = StartHarness.Run("click Canvas/CodexPanel/PrevButton\nshow Canvas");
         Assert.Contains("Page1", shown);
         Assert.DoesNotContain("EngageButton", shown);
 
-        shown = StartHarness.Run("call Canvas/CodexPanel OnNextClicked\ncall Canvas/CodexPanel OnEngageClicked\nframes 60\nshow PerspectiveCanvas");
+        shown = StartHarness.Run("click Canvas/CodexPanel/NextButton\nclick Canvas/CodexPanel/EngageButton\nframes 60\nshow PerspectiveCanvas");
         Assert.Contains("ModalStoryPanel", shown);
         Assert.True(MissionCompletionStats.IsMissionComplete("Codex"));
         // A new start loads ach_stat.dat with the Codex achievement in it.
@@ -140,13 +144,13 @@ public class MainMenuJobTests
         Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_17).achieved);
 
         // The Epilogue card opens its pages the same way; its engage records ACH_19.
-        shown = StartHarness.Run("call MainMenu ShowMissions true\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18");
+        shown = StartHarness.Run("click " + Buttons + "MissionsButton\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18");
         Assert.DoesNotContain("LockCover", shown);
-        shown = StartHarness.Run("call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18/Epilogue LaunchMission\nframes 5\n" +
-            "call Canvas/EpiloguePanel OnNextClicked\ncall Canvas/EpiloguePanel OnNextClicked\nshow Canvas");
+        shown = StartHarness.Run("click PerspectiveCanvas/ModalStoryPanel/Spinner/Panel18/Epilogue/LaunchButton\nframes 5\n" +
+            "click Canvas/EpiloguePanel/NextButton\nclick Canvas/EpiloguePanel/NextButton\nshow Canvas");
         Assert.Contains("Page2", shown);
         Assert.Contains("EngageButton", shown);
-        StartHarness.Run("call Canvas/EpiloguePanel OnEngageClicked\nframes 60");
+        StartHarness.Run("click Canvas/EpiloguePanel/EngageButton\nframes 60");
         Assert.True(MissionCompletionStats.IsMissionComplete("Epilogue"));
         StartHarness.Start("frames 60");
         Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_19).achieved);
@@ -196,12 +200,19 @@ public class MainMenuJobTests
         StartHarness.Run("set " + Credits + "/AutoToggle false\nframes 300");
         Assert.Equal(180f, spinner.eulerAngles.y, 0);
 
-        shown = StartHarness.Run("call " + Credits + " OnCloseClicked\nshow");
+        // The Auto text hides the carousel; Close goes back to the menu.
+        shown = StartHarness.Run("click " + Credits + "/AutoButtonText\nshow " + Credits);
+        Assert.Contains("AutoButtonText  \"Show Carousel\"", shown);
+        Assert.DoesNotContain("Spinner", shown);
+        shown = StartHarness.Run("click " + Credits + "/CloseButton\nshow");
         Assert.DoesNotContain("CreditsPanel(Clone)", shown);
         Assert.Contains("VersionText  \"1.0\"", shown);
 
         shown = StartHarness.Run("click " + Buttons + "HowToButton\nshow Canvas");
         Assert.Contains("HowToPanel", shown);
         Assert.DoesNotContain("MainMenuPanel", shown);
+        shown = StartHarness.Run("click Canvas/HowToPanel/BackButton\nshow Canvas");
+        Assert.DoesNotContain("HowToPanel", shown);
+        Assert.Contains("MainMenuPanel", shown);
     }
 }
