@@ -19,6 +19,7 @@ public class AmpGemEditor : MonoBehaviour
             if (conversation == "NONE")
                 conversation = null;
 
+            (GameSpace.instance.gameControls.selectedUnit as AmpGem).conversationAtPickup = conversation;
             (GameSpace.instance.gameControls.selectedUnit as AmpGem).isPlayerGoal = requiredCollection.isOn;
 
         }
