@@ -30,8 +30,22 @@ public static partial class Scenes
             }
         UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot));
         UiPrefab("BuildShipButton", typeof(Image), typeof(BuildShipButton));   // the loadout editor tints the chosen one
-        UiPrefab("ScriptListEntry", typeof(ScriptListEntry));
-        UiPrefab("ScriptListOnUnitItem", typeof(Image), typeof(ScriptListOnUnitItem));
+        Resources.RegisterPrefab("Prefabs/ScriptListEntry", delegate
+        {
+            ScriptListEntry entry = Ui("ScriptListEntry", null).AddComponent<ScriptListEntry>();   // a script of the map: Edit opens its file, Delete asks first
+            LabelledButton("EditButton", entry.transform, "Edit", entry.EditButtonClicked);
+            LabelledButton("DeleteButton", entry.transform, "Delete", entry.DeleteButtonClicked);
+            return entry.gameObject;
+        });
+        Resources.RegisterPrefab("Prefabs/ScriptListOnUnitItem", delegate
+        {
+            ScriptListOnUnitItem item = Ui("ScriptListOnUnitItem", null, typeof(Image), typeof(ScriptListOnUnitItem)).GetComponent<ScriptListOnUnitItem>();
+            UnityEngine.Object.DestroyImmediate(item.commonUnitEditor.gameObject);   // no editor of its own: CommonUnitEditor.Refresh sets the one it belongs to
+            LabelledButton("MoveUpButton", item.transform, "Up", item.MoveUpButtonClicked);
+            LabelledButton("MoveDownButton", item.transform, "Down", item.MoveDownButtonClicked);
+            LabelledButton("DeleteButton", item.transform, "Delete", item.DeleteButtonClicked);
+            return item.gameObject;
+        });
         UiPrefab("VarListEntry", typeof(VarListEntry));
         Resources.RegisterPrefab("Prefabs/CustomImageBox", delegate
         {
@@ -418,6 +432,10 @@ public static partial class Scenes
         ScriptEditorPaneManager scripts = Ui("ScriptEditorPane", editorPanel).AddComponent<ScriptEditorPaneManager>();
         scripts.scriptListEntryPrefab = Swap(scripts.scriptListEntryPrefab, Asset("Prefabs/ScriptListEntry"));
         scripts.confirmDeletePanel.SetActive(false);
+        LabelledButton("CreateButton", scripts.transform, "Create", scripts.CreateScriptButtonClicked);   // a script named in createScriptInputField
+        LabelledButton("CompileButton", scripts.transform, "Compile", scripts.CompileScriptsClicked);
+        LabelledButton("YesButton", scripts.confirmDeletePanel.transform, "Yes", scripts.DeleteConfirmedClicked);
+        LabelledButton("NoButton", scripts.confirmDeletePanel.transform, "No", delegate { scripts.confirmDeletePanel.SetActive(false); });
 
         Type[] editors = { typeof(CommonUnitEditor), typeof(EmitterEditor), typeof(EnergySourceEditor), typeof(LandEnergySourceEditor),
             typeof(ShipSpawnerEditor), typeof(DoppelSpawnerEditor), typeof(StunnerSpawnerEditor), typeof(MireSpawnerEditor),
@@ -434,6 +452,8 @@ public static partial class Scenes
         CommonUnitEditor unitEditor = controls.editorPanes[0].GetComponent<CommonUnitEditor>();
         unitEditor.scriptListOnUnitItemPrefab = Swap(unitEditor.scriptListOnUnitItemPrefab, Asset("Prefabs/ScriptListOnUnitItem"));
         unitEditor.varListItemPrefab = Swap(unitEditor.varListItemPrefab, Asset("Prefabs/VarListEntry"));
+        LabelledButton("AddButton", unitEditor.transform, "Add", unitEditor.AddButtonClicked);   // the script chosen in scriptsDropdown
+        LabelledButton("ResetVarsButton", unitEditor.transform, "Reset", unitEditor.ResetVarsClicked);
         unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("NONE"));
         unitEditor.imageDropdown.options.Add(new Dropdown.OptionData("DEFAULT"));
         unitEditor.imageLayerName.options.Add(new Dropdown.OptionData("Default"));
@@ -444,6 +464,7 @@ public static partial class Scenes
             emitter.particleType.options.Add(new Dropdown.OptionData(o));
         foreach (string o in "SINGLE CHAIN BOX CENTI BAR WHEEL".Split(' '))
             emitter.particleShape.options.Add(new Dropdown.OptionData(o));
+        emitter.particleShape.onValueChanged.AddListener(emitter.ShapeSelected);   // which bond and shape fields can be edited
         ShipSpawnerEditor ship = controls.editorPanes[4].GetComponent<ShipSpawnerEditor>();
         DoppelSpawnerEditor doppel = controls.editorPanes[5].GetComponent<DoppelSpawnerEditor>();
         foreach (Dropdown d in new Dropdown[] { ship.shipType, doppel.shipType })
@@ -454,6 +475,14 @@ public static partial class Scenes
                 d.options.Add(new Dropdown.OptionData(o));
         ship.shipType.onValueChanged.AddListener(ship.ShipTypeChanged);
         doppel.shipType.onValueChanged.AddListener(doppel.ShipTypeChanged);
+        ship.chooseDesignButton.onClick.AddListener(ship.ChooseDesign);
+        doppel.chooseDesignButton.onClick.AddListener(doppel.ChooseDesign);
+        ShipPickupEditor pickup = controls.editorPanes[11].GetComponent<ShipPickupEditor>();
+        LabelledButton("SetShipButton", pickup.transform, "Set ship", pickup.SetShipClicked);
+        EnergySourceEditor source = controls.editorPanes[2].GetComponent<EnergySourceEditor>();
+        LabelledButton("AddEnergyMineButton", source.transform, "Add mine", delegate { source.OnAddEnergyMine(false); });
+        LabelledButton("AddEnemyEnergyMineButton", source.transform, "Add enemy mine", delegate { source.OnAddEnergyMine(true); });
+        LabelledButton("RemoveEnergyMineButton", source.transform, "Remove mine", source.OnRemoveEnergyMine);
 
         // The structure brush (the edit-structure button opens it): each button marks its choice with an Outline.
         StrucPanel struc = controls.strucPanel.AddComponent<StrucPanel>();
@@ -477,6 +506,7 @@ public static partial class Scenes
         foreach (string unit in new string[] { "CommonUnit", "Emitter", "EnergySource", "LandEnergySource", "ShipSpawner", "DoppelSpawner",
             "StunnerSpawner", "MireSpawner", "AmpGem", "AmpGemFactory", "InfoPickup", "ShipPickup" })
             LabelledButton(unit + "Button", add.transform, unit, delegate { controls.BuildUnitClicked(unit); });
+        LabelledButton("CloseButton", add.transform, "Close", add.OnCloseClicked);
         SpaceSettingsPanel space = controls.generalSettingsPanel.AddComponent<SpaceSettingsPanel>();
         space.blueSpeedPercent.onEndEdit.AddListener(space.BlueSpeedPercentEdit);
         space.redSpeedPercent.onEndEdit.AddListener(space.RedSpeedPercentEdit);
@@ -501,6 +531,7 @@ public static partial class Scenes
             images.imageGroupButtons[i].onClick.AddListener(delegate { images.imageGroup = group; });
         }
         images.imageGroup = 0;
+        LabelledButton("CloseButton", imagesGo.transform, "Close", images.OnCloseClicked);
 
         foreach (GameObject panel in new GameObject[] { controls.addStructuresPanel, controls.generalSettingsPanel, imagesGo })
             LabelledButton(panel.name + "Button", editorPanel, panel.name, delegate { panel.SetActive(!panel.activeSelf); });
@@ -515,6 +546,7 @@ public static partial class Scenes
         metadata.gameControls = Host(metadata.gameControls, controls.gameObject);
         metadata.titleInputField.onEndEdit.AddListener(metadata.OnTitleApplied);
         metadata.descInputField.onEndEdit.AddListener(metadata.OnDescApplied);
+        LabelledButton("CloseButton", dataGo.transform, "Close", metadata.OnCloseClicked);
         LabelledButton("MissionDataButton", editorPanel, "Title", delegate { dataGo.SetActive(true); });
 
         GameObject convGo = Ui("EditConversationsPanel", ui);
@@ -525,6 +557,10 @@ public static partial class Scenes
         conv.chosenConversation.onValueChanged.AddListener(conv.OnChosenConversationChanged);
         conv.missionStartEnabledToggle.onValueChanged.AddListener(conv.OnMissionStartChanged);
         conv.missionEndEnabledToggle.onValueChanged.AddListener(conv.OnMissionEndChanged);
+        LabelledButton("CreateButton", convGo.transform, "Create", conv.OnCreateClicked);   // a conversation named in createTextField
+        LabelledButton("DeleteButton", convGo.transform, "Delete", conv.OnDeleteClicked);
+        LabelledButton("AddPageButton", convGo.transform, "Add page", conv.OnAddPageClicked);
+        LabelledButton("CloseButton", convGo.transform, "Close", conv.OnCloseClicked);
         LabelledButton("ConversationsButton", editorPanel, "Conversations", delegate { convGo.SetActive(true); });
     }
 

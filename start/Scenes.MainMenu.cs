@@ -25,7 +25,13 @@ public static partial class Scenes
         });
         UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
         UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
-        UiPrefab("EditorListEntry", typeof(EditorListEntry));
+        Resources.RegisterPrefab("Prefabs/EditorListEntry", delegate
+        {
+            EditorListEntry entry = Ui("EditorListEntry", null).AddComponent<EditorListEntry>();   // a map: Edit opens it, Delete asks first
+            LabelledButton("EditButton", entry.transform, "Edit", entry.EditButtonClicked);
+            LabelledButton("DeleteButton", entry.transform, "Delete", entry.DeleteButtonClicked);
+            return entry.gameObject;
+        });
         Resources.RegisterPrefab("Prefabs/ShipEntry", delegate
         {
             GameObject go = Ui("ShipEntry", null, typeof(BuildShipItem), typeof(ShipEntry));
@@ -561,6 +567,9 @@ public static partial class Scenes
         EditorMenuManager list = editor.AddComponent<EditorMenuManager>();
         list.editorListEntryPrefab = Swap(list.editorListEntryPrefab, Asset("Prefabs/EditorListEntry"));
         Place(list.confirmDeletePanel, "ConfirmDeletePanel", editor.transform, false);
+        LabelledButton("YesButton", list.confirmDeletePanel.transform, "Yes", list.DeleteConfirmedClicked);
+        LabelledButton("NoButton", list.confirmDeletePanel.transform, "No", list.DeleteCancelledClicked);
+        LabelledButton("BackButton", editor.transform, "Back", delegate { mm.ShowEditor(false); });
         CreateMapMenuManager create = Ui("CreateMapPanel", editor.transform).AddComponent<CreateMapMenuManager>();
         create.presetAspectRatio.onValueChanged.AddListener(create.AspectRatioToggled);
         create.presetAspectRatio.isOn = true;   // the size buttons show the preset ratios first

@@ -48,13 +48,28 @@ public class MakingJobTests
     const string Panes = "UICanvas/EditorPanel";
     // Saving the map: the game's menu button opens the menu on its edit-mode panel.
     internal const string Save = "click UICanvas/GameControls/MenuButton\nclick UICanvas/GameControls/menuPanel/EditModePanel/SaveButton";
+    // Back to the main menu from the open menu's edit-mode panel.
+    const string Leave = "click UICanvas/GameControls/menuPanel/EditModePanel/LeaveButton\nframes 60";
 
     // Opens the editor's map list and creates a 64x48 map; returns what the start printed.
     static string CreateMap(string name)
     {
-        return StartHarness.Start("frames 60\ncall MainMenu ShowEditor true\nset " + Editor + "/CreateMapPanel/nameInput " + name +
+        return StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/MissionEditorButton\nset " + Editor + "/CreateMapPanel/nameInput " + name +
             "\nset " + Editor + "/CreateMapPanel/widthInput 64\nset " + Editor + "/CreateMapPanel/heightInput 48\n" +
             "click " + Editor + "/CreateMapPanel/CreateButton\nframes 30\nshow " + Editor);
+    }
+
+    // The map's row in the list (which shows every map of the test run), for its Edit and Delete buttons.
+    static string Row(string map)
+    {
+        int n = 0;
+        foreach (Transform row in Commands.Find(Editor + "/filePanel").transform)
+        {
+            n++;
+            if (row.GetComponent<EditorListEntry>().text.text == map)
+                return Editor + "/filePanel/EditorListEntry(Clone)#" + n;
+        }
+        return null;
     }
 
     static GravityWell EmitterAt(int cellX, int cellY)
@@ -77,20 +92,20 @@ public class MakingJobTests
         StartHarness.Run("call UICanvas/GameControls CreateEmitter 10 12\nframes 2\ncall Emitter set_selected true");
         Assert.NotNull(EmitterAt(10, 12));
         Assert.Contains("maxParticles  \"" + EmitterAt(10, 12).MAX_PARTICLE_COUNT + "\"", StartHarness.Run("show " + Emitter));
-        StartHarness.Run("set " + Emitter + "/maxParticles 123\nclick " + Emitter + "/ApplyButton\n" + Save + "\ncall GameSpace LeaveGame\nframes 60");
+        StartHarness.Run("set " + Emitter + "/maxParticles 123\nclick " + Emitter + "/ApplyButton\n" + Save + "\n" + Leave);
 
         string shown = StartHarness.Run("set " + Editor + "/CreateMapPanel/nameInput Beta.2\nset " + Editor + "/CreateMapPanel/widthInput 64\n" +
-            "set " + Editor + "/CreateMapPanel/heightInput 48\ncall " + Editor + "/CreateMapPanel CreateMapButtonClicked\nshow " + Editor);
+            "set " + Editor + "/CreateMapPanel/heightInput 48\nclick " + Editor + "/CreateMapPanel/CreateButton\nshow " + Editor);
         Assert.Contains("errorText  \"Map already exists.\"", shown);
         Assert.Contains("text  \"Beta.2\"", shown);
 
-        StartHarness.Run("call " + Editor + "/filePanel/EditorListEntry(Clone) EditButtonClicked\nframes 30");
+        StartHarness.Run("click " + Row("Beta.2") + "/EditButton\nframes 30");
         Assert.True(GameSpace.editMode);
         Assert.NotNull(EmitterAt(10, 12));
         Assert.Contains("maxParticles  \"123\"", StartHarness.Run("call Emitter set_selected true\nshow " + Emitter));
 
-        StartHarness.Run("call GameSpace LeaveGame\nframes 60\ncall " + Editor + "/filePanel/EditorListEntry(Clone) DeleteButtonClicked\n" +
-            "call " + Editor + " DeleteConfirmedClicked\nframes 2");
+        StartHarness.Run("click UICanvas/GameControls/MenuButton\n" + Leave);
+        StartHarness.Run("click " + Row("Beta.2") + "/DeleteButton\nclick " + Editor + "/ConfirmDeletePanel/YesButton\nframes 2");
         Assert.False(Directory.Exists(FileManager.GetEditorBaseDir() + "Beta.2"));
     }
 
@@ -101,26 +116,27 @@ public class MakingJobTests
     public void ScriptIsCompiledAttachedAndPrints()
     {
         CreateMap("Gamma");
-        StartHarness.Run("set " + Panes + "/ScriptEditorPane/createScriptInputField Hello\ncall " + Panes + "/ScriptEditorPane CreateScriptButtonClicked");
+        StartHarness.Run("set " + Panes + "/ScriptEditorPane/createScriptInputField Hello\nclick " + Panes + "/ScriptEditorPane/CreateButton");
         string scripts = FileManager.GetEditorBaseDir() + "Gamma/scripts/";
         Assert.StartsWith("# --Hello--", File.ReadAllText(scripts + "Hello.prpl"));
         File.WriteAllText(scripts + "Hello.prpl", "$greeting:\"hi\"\n$count:3\n:awake\n  <-greeting \" x\" concat <-count concat print\n");
         File.WriteAllText(scripts + "Bad.prpl", ":awake\n\"x\" print\n  1 2 nosuchword\n");
 
-        string shown = StartHarness.Run("call " + Panes + "/ScriptEditorPane CompileScriptsClicked\nshow " + Panes + "/ScriptEditorPane");
+        string shown = StartHarness.Run("click " + Panes + "/ScriptEditorPane/CompileButton\nshow " + Panes + "/ScriptEditorPane");
         Assert.Contains("ERROR in Bad.prpl at line 3", shown);
         Assert.Contains("text  \"Hello\"", shown);
 
         const string Unit = Panes + "/CommonUnitEditor";
         StartHarness.Run("call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\n" +
-            "call " + Unit + " Refresh\nset " + Unit + "/scriptsDropdown 1\ncall " + Unit + " AddButtonClicked\n" +
+            "set " + Unit + "/scriptsDropdown 1\nclick " + Unit + "/AddButton\n" +
             "click " + Unit + "/scriptsListPanel/ScriptListOnUnitItem(Clone)\nset " + Unit + "/varListPanel/VarListEntry(Clone)/varValue hello\n" +
-            "call " + Unit + " Apply\n" + Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
-            "call " + Editor + " EditEntryClicked Gamma\nframes 30");
+            "click " + Unit + "/ApplyButton\n" + Save + "\n" + Leave);
+        StartHarness.Run("click " + Row("Gamma") + "/EditButton\nframes 30");
         Assert.Contains("[20,20] Hello.prpl: hello x3", File.ReadAllText(FileManager.GetPrintFile()));
     }
 
-    // Paints with a GameControls brush at the screen point (as the held mouse does); returns the mouse cell.
+    // Paints with a GameControls brush at the screen point (as the held mouse does; the demo gate keeps an edited
+    // map's mouse off, as it keeps unit placement and selection: those are called too); returns the mouse cell.
     static int[] PaintAt(int screenX, int screenY, string brush)
     {
         StartHarness.Run("mouse " + screenX + " " + screenY + "\ncall UICanvas/GameControls " + brush);
@@ -130,7 +146,8 @@ public class MakingJobTests
     }
 
     // J12: land, terrain, walls (structure) and fields painted at the mouse cell, the title and description,
-    // a conversation's page and a unit's settings are saved with the map and come back when it is reopened.
+    // a conversation's page, an amp gem's conversation at pickup and a unit's settings are saved with the map
+    // and come back when it is reopened.
     [Fact]
     public void EditorPaintingAndMissionDataAreSavedAndReloaded()
     {
@@ -147,14 +164,17 @@ public class MakingJobTests
         red.SetPixels(0, 0, 32, 32, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(Color.red, 32 * 32)));
         string png = FileManager.GetBaseDataDir() + "red.png";
         File.WriteAllBytes(png, red.EncodeToPNG());
-        StartHarness.Run("click " + Panes + "/MissionDataButton\ncall UICanvas/SetMissionDataPanel OnTitleApplied \"Red Hills\"\n" +
-            "call UICanvas/SetMissionDataPanel OnDescApplied \"Hold the hills.\"\ncall UICanvas/SetMissionDataPanel OnCloseClicked\n" +
+        // The amp gem's conversation dropdown: NONE, MISSION_START, MISSION_END, Intro.
+        StartHarness.Run("click " + Panes + "/MissionDataButton\nset UICanvas/SetMissionDataPanel/titleInputField Red Hills\n" +
+            "set UICanvas/SetMissionDataPanel/descInputField Hold the hills.\nclick UICanvas/SetMissionDataPanel/CloseButton\n" +
             "click " + Panes + "/ConversationsButton\nset UICanvas/EditConversationsPanel/createTextField Intro\n" +
-            "call UICanvas/EditConversationsPanel OnCreateClicked\ncall " + Pages + " OnMessageChanged \"Welcome, commander.\"\n" +
-            "call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\n" +
+            "click UICanvas/EditConversationsPanel/CreateButton\nset " + Pages + "/message Welcome, commander.\n" +
+            "click UICanvas/EditConversationsPanel/CloseButton\ncall UICanvas/GameControls CreateAmpGem 14 14\nframes 2\ncall AmpGem set_selected true\n" +
+            "set " + Panes + "/AmpGemEditor/conversationDropdown 3\nclick " + Panes + "/AmpGemEditor/ApplyButton\n" +
+            "call UICanvas/GameControls CreateCommonUnit 20 20\nframes 2\ncall PRPLCORE set_selected true\n" +
             "set " + Settings + "/maxHealthInput 50\nclick " + Panes + "/CommonUnitEditor/ApplyButton\n" +
-            "click " + Panes + "/CustomImagesPanelButton\nclick \"" + Box + "/SelectButton\"\npick " + png + "\n" + Save + "\ncall GameSpace LeaveGame\nframes 60\n" +
-            "call " + Editor + " EditEntryClicked Delta\nframes 30");
+            "click " + Panes + "/CustomImagesPanelButton\nclick \"" + Box + "/SelectButton\"\npick " + png + "\n" + Save + "\n" + Leave);
+        StartHarness.Run("click " + Row("Delta") + "/EditButton\nframes 30");
 
         Assert.Equal(3, Land.instance.GetLand(land[0], land[1]));
         Assert.Equal(0, Land.instance.GetLand(land[0] + 3, land[1]));
@@ -162,10 +182,11 @@ public class MakingJobTests
         Assert.NotNull(GameSpace.instance.customImages.GetUnitImage(0));
         Assert.Equal(Color.red, GameSpace.instance.customImageAtlas.GetPixel(10, 80));   // in the atlas at image 0's place
         Assert.Equal(2, GameSpace.instance.blueStruc.GetStruc(wall[0], wall[1]));
+        Assert.Equal("Intro", Object.FindObjectOfType<AmpGem>().conversationAtPickup);
         Assert.True(GameSpace.instance.fields.forceVectorField[field[0] + 1 + field[1] * GameSpace.GRID_WIDTH].x > 0);
         string shown = StartHarness.Run("click " + Panes + "/MissionDataButton\nshow UICanvas/SetMissionDataPanel\n" +
             "click " + Panes + "/ConversationsButton\nset UICanvas/EditConversationsPanel/chosenConversation 2\nframes 2\n" +
-            "show UICanvas/EditConversationsPanel\ncall PRPLCORE set_selected true\ncall " + Settings + " Refresh\nshow " + Settings);
+            "show UICanvas/EditConversationsPanel\ncall PRPLCORE set_selected true\nshow " + Settings);
         Assert.Contains("titleInputField  \"Red Hills\"", shown);
         Assert.Contains("descInputField  \"Hold the hills.\"", shown);
         Assert.Contains("message  \"Welcome, commander.\"", shown);
