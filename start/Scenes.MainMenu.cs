@@ -53,6 +53,7 @@ public static partial class Scenes
             box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
             LabelledButton("DetailsButton", box.transform, "Details", box.OnDetailsClicked);
             LabelledButton("TimesButton", box.transform, "Times", box.OnTimesClicked);
+            LabelledButton("ForumButton", box.transform, "Forum", box.OnForumClicked);   // the stand-in's OpenURL only logs the address
             return box.gameObject;
         });
         UiPrefab("ExchangeSpinnerPanel", typeof(ExchangeSpinnerPanel));
@@ -93,6 +94,16 @@ public static partial class Scenes
             OnClick(detail.playButton, detail.OnPlayClicked);
             OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
             OnClick(detail.reportButton, box.OnReportClicked);
+            RateButtons(detail.ratingWidget);
+            LabelledButton("TimesButton", box.transform, "Times", box.OnTimesClicked);
+            LabelledButton("ForumButton", box.transform, "Forum", box.OnForumClicked);
+            LabelledButton("DownloadButton", panel.timesPanel.transform, "Download", panel.timesPanel.OnDownladClicked);
+            LabelledButton("PlayButton", panel.timesPanel.transform, "Play", panel.timesPanel.OnPlayClicked);
+            LabelledButton("ReportButton", panel.reportPanel.transform, "Report", panel.reportPanel.OnReportClicked);
+            // The slot's panels close with their own Hide.
+            LabelledButton("CloseButton", detail.transform, "Close", detail.Hide);
+            LabelledButton("CloseButton", panel.timesPanel.transform, "Close", panel.timesPanel.Hide);
+            LabelledButton("CloseButton", panel.reportPanel.transform, "Close", panel.reportPanel.Hide);
             ScoreRows(panel.timesPanel.scoreTable);
             foreach (Component part in new Component[] { detail, panel.timesPanel, panel.reportPanel })
                 part.gameObject.SetActive(false);
@@ -219,9 +230,16 @@ public static partial class Scenes
         OnClick(cn.editorPanel.paintColorImage.gameObject, cn.editorPanel.OnPaintColorClicked);
         OnClick(cn.editorPanel.backgroundColorImage.gameObject, cn.editorPanel.OnBackgroundColorClicked);
         OnClick(cn.editorPanel.gridColorImage.gameObject, cn.editorPanel.OnGridColorClicked);
+        LabelledButton("LoadButton", cn.editorPanel.transform, "Load", cn.editorPanel.OnLoad);   // a PNG through the file browser
+        LabelledButton("UploadButton", cn.editorPanel.transform, "Upload", cn.editorPanel.OnUpload);
+        LabelledButton("PickButton", cn.editorPanel.transform, "Pick", cn.editorPanel.OnColorPicker);   // the next press on the logo takes its colour
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
+        LabelledButton("OkButton", cn.notifyPanel.transform, "OK", cn.notifyPanel.OkClicked);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
+        LabelledButton("EnterButton", corporate.transform, "Enter", cn.OnEnterKey);   // the key in keyInputField
+        LabelledButton("BackButton", corporate.transform, "Back", delegate { mm.ShowCorporateName(false); });
         CNViewerPanel viewer = Ui("CNViewerPanel", corporate.transform).AddComponent<CNViewerPanel>();
+        LabelledButton("RefreshButton", viewer.transform, "Refresh", viewer.Refresh);
         CNRandRow[] randRows = new CNRandRow[10];
         for (int i = 0; i < randRows.Length; i++)
             randRows[i] = Ui("CNRandRow" + i, viewer.rowsGameObject.transform).AddComponent<CNRandRow>();
@@ -477,6 +495,23 @@ public static partial class Scenes
         table.timeButtonRecent.AddComponent<Outline>();
         OnClick(table.timeButtonAll, table.OnTimeAll);
         OnClick(table.timeButtonRecent, table.OnTimeRecent);
+        LabelledButton("SubmitButton", table.submitScoreGO.transform, "Submit", table.OnSubmitScore);
+        table.filterNameInputField.onEndEdit.AddListener(delegate { table.OnFilterNameChanged(); });
+        table.filterGroupInputField.onEndEdit.AddListener(delegate { table.OnFilterGroupChanged(); });
+        // The message (why a submit was refused) shows in its panel, which a click closes.
+        table.message.transform.SetParent(table.messagePanelContainer.transform, false);
+        table.messagePanelContainer.SetActive(false);
+        OnClick(table.messagePanelContainer, delegate { table.messagePanelContainer.SetActive(false); });
+    }
+
+    // A rating widget's buttons 1 to 10.
+    static void RateButtons(RatingWidget widget)
+    {
+        for (int i = 1; i <= 10; i++)
+        {
+            int n = i;
+            LabelledButton("RateButton" + n, widget.transform, n.ToString(), delegate { widget.RateClicked(n); });
+        }
     }
 
     // The Exchange: carousel (perspective) and grid views of the mission heap.
@@ -518,23 +553,57 @@ public static partial class Scenes
             OnClick(detail.playButton, detail.OnPlayClicked);
             OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
             OnClick(detail.reportButton, detail.OnReportMapClicked);
-            heap.gridMissionHeapTimesPanel.missionHeapPanel = Host(heap.gridMissionHeapTimesPanel.missionHeapPanel, screen);
-            ScoreRows(heap.gridMissionHeapTimesPanel.scoreTable);
-            heap.gridMissionHeapReportPanel.missionHeapPanel = Host(heap.gridMissionHeapReportPanel.missionHeapPanel, screen);
-            foreach (GridMissionHeapBox box in new GridMissionHeapBox[] { detail.missionHeapBox, heap.gridMissionHeapTimesPanel.missionHeapBox, heap.gridMissionHeapReportPanel.missionHeapBox })
+            LabelledButton("CloseButton", detail.transform, "Close", detail.OnCloseClicked);
+            RateButtons(detail.ratingWidget);
+            GridMissionHeapTimesPanel times = heap.gridMissionHeapTimesPanel;
+            times.missionHeapPanel = Host(times.missionHeapPanel, screen);
+            ScoreRows(times.scoreTable);
+            LabelledButton("DownloadButton", times.transform, "Download", times.OnDownladClicked);
+            LabelledButton("PlayButton", times.transform, "Play", times.OnPlayClicked);
+            LabelledButton("CloseButton", times.transform, "Close", times.OnCloseClicked);
+            GridMissionHeapReportPanel report = heap.gridMissionHeapReportPanel;
+            report.missionHeapPanel = Host(report.missionHeapPanel, screen);
+            LabelledButton("ReportButton", report.transform, "Report", report.OnReportClicked);
+            LabelledButton("CloseButton", report.transform, "Close", report.OnCloseClicked);
+            foreach (GridMissionHeapBox box in new GridMissionHeapBox[] { detail.missionHeapBox, times.missionHeapBox, report.missionHeapBox })
+            {
                 box.gameObject.AddComponent<Image>();
+                box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
+            }
+            // The page buttons: one page, five, or as far as the list goes.
+            int[] steps = { 1, 5, 1000000 };
+            Button[] older = { heap.olderMissionsButton, heap.olderJumpMissionsButton, heap.oldestMissionsButton };
+            Button[] newer = { heap.newerMissionsButton, heap.newerJumpMissionsButton, heap.newestMissionsButton };
+            for (int i = 0; i < steps.Length; i++)
+            {
+                int step = steps[i];
+                older[i].onClick.AddListener(delegate { heap.OnOlderMissionsClick(step); });
+                newer[i].onClick.AddListener(delegate { heap.OnNewerMissionsClick(step); });
+            }
+            LabelledButton("BackButton", screen.transform, "Back", delegate { mm.ShowMissionHeap(false); });
             heap.gridViewerPanel.SetActive(false);
             heap.gridMissionHeapDetailPanel.gameObject.SetActive(false);
             heap.gridMissionHeapTimesPanel.gameObject.SetActive(false);
             heap.gridMissionHeapReportPanel.gameObject.SetActive(false);
         }
-        // Each screen's filters and sort apply to whichever of the two screens is open; the sort toggles
+        // Each screen switches to the other view.
+        LabelledButton("GridButton", mm.missionHeapGameObject.transform, "Grid", mm.ShowHeapGrid);
+        LabelledButton("CarouselButton", mm.gridMissionHeapGameObject.transform, "Carousel", mm.ShowHeapCarousel);
+        // Each screen's filters, map types and sort apply to whichever of the two screens is open; the sort toggles
         // are one group (turning one on turns the others off), and a change re-sorts.
         foreach (MissionHeapPanel heap in new MissionHeapPanel[] { mm.missionHeapGameObject.GetComponent<MissionHeapPanel>(), mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
         {
             MissionHeapFilters filters = heap.missionHeapFilters;
             filters.missionHeapPanel = Host(filters.missionHeapPanel, mm.missionHeapGameObject);
             filters.gridMissionHeapPanel = Host(filters.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
+            LabelledButton("ApplyButton", filters.transform, "Apply", filters.OnApplyFiltersClicked);
+            LabelledButton("RefreshButton", filters.transform, "Refresh", filters.OnRefresh);
+            LabelledButton("ClearButton", filters.transform, "Clear", filters.OnClearClicked);
+            MissionHeapMapTypes types = heap.missionHeapMapTypes;
+            types.missionHeapPanel = Host(types.missionHeapPanel, mm.missionHeapGameObject);
+            types.gridMissionHeapPanel = Host(types.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
+            types.simToggle.onValueChanged.AddListener(types.OnSimToggle);
+            types.customToggle.onValueChanged.AddListener(types.OnCustomToggle);
             MissionHeapSort sort = heap.missionHeapSort;
             sort.missionHeapPanel = Host(sort.missionHeapPanel, mm.missionHeapGameObject);
             sort.gridMissionHeapPanel = Host(sort.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
