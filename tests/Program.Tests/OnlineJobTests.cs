@@ -32,43 +32,45 @@ public class OnlineJobTests : ServerJobTest
     const string Grid = "Canvas/GridMissionHeapPanel/";
     const string Box = Grid + "boxContainer/GridMissionHeapBox(Clone)";
     const string Detail = Grid + "gridMissionHeapDetailPanel";
+    // The Exchange opens in the view last used; from the carousel its Grid button switches (in the grid the click finds nothing).
+    const string OpenGrid = "click Canvas/MainMenuPanel/MenuButtons/ExchangeButton\nclick PerspectiveCanvas/MissionHeapPanel/GridButton\n";
 
     [Fact]
     public void ExchangeBrowseFilterSortFavouriteHideReportDownloadAndPlay()
     {
         server.AddMap("Ann", "Big One", 300, 300, "Large #hard", "7", ExchangeMap("2Story"), null);
         server.AddMap("Bob", "Red Shift", 120, 80, "Small #easy", "8", ExchangeMap("1Story"), null);
-        string shown = StartHarness.Start("frames 60\ncall MainMenu ShowHeapGrid\nframes 10\nshow " + Grid + "boxContainer");
+        string shown = StartHarness.Start("frames 60\n" + OpenGrid + "frames 10\nshow " + Grid + "boxContainer");
         // Newest first, then by size.
         Assert.True(shown.IndexOf("\"Red Shift\"") >= 0 && shown.IndexOf("\"Red Shift\"") < shown.IndexOf("\"Big One\""), shown);
         shown = StartHarness.Run("set " + Grid + "missionHeapSort/sizeToggle true\nframes 2\nshow " + Grid + "boxContainer");
         Assert.True(shown.IndexOf("\"Big One\"") < shown.IndexOf("\"Red Shift\""), shown);
-        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/textInput author:bob\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2\nshow " + Grid + "boxContainer");
+        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/textInput author:bob\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2\nshow " + Grid + "boxContainer");
         Assert.DoesNotContain("Big One", shown);
         Assert.Contains("\"Red Shift\"", shown);
 
         // Favourite, then only favourites.
-        StartHarness.Run("set " + Grid + "missionHeapFilters/textInput \"\"\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2");
+        StartHarness.Run("set " + Grid + "missionHeapFilters/textInput \"\"\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2");
         StartHarness.Run("click " + Box + "/favToggle");
-        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle true\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2\nshow " + Grid + "boxContainer");
+        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle true\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2\nshow " + Grid + "boxContainer");
         Assert.Contains("\"Big One\"", shown);
         Assert.DoesNotContain("Red Shift", shown);
-        StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle false\ncall " + Grid + "missionHeapFilters OnApplyFiltersClicked\nframes 2");
+        StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle false\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2");
 
         // Report the first box's map; the server keeps the reason.
-        StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnReportMapClicked\nset " + Grid + "gridMissionHeapReportPanel/reportReason \" Broken map \"\ncall " + Grid + "gridMissionHeapReportPanel OnReportClicked\nframes 3");
+        StartHarness.Run("click " + Box + "/DetailsButton\nclick " + Detail + "/reportButton\nset " + Grid + "gridMissionHeapReportPanel/reportReason \" Broken map \"\nclick " + Grid + "gridMissionHeapReportPanel/ReportButton\nframes 3");
         Assert.Contains("reason=\"Broken map\"", File.ReadAllText(Path.Combine(folder, "reports.xml")));
 
         // Hide it: it leaves the grid.
-        shown = StartHarness.Run("call " + Grid + "gridMissionHeapReportPanel OnCloseClicked\ncall " + Box + " OnDetailsClicked\nset " + Detail + "/hiddenToggle true\nframes 2\nshow " + Grid + "boxContainer");
+        shown = StartHarness.Run("click " + Grid + "gridMissionHeapReportPanel/CloseButton\nclick " + Box + "/DetailsButton\nset " + Detail + "/hiddenToggle true\nframes 2\nshow " + Grid + "boxContainer");
         Assert.DoesNotContain("Big One", shown);
         Assert.Contains("\"Red Shift\"", shown);
 
         // Download the other and play it: the game loads it as an Exchange mission.
-        shown = StartHarness.Run("call " + Box + " OnDetailsClicked\ncall " + Detail + " OnDownladClicked\nframes 5\nshow " + Detail);
+        shown = StartHarness.Run("click " + Box + "/DetailsButton\nclick " + Detail + "/downloadButton\nframes 5\nshow " + Detail);
         Assert.Contains("playButton", shown);
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "missionheap", "maps", "0", "2.pf1")));
-        StartHarness.Run("call " + Detail + " OnPlayClicked\nframes 60");
+        StartHarness.Run("click " + Detail + "/playButton\nframes 60");
         Assert.NotNull(GameSpace.instance);
         Assert.Equal(GameSpace.CATEGORY.HEAP, GameSpace.launchCategory);
         Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
@@ -85,12 +87,12 @@ public class OnlineJobTests : ServerJobTest
 
         // The carousel view shows the map in a slot of its own, whose details play it.
         const string Slot = "PerspectiveCanvas/MissionHeapPanel/carousel/CarouselExchangePanel(Clone)";
-        shown = StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\ncall " + Menu + " LeaveMission\nframes 60\n" +
-            "call MainMenu ShowHeapCarousel\nframes 10\ncall " + Slot + "/mainPanel OnDetailsClicked\nframes 2\nshow " + Slot);
+        shown = StartHarness.Run("click UICanvas/GameControls/MenuButton\nclick " + Menu + "/LeaveButton\nframes 60\n" +
+            "click " + Grid + "CarouselButton\nframes 10\nclick " + Slot + "/detailsButtonBackground\nframes 2\nshow " + Slot);
         Assert.Contains("titleText  \"Red Shift\"", shown);
         Assert.Contains("playButton", shown.Substring(shown.IndexOf("detailsPanel")));
         played = GameSpace.instance;
-        StartHarness.Run("call " + Slot + "/detailsPanel OnPlayClicked\nframes 60");
+        StartHarness.Run("click " + Slot + "/detailsPanel/playButton\nframes 60");
         Assert.NotSame(played, GameSpace.instance);
         Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
     }
@@ -102,9 +104,9 @@ public class OnlineJobTests : ServerJobTest
         // A time set on it long ago, in the all-time table but not the recent one.
         string guid = System.Xml.Linq.XElement.Load(Path.Combine(folder, "maps.xml")).Element("map").Attribute("guid").Value;
         File.WriteAllText(Path.Combine(folder, "scores.xml"), "<scores><score ts=\"0\" guid=\"" + guid + "\" user=\"Old\" group=\"\" time=\"500\" plays=\"1\" /></scores>");
-        StartHarness.Start("frames 60\ncall MainMenu ShowHeapGrid\nframes 10\ncall " + Box + " OnDetailsClicked\ncall " + Detail + " OnDownladClicked\nframes 5\ncall " + Detail + " OnPlayClicked\nframes 60\ncall GameSpace MissionComplete true\nframes 5");
+        StartHarness.Start("frames 60\n" + OpenGrid + "frames 10\nclick " + Box + "/DetailsButton\nclick " + Detail + "/downloadButton\nframes 5\nclick " + Detail + "/playButton\nframes 60\ncall GameSpace MissionComplete true\nframes 5");
         const string Scores = "UICanvas/GameControls/missionCompletePanel/scoresGameObject";
-        StartHarness.Run("set " + Scores + "/submitScoreGO/submitNameInputField Zed\ncall " + Scores + " OnSubmitScore");
+        StartHarness.Run("set " + Scores + "/submitScoreGO/submitNameInputField Zed\nclick " + Scores + "/submitScoreGO/SubmitButton");
         string shown = RunUntil("frames 1\nshow " + Scores + "/scoreRowsContainer", "\"Zed\"");
         Assert.Contains("rankText  \"1\"", shown);
         Assert.Contains("nameText  \"Zed\"", shown);
@@ -112,10 +114,10 @@ public class OnlineJobTests : ServerJobTest
         // Back on the Exchange the map's times list it (no submit there), everyone's when the name filter is
         // cleared, and the recent ones without the old time.
         const string Times = Grid + "gridMissionHeapTimesPanel/scoreTable";
-        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\ncall " + Box + " OnTimesClicked\nframes 3\nshow " + Times);
+        shown = StartHarness.Run("click UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60\nclick " + Box + "/TimesButton\nframes 3\nshow " + Times);
         Assert.Contains("nameText  \"Zed\"", shown);
         Assert.DoesNotContain("submitNameInputField", shown);
-        shown = StartHarness.Run("set " + Times + "/filterNameInputField \"\"\ncall " + Times + " OnFilterNameChanged\nframes 2\nshow " + Times + "/scoreRowsContainer");
+        shown = StartHarness.Run("set " + Times + "/filterNameInputField \"\"\nframes 2\nshow " + Times + "/scoreRowsContainer");
         Assert.Contains("nameText  \"Old\"", shown);
         shown = StartHarness.Run("click " + Times + "/timeButtonRecent\nframes 2\nshow " + Times + "/scoreRowsContainer");
         Assert.Contains("nameText  \"Zed\"", shown);
@@ -124,7 +126,7 @@ public class OnlineJobTests : ServerJobTest
         Assert.Contains("nameText  \"Old\"", shown);
 
         // The player rates it: the server counts the rating, and the list shows it.
-        shown = StartHarness.Run("call " + Grid + "gridMissionHeapTimesPanel OnCloseClicked\ncall " + Detail + "/ratingWidget RateClicked 8\nshow " + Detail + "/ratingWidget");
+        shown = StartHarness.Run("click " + Grid + "gridMissionHeapTimesPanel/CloseButton\nclick " + Detail + "/ratingWidget/RateButton8\nshow " + Detail + "/ratingWidget");
         Assert.Contains("ratingText  \"8\"", shown);
         shown = StartHarness.Run("frames 130\nshow " + Box);
         Assert.Contains("ratingText  \"8\"", shown);
@@ -145,21 +147,26 @@ public class OnlineJobTests : ServerJobTest
         File.WriteAllText(Path.Combine(folder, "cn.xml"), "<cns><cn key=\"ABCD-1234\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Acme Corp\" ceo=\"Ann\" ts=\"0\" /></cns>");
         FileManager.SaveCNKey("ABCD-1234");
         const string Panel = "Canvas/CorporateNamePanel";
-        StartHarness.Start("frames 60\ncall MainMenu ShowCorporateName true");
+        StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/CorporateNameButton");
         string shown = RunUntil("frames 1\nshow " + Panel + "/rowContainer", "\"Acme Corp\"");
         Assert.Contains("ceoText  \"Ann\"", shown);
 
-        shown = StartHarness.Run("set " + Panel + "/keyInputField AAAA-BBBB-CCCC\ncall " + Panel + " OnEnterKey\nshow " + Panel + "/NotifyPanel");
+        shown = StartHarness.Run("set " + Panel + "/keyInputField AAAA-BBBB-CCCC\nclick " + Panel + "/EnterButton\nshow " + Panel + "/NotifyPanel");
         Assert.Contains("Invalid Key", shown);
+        Assert.Contains("no active object", StartHarness.Run("click " + Panel + "/NotifyPanel/OkButton\nshow " + Panel + "/NotifyPanel"));
 
-        StartHarness.Run("click " + Panel + "/rowContainer/CNRow(Clone)/editButton\nset " + Panel + "/CNEditor/corpName \"Zeta Works\"\ncall " + Panel + "/CNEditor OnUpload");
+        // The paint swatch opens the picker; the colour picked is the paint colour.
+        StartHarness.Run("click " + Panel + "/rowContainer/CNRow(Clone)/editButton\nclick " + Panel + "/CNEditor/paintColorImage\nset " + Panel + "/CNEditor/colorPicker #00FF00");
+        Assert.Equal(Color.green, Commands.Find(Panel + "/CNEditor/paintColorImage").GetComponent<UnityEngine.UI.Image>().color);
+        StartHarness.Run("set " + Panel + "/CNEditor/corpName \"Zeta Works\"\nclick " + Panel + "/CNEditor/UploadButton");
         shown = RunUntil("frames 1\nshow " + Panel + "/rowContainer", "\"Zeta Works\"");
         Assert.Contains("\"Zeta Works\"", shown);
         Assert.Contains("name=\"Zeta Works\"", File.ReadAllText(Path.Combine(folder, "cn.xml")));
 
-        StartHarness.Run("call " + Panel + "/CNViewerPanel Refresh");
+        StartHarness.Run("click " + Panel + "/CNViewerPanel/RefreshButton");
         shown = RunUntil("frames 1\nshow " + Panel + "/CNViewerPanel", "\"Zeta Works\"");
         Assert.Contains("ceoText  \"Ann\"", shown);
+        Assert.Contains("CorporateNameButton", StartHarness.Run("click " + Panel + "/BackButton\nshow Canvas/MainMenuPanel/MenuButtons"));
         File.Delete(Path.Combine(Application.persistentDataPath, "cnkeys.txt"));
     }
 
