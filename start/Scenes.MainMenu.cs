@@ -23,8 +23,19 @@ public static partial class Scenes
             OnClick(entry.gameObject, entry.OnClick);
             return entry.gameObject;
         });
-        UiPrefab("SimulacrumHistoryRow", typeof(SimulacrumHistoryRow));
-        UiPrefab("SimulacrumOnlineCacheRow", typeof(SimulacrumOnlineCacheRow));
+        // A Simulacrum history or online row: a click selects it in its panel.
+        Resources.RegisterPrefab("Prefabs/SimulacrumHistoryRow", delegate
+        {
+            SimulacrumHistoryRow row = Ui("SimulacrumHistoryRow", null, typeof(SimulacrumHistoryRow)).GetComponent<SimulacrumHistoryRow>();
+            OnClick(row.gameObject, row.OnClick);
+            return row.gameObject;
+        });
+        Resources.RegisterPrefab("Prefabs/SimulacrumOnlineCacheRow", delegate
+        {
+            SimulacrumOnlineCacheRow row = Ui("SimulacrumOnlineCacheRow", null, typeof(SimulacrumOnlineCacheRow)).GetComponent<SimulacrumOnlineCacheRow>();
+            OnClick(row.gameObject, row.OnClick);
+            return row.gameObject;
+        });
         UiPrefab("EditorListEntry", typeof(EditorListEntry));
         Resources.RegisterPrefab("Prefabs/ShipEntry", delegate
         {
@@ -66,7 +77,16 @@ public static partial class Scenes
             box.timesPanel = Host(box.timesPanel, card.timesPanel.gameObject);
             box.reportPanel = Host(box.reportPanel, card.reportPanel.gameObject);
             box.favToggle.onValueChanged.AddListener(box.OnFavChanged);
-            card.detailsPanel.hiddenToggle.onValueChanged.AddListener(card.detailsPanel.OnHideMapChanged);
+            LabelledButton("DetailsButton", box.transform, "Details", box.OnDetailsClicked);
+            LabelledButton("TimesButton", box.transform, "Times", box.OnTimesClicked);
+            MissionSimulacrumDetailPanel detail = card.detailsPanel;
+            detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
+            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
+            OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
+            OnClick(detail.reportButton, box.OnReportClicked);   // opens the report panel, whose Report sends it
+            LabelledButton("PlayButton", detail.transform, "Play", detail.OnPlayClicked);
+            LabelledButton("PlayButton", card.timesPanel.transform, "Play", card.timesPanel.OnPlayClicked);
+            LabelledButton("ReportButton", card.reportPanel.transform, "Report", card.reportPanel.OnReportClicked);
             ScoreRows(card.timesPanel.scoreTable);
             foreach (GameObject part in new GameObject[] { card.detailsPanel.loadGamePanel.gameObject, card.detailsPanel.gameObject, card.timesPanel.gameObject, card.reportPanel.gameObject })
                 part.SetActive(false);
@@ -364,6 +384,8 @@ public static partial class Scenes
             Options(manager.inventoryShip[i], 16).onValueChanged.AddListener(delegate { manager.RefreshInventory(); });
         }
         manager.previewImage.texture = new Texture2D(16, 16);
+        manager.previousButton.onClick.AddListener(manager.PreviousClicked);   // undo; interactable while there is a step back
+        LabelledButton("BackButton", maker.transform, "Back", delegate { mm.ShowMissionMaker(false); });
         // The controls: each slider's range, each dropdown's entries, set to the default settings; a change refreshes the map.
         ProceduralMapSettings defaults = new ProceduralMapSettings();
         defaults.Defaults(true);
@@ -406,6 +428,18 @@ public static partial class Scenes
         GameObject editor = Ui("EditorPanel", maker.transform);
         EditorPanel editorPanel = editor.AddComponent<EditorPanel>();
         editorPanel.missionMakerManager = Host(editorPanel.missionMakerManager, maker);
+        string[] names = { "Launch", "RandLandSeed", "RandLandAll", "RandPlayerSeed", "RandPlayerAll", "RandEnemySeed", "RandEnemyAll", "RandAllSeeds",
+            "RandEverything", "ResetDefault", "CopyToClipboard", "PasteFromClipboard" };
+        UnityAction[] actions = { manager.LaunchClicked, manager.RandLandSeedClicked, manager.RandLandAllClicked, manager.RandPlayerSeedClicked,
+            manager.RandPlayerAllClicked, manager.RandEnemySeedClicked, manager.RandEnemyAllClicked, manager.RandAllSeedsClicked,
+            manager.RandEverythingClicked, manager.ResetDefault, manager.CopyToClipboardClicked, manager.PasteFromClipboardClicked };
+        for (int i = 0; i < names.Length; i++)
+            LabelledButton(names[i] + "Button", editor.transform, names[i], actions[i]);
+        for (int i = 0; i < 5; i++)
+        {
+            int layout = i;   // the standard ship layouts 0 to 4
+            LabelledButton("Layout" + i + "Button", editor.transform, "Layout " + i, delegate { manager.StandardLayoutClicked(layout); });
+        }
 
         GameObject history = Ui("HistoryPanel", maker.transform);
         history.SetActive(false);
@@ -415,6 +449,14 @@ public static partial class Scenes
         ScoreRows(historyPanel.scoreTable);
         historyPanel.loadGamePanel.rowPrefab = Swap(historyPanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
         historyPanel.loadGamePanel.gameObject.SetActive(false);
+        // The selected row's buttons: the panel shows each when it applies; launch plays the row the maker now holds.
+        OnClick(historyPanel.launchButton, manager.LaunchClicked);
+        OnClick(historyPanel.loadSavedMissionButton, historyPanel.LoadSaveMissionClicked);
+        OnClick(historyPanel.changeNameGO, historyPanel.OnChangeNameClicked);
+        OnClick(historyPanel.uploadGO, historyPanel.OnUploadButtonClicked);
+        UploadMapManager upload = historyPanel.uploadMapManager;
+        LabelledButton("UploadButton", upload.transform, "Upload", upload.OnUploadClicked);
+        LabelledButton("CancelButton", upload.transform, "Cancel", upload.OnCancelClicked);
 
         GameObject online = Ui("OnlinePanel", maker.transform);
         online.SetActive(false);
@@ -424,6 +466,13 @@ public static partial class Scenes
         ScoreRows(onlinePanel.scoreTable);
         onlinePanel.loadGamePanel.rowPrefab = Swap(onlinePanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
         onlinePanel.loadGamePanel.gameObject.SetActive(false);
+        OnClick(onlinePanel.launchButton, manager.LaunchClicked);
+        OnClick(onlinePanel.loadSavedMissionButton, onlinePanel.LoadSaveMissionClicked);
+        for (int i = 1; i <= 10; i++)
+        {
+            int rating = i;   // the rating widget's 1 to 10
+            LabelledButton("RateButton" + i, onlinePanel.ratingWidget.transform, i.ToString(), delegate { onlinePanel.ratingWidget.RateClicked(rating); });
+        }
         historyPanel.uploadMapManager.gameObject.SetActive(false);
 
         // The carousel browser of the shared missions: its filters and sort work on it; the sort toggles are one group.
@@ -432,7 +481,14 @@ public static partial class Scenes
         MissionSimulacrumPanel simulacrum = browser.AddComponent<MissionSimulacrumPanel>();
         simulacrum.missionMakerManager = Host(simulacrum.missionMakerManager, maker);
         simulacrum.carousel.panelPrefab = Swap(simulacrum.carousel.panelPrefab, Asset("Prefabs/CarouselSimulacrumPanel"));
-        simulacrum.missionSimulacrumFilters.missionSimulacrumPanel = Host(simulacrum.missionSimulacrumFilters.missionSimulacrumPanel, browser);
+        MissionSimulacrumFilters filters = simulacrum.missionSimulacrumFilters;
+        filters.missionSimulacrumPanel = Host(filters.missionSimulacrumPanel, browser);
+        LabelledButton("ApplyButton", filters.transform, "Apply", filters.OnApplyFiltersClicked);
+        LabelledButton("ClearButton", filters.transform, "Clear", filters.OnClearClicked);
+        LabelledButton("RefreshButton", filters.transform, "Refresh", filters.OnRefresh);
+        // The carousel's arrows step one card; the wheel turns it too.
+        LabelledButton("LeftButton", browser.transform, "<", delegate { simulacrum.carousel.MoveSlot(-1); });
+        LabelledButton("RightButton", browser.transform, ">", delegate { simulacrum.carousel.MoveSlot(1); });
         MissionSimulacrumSort sort = simulacrum.missionSimulacrumSort;
         sort.missionSimulacrumPanel = Host(sort.missionSimulacrumPanel, browser);
         SortToggles(new Toggle[] { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle }, sort.reverseToggle, sort.ToggleChanged);

@@ -14,30 +14,31 @@ public class MakingJobTests
     {
         string simuHist = Path.Combine(Application.persistentDataPath, "simu_hist.dat");
         File.Delete(simuHist);
-        StartHarness.Start("frames 60\ncall MainMenu ShowMissionMaker true\ncall " + Maker + " RandAllSeedsClicked\n" +
-            "call " + Maker + " CopyToClipboardClicked\nset " + Maker + "/mapCutoff/slider 60\ncall " + Maker + " RandLandSeedClicked\n" +
-            "call " + Maker + " PreviousClicked");
-        Assert.Equal("60", StartHarness.Run("call " + Maker + "/mapCutoff GetByteValue").Trim());
+        string click = "click " + Maker + "/EditorPanel/";
+        StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/SimulacrumButton\n" + click + "RandAllSeedsButton\n" +
+            click + "CopyToClipboardButton\nset " + Maker + "/mapCutoff/slider 60\n" + click + "RandLandSeedButton\n" +
+            "click " + Maker + "/previousButton");
+        Assert.Contains("inputField  \"60\"", StartHarness.Run("show " + Maker + "/mapCutoff"));
         string code = GameSettings.missionMakerData;
         // Previous after a randomise-all (issue 19 item 2) brings back every setting, not only the seed.
-        foreach (string rand in new string[] { "RandLandAllClicked", "RandPlayerAllClicked", "RandEnemyAllClicked", "RandEverythingClicked" })
+        foreach (string rand in new string[] { "RandLandAll", "RandPlayerAll", "RandEnemyAll", "RandEverything" })
         {
-            StartHarness.Run("call " + Maker + " " + rand);
+            StartHarness.Run(click + rand + "Button");
             Assert.NotEqual(code, GameSettings.missionMakerData);
-            StartHarness.Run("call " + Maker + " PreviousClicked");
+            StartHarness.Run("click " + Maker + "/previousButton");
             Assert.Equal(code, GameSettings.missionMakerData);
         }
 
         GUIUtility.systemCopyBuffer = "not a mission code";
-        StartHarness.Run("call " + Maker + " PasteFromClipboardClicked");
+        StartHarness.Run(click + "PasteFromClipboardButton");
         Assert.Equal(code, GameSettings.missionMakerData);
 
         GUIUtility.systemCopyBuffer = code;
         StartHarness.Run("set " + Maker + "/mapCutoff/slider 30");
-        StartHarness.Run("call " + Maker + " PasteFromClipboardClicked");
-        Assert.Equal("60", StartHarness.Run("call " + Maker + "/mapCutoff GetByteValue").Trim());
+        StartHarness.Run(click + "PasteFromClipboardButton");
+        Assert.Contains("inputField  \"60\"", StartHarness.Run("show " + Maker + "/mapCutoff"));
 
-        string shown = StartHarness.Run("call " + Maker + " LaunchClicked\nframes 60\nshow GameSpace");
+        string shown = StartHarness.Run(click + "LaunchButton\nframes 60\nshow GameSpace");
         Assert.Contains("titleText  \"Simulacrum Mission\"", shown);
         Assert.True(File.Exists(simuHist));
         Assert.NotNull(SimulacrumHistory.GetData(code));

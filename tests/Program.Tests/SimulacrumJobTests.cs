@@ -9,11 +9,12 @@ public class SimulacrumJobTests : ServerJobTest
     const string Maker = "Canvas/MissionMakerPanel";
     const string History = Maker + "/HistoryPanel";
     const string Card = Maker + "/SimulacrumPanel/carousel/CarouselSimulacrumPanel(Clone)";
+    const string Open = "click Canvas/MainMenuPanel/MenuButtons/SimulacrumButton\n";
 
     // A generated mission is played (it runs without errors up to the demo gate) and completed through the game's own
-    // MissionComplete; the history lists it, renames it and uploads it, and the online list shows it from the server.
-    // The demo gate stops the frame count, so the completion time is 0 and the history keeps its upload button hidden:
-    // the upload is driven through the panel's own handler.
+    // MissionComplete (play cannot win it); the history lists it, renames it and uploads it, and the online list shows it
+    // from the server. The demo gate stops the frame count, so a win's 30 seconds stand in for it: the history offers the
+    // upload only for a mission with a completion time.
     [Fact]
     public void SimulacrumHistoryRenamesUploadsAndTheOnlineListShowsIt()
     {
@@ -23,30 +24,31 @@ public class SimulacrumJobTests : ServerJobTest
         try
         {
             // Layout 2 with a spawner of each kind and built enemy mines.
-            StartHarness.Start("frames 60\ncall MainMenu ShowMissionMaker true\ncall " + Maker + " StandardLayoutClicked 2\ncall " + Maker + " RandAllSeedsClicked\n" +
+            StartHarness.Start("frames 60\n" + Open + "click " + Maker + "/EditorPanel/Layout2Button\nclick " + Maker + "/EditorPanel/RandAllSeedsButton\n" +
                 "set " + Maker + "/stunnerSpawners/slider 1\nset " + Maker + "/doppelSpawners/slider 1\nset " + Maker + "/shipSpawners/slider 1\n" +
                 "set " + Maker + "/enemyEnergySources/slider 2\nset " + Maker + "/enemyMinesBuilt false\nset " + Maker + "/enemyMinesBuilt true\n" +
-                "call " + Maker + " LaunchClicked\nframes 60");
+                "click " + Maker + "/EditorPanel/LaunchButton\nframes 60");
         }
         finally
         {
             Console.SetError(stderr);
         }
         Assert.Equal("", errors.ToString());
-        StartHarness.Run("call GameSpace MissionComplete true\nframes 3\ncall UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60");
+        GameSpace.instance.updateCount = 900;
+        StartHarness.Run("call GameSpace MissionComplete true\nframes 3\nclick UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60");
 
-        string shown = StartHarness.Run("call MainMenu ShowMissionMaker true\nset " + Maker + "/HistoryTab true\nframes 2\n" +
-            "call " + History + "/historyTableContent/SimulacrumHistoryRow(Clone) OnClick\nframes 2\nshow " + History);
+        string shown = StartHarness.Run(Open + "set " + Maker + "/HistoryTab true\nframes 2\n" +
+            "click " + History + "/historyTableContent/SimulacrumHistoryRow(Clone)\nframes 2\nshow " + History);
         Assert.Contains("nameText  \"Simulacrum Mission\"", shown);
-        Assert.Contains("timeText  \"-\"", shown);
-        Assert.DoesNotContain("uploadGO", shown);
+        Assert.Contains("timeText  \"0:30.0\"", shown);
+        Assert.Contains("uploadGO", shown);
 
-        shown = StartHarness.Run("set " + History + "/changeNameInput \"Blue Lagoon\"\ncall " + History + " OnChangeNameClicked\n" +
+        shown = StartHarness.Run("set " + History + "/changeNameInput \"Blue Lagoon\"\nclick " + History + "/changeNameGO\n" +
             "set " + Maker + "/EditorTab true\nset " + Maker + "/HistoryTab true\nframes 2\nshow " + History + "/historyTableContent");
         Assert.Contains("nameText  \"Blue Lagoon\"", shown);
 
-        StartHarness.Run("call " + History + "/historyTableContent/SimulacrumHistoryRow(Clone) OnClick\ncall " + History + " OnUploadButtonClicked\n" +
-            "set " + History + "/uploadMapManager/userNameInput Zed\ncall " + History + "/uploadMapManager OnUploadClicked");
+        StartHarness.Run("click " + History + "/historyTableContent/SimulacrumHistoryRow(Clone)\nclick " + History + "/uploadGO\n" +
+            "set " + History + "/uploadMapManager/userNameInput Zed\nclick " + History + "/uploadMapManager/UploadButton");
         shown = RunUntil("frames 1\nshow " + History + "/historyTableContent", "\"Uploaded\"");
         Assert.Contains("notesText  \"Uploaded\"", shown);
         string stored = File.ReadAllText(Path.Combine(folder, "simulacrum.xml"));
@@ -66,7 +68,7 @@ public class SimulacrumJobTests : ServerJobTest
         shown = RunUntil("frames 1\nshow " + Card, "\"Blue Lagoon\"");
         Assert.Contains("titleText  \"Blue Lagoon\"", shown);
         Assert.Contains("authorText  \"Zed\"", shown);
-        shown = StartHarness.Run("call " + Card + "/mainPanel OnDetailsClicked\ncall " + Card + "/detailsPanel OnPlayClicked\nframes 60\nshow GameSpace");
+        shown = StartHarness.Run("click " + Card + "/mainPanel/DetailsButton\nclick " + Card + "/detailsPanel/PlayButton\nframes 60\nshow GameSpace");
         Assert.Contains("titleText  \"Blue Lagoon\"", shown);
         Assert.Equal(code, GameSettings.missionMakerData);
     }
