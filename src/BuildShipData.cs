@@ -484,6 +484,13 @@ public class BuildShipData {
 
 		data.Add("sn", new TagString(shipName));
 
+		if (customTexture != null) {
+			data.Add("ct", new TagByteArray(customTexture));
+		}
+		if (customBumpMapTexture != null) {
+			data.Add("cbmt", new TagByteArray(customBumpMapTexture));
+		}
+
 		return data;
 	}
 

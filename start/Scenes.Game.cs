@@ -115,7 +115,11 @@ public static partial class Scenes
             }
         }
         else if (field == "shipBuildButtonPrefab")
+        {
             go.AddComponent<Image>();   // the loadout editor tints the chosen one
+            BuildShipButton button = go.GetComponent<BuildShipButton>();
+            button.deleteButton.onClick.AddListener(button.OnDeleteClicked);   // shown while editing or on the opening panel
+        }
         else if (field == "energyMinePrefab")
         {
             EnergyMine mine = go.GetComponent<EnergyMine>();

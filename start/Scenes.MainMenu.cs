@@ -31,6 +31,7 @@ public static partial class Scenes
             GameObject go = Ui("ShipEntry", null, typeof(BuildShipItem), typeof(ShipEntry));
             ShipEntry entry = go.GetComponent<ShipEntry>();
             entry.bsi = Host(entry.bsi, go);   // the row's own ship, the one a click on it hands over
+            OnClick(go, entry.OnClick);
             OnClick(entry.deleteButton, entry.OnDeleteClicked);
             return go;
         });
@@ -589,14 +590,30 @@ public static partial class Scenes
         GameObject loadout = Ui("EditLoadoutPanel", shipEditor.transform);
         loadout.SetActive(false);
         ShipLoadout(browser, loadout);
+        OnClick(shipEditor.transform.Find("CloseButton").gameObject, delegate { mm.ShowShipEditor(false); });   // the menu comes back
     }
 
-    // The browser's EditLoadoutPanel (on loadout): its prefabs, module counts, panels and grid.
+    // The browser's controls and its EditLoadoutPanel (on loadout): its prefabs, module counts, panels and grid.
+    // The browser opens on the stock ships; creating, sorting and paging are the custom ships' controls.
     static void ShipLoadout(ShipBrowserPanel browser, GameObject loadout)
     {
         EditLoadoutPanel elop = Host(browser.elop, loadout);
         browser.elop = elop;
         elop.shipBrowserPanel = Host(elop.shipBrowserPanel, browser.gameObject);
+        LabelledButton("StockButton", browser.transform, "Stock", browser.StockClicked);
+        LabelledButton("CustomButton", browser.transform, "Custom", browser.CustomClicked);
+        LabelledButton("OnlineButton", browser.transform, "Online", browser.OnlineClicked);
+        LabelledButton("CloseButton", browser.transform, "Close", browser.OnCloseClicked);
+        browser.customControlPanel.SetActive(false);
+        LabelledButton("CreateButton", browser.customControlPanel.transform, "Create", browser.CreateShipButtonClicked);
+        LabelledButton("TimeSortButton", browser.customControlPanel.transform, "Time", browser.TimeSortClicked);
+        LabelledButton("NameSortButton", browser.customControlPanel.transform, "Name", browser.NameSortClicked);
+        LabelledButton("DecreasePageButton", browser.pageControls.transform, "<", browser.DecreasePage);
+        LabelledButton("IncreasePageButton", browser.pageControls.transform, ">", browser.IncreasePage);
+        ShipBrowserModalPanel modal = browser.modalPanel;
+        modal.okButton.onClick.AddListener(modal.OnOkCalled);
+        modal.yesButton.onClick.AddListener(modal.OnYesCalled);
+        modal.noButton.onClick.AddListener(modal.OnNoCalled);
         LoadoutParts(elop, loadout);
     }
 
@@ -614,30 +631,60 @@ public static partial class Scenes
         elop.fileBrowserPanelPrefab = Swap(elop.fileBrowserPanelPrefab, Asset("Prefabs/FileBrowserPanel"));
         elop.inventoryModulePrefab = Swap(elop.inventoryModulePrefab, Asset("Prefabs/InventoryModule"));
         elop.hullSectionImagePrefab = Swap(elop.hullSectionImagePrefab, Asset("Prefabs/HullSectionImage"));
-        foreach (Button b in new Button[] { elop.engineInventoryButton, elop.latheInventoryButton, elop.laserInventoryButton,
+        // Each inventory button takes up a module of its kind (the kinds RefreshInventoryTotals counts on it).
+        Button[] inventory = { elop.engineInventoryButton, elop.latheInventoryButton, elop.laserInventoryButton,
             elop.cannonInventoryButton, elop.missileLauncherInventoryButton, elop.particleBeamInventoryButton, elop.dischargeInventoryButton,
             elop.tankInventoryButton, elop.portInventoryButton, elop.cargoDroneInventoryButton, elop.shieldInventoryButton,
-            elop.reactorInventoryButton, elop.fighterBaseInventoryButton, elop.particleGrabberInventoryButton, elop.mk7InventoryButton })
-            Label("AmtText", b.transform, "0");
+            elop.reactorInventoryButton, elop.fighterBaseInventoryButton, elop.particleGrabberInventoryButton, elop.mk7InventoryButton };
+        string[] kinds = "ENGINE LATHE PARTICLEBEAM CANNON MISSILELAUNCHER SPACE DISCHARGE TANK PORT CARGODRONE SHIELD REACTOR FIGHTERBASE PARTICLEGRABBER MK7".Split(' ');
+        for (int i = 0; i < inventory.Length; i++)
+        {
+            string kind = kinds[i];
+            Label("AmtText", inventory[i].transform, "0");
+            inventory[i].onClick.AddListener(delegate { elop.BuildInventoryModuleButtonClicked(kind); });
+        }
+        LabelledButton("RemoveAllModulesButton", loadout.transform, "Remove all", elop.RemoveAllModulesButtonClicked);
+        OnClick(elop.exportPRPLButton, elop.B64ButtonClicked);   // the ship's code to the clipboard
+        OnClick(elop.customGraphicsButton, elop.CustomGraphicsButtonClicked);
         foreach (GameObject panel in new GameObject[] { elop.coverPanel, elop.confirmCancelPanel, elop.customGraphicsPanel,
             elop.confirmPanel.gameObject, elop.openingPanel.gameObject })
             panel.SetActive(false);
         CustomGraphicsPanel graphics = elop.customGraphicsPanel.AddComponent<CustomGraphicsPanel>();
         graphics.elop = Host(graphics.elop, loadout);
         graphics.manualBumpMapToggle.onValueChanged.AddListener(graphics.ManualBumpMapToggleChanged);
+        graphics.customBumpMapTexturePanel.SetActive(false);   // as its toggle starts off
+        LabelledButton("ExportButton", graphics.transform, "Export template", graphics.ExportTemplateButtonClicked);
+        LabelledButton("CloseButton", graphics.transform, "Close", graphics.CloseButtonClicked);
+        LabelledButton("LoadButton", graphics.customTexturePanel.transform, "Load", graphics.LoadCustomTextureClicked);
+        LabelledButton("ClearButton", graphics.customTexturePanel.transform, "Clear", graphics.ClearCustomTextureClicked);
+        LabelledButton("LoadButton", graphics.customBumpMapTexturePanel.transform, "Load", graphics.LoadCustomBumpMapClicked);
+        LabelledButton("ClearButton", graphics.customBumpMapTexturePanel.transform, "Clear", graphics.ClearCustomBumpMapClicked);
         ShipGrid(elop);
     }
 
     // The hull and module grid: its canvas draws as an overlay (screen points map onto the grid without a
     // camera), the hull shape buttons show the chosen one by their outline, and a click on the grid lands
-    // on the module held under the pointer.
+    // on the module held under the pointer. The edit button opens the hull's edit subpanel (its size and
+    // shift buttons, and Done).
     static void ShipGrid(EditLoadoutPanel elop)
     {
         UnityEngine.Object.DestroyImmediate(elop.renderingCamera.gameObject);
         elop.renderingCamera = null;
         HullEditPanel hull = elop.hullEditPanel;
-        foreach (GameObject b in new GameObject[] { hull.hullFullButton, hull.hullHalfButton, hull.hullQuarterButton, hull.armorButton })
-            b.AddComponent<Outline>();
+        GameObject[] shapes = { hull.hullFullButton, hull.hullHalfButton, hull.hullQuarterButton, hull.armorButton };
+        string[] shapeNames = { "FULL", "HALF", "QUARTER", "ARMOR" };
+        for (int i = 0; i < shapes.Length; i++)
+        {
+            string shape = shapeNames[i];
+            shapes[i].AddComponent<Outline>();
+            OnClick(shapes[i], delegate { hull.OnHullButtonClicked(shape); });
+        }
+        OnClick(hull.editHullButton, delegate { hull.OnEditHullToggle(true); });
+        LabelledButton("DoneButton", hull.editSubpanel.transform, "Done", delegate { hull.OnEditHullToggle(false); });
+        foreach (string size in new string[] { "INCREASEWIDTH", "DECREASEWIDTH", "INCREASEHEIGHT", "DECREASEHEIGHT" })
+            LabelledButton(size, hull.editSubpanel.transform, size, delegate { hull.OnChangeSizeClicked(size); });
+        foreach (string shift in new string[] { "LEFT", "RIGHT", "UP", "DOWN" })
+            LabelledButton(shift, hull.editSubpanel.transform, shift, delegate { hull.OnShiftHullClicked(shift); });
         hull.editSubpanel.SetActive(false);
         hull.selectedHullPiece.gameObject.SetActive(false);
         hull.selectedHullPiece.elop = Host(hull.selectedHullPiece.elop, elop.gameObject);
