@@ -61,7 +61,7 @@ public class MakingJobTests
     }
 
     // The map's row in the list (which shows every map of the test run), for its Edit and Delete buttons.
-    static string Row(string map)
+    internal static string Row(string map)
     {
         int n = 0;
         foreach (Transform row in Commands.Find(Editor + "/filePanel").transform)

@@ -73,7 +73,8 @@ public class ShipEditorJobTests
         Assert.Single(shown.Substring(before).Split("\"CUSTOM\"")[1..]);   // one click, one button; a refresh adds none
 
         // Saved and reopened, the map's browser opens on its first build button and adds no ship.
-        shown = StartHarness.Run(MakingJobTests.Save + "\nclick UICanvas/GameControls/menuPanel/EditModePanel/LeaveButton\nframes 60\ncall Canvas/EditorMenuPanel EditEntryClicked Ships\nframes 30\n" +
+        StartHarness.Run(MakingJobTests.Save + "\nclick UICanvas/GameControls/menuPanel/EditModePanel/LeaveButton\nframes 60");
+        shown = StartHarness.Run("click " + MakingJobTests.Row("Ships") + "/EditButton\nframes 30\n" +
             "click UICanvas/EditorPanel/ShipsButton\nframes 5\nclick " + Ships + "/CloseButton\nshow UICanvas/BuildPanel");
         Assert.Single(shown.Split("\"LATHE\"")[1..]);
         Assert.Single(shown.Split("\"CUSTOM\"")[1..]);
