@@ -68,6 +68,8 @@ public static partial class Scenes
                 go.GetComponent<LandOmni>().barrel.AddComponent<MeshRenderer>();   // drawn above the land while it flies
             }
         }
+        else if (field.StartsWith("ghostLand") && !field.EndsWith("MovePrefab"))
+            go.GetComponent<UnitGhost>().isLandUnit = true;   // a land unit's ghost checks its footprint: even land, no unit on it
         else if (field == "mireSpawnerPrefab")
         {
             go.GetComponent<MireSpawner>().arms1.AddComponent<tk2dSprite>();
@@ -232,9 +234,9 @@ public static partial class Scenes
 
         new GameObject("GameEventManager").AddComponent<GameEventManager>();
         new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-        GameObject debugText = new GameObject("DebugText");
-        debugText.transform.SetParent(ui, false);
-        debugText.AddComponent<DebugText>();
+        DebugText debugText = Ui("DebugText", ui).AddComponent<DebugText>();   // a RectTransform: collapsing resizes it
+        LabelledButton("CollapseButton", debugText.transform, "_", debugText.CollapseButtonClicked);
+        LabelledButton("ClearButton", debugText.transform, "Clear", debugText.ClearButtonClicked);
         Place(gs.editorPanel, "EditorPanel", ui, false);
         EditorPanes(gs.gameControls, gs.editorPanel.transform);
         Place(gs.debugPanel, "DebugPanel", ui, false);
@@ -268,13 +270,22 @@ public static partial class Scenes
         {
             button.transform.SetParent(ui, false);
             button.AddComponent<Image>();
-            button.AddComponent<Button>();
+        }
+        // Each acts as its key does (InputManager): Pause, Mute; a speed button sets its one of the speed keys' steps.
+        OnClick(gs.playPauseButton, delegate { if (!gs.SPEED_CONTROL_DISABLED) gs.paused = !gs.paused; });
+        OnClick(gs.muteButton, gs.gameControls.MuteButtonClicked);
+        GameObject[] speedButtons = { gs.speedButtonHalfX, gs.speedButton1X, gs.speedButton2X, gs.speedButton4X };
+        for (int i = 0; i < speedButtons.Length; i++)
+        {
+            float speed = 0.5f * (1 << i);   // 0.5, 1, 2, 4
+            OnClick(speedButtons[i], delegate { if (!gs.SPEED_CONTROL_DISABLED) gs.SPEED_MULTIPLE = speed; });
         }
 
         // GameControls: the UI root with its panels, the opening one shared with GameSpace.
         GameControls controls = Place(gs.gameControls, "GameControls", ui, true).GetComponent<GameControls>();
         controls.openingPanel = Host(controls.openingPanel, Place(gs.openingPanel, "OpeningPanel", ui, false));
         OpeningLoadout(controls.openingPanel);
+        LabelledButton("StartButton", controls.openingPanel.transform, "Start", controls.openingPanel.StartClicked);
         MissionDataPanels(controls, ui, gs.editorPanel.transform);
         MapEditorShipBrowser(controls, ui, gs.editorPanel.transform);
         // A victory shows the mission's online score table (queried when it first shows).
@@ -295,13 +306,14 @@ public static partial class Scenes
         MenuManager manager = menu.AddComponent<MenuManager>();
         SettingsPanels(manager, menu.transform);
         LabelledButton("MenuButton", controls.transform, "Menu", controls.MenuButtonClicked);   // opens and closes it
-        ShipButtons(controls.shipControlPanel);
+        ShipButtons(controls.shipControlPanel, controls);
         UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);
         StructurePanels(controls, ui);
 
         BuildPanel build = Place(gs.buildPanel, "BuildPanel", ui, true).GetComponent<BuildPanel>();
         build.buildSlotPrefab = Swap(build.buildSlotPrefab, Asset("Prefabs/InventoryBuildSlot"));
         build.buildSlotButtonPrefab = Swap(build.buildSlotButtonPrefab, Asset("Prefabs/BuildShipButton"));
+        build.dragDropToggle.onValueChanged.AddListener(build.OnDragDropChanged);
 
         // The object pools, each with its Poolable prefab.
         GameObject pools = new GameObject("Pools");
@@ -315,16 +327,23 @@ public static partial class Scenes
 
     }
 
-    // The ship control panel's module buttons: each an Image with a StatusText (shown while ships are selected).
-    static void ShipButtons(ShipControlPanel panel)
+    // The ship control panel's module buttons: each an Image with a StatusText (shown while ships are selected),
+    // a click steps its module's mode; destroy destroys the selected ships, as the Destroy key does.
+    static void ShipButtons(ShipControlPanel panel, GameControls controls)
     {
-        foreach (GameObject button in new GameObject[] { panel.destroyButton, panel.latheButton, panel.cannonsButton, panel.lasersButton,
+        GameObject[] buttons = { panel.destroyButton, panel.latheButton, panel.cannonsButton, panel.lasersButton,
             panel.missilesButton, panel.particleBeamsButton, panel.portsButton, panel.tanksButton, panel.cargoButton, panel.dischargeButton,
-            panel.shieldsButton, panel.particleGrabbersButton, panel.fightersButton, panel.mk7Button, panel.hullRepairButton })
+            panel.shieldsButton, panel.particleGrabbersButton, panel.fightersButton, panel.mk7Button, panel.hullRepairButton };
+        UnityEngine.Events.UnityAction[] clicks = { controls.DestroySelectedShips, panel.LatheClicked, panel.CannonsClicked, panel.LasersClicked,
+            panel.MissilesClicked, panel.ParticleBeamsClicked, panel.PortsClicked, panel.TanksClicked, panel.CargoClicked, panel.DischargeClicked,
+            panel.ShieldsClicked, panel.ParticleGrabbersClicked, panel.FightersClicked, panel.MK7Clicked, panel.HullRepairClicked };
+        for (int i = 0; i < buttons.Length; i++)
         {
-            button.AddComponent<Image>();
-            Label("StatusText", button.transform, "");
+            buttons[i].AddComponent<Image>();
+            Label("StatusText", buttons[i].transform, "");
+            OnClick(buttons[i], clicks[i]);
         }
+        OnClick(panel.ampGemButton, panel.AmpGemClicked);
     }
 
     // The tech panel (opened by the HUD's tech button) holds the UpgradePanel, one UpgradeBar a row.
@@ -335,6 +354,8 @@ public static partial class Scenes
         {
             UpgradeBar bar = Ui(((UpgradeType)i).ToString(), techPanel.transform).AddComponent<UpgradeBar>();
             bar.upgradeType = (UpgradeType)i;
+            bar.buyButton.onClick.AddListener(bar.OnBuyClicked);
+            bar.returnButton.onClick.AddListener(bar.OnReturnClicked);
         }
         OnClick(techButton.gameObject, delegate { techPanel.SetActive(!techPanel.activeSelf); });
     }
@@ -360,6 +381,8 @@ public static partial class Scenes
         OnClick(controls.omniBuildButton, controls.BuildLandOmniClicked);
         LandOmniControlPanel omni = controls.landOmniControlPanel;
         omni.confirmationPanel.SetActive(false);
+        LabelledButton("ProceedButton", omni.confirmationPanel.transform, "Proceed", omni.OnProceedClicked);
+        LabelledButton("CancelButton", omni.confirmationPanel.transform, "Cancel", omni.OnCancelClicked);
         OnClick(omni.transmuteButton, omni.OnTransmuteClicked);
         omni.latheEmitters.onValueChanged.AddListener(omni.LatheEmittersToggled);
         omni.latheEnergySources.onValueChanged.AddListener(omni.LatheEnergySourcesToggled);

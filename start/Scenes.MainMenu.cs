@@ -285,8 +285,14 @@ public static partial class Scenes
         LabelledButton("DeleteButton", saveLoad.transform, "Delete", delegate { saveLoad.confirmDeletePanel.SetActive(true); });
         LabelledButton("SaveButton", saveLoad.transform, "Save", delegate { saveLoad.SaveGameEntryClicked(false); });
         LabelledButton("LeaveButton", saveLoad.transform, "Leave", saveLoad.LeaveMission);
+        LabelledButton("LoadButton", saveLoad.transform, "Load", delegate { saveLoad.LoadGameEntryClicked(false); });
+        LabelledButton("RestartButton", saveLoad.transform, "Restart", saveLoad.RestartMission);
+        LabelledButton("TimeSortButton", saveLoad.transform, "Time", saveLoad.TimeSortClicked);
+        LabelledButton("NameSortButton", saveLoad.transform, "Name", saveLoad.NameSortClicked);
         LabelledButton("YesButton", saveLoad.confirmSavePanel.transform, "Yes", saveLoad.ConfirmSaveClicked);
         LabelledButton("YesButton", saveLoad.confirmDeletePanel.transform, "Yes", saveLoad.ConfirmDeleteClicked);
+        LabelledButton("NoButton", saveLoad.confirmSavePanel.transform, "No", delegate { saveLoad.confirmSavePanel.SetActive(false); });
+        LabelledButton("NoButton", saveLoad.confirmDeletePanel.transform, "No", delegate { saveLoad.confirmDeletePanel.SetActive(false); });
         saveLoad.saveGameEntryPrefab = Swap(saveLoad.saveGameEntryPrefab, Asset("Prefabs/SaveGameEntry"));
         saveLoad.saveGameInputField.AddComponent<InputField>();
         foreach (ComboBox box in new ComboBox[] { graphics.windowResloutionComboBox, graphics.fullScreenResloutionComboBox, graphics.monitorComboBox })

@@ -9,12 +9,12 @@ using Xunit;
 public class PlayJobTests
 {
     // From the story spinner into 1Story: the opening panel shows; then start play.
-    const string Launch = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
-        "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LaunchMission\nframes 30";
+    const string Launch = "frames 60\nclick Canvas/MainMenuPanel/MenuButtons/MissionsButton\nframes 30\n" +
+        "click PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story/LaunchButton\nframes 30";
     // From the story spinner into the prelude: its opening plays.
-    const string Prelude = "frames 60\ncall MainMenu ShowMissions true\nframes 30\n" +
-        "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel0/0Prelude LaunchMission\nframes 30";
-    const string Begin = "call UICanvas/OpeningPanel StartClicked\nframes 30";
+    const string Prelude = "frames 60\nclick Canvas/MainMenuPanel/MenuButtons/MissionsButton\nframes 30\n" +
+        "click PerspectiveCanvas/ModalStoryPanel/Spinner/Panel0/0Prelude/LaunchButton\nframes 30";
+    const string Begin = "click UICanvas/OpeningPanel/StartButton\nframes 30";
     const string EndTalk = "click UICanvas/ConversationPanel/skipButton\nframes 5";
     const string Menu = "UICanvas/GameControls/menuPanel/SaveLoadPanel";
     const string Slot = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)/ShipBuildButton";
@@ -81,10 +81,10 @@ public class PlayJobTests
         shown = StartHarness.Run("show \"" + Slot + "\"\nclick \"" + Slot + "\"\nshow " + Ships);
         Assert.Contains("energySlider", shown);   // the button follows its built ship
         Assert.Contains("latheButton\n    StatusText  \"ON\"", shown.Replace("\r", ""));
-        Assert.Contains("StatusText  \"EMITTERS\"", StartHarness.Run("call " + Ships + " LatheClicked\nshow " + Ships + "/latheButton"));
+        Assert.Contains("StatusText  \"EMITTERS\"", StartHarness.Run("click " + Ships + "/latheButton\nshow " + Ships + "/latheButton"));
 
         // The tech button opens the upgrade panel (play pauses); the mission's phasic buys a level.
-        shown = StartHarness.Run("click GameSpace/techUpgradeButtonManager\ncall " + Tech + "/MINE_PRODUCTION OnBuyClicked\nshow " + Tech);
+        shown = StartHarness.Run("click GameSpace/techUpgradeButtonManager\nclick " + Tech + "/MINE_PRODUCTION/buyButton\nshow " + Tech);
         Assert.Contains("remnantText  \"Available Phasic: 2\"", shown);
         Assert.Contains("MINE_PRODUCTION\n    levelText  \"1 / 5\"", shown.Replace("\r", ""));
         Assert.True(GameSpace.instance.paused);
@@ -132,14 +132,22 @@ public class PlayJobTests
         Assert.Equal(GameSpace.instance.upgradeRangeSprite, GameObject.Find(Mine + "/UpgradeSlot0").GetComponent<EnergyMineUpgradeSlot>().image.sprite);
         Assert.DoesNotContain("energyMineControlPanel", StartHarness.Run("key Escape\nshow UICanvas/GameControls"));
 
-        // Play goes on; an omni from the omni button, once built at cell 16,18, is sent on with a waypoint
-        // clicked while Ctrl is held and a last click, and flies there.
+        // The play button and the speed buttons act as their keys.
+        StartHarness.Run("click UICanvas/playPauseButton\nclick UICanvas/speedButton4X");
+        Assert.False(GameSpace.instance.paused);
+        Assert.Equal(4f, GameSpace.instance.SPEED_MULTIPLE);
+
+        // Play goes on; an omni from the omni button, placed at cell 16,18 (a second is not placed over it: its
+        // ghost checks the footprint), once built is sent on with a waypoint clicked while Ctrl is held and a
+        // last click, and flies there.
         Func<int, int, string> cell = (cx, cy) =>
         {
             Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
             return "mouse " + (int)p.x + " " + (int)p.y + "\nkey Mouse0\n";
         };
-        StartHarness.Run("key P\nclick UICanvas/GameControls/omniBuildButton\n" + cell(16, 18) + "key Escape\nframes 900\n" + cell(16, 18) +
+        StartHarness.Run("click UICanvas/speedButton1X\nclick UICanvas/GameControls/omniBuildButton\n" + cell(16, 18) + cell(17, 19) + "key Escape");
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<LandOmni>());
+        StartHarness.Run("frames 900\n" + cell(16, 18) +
             "hold LeftControl\n" + cell(21, 18) + "release LeftControl\n" + cell(26, 23));
         LandOmni omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
         Assert.Equal(2, omni.landMoveTargets.Count);
@@ -164,12 +172,16 @@ public class PlayJobTests
         Assert.True(MissionCompletionStats.IsMissionComplete("1Story"));
         Assert.True(Achievements.instance.GetAchievementRecord(Achievements.Achievement.ACH_2).achieved);
 
-        shown = StartHarness.Run("call UICanvas/GameControls/missionCompletePanel Restart\nframes 30\nshow UICanvas/OpeningPanel\nshow Emitter");
-        Assert.Contains("OpeningPanel", shown);
-        Assert.Contains("Emitter", shown);
+        // A victory hides the panel's restart: play is kept on and the menu's Restart reloads the mission.
+        GameSpace won = GameSpace.instance;
+        shown = StartHarness.Run("click UICanvas/GameControls/missionCompletePanel/keepPlayingButton\nclick UICanvas/GameControls/MenuButton\n" +
+            "click UICanvas/GameControls/menuPanel/SaveLoadPanel/RestartButton\nframes 30\nshow UICanvas/OpeningPanel\nshow Emitter");
+        Assert.NotSame(won, GameSpace.instance);
+        Assert.Contains("StartButton", shown);
+        Assert.Contains("Emitter\n", shown.Replace("\r", ""));
 
         shown = StartHarness.Run(Begin + "\n" + EndTalk + "\n" + Win + "\n" +
-            "call UICanvas/GameControls/missionCompletePanel ExitMission\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel2");
+            "click UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60\nshow PerspectiveCanvas/ModalStoryPanel/Spinner/Panel2");
         Assert.Contains("2Story", shown);
         Assert.DoesNotContain("LockCover", shown);
         Assert.True(Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val > destroyed);
@@ -197,15 +209,17 @@ public class PlayJobTests
             "set " + Menu + "/saveGameInputField mysave\nclick " + Menu + "/SaveButton"));
         int units = GameSpace.instance.units.Count;
         Assert.True(File.Exists(SavesDir() + "mysave.pf1"));
-        // The same name again asks first; the confirm panel saves over it and closes.
+        // The same name again asks first; No closes the confirm panel, Yes saves over it and closes it.
         Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("show " + Menu));
+        Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("click " + Menu + "/SaveButton\nclick " + Menu + "/confirmSavePanel/NoButton\nshow " + Menu));
         Assert.Contains("confirmSavePanel", StartHarness.Run("click " + Menu + "/SaveButton\nshow " + Menu));
         Assert.DoesNotContain("confirmSavePanel", StartHarness.Run("click " + Menu + "/confirmSavePanel/YesButton\nshow " + Menu));
 
-        string shown = StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu ShowMissions true\nframes 30\n" +
-            "call PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story LoadSavedMissionClicked\nframes 10\n" +
-            "show PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer\n" +
-            "call \"PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer/LoadGamePanel(Clone)\" LoadGameClicked false\nframes 30\n" +
+        // Leave returns to the story screen; the card's load panel lists the save, a double click on its row loads it.
+        const string Row = "\"PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer/LoadGamePanel(Clone)/filePanel/SaveGameEntry(Clone)\"";
+        string shown = StartHarness.Run("click " + Menu + "/LeaveButton\nframes 60\n" +
+            "click PerspectiveCanvas/ModalStoryPanel/Spinner/Panel1/1Story/LoadLastSaveButton\nframes 10\n" +
+            "show PerspectiveCanvas/ModalStoryPanel/LoadGamePanelContainer\nclick " + Row + "\nclick " + Row + "\nframes 30\n" +
             Begin + "\nshow GameSpace/redParticlesText\nshow InGameCanvas");
         Assert.Contains("text  \"mysave\"", shown);
         Assert.Equal(units, GameSpace.instance.units.Count);
@@ -220,14 +234,25 @@ public class PlayJobTests
         Assert.Contains("OpeningPanel", shown);
         Assert.Equal(units, GameSpace.instance.units.Count);
 
-        // Delete asks first too.
-        Assert.DoesNotContain("confirmDeletePanel", StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu +
-            "/saveGameInputField mysave\nshow " + Menu));
+        // The menu lists the saves newest first; Name sorts them by name, Time back.
+        shown = StartHarness.Run("click UICanvas/GameControls/MenuButton\nframes 5\nshow " + Menu + "/saveGameFilePanel");
+        Assert.True(shown.IndexOf("QuickSave") < shown.IndexOf("mysave"));
+        shown = StartHarness.Run("click " + Menu + "/NameSortButton\nframes 1\nshow " + Menu + "/saveGameFilePanel\nclick " + Menu + "/TimeSortButton");
+        Assert.True(shown.IndexOf("mysave") < shown.IndexOf("QuickSave"));
+
+        // Delete asks first too; No keeps the save.
+        Assert.DoesNotContain("confirmDeletePanel", StartHarness.Run("set " + Menu + "/saveGameInputField mysave\nshow " + Menu));
         Assert.Contains("confirmDeletePanel", StartHarness.Run("click " + Menu + "/DeleteButton\nshow " + Menu));
-        StartHarness.Run("click " + Menu + "/confirmDeletePanel/YesButton");
+        StartHarness.Run("click " + Menu + "/confirmDeletePanel/NoButton\nclick " + Menu + "/DeleteButton\nclick " + Menu + "/confirmDeletePanel/YesButton");
         Assert.False(File.Exists(SavesDir() + "mysave.pf1"));
 
-        StartHarness.Run("call " + Menu + " LeaveMission\nframes 60\ncall MainMenu LoadMissionClicked");
+        // Restart loads the mission again as it was started (the quick save).
+        before = GameSpace.instance;
+        Assert.Contains("OpeningPanel", StartHarness.Run("click " + Menu + "/RestartButton\nframes 30\nshow UICanvas/OpeningPanel"));
+        Assert.NotSame(before, GameSpace.instance);
+
+        // The main menu's Load from file is hidden by the game (its handler is called).
+        StartHarness.Run("click UICanvas/GameControls/MenuButton\nclick " + Menu + "/LeaveButton\nframes 60\ncall MainMenu LoadMissionClicked");
         Assert.True(SkywardFileBrowser.Pick(SavesDir() + "QuickSave.pf1"));
         shown = StartHarness.Run("frames 30\nshow UICanvas/OpeningPanel");
         Assert.Contains("OpeningPanel", shown);
@@ -255,8 +280,8 @@ public class PlayJobTests
         // A damaged save preloads as the default 100 x 100 map and loads nothing onto it.
         Directory.CreateDirectory(SavesDir());
         File.WriteAllBytes(SavesDir() + "damaged.pf1", new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-        StartHarness.Run("call UICanvas/GameControls MenuButtonClicked\nset " + Menu + "/saveGameInputField damaged\n" +
-            "call " + Menu + " LoadGameEntryClicked false\nframes 30");
+        StartHarness.Run("click UICanvas/GameControls/MenuButton\nset " + Menu + "/saveGameInputField damaged\n" +
+            "click " + Menu + "/LoadButton\nframes 30");
         Assert.NotSame(game, GameSpace.instance);
         Assert.Equal(100, GameSpace.GAMESPACE_WIDTH);
         Assert.Empty(GameSpace.instance.units);
