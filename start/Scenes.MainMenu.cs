@@ -633,7 +633,12 @@ public static partial class Scenes
             heap.gridMissionHeapBoxPrefab = Swap(heap.gridMissionHeapBoxPrefab, Asset("Prefabs/GridMissionHeapBox"));
             heap.exchangeSpinnerPanelPrefab = Swap(heap.exchangeSpinnerPanelPrefab, Asset("Prefabs/ExchangeSpinnerPanel"));
             if (heap.carousel != null)
+            {
                 heap.carousel.panelPrefab = Swap(heap.carousel.panelPrefab, Asset("Prefabs/CarouselExchangePanel"));
+                // The carousel's arrows step one slot; the wheel turns it too.
+                LabelledButton("LeftButton", screen.transform, "<", delegate { heap.carousel.MoveSlot(-1); });
+                LabelledButton("RightButton", screen.transform, ">", delegate { heap.carousel.MoveSlot(1); });
+            }
             heap.pannelSpinner.spinnerCase = StoryPanelSpinner.SPINNER_CASE.EXCHANGE;
             heap.pannelSpinner.emptyPanelPrefab = Swap(heap.pannelSpinner.emptyPanelPrefab, Asset("Prefabs/EmptyPanel"));
             // A page of the grid: the panel and its box container hold 4 x 3 boxes.
