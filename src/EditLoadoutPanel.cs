@@ -377,6 +377,7 @@ public class EditLoadoutPanel: BuildShipContainer
 				inventoryModule.DestroyInventoryModule();
 			}
 		}
+		buildShipContainerDirty = true;
 		RefreshInventoryTotals();
 	}
 	

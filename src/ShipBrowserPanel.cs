@@ -351,6 +351,7 @@ public class ShipBrowserPanel : MonoBehaviour
                 nm = nm.Substring(0, 10);
 
             elop.nameInputField.text = nm;
+            elop.OnNameEditFinished(nm);   // the ship takes the name, as a name typed in the field does
 			// Writes the current editor state under the new name.
 			elop.ApplyButtonClicked();
 		}

@@ -786,6 +786,9 @@ public static partial class Scenes
         LabelledButton("NameSortButton", browser.customControlPanel.transform, "Name", browser.NameSortClicked);
         LabelledButton("DecreasePageButton", browser.pageControls.transform, "<", browser.DecreasePage);
         LabelledButton("IncreasePageButton", browser.pageControls.transform, ">", browser.IncreasePage);
+        foreach (System.Reflection.FieldInfo f in typeof(ShipBrowserPanel).GetFields())
+            if (f.Name.StartsWith("filter"))   // a size or module filter toggled lists the ships again
+                ((Toggle)f.GetValue(browser)).onValueChanged.AddListener(delegate { browser.RefreshShipList(); });
         ShipBrowserModalPanel modal = browser.modalPanel;
         modal.okButton.onClick.AddListener(modal.OnOkCalled);
         modal.yesButton.onClick.AddListener(modal.OnYesCalled);

@@ -52,6 +52,8 @@ public class ShipEditorJobTests
         Assert.True(shown.IndexOf("\"Zed\"") < shown.IndexOf("\"Zulu\""));
         shown = StartHarness.Run("click " + Browser + "/customControlPanel/TimeSortButton\nshow " + Browser + "/shipFilePanel");
         Assert.True(shown.IndexOf("\"Zulu\"") < shown.IndexOf("\"Zed\""));
+        shown = StartHarness.Run("set " + Browser + "/filterLaser true\nshow " + Browser + "/shipFilePanel\nset " + Browser + "/filterLaser false");
+        Assert.DoesNotContain("\"Zulu\"", shown);   // the laser filter lists only the ship with lasers
         StartHarness.Run("click " + Browser + "/shipFilePanel/ShipEntry(Clone)/deleteButton\nclick " + Browser + "/ShipBrowserModalPanel/yesButton\nframes 2");
         Assert.False(File.Exists(ships + "Zulu.dat"));
 
@@ -69,14 +71,14 @@ public class ShipEditorJobTests
             "click " + Ships + "/shipFilePanel/ShipEntry(Clone)\nclick " + Ships + "/StockButton\nframes 3\n" +
             "click " + Ships + "/CustomButton\nframes 3\nclick " + Ships + "/CloseButton\nshow UICanvas/BuildPanel");
         int before = shown.IndexOf("hqShipBuildButton");
-        Assert.DoesNotContain("\"CUSTOM\"", shown.Substring(0, before));
-        Assert.Single(shown.Substring(before).Split("\"CUSTOM\"")[1..]);   // one click, one button; a refresh adds none
+        Assert.DoesNotContain("\"Zed\"", shown.Substring(0, before));
+        Assert.Single(shown.Substring(before).Split("\"Zed\"")[1..]);   // one click, one button; a refresh adds none
 
         // Saved and reopened, the map's browser opens on its first build button and adds no ship.
         StartHarness.Run(MakingJobTests.Save + "\nclick UICanvas/GameControls/menuPanel/EditModePanel/LeaveButton\nframes 60");
         shown = StartHarness.Run("click " + MakingJobTests.Row("Ships") + "/EditButton\nframes 30\n" +
             "click UICanvas/EditorPanel/ShipsButton\nframes 5\nclick " + Ships + "/CloseButton\nshow UICanvas/BuildPanel");
         Assert.Single(shown.Split("\"LATHE\"")[1..]);
-        Assert.Single(shown.Split("\"CUSTOM\"")[1..]);
+        Assert.Single(shown.Split("\"Zed\"")[1..]);
     }
 }
