@@ -123,8 +123,8 @@ public class OnlinePanel : MonoBehaviour
 		// The rating widget is shown only for missions that already have completion data.
 		if (missionData != null)
 		{
-			ratingWidget.gameObject.SetActive(true);
 			ratingWidget.missionGUID = selectedMissionGuid;
+			ratingWidget.gameObject.SetActive(true);
 
 		}
 		else

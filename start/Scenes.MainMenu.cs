@@ -13,11 +13,7 @@ public static partial class Scenes
         Resources.RegisterPrefab("Prefabs/LoadGamePanel", delegate
         {
             LoadGamePanel panel = Ui("LoadGamePanel", null).AddComponent<LoadGamePanel>();
-            panel.rowPrefab = Swap(panel.rowPrefab, Asset("Prefabs/SaveGameEntry"));   // a row per save
-            LabelledButton("LoadButton", panel.transform, "Load", panel.LoadSelected);
-            LabelledButton("CancelButton", panel.transform, "Cancel", panel.CancelClicked);
-            LabelledButton("TimeSortButton", panel.transform, "Time", panel.TimeSortClicked);
-            LabelledButton("NameSortButton", panel.transform, "Name", panel.NameSortClicked);
+            LoadPanel(panel);
             return panel.gameObject;
         });
         Resources.RegisterPrefab("Prefabs/SaveGameEntry", delegate
@@ -93,14 +89,14 @@ public static partial class Scenes
             LabelledButton("TimesButton", box.transform, "Times", box.OnTimesClicked);
             MissionSimulacrumDetailPanel detail = card.detailsPanel;
             detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
-            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
+            InnerLoadPanel(detail.loadGamePanel);
             OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);
             OnClick(detail.reportButton, box.OnReportClicked);   // opens the report panel, whose Report sends it
             LabelledButton("PlayButton", detail.transform, "Play", detail.OnPlayClicked);
             LabelledButton("PlayButton", card.timesPanel.transform, "Play", card.timesPanel.OnPlayClicked);
             LabelledButton("ReportButton", card.reportPanel.transform, "Report", card.reportPanel.OnReportClicked);
             ScoreRows(card.timesPanel.scoreTable);
-            foreach (GameObject part in new GameObject[] { card.detailsPanel.loadGamePanel.gameObject, card.detailsPanel.gameObject, card.timesPanel.gameObject, card.reportPanel.gameObject })
+            foreach (GameObject part in new GameObject[] { card.detailsPanel.gameObject, card.timesPanel.gameObject, card.reportPanel.gameObject })
                 part.SetActive(false);
             return card.gameObject;
         });
@@ -118,8 +114,7 @@ public static partial class Scenes
             MissionHeapDetailPanel detail = panel.detailsPanel;
             detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
-            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
-            detail.loadGamePanel.gameObject.SetActive(false);
+            InnerLoadPanel(detail.loadGamePanel);
             OnClick(panel.detailsButtonBackground.gameObject, box.OnDetailsClicked);
             OnClick(detail.downloadButton, detail.OnDownladClicked);
             OnClick(detail.playButton, detail.OnPlayClicked);
@@ -155,6 +150,8 @@ public static partial class Scenes
     static void BuildMainMenu()
     {
         Camera cam = MainCamera("Main Camera");
+        // Key entry before MainMenu: its Awake shows the menu, which MainMenu.OnEnable hides when it reopens a screen after a mission.
+        KeyEntryManager key = Ui("KeyEntryPanel", null).AddComponent<KeyEntryManager>();
         GameObject root = Ui("MainMenu", null);     // a RectTransform, so the screens its fields point at get one too
         MainMenu mm = root.AddComponent<MainMenu>();
 
@@ -221,8 +218,8 @@ public static partial class Scenes
         ad.defaultLogo = new Texture2D(32, 32);
 
         // Key entry and licence: KeyEntryManager.Awake shows the menu and hides itself.
-        GameObject keyEntry = Ui("KeyEntryPanel", canvas);
-        KeyEntryManager key = keyEntry.AddComponent<KeyEntryManager>();
+        GameObject keyEntry = key.gameObject;
+        keyEntry.transform.SetParent(canvas, false);
         Place(key.errorGO, "ErrorText", keyEntry.transform, false).AddComponent<Text>().text = "Invalid key.";
         Place(key.keyEntryInputField, "KeyInputField", keyEntry.transform, true);
         key.keyEntryInputField.onEndEdit.AddListener(delegate { key.OnKeyEntered(); });
@@ -268,6 +265,7 @@ public static partial class Scenes
         LabelledButton("LoadButton", cn.editorPanel.transform, "Load", cn.editorPanel.OnLoad);   // a PNG through the file browser
         LabelledButton("UploadButton", cn.editorPanel.transform, "Upload", cn.editorPanel.OnUpload);
         LabelledButton("PickButton", cn.editorPanel.transform, "Pick", cn.editorPanel.OnColorPicker);   // the next press on the logo takes its colour
+        LabelledButton("CloseButton", cn.editorPanel.transform, "Close", delegate { cn.editorPanel.gameObject.SetActive(false); });   // leaves the logo unsent
         Place(cn.notifyPanel, "NotifyPanel", corporate.transform, false);
         LabelledButton("OkButton", cn.notifyPanel.transform, "OK", cn.notifyPanel.OkClicked);
         Place(cn.coverPanel, "CoverPanel", corporate.transform, false);
@@ -428,6 +426,24 @@ public static partial class Scenes
         LabelledButton("RightButton", modal.transform, ">", spinner.KickDecrement);
     }
 
+    // A load panel's rows (a row per save) and its Load, Cancel and sort buttons.
+    static void LoadPanel(LoadGamePanel panel)
+    {
+        panel.rowPrefab = Swap(panel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
+        LabelledButton("LoadButton", panel.transform, "Load", panel.LoadSelected);
+        LabelledButton("CancelButton", panel.transform, "Cancel", panel.CancelClicked);
+        LabelledButton("TimeSortButton", panel.transform, "Time", panel.TimeSortClicked);
+        LabelledButton("NameSortButton", panel.transform, "Name", panel.NameSortClicked);
+    }
+
+    // A load panel inside a screen (a map's saves): as the prefab's, and its Cancel hides it; it starts hidden.
+    static void InnerLoadPanel(LoadGamePanel panel)
+    {
+        LoadPanel(panel);
+        panel.onClosed.AddListener(delegate { panel.gameObject.SetActive(false); });
+        panel.gameObject.SetActive(false);
+    }
+
     // The load panel's Load button: LoadGameClicked with no forced edit, as a method of the panel (a clone's button calls its own panel).
     static void LoadSelected(this LoadGamePanel panel)
     {
@@ -513,8 +529,7 @@ public static partial class Scenes
         historyPanel.missionMakerManager = Host(historyPanel.missionMakerManager, maker);
         historyPanel.historyRowPrefab = Swap(historyPanel.historyRowPrefab, Asset("Prefabs/SimulacrumHistoryRow"));
         ScoreRows(historyPanel.scoreTable);
-        historyPanel.loadGamePanel.rowPrefab = Swap(historyPanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
-        historyPanel.loadGamePanel.gameObject.SetActive(false);
+        InnerLoadPanel(historyPanel.loadGamePanel);
         // The selected row's buttons: the panel shows each when it applies; launch plays the row the maker now holds.
         OnClick(historyPanel.launchButton, manager.LaunchClicked);
         OnClick(historyPanel.loadSavedMissionButton, historyPanel.LoadSaveMissionClicked);
@@ -530,8 +545,7 @@ public static partial class Scenes
         onlinePanel.missionMakerManager = Host(onlinePanel.missionMakerManager, maker);
         onlinePanel.onlineCacheRowPrefab = Swap(onlinePanel.onlineCacheRowPrefab, Asset("Prefabs/SimulacrumOnlineCacheRow"));
         ScoreRows(onlinePanel.scoreTable);
-        onlinePanel.loadGamePanel.rowPrefab = Swap(onlinePanel.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
-        onlinePanel.loadGamePanel.gameObject.SetActive(false);
+        InnerLoadPanel(onlinePanel.loadGamePanel);
         OnClick(onlinePanel.launchButton, manager.LaunchClicked);
         OnClick(onlinePanel.loadSavedMissionButton, onlinePanel.LoadSaveMissionClicked);
         RateButtons(onlinePanel.ratingWidget);
@@ -652,8 +666,7 @@ public static partial class Scenes
             detail.missionHeapPanel = Host(detail.missionHeapPanel, screen);
             detail.hiddenToggle.onValueChanged.AddListener(detail.OnHideMapChanged);
             detail.ratingWidget.onRatingChange.AddListener(detail.OnRatingChange);
-            detail.loadGamePanel.rowPrefab = Swap(detail.loadGamePanel.rowPrefab, Asset("Prefabs/SaveGameEntry"));
-            detail.loadGamePanel.gameObject.SetActive(false);
+            InnerLoadPanel(detail.loadGamePanel);
             OnClick(detail.downloadButton, detail.OnDownladClicked);
             OnClick(detail.playButton, detail.OnPlayClicked);
             OnClick(detail.loadSavedMissionButton, detail.OnLoadSavedMissionClicked);

@@ -37,7 +37,8 @@ public class SimulacrumJobTests : ServerJobTest
         GameSpace.instance.updateCount = 900;
         StartHarness.Run("call GameSpace MissionComplete true\nframes 3\nclick UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60");
 
-        string shown = StartHarness.Run(Open + "set " + Maker + "/HistoryTab true\nframes 2\n" +
+        // The mission's exit reopens the maker (the main menu stays hidden).
+        string shown = StartHarness.Run("set " + Maker + "/HistoryTab true\nframes 2\n" +
             "click " + History + "/historyTableContent/SimulacrumHistoryRow(Clone)\nframes 2\nshow " + History);
         Assert.Contains("nameText  \"Simulacrum Mission\"", shown);
         Assert.Contains("timeText  \"0:30.0\"", shown);
