@@ -440,7 +440,13 @@ public static partial class Scenes
     static void InnerLoadPanel(LoadGamePanel panel)
     {
         LoadPanel(panel);
-        panel.onClosed.AddListener(delegate { panel.gameObject.SetActive(false); });
+        panel.onClosed.AddListener(panel.Hide);
+        panel.gameObject.SetActive(false);
+    }
+
+    // Cancel on a load panel inside a screen, as a method of the panel (a clone's panel hides itself).
+    static void Hide(this LoadGamePanel panel)
+    {
         panel.gameObject.SetActive(false);
     }
 
