@@ -108,15 +108,19 @@ public static class Commands
     public static GameObject Find(string path)
     {
         string[] parts = path.Trim('/').Split('/');
+        int n;
+        string first = Nth(parts[0], out n);   // a root too: "NAME#N" the N-th active root of that name
         foreach (GameObject root in PlayerLoop.RootObjects())
         {
-            if (root.name != parts[0] || !root.activeInHierarchy)
+            if (root.name != first || !root.activeInHierarchy || --n > 0)
                 continue;
             Transform t = root.transform;
             for (int i = 1; i < parts.Length && t != null; i++)
                 t = Child(t, parts[i]);
             if (t != null && t.gameObject.activeInHierarchy)
                 return t.gameObject;
+            if (first != parts[0])
+                break;
         }
         throw new ArgumentException("no active object at " + path);
     }
@@ -124,16 +128,22 @@ public static class Commands
     // The active child of that name; "NAME#N" the N-th of several (from 1), e.g. "ComboBoxItem(Clone)#2".
     static Transform Child(Transform t, string name)
     {
-        int n = 1;
-        int mark = name.LastIndexOf('#');
-        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out n))
-            name = name.Substring(0, mark);
-        else
-            n = 1;
+        int n;
+        name = Nth(name, out n);
         foreach (Transform c in t)
             if (c.name == name && c.gameObject.activeSelf && --n == 0)
                 return c;
         return null;
+    }
+
+    // "NAME#N": NAME and N (1 without #N).
+    static string Nth(string name, out int n)
+    {
+        int mark = name.LastIndexOf('#');
+        if (mark > 0 && int.TryParse(name.Substring(mark + 1), out n))
+            return name.Substring(0, mark);
+        n = 1;
+        return name;
     }
 
     // Calls a public method of a component on go, as a button or field wired to it would.

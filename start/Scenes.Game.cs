@@ -322,7 +322,17 @@ public static partial class Scenes
         GameObject menu = controls.menuPanel;
         menu.SetActive(false);
         MenuManager manager = menu.AddComponent<MenuManager>();
-        SettingsPanels(manager, menu.transform);
+        GraphicsMenuManager graphics = SettingsPanels(manager, menu.transform);
+        // Its tabs (it opens on save/load); UI scale and lean apply to the game's canvases and build panel.
+        LabelledButton("SaveLoadButton", menu.transform, "Save/Load", manager.SaveLoadPanelShow);
+        LabelledButton("GraphicsButton", menu.transform, "Graphics", manager.GraphicsPanelShow);
+        LabelledButton("SoundButton", menu.transform, "Sound", manager.SoundPanelShow);
+        LabelledButton("MiscButton", menu.transform, "Misc", manager.MiscPanelShow);
+        LabelledButton("ControlsButton", menu.transform, "Controls", manager.ControlsPanelShow);
+        graphics.onUIScaleChanged = new GraphicsMenuManager.OnValueChanged();
+        graphics.onUIScaleChanged.AddListener(gs.OnUIScaleChanged);
+        graphics.onUILeanChanged = new GraphicsMenuManager.OnLeanValueChanged();
+        graphics.onUILeanChanged.AddListener(gs.OnUILeanChanged);
         LabelledButton("MenuButton", controls.transform, "Menu", controls.MenuButtonClicked);   // opens and closes it
         ShipButtons(controls.shipControlPanel, controls);
         UpgradeRows(controls.techPanel, gs.techUpgradeButtonManager);

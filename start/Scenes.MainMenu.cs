@@ -234,6 +234,7 @@ public static partial class Scenes
         LabelledButton("AcceptButton", eula.transform, "Accept", key.OnEulaAccepted);
         LabelledButton("HomepageButton", keyEntry.transform, "Homepage", mm.VisitHomepage);
         key.eula = Swap(key.eula, eula.gameObject);
+        LabelledButton("BackButton", keyEntry.transform, "Back", key.ValidateKey);   // hides it, the menu shown
         // A menu button shows the key entry (and the licence) again; Awake, which hid it, runs only once.
         LabelledButton("EnterKeyButton", main.transform, "Enter key", delegate { keyEntry.SetActive(true); });
 
@@ -364,7 +365,9 @@ public static partial class Scenes
         {
             box.comboBoxItemPrefab = Swap(box.comboBoxItemPrefab, Asset("Prefabs/ComboBoxItem"));
             box.comboBoxChoice.AddComponent<Text>();   // shows the chosen item
-            OnClick(box.comboBoxChoice, box.ToggleItemsList);   // opens or closes the list
+            OnClick(box.comboBoxChoice, box.ToggleItemsList);   // opens or closes the list, which holds the items
+            box.itemsPanel.transform.SetParent(box.itemsList.transform, false);
+            box.itemsList.SetActive(false);
         }
         graphics.windowResloutionComboBox.sortItems = false;   // "Current" (inserted at 0) stays first, the choice kept when none is made
         return graphics;

@@ -70,7 +70,7 @@ public class MainMenuJobTests
             Assert.Equal(width, Screen.width);
             // Graphics: a window size picked from its list, health colouring and discrete (not creepify) are applied; lean and UI scale are kept at once.
             string shown = StartHarness.Run("set Canvas/Menu/GraphicsPanel/uiscaleSlider 8\n" +
-                "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsPanel/ComboBoxItem(Clone)#2\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
+                "click Canvas/Menu/GraphicsPanel/windowResloutionComboBox/comboBoxChoice\nclick Canvas/Menu/GraphicsPanel/windowResloutionComboBox/itemsList/itemsPanel/ComboBoxItem(Clone)#2\nset Canvas/Menu/GraphicsPanel/particleColoringHealthToggle true\n" +
                 "set Canvas/Menu/GraphicsPanel/particleRenderingDiscreteToggle true\nset Canvas/Menu/GraphicsPanel/uileanSlider 30\nclick Canvas/Menu/GraphicsPanel/ApplyButton\n" +
                 "click Canvas/Menu/SoundButton\nset Canvas/Menu/SoundPanel/musicVolumeSlider 0.3\n" +
                 "click Canvas/Menu/MiscButton\nset Canvas/Menu/MiscPanel/dataStorageLocation " + custom + "-missing\n" +
