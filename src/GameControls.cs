@@ -512,6 +512,24 @@ public class GameControls : MonoBehaviour
         SetSpeedIndex(GetSpeedIndex() - 1);
     }
 
+    // The HUD's play/pause button, as the Pause key.
+    public void PlayPauseButtonClicked()
+    {
+        if (!GameSpace.instance.SPEED_CONTROL_DISABLED)
+        {
+            GameSpace.instance.paused = !GameSpace.instance.paused;
+        }
+    }
+
+    // A HUD speed button: its step of the speed keys (0.5, 1, 2, 4).
+    public void SpeedButtonClicked(int i)
+    {
+        if (!GameSpace.instance.SPEED_CONTROL_DISABLED)
+        {
+            SetSpeedIndex(i);
+        }
+    }
+
     int GetSpeedIndex()
     {
         for (int i = 0; i < SPEEDS.Length; i++)

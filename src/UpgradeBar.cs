@@ -36,8 +36,9 @@ public class UpgradeBar : MonoBehaviour {
 		}
 	}
 
+	// Returns a level, and a level of each upgrade that depends on this one.
 	public void OnReturnClicked() {
-		GameSpace.instance.upgradeManager.ReturnPurchase((int)upgradeType);
+		GetComponentInParent<TechCanvasOld>().ReturnPurchase((int)upgradeType);
 		RefreshPanel();
 	}
 

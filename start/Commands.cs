@@ -1,4 +1,4 @@
-// The start's typed commands: frames, call, click, set, mouse, pick, key, hold, release, wheel, show, quit (one a line).
+// The start's typed commands: frames, call, click, drag, set, mouse, pick, key, hold, release, wheel, show, quit (one a line).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,6 +29,10 @@ public static class Commands
                     break;
                 case "click":
                     PointerClick.Send(Find(words[1]));
+                    PlayerLoop.RunFrame();
+                    break;
+                case "drag":
+                    PointerDrag.Send(Find(words[1]), Find(words[2]));
                     PlayerLoop.RunFrame();
                     break;
                 case "set":

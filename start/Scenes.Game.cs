@@ -28,7 +28,7 @@ public static partial class Scenes
                     return go;
                 });
             }
-        UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot));
+        UiPrefab("InventoryBuildSlot", typeof(InventoryBuildSlot), typeof(DropMe));   // a build button dropped on it moves there
         UiPrefab("BuildShipButton", typeof(Image), typeof(BuildShipButton));   // the loadout editor tints the chosen one
         Resources.RegisterPrefab("Prefabs/ScriptListEntry", delegate
         {
@@ -133,6 +133,7 @@ public static partial class Scenes
         else if (field == "shipBuildButtonPrefab")
         {
             go.AddComponent<Image>();   // the loadout editor tints the chosen one
+            go.AddComponent<DragMe>();   // dragged to another slot while the build panel's drag-drop toggle is on
             BuildShipButton button = go.GetComponent<BuildShipButton>();
             button.deleteButton.onClick.AddListener(button.OnDeleteClicked);   // shown while editing or on the opening panel
         }
@@ -264,6 +265,7 @@ public static partial class Scenes
         foreach (GameObject t in new GameObject[] { opening.T0, opening.T1, opening.T2, opening.T3, opening.T4, opening.T5, opening.T6 })
             t.AddComponent<FadeOut>().gameObject.SetActive(false);
         opening.backgroundCanvas.AddComponent<SpecialOpeningBackground>();
+        LabelledButton("SkipButton", opening.transform, "Skip", opening.Skip);   // ends the opening, as the talk's Skip ends the talk
         // The special and final complete panels show their message and exit button as they fade in.
         foreach (GameObject reveal in new GameObject[] { gs.gameControls.specialMissionCompletePanel.message, gs.gameControls.specialMissionCompletePanel.exitButton,
             gs.gameControls.finalMissionCompletePanel.message, gs.gameControls.finalMissionCompletePanel.exitButton })
@@ -290,13 +292,13 @@ public static partial class Scenes
             button.AddComponent<Image>();
         }
         // Each acts as its key does (InputManager): Pause, Mute; a speed button sets its one of the speed keys' steps.
-        OnClick(gs.playPauseButton, delegate { if (!gs.SPEED_CONTROL_DISABLED) gs.paused = !gs.paused; });
+        OnClick(gs.playPauseButton, gs.gameControls.PlayPauseButtonClicked);
         OnClick(gs.muteButton, gs.gameControls.MuteButtonClicked);
         GameObject[] speedButtons = { gs.speedButtonHalfX, gs.speedButton1X, gs.speedButton2X, gs.speedButton4X };
         for (int i = 0; i < speedButtons.Length; i++)
         {
-            float speed = 0.5f * (1 << i);   // 0.5, 1, 2, 4
-            OnClick(speedButtons[i], delegate { if (!gs.SPEED_CONTROL_DISABLED) gs.SPEED_MULTIPLE = speed; });
+            int step = i;   // 0.5, 1, 2, 4
+            OnClick(speedButtons[i], delegate { gs.gameControls.SpeedButtonClicked(step); });
         }
 
         // GameControls: the UI root with its panels, the opening one shared with GameSpace.
@@ -374,10 +376,12 @@ public static partial class Scenes
         OnClick(panel.ampGemButton, panel.AmpGemClicked);
     }
 
-    // The tech panel (opened by the HUD's tech button) holds the UpgradePanel, one UpgradeBar a row.
+    // The tech panel (opened by the HUD's tech button) holds the UpgradePanel, one UpgradeBar a row, and the
+    // TechCanvasOld (its phasic text) that a row's return goes through.
     static void UpgradeRows(GameObject techPanel, TechUpgradesButtonManager techButton)
     {
         techPanel.AddComponent<UpgradePanel>();
+        techPanel.AddComponent<TechCanvasOld>().descriptionPanel.SetActive(false);
         for (int i = 0; i < (int)UpgradeType.LAST; i++)
         {
             UpgradeBar bar = Ui(((UpgradeType)i).ToString(), techPanel.transform).AddComponent<UpgradeBar>();

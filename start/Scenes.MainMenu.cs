@@ -95,6 +95,10 @@ public static partial class Scenes
             LabelledButton("PlayButton", detail.transform, "Play", detail.OnPlayClicked);
             LabelledButton("PlayButton", card.timesPanel.transform, "Play", card.timesPanel.OnPlayClicked);
             LabelledButton("ReportButton", card.reportPanel.transform, "Report", card.reportPanel.OnReportClicked);
+            // The card's panels close with their own Hide.
+            LabelledButton("CloseButton", detail.transform, "Close", detail.Hide);
+            LabelledButton("CloseButton", card.timesPanel.transform, "Close", card.timesPanel.Hide);
+            LabelledButton("CloseButton", card.reportPanel.transform, "Close", card.reportPanel.Hide);
             ScoreRows(card.timesPanel.scoreTable);
             foreach (GameObject part in new GameObject[] { card.detailsPanel.gameObject, card.timesPanel.gameObject, card.reportPanel.gameObject })
                 part.SetActive(false);
@@ -577,6 +581,7 @@ public static partial class Scenes
         MissionSimulacrumSort sort = simulacrum.missionSimulacrumSort;
         sort.missionSimulacrumPanel = Host(sort.missionSimulacrumPanel, browser);
         SortToggles(new Toggle[] { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle }, sort.reverseToggle, sort.ToggleChanged);
+        OnClick(sort.randomToggle.gameObject, sort.OnRandomClicked);   // each click reshuffles
 
         // The maker's tabs (EditorTab, HistoryTab, OnlineTab, SimulacrumTab): turning one on shows its panel and turns the others off.
         GameObject[] tabPanels = { editor, history, online, browser };
@@ -619,12 +624,29 @@ public static partial class Scenes
         OnClick(table.timeButtonAll, table.OnTimeAll);
         OnClick(table.timeButtonRecent, table.OnTimeRecent);
         LabelledButton("SubmitButton", table.submitScoreGO.transform, "Submit", table.OnSubmitScore);
-        table.filterNameInputField.onEndEdit.AddListener(delegate { table.OnFilterNameChanged(); });
-        table.filterGroupInputField.onEndEdit.AddListener(delegate { table.OnFilterGroupChanged(); });
+        table.filterNameInputField.onEndEdit.AddListener(table.FilterNameEnded);
+        table.filterGroupInputField.onEndEdit.AddListener(table.FilterGroupEnded);
         // The message (why a submit was refused) shows in its panel, which a click closes.
         table.message.transform.SetParent(table.messagePanelContainer.transform, false);
         table.messagePanelContainer.SetActive(false);
-        OnClick(table.messagePanelContainer, delegate { table.messagePanelContainer.SetActive(false); });
+        OnClick(table.messagePanelContainer, table.messagePanelContainer.Hide);
+    }
+
+    // A filter field's end of edit, as a method of its table (a clone's field filters its own table).
+    static void FilterNameEnded(this ScoreTable table, string text)
+    {
+        table.OnFilterNameChanged();
+    }
+
+    static void FilterGroupEnded(this ScoreTable table, string text)
+    {
+        table.OnFilterGroupChanged();
+    }
+
+    // A click that hides go, as a method of go (a clone's panel hides itself).
+    static void Hide(this GameObject go)
+    {
+        go.SetActive(false);
     }
 
     // A rating widget's buttons 1 to 10.
@@ -632,15 +654,23 @@ public static partial class Scenes
     {
         for (int i = 1; i <= 10; i++)
         {
-            int n = i;
-            LabelledButton("RateButton" + n, widget.transform, n.ToString(), delegate { widget.RateClicked(n); });
+            Text label = Label("RateButton" + i, widget.transform, i.ToString());
+            OnClick(label.gameObject, label.Rate);
         }
+    }
+
+    // A rating button rates with the number it shows, as a method of its label (a clone's button rates its own widget).
+    static void Rate(this Text label)
+    {
+        label.GetComponentInParent<RatingWidget>().RateClicked(int.Parse(label.text));
     }
 
     // The Exchange: carousel (perspective) and grid views of the mission heap.
     static void BuildMissionHeap(MainMenu mm, Transform canvas, Transform perspective)
     {
-        Place(mm.exchangeFilters, "ExchangeFilters", canvas, false).AddComponent<ExchangeFilters>();
+        // The filters sit on the overlay canvas, which stays on with either screen.
+        GameObject exchangeFilters = Place(mm.exchangeFilters, "ExchangeFilters", mm.perspectiveOverlayCanvas.transform, false);
+        exchangeFilters.AddComponent<ExchangeFilters>();
         foreach (GameObject screen in new GameObject[] {
             Place(mm.missionHeapGameObject, "MissionHeapPanel", perspective, false),
             Place(mm.gridMissionHeapGameObject, "GridMissionHeapPanel", canvas, false) })
@@ -716,16 +746,19 @@ public static partial class Scenes
         // Each screen switches to the other view.
         LabelledButton("GridButton", mm.missionHeapGameObject.transform, "Grid", mm.ShowHeapGrid);
         LabelledButton("CarouselButton", mm.gridMissionHeapGameObject.transform, "Carousel", mm.ShowHeapCarousel);
-        // Each screen's filters, map types and sort apply to whichever of the two screens is open; the sort toggles
+        // One set of filters, on the ExchangeFilters object shown with either screen, for both screens.
+        MissionHeapPanel carouselHeap = mm.missionHeapGameObject.GetComponent<MissionHeapPanel>();
+        MissionHeapFilters filters = Host(carouselHeap.missionHeapFilters, exchangeFilters);
+        filters.missionHeapPanel = Host(filters.missionHeapPanel, mm.missionHeapGameObject);
+        filters.gridMissionHeapPanel = Host(filters.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
+        LabelledButton("ApplyButton", filters.transform, "Apply", filters.OnApplyFiltersClicked);
+        LabelledButton("RefreshButton", filters.transform, "Refresh", filters.OnRefresh);
+        LabelledButton("ClearButton", filters.transform, "Clear", filters.OnClearClicked);
+        // Each screen's map types and sort apply to whichever of the two screens is open; the sort toggles
         // are one group (turning one on turns the others off), and a change re-sorts.
-        foreach (MissionHeapPanel heap in new MissionHeapPanel[] { mm.missionHeapGameObject.GetComponent<MissionHeapPanel>(), mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
+        foreach (MissionHeapPanel heap in new MissionHeapPanel[] { carouselHeap, mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
         {
-            MissionHeapFilters filters = heap.missionHeapFilters;
-            filters.missionHeapPanel = Host(filters.missionHeapPanel, mm.missionHeapGameObject);
-            filters.gridMissionHeapPanel = Host(filters.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
-            LabelledButton("ApplyButton", filters.transform, "Apply", filters.OnApplyFiltersClicked);
-            LabelledButton("RefreshButton", filters.transform, "Refresh", filters.OnRefresh);
-            LabelledButton("ClearButton", filters.transform, "Clear", filters.OnClearClicked);
+            heap.missionHeapFilters = Host(heap.missionHeapFilters, exchangeFilters);
             MissionHeapMapTypes types = heap.missionHeapMapTypes;
             types.missionHeapPanel = Host(types.missionHeapPanel, mm.missionHeapGameObject);
             types.gridMissionHeapPanel = Host(types.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
@@ -735,6 +768,7 @@ public static partial class Scenes
             sort.missionHeapPanel = Host(sort.missionHeapPanel, mm.missionHeapGameObject);
             sort.gridMissionHeapPanel = Host(sort.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
             SortToggles(new Toggle[] { sort.newestToggle, sort.ratingToggle, sort.playsToggle, sort.medianTimeToggle, sort.sizeToggle, sort.randomToggle }, sort.reverseToggle, sort.ToggleChanged);
+            OnClick(sort.randomToggle.gameObject, sort.OnRandomClicked);   // each click reshuffles
         }
     }
 

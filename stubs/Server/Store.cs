@@ -154,7 +154,7 @@ namespace GameServer
                     new XElement("o", Attr(m, "downloads")),
                     new XElement("s", best.Count),
                     new XElement("d", median),
-                    new XElement("r", m.Elements("rating").Any() ? Math.Round(m.Elements("rating").Average(x => IntAttr(x, "value")), 1).ToString(CultureInfo.InvariantCulture) : "0"),
+                    new XElement("r", AverageRating(m)),
                     new XElement("n", m.Elements("rating").Count()),
                     new XElement("p", Attr(m, "topic")),
                     new XElement("u", tn.Exists ? tn.Length : 0),
@@ -209,20 +209,33 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A player's rating (1 to 10) of a map, kept in the map's record; a new rating from the same
-        /// key replaces the old one.
+        /// A player's rating (1 to 10) of a map, kept in the map's record (an exchange map's, else an
+        /// uploaded Simulacrum mission's); a new rating from the same key replaces the old one.
         /// </summary>
         public string Rate(string guid, string rating, string key)
         {
-            XElement maps = Load("maps.xml", "maps");
+            string file = "maps.xml";
+            XElement maps = Load(file, "maps");
             XElement m = FindMap(maps, guid);
+            if (m == null)
+            {
+                file = "simulacrum.xml";
+                maps = Load(file, "sims");
+                m = FindMap(maps, guid);
+            }
             int value;
             if (m == null || !int.TryParse(rating, out value) || value < 1 || value > 10)
                 return "1 Unknown map or rating.";
             m.Elements("rating").Where(x => Attr(x, "key") == key).Remove();
             m.Add(new XElement("rating", new XAttribute("key", key), new XAttribute("value", value)));
-            Save("maps.xml", maps);
+            Save(file, maps);
             return "0";
+        }
+
+        // The average of a record's ratings, to one decimal; "0" when it has none.
+        private static string AverageRating(XElement m)
+        {
+            return m.Elements("rating").Any() ? Math.Round(m.Elements("rating").Average(x => IntAttr(x, "value")), 1).ToString(CultureInfo.InvariantCulture) : "0";
         }
 
         #endregion
@@ -247,8 +260,8 @@ namespace GameServer
                     new XElement("c", Attr(s, "code")),
                     new XElement("t", Attr(s, "ts")),
                     new XElement("e", Attr(s, "user")),
-                    new XElement("a", 0),
-                    new XElement("m", 0)));
+                    new XElement("a", AverageRating(s)),
+                    new XElement("m", s.Elements("rating").Count())));
             }
             return Xml(list);
         }

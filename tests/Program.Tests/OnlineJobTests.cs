@@ -32,6 +32,9 @@ public class OnlineJobTests : ServerJobTest
     const string Grid = "Canvas/GridMissionHeapPanel/";
     const string Box = Grid + "boxContainer/GridMissionHeapBox(Clone)";
     const string Detail = Grid + "gridMissionHeapDetailPanel";
+    // The filters both views share; a carousel slot of the Exchange.
+    const string Filters = "PerspectiveOverlayCanvas/ExchangeFilters/";
+    const string Slot = "PerspectiveCanvas/MissionHeapPanel/carousel/CarouselExchangePanel(Clone)";
     // The Exchange opens in the view last used; from the carousel its Grid button switches (in the grid the click finds nothing).
     const string OpenGrid = "click Canvas/MainMenuPanel/MenuButtons/ExchangeButton\nclick PerspectiveCanvas/MissionHeapPanel/GridButton\n";
 
@@ -40,22 +43,23 @@ public class OnlineJobTests : ServerJobTest
     {
         server.AddMap("Ann", "Big One", 300, 300, "Large #hard", "7", ExchangeMap("2Story"), null);
         server.AddMap("Bob", "Red Shift", 120, 80, "Small #easy", "8", ExchangeMap("1Story"), null);
-        string shown = StartHarness.Start("frames 60\n" + OpenGrid + "frames 10\nshow " + Grid + "boxContainer");
+        // A filter applied in the carousel holds in the grid (one set of filters); Clear there is kept when the Exchange reopens.
+        string shown = StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/ExchangeButton\nset " + Filters + "textInput author:bob\n" +
+            "click " + Filters + "ApplyButton\nclick PerspectiveCanvas/MissionHeapPanel/GridButton\nframes 10\nshow " + Grid + "boxContainer");
+        Assert.DoesNotContain("Big One", shown);
+        Assert.Contains("\"Red Shift\"", shown);
+        shown = StartHarness.Run("click " + Filters + "ClearButton\nclick " + Grid + "BackButton\nclick Canvas/MainMenuPanel/MenuButtons/ExchangeButton\nframes 10\nshow " + Grid + "boxContainer");
         // Newest first, then by size.
         Assert.True(shown.IndexOf("\"Red Shift\"") >= 0 && shown.IndexOf("\"Red Shift\"") < shown.IndexOf("\"Big One\""), shown);
         shown = StartHarness.Run("set " + Grid + "missionHeapSort/sizeToggle true\nframes 2\nshow " + Grid + "boxContainer");
         Assert.True(shown.IndexOf("\"Big One\"") < shown.IndexOf("\"Red Shift\""), shown);
-        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/textInput author:bob\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2\nshow " + Grid + "boxContainer");
-        Assert.DoesNotContain("Big One", shown);
-        Assert.Contains("\"Red Shift\"", shown);
 
         // Favourite, then only favourites.
-        StartHarness.Run("set " + Grid + "missionHeapFilters/textInput \"\"\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2");
         StartHarness.Run("click " + Box + "/favToggle");
-        shown = StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle true\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2\nshow " + Grid + "boxContainer");
+        shown = StartHarness.Run("set " + Filters + "favoritesToggle true\nclick " + Filters + "ApplyButton\nframes 2\nshow " + Grid + "boxContainer");
         Assert.Contains("\"Big One\"", shown);
         Assert.DoesNotContain("Red Shift", shown);
-        StartHarness.Run("set " + Grid + "missionHeapFilters/favoritesToggle false\nclick " + Grid + "missionHeapFilters/ApplyButton\nframes 2");
+        StartHarness.Run("set " + Filters + "favoritesToggle false\nclick " + Filters + "ApplyButton\nframes 2");
 
         // Report the first box's map; the server keeps the reason.
         StartHarness.Run("click " + Box + "/DetailsButton\nclick " + Detail + "/reportButton\nset " + Grid + "gridMissionHeapReportPanel/reportReason \" Broken map \"\nclick " + Grid + "gridMissionHeapReportPanel/ReportButton\nframes 3");
@@ -86,7 +90,6 @@ public class OnlineJobTests : ServerJobTest
         Assert.Equal("2", GameSpace.instance.GetGUIDForSave());
 
         // The carousel view shows the map in a slot of its own, whose details play it.
-        const string Slot = "PerspectiveCanvas/MissionHeapPanel/carousel/CarouselExchangePanel(Clone)";
         shown = StartHarness.Run("click UICanvas/GameControls/MenuButton\nclick " + Menu + "/LeaveButton\nframes 60\n" +
             "click " + Grid + "CarouselButton\nframes 10\nclick " + Slot + "/detailsButtonBackground\nframes 2\nshow " + Slot);
         Assert.Contains("titleText  \"Red Shift\"", shown);
@@ -111,26 +114,29 @@ public class OnlineJobTests : ServerJobTest
         Assert.Contains("rankText  \"1\"", shown);
         Assert.Contains("nameText  \"Zed\"", shown);
 
-        // Back on the Exchange the map's times list it (no submit there), everyone's when the name filter is
-        // cleared, and the recent ones without the old time.
-        const string Times = Grid + "gridMissionHeapTimesPanel/scoreTable";
-        shown = StartHarness.Run("click UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60\nclick " + Box + "/TimesButton\nframes 3\nshow " + Times);
+        // Back on the Exchange the map's times list it (no submit there).
+        shown = StartHarness.Run("click UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60\nclick " + Box + "/TimesButton\nframes 3\nshow " + Grid + "gridMissionHeapTimesPanel/scoreTable");
         Assert.Contains("nameText  \"Zed\"", shown);
         Assert.DoesNotContain("submitNameInputField", shown);
-        shown = StartHarness.Run("set " + Times + "/filterNameInputField \"\"\nframes 2\nshow " + Times + "/scoreRowsContainer");
+
+        // In the carousel the player rates it in its slot: the server counts the rating, and the list shows it.
+        shown = StartHarness.Run("click " + Grid + "gridMissionHeapTimesPanel/CloseButton\nclick " + Grid + "CarouselButton\nframes 10\n" +
+            "click " + Slot + "/detailsButtonBackground\nclick " + Slot + "/detailsPanel/ratingWidget/RateButton8\nshow " + Slot + "/detailsPanel/ratingWidget");
+        Assert.Contains("ratingText  \"8\"", shown);
+        shown = StartHarness.Run("frames 130\nshow " + Slot + "/mainPanel");
+        Assert.Contains("ratingText  \"8\"", shown);
+        Assert.Contains("ratingNumText  \"1\"", shown);
+
+        // The slot's times: everyone's when the name filter is cleared, and the recent ones without the old time.
+        const string Times = Slot + "/timesPanel/scoreTable";
+        shown = StartHarness.Run("click " + Slot + "/detailsPanel/CloseButton\nclick " + Slot + "/mainPanel/TimesButton\nframes 3\n" +
+            "set " + Times + "/filterNameInputField \"\"\nframes 2\nshow " + Times + "/scoreRowsContainer");
         Assert.Contains("nameText  \"Old\"", shown);
         shown = StartHarness.Run("click " + Times + "/timeButtonRecent\nframes 2\nshow " + Times + "/scoreRowsContainer");
         Assert.Contains("nameText  \"Zed\"", shown);
         Assert.DoesNotContain("Old", shown);
         shown = StartHarness.Run("click " + Times + "/timeButtonAll\nframes 2\nshow " + Times + "/scoreRowsContainer");
         Assert.Contains("nameText  \"Old\"", shown);
-
-        // The player rates it: the server counts the rating, and the list shows it.
-        shown = StartHarness.Run("click " + Grid + "gridMissionHeapTimesPanel/CloseButton\nclick " + Detail + "/ratingWidget/RateButton8\nshow " + Detail + "/ratingWidget");
-        Assert.Contains("ratingText  \"8\"", shown);
-        shown = StartHarness.Run("frames 130\nshow " + Box);
-        Assert.Contains("ratingText  \"8\"", shown);
-        Assert.Contains("ratingNumText  \"1\"", shown);
     }
 
     // A 32 x 32 logo as base64 PNG.

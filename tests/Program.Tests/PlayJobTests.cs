@@ -62,6 +62,9 @@ public class PlayJobTests
         Assert.DoesNotContain("SpecialOpening", StartHarness.Run("frames 600\nshow UICanvas"));
         Assert.False(GameSpace.instance.paused);
         Assert.True(GameSpace.instance.updateCount > 0);
+        // Its Skip hands play back at once.
+        Assert.DoesNotContain("SpecialOpening", StartHarness.Start(Prelude + "\nclick UICanvas/SpecialOpening/SkipButton\nshow UICanvas"));
+        Assert.False(GameSpace.instance.paused);
     }
 
     [Fact]
@@ -83,10 +86,13 @@ public class PlayJobTests
         Assert.Contains("latheButton\n    StatusText  \"ON\"", shown.Replace("\r", ""));
         Assert.Contains("StatusText  \"EMITTERS\"", StartHarness.Run("click " + Ships + "/latheButton\nshow " + Ships + "/latheButton"));
 
-        // The tech button opens the upgrade panel (play pauses); the mission's phasic buys a level.
-        shown = StartHarness.Run("click GameSpace/techUpgradeButtonManager\nclick " + Tech + "/MINE_PRODUCTION/buyButton\nshow " + Tech);
+        // The tech button opens the upgrade panel (play pauses); the mission's phasic buys a level. A level
+        // returned gives its phasic back and returns the upgrades that depend on it (LAND_PRODUCTION).
+        shown = StartHarness.Run("click GameSpace/techUpgradeButtonManager\nclick " + Tech + "/MINE_PRODUCTION/buyButton\nclick " + Tech + "/LAND_PRODUCTION/buyButton\n" +
+            "click " + Tech + "/MINE_PRODUCTION/returnButton\nclick " + Tech + "/MINE_PRODUCTION/buyButton\nshow " + Tech);
         Assert.Contains("remnantText  \"Available Phasic: 2\"", shown);
         Assert.Contains("MINE_PRODUCTION\n    levelText  \"1 / 5\"", shown.Replace("\r", ""));
+        Assert.Contains("LAND_PRODUCTION\n    levelText  \"0 / 5\"", shown.Replace("\r", ""));
         Assert.True(GameSpace.instance.paused);
         StartHarness.Run("click GameSpace/techUpgradeButtonManager");
         Assert.False(GameSpace.instance.paused);
@@ -159,6 +165,16 @@ public class PlayJobTests
         float zoom = GameSpace.instance.zoomLevel;
         StartHarness.Run("wheel 1");
         Assert.True(GameSpace.instance.zoomLevel < zoom, "zoomed in");
+
+        // A build button dragged to another slot moves there only while the drag-drop toggle is on.
+        const string Fourth = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)#4";
+        BuildShipButton button = GameSpace.instance.buildPanel.GetBuildSlot(0).buildShipButton;
+        StartHarness.Run("drag " + Slot + " " + Fourth);
+        Assert.Same(button, GameSpace.instance.buildPanel.GetBuildSlot(0).buildShipButton);
+        StartHarness.Run("set UICanvas/BuildPanel/dragDropToggle true\ndrag " + Slot + " " + Fourth);
+        Assert.Null(GameSpace.instance.buildPanel.GetBuildSlot(0).buildShipButton);
+        Assert.Same(button, GameSpace.instance.buildPanel.GetBuildSlot(3).buildShipButton);
+        Assert.Same(GameSpace.instance.buildPanel.GetBuildSlot(3).transform, button.transform.parent);
     }
 
     [Fact]

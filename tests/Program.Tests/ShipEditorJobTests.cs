@@ -80,5 +80,12 @@ public class ShipEditorJobTests
             "click UICanvas/EditorPanel/ShipsButton\nframes 5\nclick " + Ships + "/CloseButton\nshow UICanvas/BuildPanel");
         Assert.Single(shown.Split("\"LATHE\"")[1..]);
         Assert.Single(shown.Split("\"Zed\"")[1..]);
+
+        // With the loadout editor on Zed, LATHE's delete removes LATHE and leaves the editor on Zed.
+        const string Slots = "UICanvas/BuildPanel/buildSlotContainer/InventoryBuildSlot(Clone)";
+        shown = StartHarness.Run("click UICanvas/EditorPanel/ShipsButton\nframes 3\nclick " + Slots + "#2/ShipBuildButton\n" +
+            "click " + Slots + "/ShipBuildButton/deleteButton\nframes 2\nshow " + Ships + "/EditLoadoutPanel/nameInputField\nshow UICanvas/BuildPanel");
+        Assert.Contains("nameInputField  \"Zed\"", shown);
+        Assert.DoesNotContain("\"LATHE\"", shown);
     }
 }

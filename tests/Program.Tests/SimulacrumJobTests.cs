@@ -60,15 +60,20 @@ public class SimulacrumJobTests : ServerJobTest
         shown = RunUntil("frames 1\nshow " + Maker + "/OnlinePanel/tableContent", "\"Blue Lagoon\"");
         Assert.Contains("nameText  \"Blue Lagoon\"", shown);
         Assert.Contains("authorText  \"Zed\"", shown);
+        // The played mission is rated from its row; the server keeps the rating with the upload.
+        StartHarness.Run("click " + Maker + "/OnlinePanel/tableContent/SimulacrumOnlineCacheRow(Clone)\nclick " + Maker + "/OnlinePanel/ratingWidget/RateButton7\nframes 3");
 
-        // The carousel browser (issue 19 item 1): its tab lists the mission from the server; with the maker changed, the
-        // card's detail panel plays it, and the game runs the mission's own code under its name.
+        // The carousel browser (issue 19 item 1): its tab lists the mission from the server, with its rating; with the
+        // maker changed, the card's detail panel (its Close hides it) plays it, and the game runs the mission's own code under its name.
         string code = GameSettings.missionMakerData;
         StartHarness.Run("set " + Maker + "/mapCutoff/slider 10\nset " + Maker + "/SimulacrumTab true");
         Assert.NotEqual(code, GameSettings.missionMakerData);
         shown = RunUntil("frames 1\nshow " + Card, "\"Blue Lagoon\"");
         Assert.Contains("titleText  \"Blue Lagoon\"", shown);
         Assert.Contains("authorText  \"Zed\"", shown);
+        Assert.Contains("ratingText  \"7\"", shown);
+        Assert.Contains("ratingNumText  \"1\"", shown);
+        Assert.DoesNotContain("detailsPanel", StartHarness.Run("click " + Card + "/mainPanel/DetailsButton\nclick " + Card + "/detailsPanel/CloseButton\nshow " + Card));
         shown = StartHarness.Run("click " + Card + "/mainPanel/DetailsButton\nclick " + Card + "/detailsPanel/PlayButton\nframes 60\nshow GameSpace");
         Assert.Contains("titleText  \"Blue Lagoon\"", shown);
         Assert.Equal(code, GameSettings.missionMakerData);

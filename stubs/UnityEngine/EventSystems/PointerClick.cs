@@ -40,7 +40,8 @@ namespace UnityEngine.EventSystems
             return top;
         }
 
-        static List<T> Handlers<T>(GameObject go) where T : class
+        // The enabled handlers of T on the nearest object from go upwards that has one.
+        internal static List<T> Handlers<T>(GameObject go) where T : class
         {
             List<T> list = new List<T>();
             for (Transform t = go.transform; t != null; t = t.parent)
