@@ -747,8 +747,7 @@ public static partial class Scenes
         LabelledButton("GridButton", mm.missionHeapGameObject.transform, "Grid", mm.ShowHeapGrid);
         LabelledButton("CarouselButton", mm.gridMissionHeapGameObject.transform, "Carousel", mm.ShowHeapCarousel);
         // One set of filters, on the ExchangeFilters object shown with either screen, for both screens.
-        MissionHeapPanel carouselHeap = mm.missionHeapGameObject.GetComponent<MissionHeapPanel>();
-        MissionHeapFilters filters = Host(carouselHeap.missionHeapFilters, exchangeFilters);
+        MissionHeapFilters filters = exchangeFilters.AddComponent<MissionHeapFilters>();
         filters.missionHeapPanel = Host(filters.missionHeapPanel, mm.missionHeapGameObject);
         filters.gridMissionHeapPanel = Host(filters.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
         LabelledButton("ApplyButton", filters.transform, "Apply", filters.OnApplyFiltersClicked);
@@ -756,9 +755,9 @@ public static partial class Scenes
         LabelledButton("ClearButton", filters.transform, "Clear", filters.OnClearClicked);
         // Each screen's map types and sort apply to whichever of the two screens is open; the sort toggles
         // are one group (turning one on turns the others off), and a change re-sorts.
-        foreach (MissionHeapPanel heap in new MissionHeapPanel[] { carouselHeap, mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
+        foreach (MissionHeapPanel heap in new MissionHeapPanel[] { mm.missionHeapGameObject.GetComponent<MissionHeapPanel>(), mm.gridMissionHeapGameObject.GetComponent<MissionHeapPanel>() })
         {
-            heap.missionHeapFilters = Host(heap.missionHeapFilters, exchangeFilters);
+            heap.missionHeapFilters = Host(heap.missionHeapFilters, exchangeFilters);   // the screen's blank gives way to the shared set
             MissionHeapMapTypes types = heap.missionHeapMapTypes;
             types.missionHeapPanel = Host(types.missionHeapPanel, mm.missionHeapGameObject);
             types.gridMissionHeapPanel = Host(types.gridMissionHeapPanel, mm.gridMissionHeapGameObject);
