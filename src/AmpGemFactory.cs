@@ -31,6 +31,7 @@ public class AmpGemFactory : UnitManager
 		set
 		{
 			_MAX_GEMS = value;
+			deactivated = (_MAX_GEMS != 0 && _cookedGems >= _MAX_GEMS);
 			UpdateLimitText();
 		}
 	}
