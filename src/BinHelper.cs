@@ -479,10 +479,7 @@ public class BinHelper
 
 	public static string ReadString (Stream stream)
 	{
-		int len = ReadLength (stream, 1);
-		byte[] data = new byte[len];
-		stream.Read (data, 0, len);
-		return Encoding.UTF8.GetString (data);
+		return Encoding.UTF8.GetString (ReadByteArray (stream));
 	}
 
 	public static Vector2 ReadVector2 (Stream stream)
@@ -504,7 +501,13 @@ public class BinHelper
 	{
 		int len = ReadLength (stream, 1);
 		byte[] data = new byte[len];
-		stream.Read (data, 0, len);
+		int read = 0;
+		while (read < len) {
+			int n = stream.Read (data, read, len - read);
+			if (n <= 0)
+				throw new EndOfStreamException ();
+			read += n;
+		}
 		return data;
 	}
 
