@@ -75,7 +75,7 @@ public class Bonds : MonoBehaviour {
         Particle p2 = (Particle)Particles.instance.GetParticleByUIDLoad(tag["2"]);
         if (p1 == null)
         {
-            Debug.Log("Null particle 1 when creating bond: " + (int)tag["1"] + p2.position);
+            Debug.Log("Null particle 1 when creating bond: " + (int)tag["1"] + (p2 != null ? p2.position.ToString() : ""));
             return null;
         }
         else if (p2 == null)
