@@ -152,7 +152,7 @@ public class CNPanel : MonoBehaviour {
 			return;
 		}
 		string reply = Encoding.ASCII.GetString(e.Result);
-		reply.Trim ();
+		reply = reply.Trim ();
 		if (reply.StartsWith ("0")) {
 			pendingNotifyMessage = "Submitted!";
 			pendingRefreshKeyTable = true;
