@@ -70,6 +70,7 @@ public class CNViewerPanel : MonoBehaviour {
 			for (; rowIdx < rows.Length; rowIdx++) {				
 				// clean out left over rows.
 				rows [rowIdx].text.text = string.Empty;
+				rows [rowIdx].ceoText.text = string.Empty;
 				(rows [rowIdx].image.texture as Texture2D).SetPixels32 (blankTextureData);
 				(rows [rowIdx].image.texture as Texture2D).Apply ();
 			}
