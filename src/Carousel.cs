@@ -140,8 +140,8 @@ public class Carousel : MonoBehaviour {
 		if(cs == -1) currentSlot = 0;
 		else currentSlot = cs;
 		if(currentSlot < 0) currentSlot = 0;
-		else if(currentSlot > (N-1)) {
-			currentSlot = N-1;
+		else if(currentSlot > (dataProvider != null ? dataProvider.GetPanelDataCount()-1 : N-1)) {
+			currentSlot = dataProvider != null ? dataProvider.GetPanelDataCount()-1 : N-1;
 			if(currentSlot < 0) currentSlot = 0;
 		}
 		if(N > 0) {
