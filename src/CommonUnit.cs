@@ -387,8 +387,8 @@ public class CommonUnit : UnitManager
 
         if(inGameText != null)
         {
-            // Only the Text component is destroyed here, not its GameObject.
-            Destroy(inGameText);
+            // The text's GameObject is destroyed along with the Text component.
+            Destroy(inGameText.gameObject);
         }
 
         GameSpace.instance.commonUnits.Remove(this);
