@@ -2002,7 +2002,6 @@ public partial class CrplCore {
 				    break;
                 }
                 case STATEMENT.GETIMAGESCALEX: {	// Get Image Scale X		// "GISX"
-					float y = GetFloatFromStack();
 					string name = GetStringFromStack();
 					int unitID = GetIntFromStack();	
 					UnitManager um = UnitManager.GetUnitByUID(unitID);
@@ -2021,7 +2020,6 @@ public partial class CrplCore {
 				    break;
                 }
                 case STATEMENT.GETIMAGESCALEY: {	// Get Image Scale Y		// "GISY"
-					float y = GetFloatFromStack();
 					string name = GetStringFromStack();
 					int unitID = GetIntFromStack();	
 					UnitManager um = UnitManager.GetUnitByUID(unitID);
@@ -3744,7 +3742,6 @@ public partial class CrplCore {
 					if(linkToTest != null) {
 						stack.Push(new Data(linkToTest.BOND_DISTANCE));
 					}
-					bondID = GetIntFromStack();
 				    break;
                 }
 				case STATEMENT.SETBONDLENGTH: {	// "SBDL"
@@ -3754,7 +3751,6 @@ public partial class CrplCore {
 					if(linkToTest != null) {
 						linkToTest.BOND_DISTANCE = distance;
 					}
-					bondID = GetIntFromStack();
 				    break;
                 }
 				case STATEMENT.GETALLCONNECTEDPARTICLES: {	// "GACP"
