@@ -761,28 +761,37 @@ public partial class CrplCore
         }
         stack.Clear();
         NBT.Tags.TagCompound stackTags = (NBT.Tags.TagCompound)tag["sd"];
+        List<Data> stackList = new List<Data>();
         foreach(KeyValuePair<string, NBT.Tags.Tag> s in stackTags)
         {
             Data d = new Data();
             d.Deserialize(s.Value);
-            stack.Push(d);
+            stackList.Add(d);
         }
+        for(int i = stackList.Count - 1; i >= 0; i--)
+            stack.Push(stackList[i]);
         loopStack.Clear();
         NBT.Tags.TagCompound loopTags = (NBT.Tags.TagCompound)tag["lsd"];
+        List<Data> loopList = new List<Data>();
         foreach(KeyValuePair<string, NBT.Tags.Tag> s in loopTags)
         {
             Data d = new Data();
             d.Deserialize(s.Value);
-            loopStack.Push(d);
+            loopList.Add(d);
         }
+        for(int i = loopList.Count - 1; i >= 0; i--)
+            loopStack.Push(loopList[i]);
         whileStack.Clear();
         NBT.Tags.TagCompound whileTags = (NBT.Tags.TagCompound)tag["wsd"];
+        List<Data> whileList = new List<Data>();
         foreach(KeyValuePair<string, NBT.Tags.Tag> s in whileTags)
         {
             Data d = new Data();
             d.Deserialize(s.Value);
-            whileStack.Push(d);
+            whileList.Add(d);
         }
+        for(int i = whileList.Count - 1; i >= 0; i--)
+            whileStack.Push(whileList[i]);
         callStack.Clear();
         int[] callStackTags = (int[])tag["cas"];
         // The array is top-first, so pushing from the end leaves element 0 on top again.
