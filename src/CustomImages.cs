@@ -539,6 +539,7 @@ public class CustomImages  {
         if (customUnitImages[imageNumber] != null)
         {
             UnityEngine.Object.Destroy(customUnitImages[imageNumber]);
+            customUnitImages[imageNumber] = null;
             Resources.UnloadUnusedAssets();
         }
         Texture2D texture2D = null;
@@ -550,24 +551,26 @@ public class CustomImages  {
             texture2D = new Texture2D(2, 2, TextureFormat.ARGB32, true);
             if (texture2D.LoadImage(data))
             {
-                // When decoding fails, the slot is left unchanged, but the texture is still
-                // written into the atlas.
+                // When decoding fails, the slot is left empty and nothing is written into the
+                // atlas.
                 customUnitImages[imageNumber] = texture2D;
+                SetUnitImageInAtlas(imageNumber, texture2D);
             }
-            SetUnitImageInAtlas(imageNumber, texture2D);
         }
         else
         {
             customUnitImages[imageNumber] = null;
-            // Clearing writes a white square into the atlas. Below 60 it is 64 px; otherwise 128
-            // px, which is the wrong size for the 256 px slots.
+            // Clearing writes a white square into the atlas. Below 60 it is 64 px; otherwise it
+            // matches the slot size.
+            int slotX, slotY, slotWidth, slotHeight;
+            GetTextureCoords(imageNumber < 163 ? imageNumber : imageNumber - 163, out slotX, out slotY, out slotWidth, out slotHeight);
             if (imageNumber < 60) //CUSTOM_USE_64_COUNT
             {
                 texture2D = new Texture2D(64, 64, TextureFormat.ARGB32, true);
             }
             else
             {
-                texture2D = new Texture2D(128, 128, TextureFormat.ARGB32, true);
+                texture2D = new Texture2D(slotWidth, slotHeight, TextureFormat.ARGB32, true);
             }
             for (int y = 0; y < texture2D.height; y++)
             {
@@ -598,9 +601,11 @@ public class CustomImages  {
             int x, y, width, height;
             GetTextureCoords(imageNumber < 163 ? imageNumber : imageNumber - 163, out x, out y, out width, out height);
 
-            // The whole source texture is written at its own size, so an image larger than its
-            // slot spills over neighbouring slots or throws; the exception is only logged.
-            atlas.SetPixels(x, y, tex.width, tex.height, tex.GetPixels());
+            // The source texture is written at its own size, cut to the slot size so it stays
+            // within its slot; any exception is only logged.
+            int w = Mathf.Min(tex.width, width);
+            int h = Mathf.Min(tex.height, height);
+            atlas.SetPixels(x, y, w, h, tex.GetPixels(0, 0, w, h));
             // Apply uploads the changed pixels to the GPU; each call re-uploads the whole atlas.
             atlas.Apply();
         }
