@@ -1257,9 +1257,9 @@ public class EditLoadoutPanel: BuildShipContainer
 			grabbedInventoryModule = null;
 		}
 		
-		if (GameSpace.instance != null)
+		if (GameSpace.instance != null && mode == MODE.RESTRICTED)
 		{
-			// The returned module's type goes back to unapplied stock in both modes.
+			// In restricted mode, the returned module's type goes back to unapplied stock.
 			GameSpace.instance.buildPanel.IncrementUnappliedModuleInventory(imod.moduleType);
 		}
 		
