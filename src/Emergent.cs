@@ -546,7 +546,7 @@ public class Emergent : UnitManager
                     float particleHealth = (particle as VirtualParticle).health;
                     // Each side takes the other's health as damage, so the weaker of the two is
                     // removed by the clash.
-                    particle.Damage(this.health);
+                    particle.Damage(virtualPart.health);
                     virtualPart.Damage(particleHealth);
                     continue;
                 }
@@ -710,6 +710,7 @@ public class Emergent : UnitManager
         tag.Add("R", new TagQuaternion(transform.rotation));
         tag.Add("DX", new TagFloat(deltaX));
         tag.Add("DY", new TagFloat(deltaY));
+        tag.Add("EH", new TagByte((byte)(head ? 1 : 0)));
         if (virtualPart != null)
             tag.Add("EVPH", new TagFloat(virtualPart.health));
         tag.Add("MA", new TagByte((byte)(mature ? 1 : 0)));
