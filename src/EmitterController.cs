@@ -207,7 +207,7 @@ public class EmitterController : MonoBehaviour
 
 		float roundedEfficiency = GetRoundedEfficiency();
 
-		if (gameSpaceX != lastGameSpaceX || gameSpaceY != lastGameSpaceY || transform.rotation != lastRotation || roundedEfficiency != lastAmt)
+		if (gameSpaceX != lastGameSpaceX || gameSpaceY != lastGameSpaceY || transform.rotation != lastRotation || roundedEfficiency != lastAmt || fireMode != (deployed ? fieldDeployedFireMode : FIRE_MODE.OFF))
 		{
 			lastRotation = transform.rotation;
 			lastGameSpaceX = gameSpaceX;
@@ -361,7 +361,7 @@ public class EmitterController : MonoBehaviour
 	{
 		// Cells outside the grid are ignored, so beam cells that fall off the edge need no checks
 		// by the callers.
-		if (i < 0 || j < 0 || i >= GameSpace.GRID_WIDTH || j >= GameSpace.GRID_HEIGHT)
+		if (i < 0 || j < 0 || i >= GameSpace.GRID_MODULEGRIDWIDTH || j >= GameSpace.GRID_MODULEGRIDHEIGHT)
 		{
 			return;
 		}
@@ -418,6 +418,7 @@ public class EmitterController : MonoBehaviour
 
 	public void DestroyEmitterController()
 	{
+		DeployField(fieldDeployedX, fieldDeployedY, lastAmt, fieldDeployedRotation, false);
 		if (inGameText != null)
 		{
 			Destroy(inGameText.gameObject);
@@ -472,6 +473,7 @@ public class EmitterController : MonoBehaviour
 		// change check in GameUpdate deploys it, because lastAmt starts at 0.
 		if (fireMode != FIRE_MODE.OFF && vis && eff >= 1)
 		{
+			lastAmt = GetRoundedEfficiency();
 			DeployField(emitter.gameSpaceX, emitter.gameSpaceY, GetRoundedEfficiency(), transform.rotation, true);
 		}
 	}
