@@ -583,6 +583,8 @@ public class EnergyMine : UnitManager
 		if (dischargeGun != null)
 			dischargeGun.DestroyUnit (false);
 
+		if (phalanxGun != null)
+			phalanxGun.DestroyUnit (false);
 
 		if (energySource != null)
 			energySource.EnergyMineDestroyed(this);
