@@ -24,9 +24,9 @@ public class EnergySourceEditor : MonoBehaviour
 			int range = 40;
 			float rate = 3f;
 
-			// TryParse writes zero on failure, so the defaults 40 and 3 are lost for bad input.
-			int.TryParse(rangeInput.text, out range);
-			float.TryParse(rateInput.text, out rate);
+			// TryParse writes zero on failure, so the defaults 40 and 3 are set again for bad input.
+			if (!int.TryParse(rangeInput.text, out range)) range = 40;
+			if (!float.TryParse(rateInput.text, out rate)) rate = 3f;
 
 			es.range = range;
 			es.energyRate = rate;
