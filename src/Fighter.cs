@@ -370,7 +370,7 @@ public class Fighter : Projectile
 		if (angleWedge != 0) {
 			float wedgeAngle = transform.eulerAngles.z - angleWedge;
 			wedge1 = new Vector2(x + Mathf.Cos(wedgeAngle), y + Mathf.Sin(wedgeAngle));
-			wedgeAngle = transform.eulerAngles.z - angleWedge;
+			wedgeAngle = transform.eulerAngles.z + angleWedge;
 			wedge2 = new Vector2(x + Mathf.Cos(wedgeAngle), y + Mathf.Sin(wedgeAngle));
 		}
 
