@@ -176,8 +176,8 @@ public class FighterBaseModule : Module
 						
 						// Weight falls off as 1/d^4, so near clusters dominate. Example: a cell at
 						// distance 2 weighs 1/16, one at distance 4 weighs 1/256. At the module's
-						// own cell dist2 is 0 and the weight is infinite.
-						normalizer = 1 / (dist2 * dist2);
+						// own cell dist2 is 0, so the default weight is kept.
+						if (dist2 > 0) normalizer = 1 / (dist2 * dist2);
 						
 						totalNormalizer += n * normalizer;
 						cellXTotal += (i - myCellX) * n * normalizer;
@@ -196,7 +196,7 @@ public class FighterBaseModule : Module
 							
 							pCount += n;
 							
-							normalizer = 1 / (dist2 * dist2);
+							if (dist2 > 0) normalizer = 1 / (dist2 * dist2);
 							
 							totalNormalizer += n * normalizer;
 							cellXTotal += (i - myCellX) * n * normalizer;
