@@ -502,7 +502,7 @@ public class GravityWell : UnitManager
 							b.STIFFNESS = BOND_STIFFNESS;
 						currentChainLength++;
 						}
-						else
+						else if (j > 0)
 						{
 						currentChainLength = 0;
 						chainLengthCap = UnityEngine.Random.Range(minChainLength ,maxChainLength);
@@ -625,6 +625,8 @@ public class GravityWell : UnitManager
 		// the initial delay it counts down within each stunnerWaveDelay period.
 		if (stunnerWaveCount > 0) {
 			int val;
+			if (stunnerWaveDelay <= 30)
+				stunnerWaveDelay = 30; //cap for min stunner attack wave delay at 1/2 a second
 			if (updateCount < stunnerWaveInitialDelay)
 				val = stunnerWaveInitialDelay - updateCount;
 			else
