@@ -117,6 +117,7 @@ public class HistoryPanel : MonoBehaviour
 
         launchButton.SetActive(false);
         loadSavedMissionButton.SetActive(false);
+        changeNameGO.SetActive(false);
         uploadGO.SetActive(false);
         scoreTable.gameObject.SetActive(false);
         missionMakerManager.previewImage.gameObject.SetActive(false);
@@ -139,6 +140,7 @@ public class HistoryPanel : MonoBehaviour
         if (row.notes == string.Empty)
         {
             changeNameInput.text = row.data.name;
+            changeNameGO.SetActive(true);
 
             uploadGO.SetActive(selectedRow.time != 0 && !selectedRow.data.uploaded);
         }
