@@ -215,6 +215,10 @@ public class LandEnergyMine : LandUnitManager
 	public override void DestroyUnit(bool editMode = false){
 
 		GameSpace.instance.landEnergyMines.Remove(this);
+
+		if (landEnergySource != null && landEnergySource.landEnergyMine == this) {
+			landEnergySource.landEnergyMine = null;
+		}
 	
 		if (packSource != null) {
 			packSource.DestroyModule();
