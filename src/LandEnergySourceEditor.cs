@@ -21,8 +21,8 @@ public class LandEnergySourceEditor : MonoBehaviour {
 			int range = 40;
 			float rate = 2.0f;
 
-			int.TryParse(rangeInput.text, out range);
-			float.TryParse(rateInput.text, out rate);
+			if(!int.TryParse(rangeInput.text, out range)) range = 40;
+			if(!float.TryParse(rateInput.text, out rate)) rate = 2.0f;
 
 			u.range = range;
 			u.energyRate = rate;
