@@ -31,6 +31,7 @@ public class LandPack : Poolable {
     {
         LandPack packet;
         packet = GameSpace.instance.landPackPool.GetObject(Vector3.zero, false) as LandPack;
+        packet.Reset();
         packet.transform.localScale = new Vector3(0.4f, 0.4f, 1f);
 
         return packet;
