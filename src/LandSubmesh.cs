@@ -234,8 +234,8 @@ public class LandSubmesh : MonoBehaviour {
 				} else if ((redStruc <= 1000) && (blueStruc > 1000)){
 					if (GameSpace.instance.gameControls.redBuildStrucVisible == true){
 						Uvertex = strucTextureOrigin + new Vector2(0 , (120f)/stripHeight);
-						if (blueStruc >= 1010){
-							Uvertex += new Vector2((blueStruc-1009)*(20f/stripWidth) , 0);
+						if (redStruc >= 10){
+							Uvertex += new Vector2((redStruc-9)*(20f/stripWidth) , 0);
 						} else if (redStruc == 2){
 							Uvertex += new Vector2(180f/stripWidth , 0);
 						} 
@@ -309,9 +309,8 @@ public class LandSubmesh : MonoBehaviour {
 			color = new Color32((byte)255,(byte)255,(byte)255,(byte)255);
 		} else {
 			if (packPathCount > 0){
-				// Path cells shift green by 50 each way; at level 5 the byte cast wraps
-				// bSloped+50.
-				color = new Color32((byte)(bSloped-50),(byte)(bSloped+50),(byte)(bSloped-50),(byte)255);
+				// Path cells shift green by 50 each way; the raised green is capped at 255.
+				color = new Color32((byte)(bSloped-50),(byte)Math.Min(bSloped+50, 255),(byte)(bSloped-50),(byte)255);
 			} else {
 				color = new Color32(bSloped,bSloped,bSloped,(byte)255);
 			}
