@@ -244,9 +244,9 @@ public class LandUnitManager : UnitManager
 		// Link lines to the unit are redrawn only on updates where it has moved.
 		if(transform.position!=lastPosition)
 		{
-			if (landMoveTargets.Count > 0)
+			if (landMoveTargets != null && landMoveTargets.Count > 0)
 				landMoveTargets[0].UpdateLinkLines();
-			if (workingLandMoveTargets.Count > 0)
+			if (workingLandMoveTargets != null && workingLandMoveTargets.Count > 0)
 				workingLandMoveTargets[0].UpdateLinkLines();
 		}
 	}
