@@ -172,7 +172,7 @@ public class LatheWeapon : MonoBehaviour {
 		if(!fired && (fireMode == FIRE_MODE.ON || fireMode == FIRE_MODE.EMITTERS || multiFireMode[1]))
 			fired = FireAtUnit();
 		
-		if(!fired && (fireMode == FIRE_MODE.ON || fireMode == FIRE_MODE.MINES || multiFireMode[3]))
+		if(!fired && (fireMode == FIRE_MODE.ON || fireMode == FIRE_MODE.MINES || multiFireMode[2]))
 			fired = FireAtTicon();
 		
 		if(!fired && (fireMode == FIRE_MODE.ON || fireMode == FIRE_MODE.MINES || multiFireMode[2]))
