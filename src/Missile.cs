@@ -181,9 +181,9 @@ public class Missile : Projectile
         int hits = 0;
         // Scans cells from -2 to +3 around the missile's cell (6x6, offset one cell forward);
         // detonateDistance decides the actual hits.
-        for (int y = -2; y < 4; y++)
+        for (int y = -2; y < 4 && !detonated; y++)
         {
-            for (int x = -2; x < 4; x++)
+            for (int x = -2; x < 4 && !detonated; x++)
             {
                 int cX = cellX + x;
                 int cY = cellY + y;
@@ -219,7 +219,7 @@ public class Missile : Projectile
                 hits = 0;
 
                 List<ParticleBase> vParticles = Particles.instance.virtualParticleGrid[cX + cY * GameSpace.GRID_WIDTH];
-                for (int i = vParticles.Count - 1; i >= 0; i--)
+                for (int i = vParticles.Count - 1; i >= 0 && !detonated; i--)
                 {
                     if (vParticles[i].enemy == enemy)
                         continue;
