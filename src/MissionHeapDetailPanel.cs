@@ -26,6 +26,7 @@ public class MissionHeapDetailPanel : MonoBehaviour
 
     public RawImage mapImage;
     private bool assignedTexture = false;
+    private Vector2 mapImageFrameSize = Vector2.zero;
 
     public RatingWidget ratingWidget;
 
@@ -100,9 +101,12 @@ public class MissionHeapDetailPanel : MonoBehaviour
                 Texture2D mapImageTexture = missionHeapPanel.GetThumbnailCache (mapEntry, false);
 
                 if (mapImageTexture != null) {
-                    // Scales from the current rect size, so each image is fitted into the size
-                    // left by the previous one, not a fixed frame.
-                    Vector2 imageSize = mapImage.rectTransform.GetSize ();
+                    // Scales from the rect size captured before the first image, so each image is
+                    // fitted into a fixed frame.
+                    if (mapImageFrameSize == Vector2.zero) {
+                        mapImageFrameSize = mapImage.rectTransform.GetSize ();
+                    }
+                    Vector2 imageSize = mapImageFrameSize;
 
                     // Landscape images keep the width and portrait or square images keep the
                     // height.
