@@ -78,12 +78,12 @@ public class MissionHeapPanel : MonoBehaviour, ICarouselPanelDataProvider
 					return (desc.IndexOf("#"+x[1], System.StringComparison.OrdinalIgnoreCase) >= 0);
 				}
 				if (f == "TITLE") {
-					// The search uses the whole term, prefix included, so "title:foo" matches only
-					// a title that contains "title:foo" literally.
-					return (title.IndexOf(t, System.StringComparison.OrdinalIgnoreCase) >= 0);
+					// The search uses the text after the prefix, so "title:foo" matches a title
+					// that contains "foo".
+					return (title.IndexOf(x[1], System.StringComparison.OrdinalIgnoreCase) >= 0);
 				}
 				if (f == "DESC") {
-					return (desc.IndexOf(t, System.StringComparison.OrdinalIgnoreCase) >= 0);
+					return (desc.IndexOf(x[1], System.StringComparison.OrdinalIgnoreCase) >= 0);
 				}
 			}
 			// With no known prefix, any substring of the description, author or title counts.
