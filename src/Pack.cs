@@ -176,9 +176,15 @@ public class Pack : Poolable {
 		destination = null;
 		path = null;
 		if(sourceOwnerIsUnitManager) {
-			source = GameSpace.instance.GetUnitByUID(source_UID).packSource;
+			UnitManager sourceUnit = GameSpace.instance.GetUnitByUID(source_UID);
+			if(sourceUnit != null) {
+				source = sourceUnit.packSource;
+			}
 		} else {
-			source = (GameSpace.instance.GetModuleByUID(source_UID) as PortModule).packSource;
+			PortModule sourceModule = GameSpace.instance.GetModuleByUID(source_UID) as PortModule;
+			if(sourceModule != null) {
+				source = sourceModule.packSource;
+			}
 		}
 
 		if(destinationOwnerIsUnitManager) {
