@@ -127,7 +127,7 @@ public class PacketPath : MonoBehaviour
 					lastEndUnitX = eup.x;
 					lastEndUnitY = eup.y;
 					
-					SetPositions(startUnit.GetPosition() + new Vector3(0f, 0f, zBias), endUnit.GetPosition() + new Vector3(0f, 0f, zBias), WIDTH);
+					SetPositions(sup + new Vector3(0f, 0f, zBias), eup + new Vector3(0f, 0f, zBias), WIDTH);
 				}
 			}
 		}
