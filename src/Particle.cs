@@ -1052,6 +1052,10 @@ public class Particle : ParticleBase
                     BARRIER_DELTA_PENALTY = -MAX_DELTA * (1 - Plasma.instance.BLUESPEEDPERCENT);
                 }
             }
+            else
+            {
+                BARRIER_DELTA_PENALTY = 0;
+            }
         }
     }
 
@@ -1222,7 +1226,7 @@ public class Particle : ParticleBase
                     // float.MinValue marks that no point has been picked yet.
                     if (randomTargetObjectPos.x == float.MinValue)
                     {
-                        randomTargetObjectPos = new Vector3((float)(GameSpace.instance.RandDouble() * GameSpace.GRID_WIDTH), (float)(GameSpace.instance.RandDouble() * GameSpace.GRID_HEIGHT), 0);
+                        randomTargetObjectPos = new Vector3((float)(GameSpace.instance.RandDouble() * GameSpace.GAMESPACE_WIDTH), (float)(GameSpace.instance.RandDouble() * GameSpace.GAMESPACE_HEIGHT), 0);
                     }
                     targetPos = randomTargetObjectPos;
                 }
@@ -1416,7 +1420,7 @@ public class Particle : ParticleBase
                             {
                                 separation = (GameSpace.GRID_SIZE - distance) / distance;
                             }
-                            position = new Vector3(position.x + diffX * 4 * separation, vp.position.y + diffY * 4 * separation);
+                            position = new Vector3(position.x + diffX * 4 * separation, position.y + diffY * 4 * separation);
                         }
                         else
                         {
