@@ -259,7 +259,7 @@ public class ParticleGrabberModule : Module
 	private void SetFieldCell(int i, int j, float deltaX, float deltaY, bool deploy)
 	{
 		// Cell invalid.
-		if(i < 0 || j < 0 || i >= GameSpace.GRID_WIDTH || j >= GameSpace.GRID_HEIGHT) return;
+		if(i < 0 || j < 0 || i >= GameSpace.GRID_MODULEGRIDWIDTH || j >= GameSpace.GRID_MODULEGRIDHEIGHT) return;
 		
 		// Fields from several modules add into one cell, so deploy adds and undeploy subtracts the
 		// same vector.
