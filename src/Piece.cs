@@ -342,8 +342,8 @@ public class Piece : MonoBehaviour, IPacketPathConnectable, IPacketReceiver {
         int halfHeight = height / 2;
         Tuple<int, int> pos = this.piecePosition;
         //In cases of even numbered wdith or height, this creates a bias towards the top left
-        for (int y = pos.Item2 - halfHeight; y <= (pos.Item2) + halfHeight; y++) {
-            for (int x = pos.Item1 - halfWidth; x <= (pos.Item1) + halfWidth; x++) {
+        for (int y = pos.Item2 - halfHeight; y < (pos.Item2) - halfHeight + height; y++) {
+            for (int x = pos.Item1 - halfWidth; x < (pos.Item1) - halfWidth + width; x++) {
                     if(set) {
                         GameSpace.instance.pieceGrid[x + y * GameSpace.PIECE_GRIDWIDTH] = this;
                     } else {
