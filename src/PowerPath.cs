@@ -146,9 +146,12 @@ public class PowerPath : MonoBehaviour
 		}
 		else
 		{
-			// Positions are read before the null check, so both units must be set in this mode.
-			sup = this.startUnit.transform.localPosition;
-			eup = this.endUnit.transform.localPosition;
+			// Positions are read only when both units are set.
+			if (this.startUnit != null && this.endUnit != null)
+			{
+				sup = this.startUnit.transform.localPosition;
+				eup = this.endUnit.transform.localPosition;
+			}
 
 			// Only the start colour is compared here; an end-colour-only change does not redraw.
 			if (this.startUnit != null && this.endUnit != null &&
