@@ -922,7 +922,7 @@ public class ProceduralMap
 					
 					// color based on land height
 					pixel = manager.landTextureStrip.GetPixel(sx, sy);
-					ColorTransformPixel(ref pixel, 1 + ((val - 1) / 4));
+					ColorTransformPixel(ref pixel, 1 + ((val - 1) / 4.0f));
 				}
 
 				tex2.SetPixel(x, y, pixel);
