@@ -241,9 +241,9 @@ public class Projectile : UnitManager
             }
         }
 
-        // The loop runs i < LARGE_ARRAY_R, so ring LARGE_ARRAY_R itself is never scanned. Ring i
+        // The loop runs i <= LARGE_ARRAY_R, so ring LARGE_ARRAY_R itself is scanned too. Ring i
         // covers the top and bottom rows in full, then the side columns without their corners.
-        for (int i = 1; i < LARGE_ARRAY_R; i++)
+        for (int i = 1; i <= LARGE_ARRAY_R; i++)
         {
             for (int x = centerX - i; x <= centerX + i; x++)
             {
@@ -351,8 +351,8 @@ public class Projectile : UnitManager
         }
 
 
-        // The fine cell was chosen from a projectile that passed every filter. The pick below,
-        // though, only rechecks the enemy flag and ignores the other filters.
+        // The fine cell was chosen from a projectile that passed every filter. The pick below
+        // rechecks those filters, except the per-cell terrain line of sight.
         if (chosenX > -1)
         {
             List<Projectile> list = GameSpace.instance.projectileGrid[chosenX + (chosenY * GameSpace.GRID_WIDTH)];
@@ -367,8 +367,18 @@ public class Projectile : UnitManager
             for (int i = 0; i < sz; i++)
             {
                 Projectile p = list[i];
-                if (p.enemy == lookForEnemy)
+                if (p.enemy == lookForEnemy && !p.dead
+                    && !(untargeted && p.targeting.Count >= p.health)
+                    && (ptype == null || ptype.Equals(p.GetType()))
+                    && (p.projectileTarget == null || p.projectileTarget.dead)
+                    && (!particleBeamMode || (p is Missile && !((Missile)p).AtMaxSpeedPenalty()) || (p is Fighter && ((Fighter)p).energyStore > 0f)))
                 {
+                    Vector2 ppos = new Vector2(p.transform.position.x, p.transform.position.y);
+                    Vector2 plast = new Vector2(p.lastPosition.x, p.lastPosition.y);
+                    if (maxLineRange2 > 0 && (plast == ppos || MyMath.DistanceFromPointToLine(new Vector2((cellX * GameSpace.GRID_SIZE) + GameSpace.GRID_SIZEHALF, (cellY * GameSpace.GRID_SIZE) + GameSpace.GRID_SIZEHALF), ppos, plast) > maxLineRange2))
+                    {
+                        continue;
+                    }
                     float px = p.transform.position.x - pos.x;
                     float py = p.transform.position.y - pos.y;
                     float pD = (px * px + py * py);
