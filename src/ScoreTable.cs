@@ -337,6 +337,10 @@ public class ScoreTable : MonoBehaviour
             playCount = data.playCount;
             lastPlayed = data.lastPlayed;
         }
+        else
+        {
+            return;
+        }
 
         SubmitScore(GameSpace.instance.CombinedGUID, GameSpace.instance.title, MainMenu.VERSION, FileManager.GetKey(),
                    enteredText, groupText, data.lastCompletionTime, playCount, lastPlayed);
