@@ -253,8 +253,8 @@ public class Ship : UnitManager
             }
         }
 
-        // As in the projectile search, ring LARGE_ARRAY_R itself is never scanned.
-        for (int i = 1; i < LARGE_ARRAY_R; i++)
+        // Rings 1 through LARGE_ARRAY_R are scanned.
+        for (int i = 1; i <= LARGE_ARRAY_R; i++)
         {
             for (int x = centerX - i; x <= centerX + i; x++)
             {
