@@ -718,9 +718,8 @@ public class ShipBrowserPanel : MonoBehaviour
 	{
 		pageCount = Mathf.CeilToInt((float)shipsViewing.Count / (float)SHIPS_PER_PAGE);
 
-		// With an empty list pageCount is 0, so the first check sets the page to -1 and the second
-		// puts it back to 0.
-		if (currentPage > pageCount - 1) { currentPage = pageCount - 1;	ShowShipPage(); }
+		// With an empty list pageCount is 0, so the first check clamps the page to 0.
+		if (currentPage > pageCount - 1) { currentPage = Mathf.Max(pageCount - 1, 0);	ShowShipPage(); }
 		if (currentPage < 0) { currentPage = 0; ShowShipPage(); }
 	}
 	public void IncreasePage()
