@@ -109,7 +109,9 @@ public class ShipControlPanel : MonoBehaviour
 			{
 				// enemy ship(s) selected, don't show ship control panel
 				titleText.SetActive(true);
-				// Returning here leaves the amp gem row as it was; this path does not hide it.
+				// The amp gem row is hidden too before returning.
+				ampGemButton.SetActive(false);
+				ampGemReleaseGO.SetActive(false);
 				return;
 			}
 		}
