@@ -353,9 +353,9 @@ public class ShipGhostDisplay : MonoBehaviour
         float s = Mathf.Sin(angle);
         float c = Mathf.Cos(angle);
 
-        for (int y = 0; y < height; y++)
+        for (int y = -1; y <= height; y++)
         {
-            for (int x = 0; x < width; x++)
+            for (int x = -1; x <= width; x++)
             {
                 int hullType = 0;
 
