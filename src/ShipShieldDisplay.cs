@@ -287,12 +287,33 @@ public class ShipShieldDisplay : MonoBehaviour
 
     public void SetQuadColor(int i, int j, Color32 c)
     {
-        dirty = true;
-        int qi = i + j * width;
+        int qi = QuadIndex(i, j);
+        if (qi < 0) return;
         colors[qi * 4] = c;
         colors[qi * 4 + 1] = c;
         colors[qi * 4 + 2] = c;
         colors[qi * 4 + 3] = c;
+        lmesh.colors32 = colors;
+    }
+
+    /// <summary>
+    /// Maps a hull cell to its quad index using the same filter and order as CreateQuads, or -1 if
+    /// the cell has no quad.
+    /// </summary>
+    private int QuadIndex(int i, int j)
+    {
+        int qi = 0;
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                HullSection h = shipPlan.GetHullSections()[x, y];
+                bool intact = shipPlan.hullPlan[x, y] != 0 && h != null && h.dead == false && h.isBuilding == false;
+                if (x == i && y == j) return intact ? qi : -1;
+                if (intact) qi++;
+            }
+        }
+        return -1;
     }
 
     /// <summary>
