@@ -33,7 +33,8 @@ public class StoreBarManager : MonoBehaviour {
             podText.text = ((int)GameSpace.instance.landEnergyPodEnergy).ToString();
         }
         else {
-            // Only the pod text is hidden here.
+            // The pod text is hidden and the pod bar is shrunk to zero width here.
+            podImage.rectTransform.sizeDelta = new Vector2(0.0f, podImage.rectTransform.sizeDelta.y);
             if (podText.gameObject.activeSelf) {
                 podText.gameObject.SetActive(false);
             }
