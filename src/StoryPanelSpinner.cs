@@ -251,8 +251,8 @@ public class StoryPanelSpinner : MonoBehaviour
 		int diff = currentSlot >= fromCurrentSlot ? (currentSlot - fromCurrentSlot) : (N - fromCurrentSlot + currentSlot);
 		
 		// Limits how far currentSlot may run ahead of the angle on screen: the step goes ahead
-		// only while diff < N/2 - 1, e.g. 0..2 for N = 8.
-		if(diff >= N / 2 - 1)
+		// only while diff < max(1, N/2 - 1), e.g. 0..2 for N = 8 and 0 for N = 3.
+		if(diff >= Mathf.Max(1, N / 2 - 1))
 			return;
 
 		// A spin from momentum is stopped and the slot resynced to the angle on screen before
@@ -278,7 +278,7 @@ public class StoryPanelSpinner : MonoBehaviour
 
 		int diff = currentSlot <= fromCurrentSlot ? (fromCurrentSlot - currentSlot) : (N - currentSlot + fromCurrentSlot);
 
-		if(diff >= N / 2 - 1)
+		if(diff >= Mathf.Max(1, N / 2 - 1))
 			return;
 
 		if(Mathf.Abs(momentum) > slowDown) {
