@@ -118,10 +118,10 @@ public class Struc : MonoBehaviour {
 		int X2 = int.MaxValue;
 		int Y2 = int.MaxValue;
 
-		// R/LARGEGRID_CELLSIZE is integer division, so the ceiling has no effect. For example,
-		// with R=10 and a cell size of 4, searchLR is 2. Blocks at the far edge are still reached
-		// because the loop runs from -searchLR to +searchLR inclusive.
-		int searchLR = Mathf.CeilToInt(R/GameSpace.LARGEGRID_CELLSIZE);
+		// R is divided as a float so the ceiling rounds up. For example, with R=10 and a cell
+		// size of 4, searchLR is 3. Blocks at the far edge are reached because the loop runs
+		// from -searchLR to +searchLR inclusive.
+		int searchLR = Mathf.CeilToInt((float)R/GameSpace.LARGEGRID_CELLSIZE);
 		int startLX = startX/GameSpace.LARGEGRID_CELLSIZE;
 		int startLY = startY/GameSpace.LARGEGRID_CELLSIZE;
 
