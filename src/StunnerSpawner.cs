@@ -119,7 +119,11 @@ public class StunnerSpawner : UnitManager {
             if (updateCount < firstFireTime)
                 diff = firstFireTime - updateCount;
             else
+            {
+                if (stunnerWaveDelay <= 30)
+                    stunnerWaveDelay = 30;
                 diff = stunnerWaveDelay - ((updateCount - firstFireTime) % stunnerWaveDelay);
+            }
 
 			// The countdown divides ticks by 30, so 3600 ticks show as 120 seconds.
 			SetInGameText("Stunner\n[" + stunnerWaveCount + " in " + GameSpace.GetTimeStringSeconds(diff / 30f, false) + " sec]");
