@@ -144,10 +144,12 @@ public class TiconParticleBurst : UnitManager {
             destroyOnZeroHealth = true;
             bool d = base.Damage(amt);
             // Add Event
-            if (enemy) {
-                GameEventManager.instance.AddEventAtPixel(GameEventManager.EVENT_TYPE.GOOD, "ENEMY DERELICT DESTROYED", transform.position);
-            } else {
-                GameEventManager.instance.AddEventAtPixel(GameEventManager.EVENT_TYPE.BAD, "DERELICT STRUCTURE DESTROYED", transform.position);
+            if (d) {
+                if (enemy) {
+                    GameEventManager.instance.AddEventAtPixel(GameEventManager.EVENT_TYPE.GOOD, "ENEMY DERELICT DESTROYED", transform.position);
+                } else {
+                    GameEventManager.instance.AddEventAtPixel(GameEventManager.EVENT_TYPE.BAD, "DERELICT STRUCTURE DESTROYED", transform.position);
+                }
             }
             return d;
         } else if (latheFlips) {
