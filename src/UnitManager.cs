@@ -1590,8 +1590,8 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 		float cos = Mathf.Cos(angle);
 		float sin = Mathf.Sin(angle);
 
-		int i = gameSpaceX;
-		int j = gameSpaceY;
+		int i = moduleGridX;
+		int j = moduleGridY;
 		// The field vector is re-laid only when the unit enters a new cell. The exact cos/sin that
 		// were added are kept, so undeploy subtracts the same amount.
 		if (deployedDragFieldX != i || deployedDragFieldY != j)
@@ -1610,7 +1610,7 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 	}
 	public static bool SetFieldCell(int i, int j, float deltaX, float deltaY, bool deploy, bool enemy)
 	{
-		if (i < 0 || j < 0 || i >= GameSpace.GRID_WIDTH || j >= GameSpace.GRID_HEIGHT)
+		if (i < 0 || j < 0 || i >= GameSpace.GRID_MODULEGRIDWIDTH || j >= GameSpace.GRID_MODULEGRIDHEIGHT)
 		{
 			return false;
 		}
@@ -1890,8 +1890,8 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 	//clone values from this unit over to that unit
 	public virtual void CloneUnitSettings(UnitManager um)
 	{
-		um.isGoal = isGoal;
 		um.enemy = enemy;
+		um.isGoal = isGoal;
 		um.moveSpeed = moveSpeed;
 		um.MAX_ENERGY = MAX_ENERGY;
 		um.energyStore = energyStore;
@@ -2297,11 +2297,6 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 			GameSpace.instance.unitUIDTable[UID] = this;
 		}
 
-		if ((tag as TagCompound).Contains("iG"))
-		{
-			isGoal = ((byte) tag["iG"] == 0 ? false : true);
-		}
-
 		if ((tag as TagCompound).Contains("ipG"))
 		{
 			isPlayerGoal = ((byte)tag["ipG"] == 0 ? false : true);
@@ -2314,6 +2309,11 @@ public class UnitManager:MonoBehaviour, ICoreHolder
 		if (((TagCompound) tag).Contains("e"))
 		{
 			enemy = ((byte) tag["e"] == 0 ? false : true);
+		}
+
+		if ((tag as TagCompound).Contains("iG"))
+		{
+			isGoal = ((byte) tag["iG"] == 0 ? false : true);
 		}
 
 		moveSpeed = (float) tag["ms"];
