@@ -83,8 +83,8 @@ public class UnitPackReceiver : PackReceiver {
 			if(unit.energyStore > unit.MAX_ENERGY) {
 				unit.energyStore = unit.MAX_ENERGY;
 			} 
-			// Counts as filled when within one unit of MAX_ENERGY, matching the request cutoff.
-			if(unit.energyStore >= unit.MAX_ENERGY - 0.999f) {
+			// Counts as filled once the store is past the request cutoff, matching the request cutoff.
+			if(unit.energyStore > unit.MAX_ENERGY - 0.001f) {
 				unit.EnergyFilled();
 			}
 		}
