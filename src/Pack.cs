@@ -31,6 +31,7 @@ public class Pack : Poolable {
 
 	public static Pack GetPackForLoad() {
 		Pack p = GameSpace.instance.packPool.GetObject(Vector3.zero, false) as Pack;
+		p.Reset();
 		p.transform.localScale = new Vector3(0.6f, 0.6f, 1f);
 		return p;
 	}
