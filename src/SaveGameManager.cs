@@ -1305,7 +1305,8 @@ public class SaveGameManager
             int length = reader.ReadInt32();
             GZipInputStream inStream = new GZipInputStream(file);
             inArray = new byte[length];
-            inStream.Read(inArray, 0, inArray.Length);
+            int got = 0, n;
+            while (got < length && (n = inStream.Read(inArray, got, length - got)) > 0) got += n;
             inStream.Close();
         }
         catch (Exception e)
