@@ -220,4 +220,19 @@ public class CrplTests : IDisposable
         Assert.Contains("line 2", message);
         Assert.Contains("if", message);
     }
+
+    [Fact]
+    public void ImageScaleAndBondLengthWordsPopOnlyTheirArguments()
+    {
+        // No unit -1 and no bond -1: the image getters push a blank, the bond getter nothing.
+        CrplCore core = Run(
+            "7 -1 \"main\" getimagescalex pop ->x\n" +
+            "8 -1 \"main\" getimagescaley pop ->y\n" +
+            "9 -1 getbondlength ->gl\n" +
+            "10 -1 2.5 setbondlength ->sl");
+        Assert.Equal(7, Int(core, "x"));
+        Assert.Equal(8, Int(core, "y"));
+        Assert.Equal(9, Int(core, "gl"));
+        Assert.Equal(10, Int(core, "sl"));
+    }
 }
