@@ -235,4 +235,17 @@ public class CrplTests : IDisposable
         Assert.Equal(9, Int(core, "gl"));
         Assert.Equal(10, Int(core, "sl"));
     }
+
+    [Fact]
+    public void SavedScriptResumesAfterItsDelayWithTheStackInOrder()
+    {
+        CrplCore core = Run("7 2 1 delay sub ->d");
+        TagCompound saved = core.WriteData();
+        UnitManager um = Unit("test.prpl");
+        CrplCore loaded = um.GetCrplCores()[0];
+        loaded.ReadData(saved);
+        um.GameUpdate();    // the delay's tick
+        um.GameUpdate();
+        Assert.Equal(5, Int(loaded, "d"));
+    }
 }
