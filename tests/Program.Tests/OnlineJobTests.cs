@@ -184,4 +184,14 @@ public class OnlineJobTests : ServerJobTest
         string shown = RunUntil("frames 1\nshow Canvas/MainMenuPanel/AdPanel", "\"Acme Corp\"");
         Assert.Contains("corpText  \"Acme Corp\"", shown);
     }
+
+    [Fact]
+    public void ExchangeTitleFilterSearchesTheTextAfterThePrefix()
+    {
+        server.AddMap("Ann", "Big One", 300, 300, "Large", "7", ExchangeMap("2Story"), null);
+        server.AddMap("Bob", "Red Shift", 120, 80, "Small", "8", ExchangeMap("1Story"), null);
+        string shown = StartHarness.Start("frames 60\n" + OpenGrid + "set " + Filters + "textInput title:red\nclick " + Filters + "ApplyButton\nframes 10\nshow " + Grid + "boxContainer");
+        Assert.Contains("\"Red Shift\"", shown);
+        Assert.DoesNotContain("Big One", shown);
+    }
 }
