@@ -194,4 +194,21 @@ public class OnlineJobTests : ServerJobTest
         Assert.Contains("\"Red Shift\"", shown);
         Assert.DoesNotContain("Big One", shown);
     }
+
+    [Fact]
+    public void CorporateNameViewerClearsTheCeoOfRowsLeftEmpty()
+    {
+        const string Viewer = "Canvas/CorporateNamePanel/CNViewerPanel";
+        File.WriteAllText(Path.Combine(folder, "cn.xml"), "<cns><cn key=\"K1\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Acme Corp\" ceo=\"Ann\" ts=\"0\" />" +
+            "<cn key=\"K2\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Zeta Works\" ceo=\"Bob\" ts=\"0\" /></cns>");
+        StartHarness.Start("frames 60\nclick Canvas/MainMenuPanel/MenuButtons/CorporateNameButton\nclick " + Viewer + "/RefreshButton");
+        Assert.Contains("\"Zeta Works\"", RunUntil("frames 1\nshow " + Viewer, "\"Zeta Works\""));
+        // A refresh with fewer corporations blanks the rows left over, their CEO too.
+        File.WriteAllText(Path.Combine(folder, "cn.xml"), "<cns><cn key=\"K3\" gamekey=\"\" logo=\"" + Logo() + "\" name=\"Omega Ltd\" ceo=\"Cy\" ts=\"0\" /></cns>");
+        StartHarness.Run("click " + Viewer + "/RefreshButton");
+        string shown = RunUntil("frames 1\nshow " + Viewer, "\"Omega Ltd\"");
+        Assert.Contains("ceoText  \"Cy\"", shown);
+        Assert.DoesNotContain("\"Ann\"", shown);
+        Assert.DoesNotContain("\"Bob\"", shown);
+    }
 }
