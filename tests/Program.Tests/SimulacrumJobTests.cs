@@ -78,4 +78,13 @@ public class SimulacrumJobTests : ServerJobTest
         Assert.Contains("titleText  \"Blue Lagoon\"", shown);
         Assert.Equal(code, GameSettings.missionMakerData);
     }
+
+    // With no row selected the rename control is hidden (its click would rename no row).
+    [Fact]
+    public void SimulacrumHistoryHidesRenameWithoutASelectedRow()
+    {
+        string shown = StartHarness.Start("frames 60\n" + Open + "set " + Maker + "/HistoryTab true\nframes 2\nshow " + History);
+        Assert.Contains("HistoryPanel", shown);
+        Assert.DoesNotContain("changeNameGO", shown);
+    }
 }
