@@ -329,4 +329,14 @@ public class PlayJobTests
         }
         Assert.Equal("", errors.ToString());
     }
+
+    // A module taken in the opening's loadout editor and put back (entering hull edit returns it) adds no
+    // module to the stock once applied.
+    [Fact]
+    public void ReturnedLoadoutModuleAddsNoStock()
+    {
+        string shown = StartHarness.Start(Launch + "\nclick " + Loadout + "/laserInventoryButton\nclick " + Loadout + "/hullEditPanel/editHullButton\n" +
+            "click " + Loadout + "/hullEditPanel/editSubpanel/DoneButton\nclick " + Loadout + "/applyButton\nshow " + Loadout + "/laserInventoryButton");
+        Assert.Contains("AmtText  \"0\"", shown);
+    }
 }
