@@ -193,4 +193,19 @@ public class MakingJobTests
         Assert.Contains("message  \"Welcome, commander.\"", shown);
         Assert.Contains("maxHealthInput  \"50\"", shown);
     }
+
+    // Clearing custom image 60 (a 64 px slot) leaves image 61 beside it in the atlas.
+    [Fact]
+    public void ClearedCustomImageLeavesItsNeighbour()
+    {
+        CreateMap("Epsilon");
+        const string Box = "UICanvas/CustomImagesPanel/Group0/CustomImageBox(Clone)";
+        Texture2D red = new Texture2D(64, 64);
+        red.SetPixels(0, 0, 64, 64, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(Color.red, 64 * 64)));
+        string png = FileManager.GetBaseDataDir() + "red64.png";
+        File.WriteAllBytes(png, red.EncodeToPNG());
+        StartHarness.Run("click " + Panes + "/CustomImagesPanelButton\nclick \"" + Box + "#62/SelectButton\"\npick " + png + "\n" +
+            "click \"" + Box + "#61/ClearButton\"");
+        Assert.Equal(Color.red, GameSpace.instance.customImageAtlas.GetPixel(80, 214));   // in the atlas at image 61's place
+    }
 }
