@@ -339,4 +339,13 @@ public class PlayJobTests
             "click " + Loadout + "/hullEditPanel/editSubpanel/DoneButton\nclick " + Loadout + "/applyButton\nshow " + Loadout + "/laserInventoryButton");
         Assert.Contains("AmtText  \"0\"", shown);
     }
+
+    // The build panel's ship set down with its hull right beside the HQ's (one cell lower than J5's place)
+    // is refused: a ship needs a cell of clearance.
+    [Fact]
+    public void ShipTouchingTheHQIsNotPlaced()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 608\nkey Mouse0\nframes 30");
+        Assert.Single(GameSpace.instance.commandModules);
+    }
 }
