@@ -396,8 +396,8 @@ public class Ship : UnitManager
         {
             if (chosenIsVirtualPart)
             {
-                // The final pick within the cell ignores untargeted, line of sight and
-                // onlyEnemyShip. It rechecks only the enemy flag, using the exact world position.
+                // The final pick within the cell rechecks the filters, except the per-cell terrain
+                // line of sight, using the exact world position.
                 List<ParticleBase> list = Particles.instance.virtualParticleGrid[chosenX + (chosenY * GameSpace.GRID_WIDTH)];
 
                 int sz = list.Count;
@@ -410,7 +410,9 @@ public class Ship : UnitManager
                     // The as-cast yields null for an entry that is not a VirtualParticle, and
                     // reading p.enemy on that null throws.
                     VirtualParticle p = list[i] as VirtualParticle;
-                    if (p.enemy == lookForEnemy)
+                    if (p.enemy == lookForEnemy && !p.dead
+                        && !(untargeted && p.holder as UnitManager == null && p.targeting.Count >= p.health)
+                        && (!onlyEnemyShip || (p.commandModule != null && p.commandModule.enemy == lookForEnemy)))
                     {
                         float px = p.position.x - pos.x;
                         float py = p.position.y - pos.y;
@@ -436,7 +438,7 @@ public class Ship : UnitManager
                 for (int i = 0; i < sz; i++)
                 {
                     Particle p = list[i] as Particle;
-                    if (p.enemy == lookForEnemy)
+                    if (p.enemy == lookForEnemy && !p.dead && !(untargeted && p.targeting.Count >= p.health))
                     {
                         float px = p.position.x - pos.x;
                         float py = p.position.y - pos.y;
