@@ -378,7 +378,7 @@ public class MK7Module : Module
 	/// </summary>
 	private void CalculateParticlePie(int FIRE_RANGE)
 	{
-		int includeRadius = Mathf.CeilToInt((float) (FIRE_RANGE / GameSpace.LARGEGRID_CELLSIZE));
+		int includeRadius = Mathf.CeilToInt((float) FIRE_RANGE / GameSpace.LARGEGRID_CELLSIZE);
 		for (int i=0; i<PARTICLE_PIE_SLICES; i++)
 		{
 			particlePie[i] = 0;
