@@ -348,4 +348,15 @@ public class PlayJobTests
         StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nclick \"" + Slot + "\"\nmouse 852 608\nkey Mouse0\nframes 30");
         Assert.Single(GameSpace.instance.commandModules);
     }
+
+    // A target search reaches the outer ring of coarse cells: from cell 5 (the last cell of coarse
+    // cell 1) a particle two cells away sits in coarse cell 2, inside the radius 2.
+    [Fact]
+    public void ShipTargetSearchFindsAParticleInTheOuterCoarseRing()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        Particle p = Particles.instance.CreateParticleGameSpaceCoords(7, 5, Vector3.zero, Particle.ParticleType.FREE, false, null);
+        Vector3 at = new Vector3(5 * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 5 * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0);
+        Assert.Same(p, Ship.FindNearestEnemy(at, 2, false, true));
+    }
 }
