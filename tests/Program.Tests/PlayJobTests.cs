@@ -359,4 +359,17 @@ public class PlayJobTests
         Vector3 at = new Vector3(5 * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 5 * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0);
         Assert.Same(p, Ship.FindNearestEnemy(at, 2, false, true));
     }
+
+    // A wall search reaches the next coarse cell: from cell 2 (the last cell of coarse cell 0) a
+    // built wall at cell 4 lies inside the radius 2.
+    [Fact]
+    public void WallSearchFindsABuiltCellInTheNextCoarseCell()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        GameSpace.instance.redStruc.SetStruc(4, 2, 1001);
+        int x, y;
+        GameSpace.instance.redStruc.GetNearestStruc(2, 2, 2, true, out x, out y);
+        Assert.Equal(4, x);
+        Assert.Equal(2, y);
+    }
 }
