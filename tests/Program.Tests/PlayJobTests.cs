@@ -372,4 +372,28 @@ public class PlayJobTests
         Assert.Equal(4, x);
         Assert.Equal(2, y);
     }
+
+    // A derelict that the lathe destroys reports its destruction once it is destroyed, not on a hit.
+    [Fact]
+    public void DerelictReportsDestroyedOnlyWhenDestroyed()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        TiconParticleBurst t = (TiconParticleBurst)GameSpace.instance.gameControls.CreateTiconParticleBurst(20, 30);
+        t.latheDestroys = true;
+        t.health = 10;
+        StringWriter log = new StringWriter();
+        TextWriter stdout = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            t.Damage(1);
+            Assert.DoesNotContain("DESTROYED", log.ToString());
+            t.Damage(20);
+            Assert.Contains("DERELICT STRUCTURE DESTROYED", log.ToString());
+        }
+        finally
+        {
+            Console.SetOut(stdout);
+        }
+    }
 }
