@@ -176,7 +176,7 @@ public class Phasic : Poolable {
 	/// </summary>
 	bool SetFieldCell(int i, int j, float deltaX, float deltaY, bool deploy) {
 
-		if(i < 0 || j < 0 || i >= GameSpace.GRID_WIDTH || j >= GameSpace.GRID_HEIGHT) {
+		if(i < 0 || j < 0 || i >= GameSpace.GRID_MODULEGRIDWIDTH || j >= GameSpace.GRID_MODULEGRIDHEIGHT) {
 			return false;
 		}
 
