@@ -396,4 +396,33 @@ public class PlayJobTests
             Console.SetOut(stdout);
         }
     }
+
+    // A stunner wave delay of 0 (the emitter's and the stunner spawner's editors take it) is raised to the
+    // half-second minimum before the wave countdown divides by it: the mission plays on without an error.
+    [Fact]
+    public void ZeroStunnerWaveDelayPlaysWithoutErrors()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        StunnerSpawner spawner = (StunnerSpawner)GameSpace.instance.gameControls.CreateStunnerSpawner(30, 30);
+        spawner.stunnerWaveInitialDelay = 0;
+        spawner.stunnerWaveDelay = 0;
+        foreach (GravityWell emitter in GameSpace.instance.emitters)
+        {
+            emitter.stunnerWaveCount = 1;
+            emitter.stunnerWaveInitialDelay = 0;
+            emitter.stunnerWaveDelay = 0;
+        }
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            StartHarness.Run("frames 5");
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.Equal("", errors.ToString());
+    }
 }
