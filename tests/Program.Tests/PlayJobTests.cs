@@ -425,4 +425,22 @@ public class PlayJobTests
         }
         Assert.Equal("", errors.ToString());
     }
+
+    // A unit set to the enemy side and made a mission goal (as the editor's common settings do) is still a
+    // goal enemy after the game is saved and loaded.
+    [Fact]
+    public void EnemyGoalUnitStaysAGoalAfterSaveAndLoad()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        UnitManager unit = GameSpace.instance.gameControls.CreateTotem(40, 30);
+        unit.enemy = true;
+        unit.isGoal = true;
+        int uid = unit.UID;
+        GameSpace game = GameSpace.instance;
+        StartHarness.Run("frames 2\nclick UICanvas/GameControls/MenuButton\nset " + Menu + "/saveGameInputField goalsave\nclick " + Menu + "/SaveButton\n" +
+            "click " + Menu + "/LoadButton\nframes 30");
+        Assert.NotSame(game, GameSpace.instance);
+        Assert.Contains(GameSpace.instance.goalEnemies, o => o is Totem && ((Totem)o).UID == uid);
+        File.Delete(SavesDir() + "goalsave.pf1");
+    }
 }
