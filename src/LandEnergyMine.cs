@@ -223,6 +223,10 @@ public class LandEnergyMine : LandUnitManager
 		if (packSource != null) {
 			packSource.DestroyModule();
 		}
+
+		if (phalanxGun != null){
+			phalanxGun.DestroyUnit(false);
+		}
 		
 		base.DestroyUnit(editMode);
 
