@@ -48,8 +48,8 @@ public class PieceGhost : MonoBehaviour {
         int halfHeight = height / 2;
         Tuple<int, int> pos = piecePosition;
         //In cases of even numbered wdith or height, this creates a bias towards the top left
-        for (int y = pos.Item2 - halfHeight; y <= (pos.Item2) + halfHeight; y++) {
-            for (int x = pos.Item1 - halfWidth; x <= (pos.Item1) + halfWidth; x++) {
+        for (int y = pos.Item2 - halfHeight; y < (pos.Item2) - halfHeight + height; y++) {
+            for (int x = pos.Item1 - halfWidth; x < (pos.Item1) - halfWidth + width; x++) {
                 if (x < 0 || y < 0 || x >= GameSpace.PIECE_GRIDWIDTH || y >= GameSpace.PIECE_GRIDHEIGHT) {
                     return false;
                 }
