@@ -443,4 +443,38 @@ public class PlayJobTests
         Assert.Contains(GameSpace.instance.goalEnemies, o => o is Totem && ((Totem)o).UID == uid);
         File.Delete(SavesDir() + "goalsave.pf1");
     }
+
+    // An omni saved while it lands (its emptied move list is not written) lands after the load
+    // without an error. Land is raised at its target (1Story has none) with the editor's brush.
+    [Fact]
+    public void AnOmniSavedWhileLandingLandsAfterLoad()
+    {
+        Func<int, int, string> cell = (cx, cy) =>
+        {
+            Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
+            return "mouse " + (int)p.x + " " + (int)p.y + "\n";
+        };
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        StartHarness.Run(cell(26, 23) + "call UICanvas/GameControls CreateLands 2 9\nclick UICanvas/GameControls/omniBuildButton\n" +
+            cell(16, 18) + "key Mouse0\nkey Escape\nframes 900\n" + cell(16, 18) + "key Mouse0\n" + cell(26, 23) + "key Mouse0\nkey Escape");
+        LandOmni omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
+        for (int i = 0; i < 600 && omni.currentLandUnitState != LandUnitManager.LAND_UNIT_STATE.LANDING; i++)
+            StartHarness.Run("frames 1");
+        StartHarness.Run("key F5\nframes 1\nkey F8\nframes 30\nclick UICanvas/OpeningPanel/StartButton");
+        omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
+        Assert.Equal(LandUnitManager.LAND_UNIT_STATE.LANDING, omni.currentLandUnitState);
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            StartHarness.Run("frames 60");
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.Equal("", errors.ToString());
+        Assert.Equal(LandUnitManager.LAND_UNIT_STATE.LANDED, omni.currentLandUnitState);
+    }
 }
