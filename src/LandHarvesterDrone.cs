@@ -401,8 +401,9 @@ public class LandHarvesterDrone : UnitManager
 		if ((tag as NBT.Tags.TagCompound).Contains("ca"))
 		{
 			float[] ca = (float[])tag["ca"];
-			// Stack(IEnumerable) pushes in array order, and ToArray gives top first, so a save and
-			// load round trip reverses cargo order.
+			// Stack(IEnumerable) pushes in array order, and ToArray gives top first, so the array is
+			// reversed to restore the saved order.
+			System.Array.Reverse(ca);
 			this.cargo = new Stack<float>(ca);
 		}
 		else
