@@ -104,7 +104,11 @@ public static partial class Scenes
         else if (field == "cargoDronePrefab")
             go.GetComponent<UnitManager>().hasEnergyBar = true;
         else if (field == "emitterPrefab" || field == "energySourcePrefab")
+        {
             go.AddComponent<SimpleTKLoopAnimator>();
+            if (field == "emitterPrefab")
+                go.GetComponent<GravityWell>().emitterController.gameObject.AddComponent<tk2dSprite>();   // dimmed below full efficiency
+        }
         else if (field == "commonUnitPrefab")
         {
             GameObject image = go.GetComponent<CommonUnit>().customImagePrefab;
