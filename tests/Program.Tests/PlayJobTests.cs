@@ -31,6 +31,13 @@ public class PlayJobTests
         return FileManager.GetSavesDir("1Story", GameSpace.CATEGORY.STORY, false);
     }
 
+    // The mouse moved onto a cell of the running mission.
+    static string MouseAt(int cx, int cy)
+    {
+        Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
+        return "mouse " + (int)p.x + " " + (int)p.y + "\n";
+    }
+
     // The count the mission's unit script shows as its text ("ticks N"), one a game tick.
     static int Ticks(string shown)
     {
@@ -146,11 +153,7 @@ public class PlayJobTests
         // Play goes on; an omni from the omni button, placed at cell 16,18 (a second is not placed over it: its
         // ghost checks the footprint), once built is sent on with a waypoint clicked while Ctrl is held and a
         // last click, and flies there.
-        Func<int, int, string> cell = (cx, cy) =>
-        {
-            Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
-            return "mouse " + (int)p.x + " " + (int)p.y + "\nkey Mouse0\n";
-        };
+        Func<int, int, string> cell = (cx, cy) => MouseAt(cx, cy) + "key Mouse0\n";
         StartHarness.Run("click UICanvas/speedButton1X\nclick UICanvas/GameControls/omniBuildButton\n" + cell(16, 18) + cell(17, 19) + "key Escape");
         Assert.Single(UnityEngine.Object.FindObjectsOfType<LandOmni>());
         StartHarness.Run("frames 900\n" + cell(16, 18) +
@@ -449,14 +452,9 @@ public class PlayJobTests
     [Fact]
     public void AnOmniSavedWhileLandingLandsAfterLoad()
     {
-        Func<int, int, string> cell = (cx, cy) =>
-        {
-            Vector3 p = GameSpace.instance.mainCamera.WorldToScreenPoint(new Vector3(cx * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, cy * GameSpace.GRID_SIZE + GameSpace.GRID_SIZEHALF, 0));
-            return "mouse " + (int)p.x + " " + (int)p.y + "\n";
-        };
         StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
-        StartHarness.Run(cell(26, 23) + "call UICanvas/GameControls CreateLands 2 9\nclick UICanvas/GameControls/omniBuildButton\n" +
-            cell(16, 18) + "key Mouse0\nkey Escape\nframes 900\n" + cell(16, 18) + "key Mouse0\n" + cell(26, 23) + "key Mouse0\nkey Escape");
+        StartHarness.Run(MouseAt(26, 23) + "call UICanvas/GameControls CreateLands 2 9\nclick UICanvas/GameControls/omniBuildButton\n" +
+            MouseAt(16, 18) + "key Mouse0\nkey Escape\nframes 900\n" + MouseAt(16, 18) + "key Mouse0\n" + MouseAt(26, 23) + "key Mouse0\nkey Escape");
         LandOmni omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
         for (int i = 0; i < 600 && omni.currentLandUnitState != LandUnitManager.LAND_UNIT_STATE.LANDING; i++)
             StartHarness.Run("frames 1");
@@ -476,5 +474,24 @@ public class PlayJobTests
         }
         Assert.Equal("", errors.ToString());
         Assert.Equal(LandUnitManager.LAND_UNIT_STATE.LANDED, omni.currentLandUnitState);
+    }
+
+    // A player's emitter, once emitter control is on line, pulls with its field; set OFF on its control
+    // panel, the field is taken away at once.
+    [Fact]
+    public void EmitterSetOffOnItsPanelTakesItsFieldAway()
+    {
+        StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
+        GameSpace.instance.phasic = 1000;
+        Assert.True(UpgradeManager.instance.Purchase(UpgradeManager.TYPE.EMITTER));
+        GravityWell emitter = (GravityWell)GameSpace.instance.gameControls.CreateEmitter(30, 26);
+        emitter.enemy = false;
+        StartHarness.Run("frames 930");
+        Vector3[] field = GameSpace.instance.fields.redModuleForceVectorField;
+        int near = emitter.gameSpaceX - 3 + emitter.gameSpaceY * GameSpace.GRID_MODULEGRIDWIDTH;
+        Assert.NotEqual(Vector3.zero, field[near]);
+        StartHarness.Run(MouseAt(emitter.gameSpaceX, emitter.gameSpaceY) + "key Mouse0\nset UICanvas/GameControls/emitterControlPanel/emitterControlGO/emitterControl 2\nframes 2");
+        Assert.Equal(EmitterController.FIRE_MODE.OFF, emitter.emitterController.fireMode);
+        Assert.Equal(Vector3.zero, field[near]);
     }
 }
