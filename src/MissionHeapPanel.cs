@@ -1151,8 +1151,8 @@ public class MissionHeapPanel : MonoBehaviour, ICarouselPanelDataProvider
 		// Each <m> record must carry every one of the sixteen child elements; a missing one makes
 		// Element(...) return null and .Value throws, which aborts the whole list build inside the
 		// caller's try block.
-		IEnumerable<cl<string,string,string,string,string,string,string,string,string,string,string,string,string,string,string,string>> recData = 
-			recs.Select ( rec => new cl<string,string,string,string,string,string,string,string,string,string,string,string,string,string,string,string>(
+		IEnumerable<MapRecord<string,string,string,string,string,string,string,string,string,string,string,string,string,string,string,string>> recData = 
+			recs.Select ( rec => new MapRecord<string,string,string,string,string,string,string,string,string,string,string,string,string,string,string,string>(
 				rec.Element("i").Value,
 				rec.Element("t").Value,
 				rec.Element("g").Value,
