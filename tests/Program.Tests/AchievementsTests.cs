@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 7: stats and unlocked achievements survive SaveAchievementsAndStats and the load a new
+// Stats and unlocked achievements survive SaveAchievementsAndStats and the load a new
 // Achievements object does when it wakes (SaveGameManager.LoadAchievementsAndStats).
 public class AchievementsTests
 {

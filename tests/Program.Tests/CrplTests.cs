@@ -4,7 +4,7 @@ using NBT.Tags;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: CRPL scripts run through CrplCore as a unit runs them. The mission's scripts come from
+// CRPL scripts run through CrplCore as a unit runs them. The mission's scripts come from
 // the saved "scripts" tag (play mode) through GameSpace.instance.scriptManager; a UnitManager adds
 // a core for a script (AddCrplCore), its Start runs :awake (PreGameUpdate) and each of its
 // GameUpdate calls ticks the core once.

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 7: a custom data folder set in the settings' misc panel replaces the default base folder
+// A custom data folder set in the settings' misc panel replaces the default base folder
 // while it exists; once it is gone the default under Application.persistentDataPath is used again.
 public class FileManagerTests
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 11: the jobs of the main menu (J1, J2, J4, J16, J17), run through the start's builders and
+// The jobs of the main menu, run through the start's builders and
 // the player loop with the typed commands a player uses.
 public class MainMenuJobTests
 {
@@ -25,7 +25,7 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J1_LoadingScreenThenMenuLicenceAcceptedAndAnEnteredKeyRefused()
+    public void LoadingScreenThenMenuLicenceAcceptedAndAnEnteredKeyRefused()
     {
         string shown = StartHarness.Start("frames 2\nshow Canvas");
         Assert.Contains("LoadingText  \"Jumping", shown);
@@ -58,7 +58,7 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J2_ChangedSettingsAreWrittenAndReadBackOnTheNextStart()
+    public void ChangedSettingsAreWrittenAndReadBackOnTheNextStart()
     {
         string custom = Path.Combine(Path.GetTempPath(), "program-custom-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(custom);
@@ -117,7 +117,7 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J4_CodexAndEpilogueOpenPagesAndEngageRecordsTheAchievement()
+    public void CodexAndEpilogueOpenPagesAndEngageRecordsTheAchievement()
     {
         File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");
         MissionCompletionStats.SetData("15Story", 9000);   // the story completion the Codex needs, in mcs.dat
@@ -157,7 +157,7 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J16_AchievementsPanelShowsTheSavedStatsAndZerosWithoutAFile()
+    public void AchievementsPanelShowsTheSavedStatsAndZerosWithoutAFile()
     {
         File.Delete(FileManager.GetBaseDataDir() + "ach_stat.dat");
         string shown = StartHarness.Start("frames 60\nclick " + Buttons + "AchievementsButton\nshow Canvas/AchievementsPanel");
@@ -180,7 +180,7 @@ public class MainMenuJobTests
     }
 
     [Fact]
-    public void J17_CreditsOpenFromResourcesAndCloseAndTheHowToOpens()
+    public void CreditsOpenFromResourcesAndCloseAndTheHowToOpens()
     {
         string shown = StartHarness.Start("frames 60\nclick " + Buttons + "CreditsButton\nframes 5\nshow PerspectiveOverlayCanvas\nshow AudioController");
         Assert.Contains("CreditsPanel(Clone)", shown);

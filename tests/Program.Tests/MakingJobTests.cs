@@ -2,12 +2,12 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 13: the jobs of making, run from the start as a player runs them.
+// The jobs of making, run from the start as a player runs them.
 public class MakingJobTests
 {
     const string Maker = "Canvas/MissionMakerPanel";
 
-    // J8: randomise, change a slider, undo (also after each randomise-all), copy and paste the code (a foreign code is refused), launch:
+    // Randomise, change a slider, undo (also after each randomise-all), copy and paste the code (a foreign code is refused), launch:
     // the history records the mission and the game scene holds the map generated from its settings.
     [Fact]
     public void SimulacrumIsMadeCopiedAndLaunched()
@@ -20,7 +20,7 @@ public class MakingJobTests
             "click " + Maker + "/previousButton");
         Assert.Contains("inputField  \"60\"", StartHarness.Run("show " + Maker + "/mapCutoff"));
         string code = GameSettings.missionMakerData;
-        // Previous after a randomise-all (issue 19 item 2) brings back every setting, not only the seed.
+        // Previous after a randomise-all brings back every setting, not only the seed.
         foreach (string rand in new string[] { "RandLandAll", "RandPlayerAll", "RandEnemyAll", "RandEverything" })
         {
             StartHarness.Run(click + rand + "Button");
@@ -81,7 +81,7 @@ public class MakingJobTests
         return null;
     }
 
-    // J12 (and issue 8): a map is created, GameControls.CreateEmitter puts an emitter at the cell (through
+    // A map is created, GameControls.CreateEmitter puts an emitter at the cell (through
     // UnitManager.CreateUnit); selected, it shows the emitter's editor pane, whose setting is applied; the map
     // is saved through the menu button and reopened from the list (by its whole name, dot and all) with the
     // emitter and its setting; the same name again is refused; the list deletes the map.
@@ -110,7 +110,7 @@ public class MakingJobTests
         Assert.False(Directory.Exists(FileManager.GetEditorBaseDir() + "Beta.2"));
     }
 
-    // J13: a script is created in the map's scripts folder and written (as the player's editor would),
+    // A script is created in the map's scripts folder and written (as the player's editor would),
     // compile all shows the compiler's messages (an error by its line), the script goes on a unit with an
     // input variable set, and when the saved map runs again its print reaches the print file.
     [Fact]
@@ -146,7 +146,7 @@ public class MakingJobTests
         return new int[] { x, y };
     }
 
-    // J12: land, terrain, walls (structure) and fields painted at the mouse cell, the title and description,
+    // Land, terrain, walls (structure) and fields painted at the mouse cell, the title and description,
     // a conversation's page, an amp gem's conversation at pickup and a unit's settings are saved with the map
     // and come back when it is reopened.
     [Fact]

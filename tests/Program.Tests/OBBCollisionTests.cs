@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 5: parked ship ghosts overlap by a separating-axis test of two oriented boxes.
+// Parked ship ghosts overlap by a separating-axis test of two oriented boxes.
 public class OBBCollisionTests
 {
     static OBBCollision Box(float x, float y, float w, float h, float degrees)

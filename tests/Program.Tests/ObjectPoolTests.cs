@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Issue 5: the pool hands out placed, active instances of its prefab and takes them back for reuse.
+// The pool hands out placed, active instances of its prefab and takes them back for reuse.
 public class ObjectPoolTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using SkywardRay.FileBrowser;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: the jobs of playing a mission (J3, J5, J6, J7), run through the start's builders and the
+// The jobs of playing a mission, run through the start's builders and the
 // player loop with the typed commands a player uses.
 public class PlayJobTests
 {
@@ -45,7 +45,7 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void J3_StoryMissionLoadsShowsItsOpeningAndTalkThenTicks()
+    public void StoryMissionLoadsShowsItsOpeningAndTalkThenTicks()
     {
         string shown = StartHarness.Start(Launch + "\nshow UICanvas/OpeningPanel\n" + Begin + "\nshow UICanvas/ConversationPanel");
         Assert.Contains("OpeningPanel", shown);
@@ -75,7 +75,7 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void J5_BuildPlaceAndOrderAShipBuyAnUpgradePauseStepAndScreenshot()
+    public void BuildPlaceAndOrderAShipBuyAnUpgradePauseStepAndScreenshot()
     {
         // The lathe ship of the build panel, placed with the mouse above the HQ (cell 9,26), then
         // selected by its button: the ship control panel shows its lathe and cycles the lathe's mode.
@@ -181,7 +181,7 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void J6_LathingTheGoalEnemyCompletesRestartReloadsAndExitReturnsToTheStoryScreen()
+    public void LathingTheGoalEnemyCompletesRestartReloadsAndExitReturnsToTheStoryScreen()
     {
         StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
         int destroyed = Achievements.instance.GetStat("STAT_REDSTRUCTURESDESTROYED").val;
@@ -222,7 +222,7 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void J7_SaveLoadQuickSaveOpenFromDiskAndDelete()
+    public void SaveLoadQuickSaveOpenFromDiskAndDelete()
     {
         int saved = Ticks(StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk + "\nframes 60\nshow InGameCanvas\nclick UICanvas/GameControls/MenuButton\n" +
             "set " + Menu + "/saveGameInputField mysave\nclick " + Menu + "/SaveButton"));
@@ -306,7 +306,7 @@ public class PlayJobTests
         Assert.Empty(GameSpace.instance.units);
     }
 
-    // Issue 9: the game scene holds a prefab for each unit GameControls creates; each one, placed at
+    // The game scene holds a prefab for each unit GameControls creates; each one, placed at
     // the mouse in a running mission, plays 300 ticks without an error.
     [Fact]
     public void EveryUnitTheEditorCreatesRunsInAMissionWithoutErrors()
@@ -343,7 +343,7 @@ public class PlayJobTests
         Assert.Contains("AmtText  \"0\"", shown);
     }
 
-    // The build panel's ship set down with its hull right beside the HQ's (one cell lower than J5's place)
+    // The build panel's ship set down with its hull right beside the HQ's (one cell lower than where the build-and-order test sets it down)
     // is refused: a ship needs a cell of clearance.
     [Fact]
     public void ShipTouchingTheHQIsNotPlaced()

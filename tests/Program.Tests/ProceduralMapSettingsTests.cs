@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-// Issue 7: a damaged mission code (Base64 of GetEncodingData) is refused and changes nothing.
+// A damaged mission code (Base64 of GetEncodingData) is refused and changes nothing.
 public class ProceduralMapSettingsTests
 {
     static ProceduralMapSettings Custom()

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Issue 5: score and corporation-name uploads are RC4 of the UTF-8 text, posted as lowercase hex.
+// Score and corporation-name uploads are RC4 of the UTF-8 text, posted as lowercase hex.
 public class RC4Tests
 {
     [Fact]

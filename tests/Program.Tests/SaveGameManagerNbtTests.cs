@@ -4,7 +4,7 @@ using NBT.Tags;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: saves are a named NBT root compound stored by SaveGameManager.WriteData/ReadData
+// Saves are a named NBT root compound stored by SaveGameManager.WriteData/ReadData
 // as [int32 length][gzip of the root].
 public class SaveGameManagerNbtTests
 {

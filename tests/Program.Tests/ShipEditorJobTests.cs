@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 13, J14: the ship editor run from the start as a player runs it.
+// The ship editor run from the start as a player runs it.
 public class ShipEditorJobTests
 {
     const string Browser = "Canvas/ShipEditorPanel";

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-// Issue 14 item 4 (J9): the Simulacrum history, rename, upload, the online list and the carousel browser, against a fresh server stand-in.
+// The Simulacrum history, rename, upload, the online list and the carousel browser, against a fresh server stand-in.
 public class SimulacrumJobTests : ServerJobTest
 {
     const string Maker = "Canvas/MissionMakerPanel";
@@ -63,7 +63,7 @@ public class SimulacrumJobTests : ServerJobTest
         // The played mission is rated from its row; the server keeps the rating with the upload.
         StartHarness.Run("click " + Maker + "/OnlinePanel/tableContent/SimulacrumOnlineCacheRow(Clone)\nclick " + Maker + "/OnlinePanel/ratingWidget/RateButton7\nframes 3");
 
-        // The carousel browser (issue 19 item 1): its tab lists the mission from the server, with its rating; with the
+        // The carousel browser: its tab lists the mission from the server, with its rating; with the
         // maker changed, the card's detail panel (its Close hides it) plays it, and the game runs the mission's own code under its name.
         string code = GameSettings.missionMakerData;
         StartHarness.Run("set " + Maker + "/mapCutoff/slider 10\nset " + Maker + "/SimulacrumTab true");
