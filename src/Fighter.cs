@@ -83,7 +83,7 @@ public class Fighter : Projectile
 				if (ownerModule.ammo > 0) {
 					// Refuels at most one unit per tick, capped by the module's ammo and the free
 					// space, e.g. 0.4 ammo left gives 0.4.
-					float amount = ((ownerModule.ammo >= 1) ? ((float)1) : ownerModule.ammo);
+					float amount = ((ownerModule.ammo >= 1) ? 1f : ownerModule.ammo);
 					if (amount > MAX_ENERGY - energyStore) {
 						amount = MAX_ENERGY - energyStore;
 					}
@@ -103,26 +103,26 @@ public class Fighter : Projectile
 				tkSprite.color = new Color(1f, 1f, 1f, p);
 			float s = 0.7f + 0.3f * p;
 			tkSprite.scale = new Vector3(s * baseScale, s * baseScale, 1f);
-			float b2 = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float c2 = Mathf.Cos(b2);
-			float d2 = Mathf.Sin(b2);
+			float angle = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
+			float cos = Mathf.Cos(angle);
+			float sin = Mathf.Sin(angle);
 			// Held 24 pixels behind the module centre along its facing while rising.
-			transform.position = ownerModule.transform.position + new Vector3(-24f * c2, -24f * d2, -0.1f);
+			transform.position = ownerModule.transform.position + new Vector3(-24f * cos, -24f * sin, -0.1f);
 			transform.rotation = ownerModule.transform.rotation;
 			if (risingCount >= RISING_TIME) {
 				SetState(STATE.TAKING_OFF);
 			}
 		} else if (currentState == STATE.TAKING_OFF) {
-			float b = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float c = Mathf.Cos(b);
-			float d = Mathf.Sin(b);
-			transform.position = ownerModule.transform.position + new Vector3(takeoffPosition * c, takeoffPosition * d, -0.1f);
+			float angle = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
+			float cos = Mathf.Cos(angle);
+			float sin = Mathf.Sin(angle);
+			transform.position = ownerModule.transform.position + new Vector3(takeoffPosition * cos, takeoffPosition * sin, -0.1f);
 			transform.rotation = ownerModule.transform.rotation;
 			// Accelerates along the module axis from -24 until it passes +48, then flies free.
 			takeoffPosition += takeoffSpeed;
 			takeoffSpeed += 0.05f;
 			// Velocity is set so the flight code continues at the takeoff speed.
-			vel = new Vector3(c * takeoffSpeed, d * takeoffSpeed, 0f);
+			vel = new Vector3(cos * takeoffSpeed, sin * takeoffSpeed, 0f);
 			if (takeoffPosition >= 48f) {
 				SetState(STATE.FLYING_OUT);
 			}
@@ -138,11 +138,11 @@ public class Fighter : Projectile
 				SetState(STATE.FLYING_IN);
 			}
 		} else if (currentState == STATE.FLYING_IN) {
-			float c4 = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float e2 = Mathf.Cos(c4);
-			float f3 = Mathf.Sin(c4);
+			float angle = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
+			float cos = Mathf.Cos(angle);
+			float sin = Mathf.Sin(angle);
 			// Heads for a point 96 pixels behind the module; AtDestination then starts landing.
-			MoveToPixel(ownerModule.transform.position.x + -96f * e2, ownerModule.transform.position.y + -96f * f3);
+			MoveToPixel(ownerModule.transform.position.x + -96f * cos, ownerModule.transform.position.y + -96f * sin);
 			Fire();
 			if (energyStore >= AMMO_USE) {
 				if (ownerModule.weaponsTarget.x != float.MinValue) {
@@ -151,15 +151,15 @@ public class Fighter : Projectile
 			}
 		} else if (currentState == STATE.DIVERT_LANDING) {
 		} else if (currentState == STATE.LANDING) {
-			float c5 = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float e3 = Mathf.Cos(c5);
-			float f4 = Mathf.Sin(c5);
-			MoveToPixel(ownerModule.transform.position.x + -24f * e3, ownerModule.transform.position.y + -24f * f4);
+			float angle = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
+			float cos = Mathf.Cos(angle);
+			float sin = Mathf.Sin(angle);
+			MoveToPixel(ownerModule.transform.position.x + -24f * cos, ownerModule.transform.position.y + -24f * sin);
 		} else if (currentState == STATE.LANDING2) {
-			float c6 = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float e4 = Mathf.Cos(c6);
-			float f5 = Mathf.Sin(c6);
-			transform.position = ownerModule.transform.position + new Vector3(landingPosition * e4, landingPosition * f5, -0.1f);
+			float angle = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
+			float cos = Mathf.Cos(angle);
+			float sin = Mathf.Sin(angle);
+			transform.position = ownerModule.transform.position + new Vector3(landingPosition * cos, landingPosition * sin, -0.1f);
 			// Turns at most 5 degrees per tick toward the module heading, snapping once within 5.
 			float angleSpan = Util.AngleSpan(transform.eulerAngles.z, ownerModule.transform.eulerAngles.z);
 			float absSpan = ((angleSpan < 0f) ? (0f - angleSpan) : angleSpan);
@@ -200,7 +200,6 @@ public class Fighter : Projectile
 		}
 
 		if (thrusted) {
-			float b = transform.eulerAngles.z * (float)Math.PI / 180f;
 			if (GameSettings.trails) {
 				lastTrail = (Trail)GameSpace.instance.trails.GetTrailAsStream(transform, lastTrail, 5f, 1);
 			} else {
@@ -241,9 +240,6 @@ public class Fighter : Projectile
 		} else if (state == STATE.LANDING2) {
 			realisticMovement = false;
 			CancelMove();
-			float b = ownerModule.transform.eulerAngles.z * (float)Math.PI / 180f;
-			float c = Mathf.Cos(b);
-			float s = Mathf.Sin(b);
 			Vector3 vector = ownerModule.transform.position - transform.position;
 			// Starts from minus the current distance to the module so the landing run ends at +24
 			// in front of it.
