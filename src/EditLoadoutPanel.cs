@@ -474,18 +474,18 @@ public class EditLoadoutPanel: BuildShipContainer
 			{
 				for (int i = 0; i < buildShipContainer.hullPlan.GetLength(0); i++)
 				{
-					int num = buildShipContainer.hullPlan[i, j];
+					int savedType = buildShipContainer.hullPlan[i, j];
 					
 					HullSectionImage hullSectionImage = null;
 					hullEditDict.TryGetValue(new Tuple<int, int>(i, j), out hullSectionImage);
 					
-					int num2 = 0;
+					int editedType = 0;
 					if (hullSectionImage != null)
 					{
-						num2 = (int)hullSectionImage.hullType;
+						editedType = (int)hullSectionImage.hullType;
 					}
 					
-					if (num2 != num)
+					if (editedType != savedType)
 					{
 						return true;
 					}
@@ -574,9 +574,9 @@ public class EditLoadoutPanel: BuildShipContainer
 		}
 		if (hullEditPanel != null && hullEditPanel.selectedHullPiece != null && hullEditPanel.selectedHullPiece.gameObject.activeSelf)
 		{
-			Vector2 vector2;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(hullPanel.transform as RectTransform, Input.mousePosition, renderingCamera, out vector2);
-			Vector2 newCellPosition2 = new Vector2((int)(vector2.x / cellSize), (int)(vector2.y / cellSize));
+			Vector2 localPoint;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(hullPanel.transform as RectTransform, Input.mousePosition, renderingCamera, out localPoint);
+			Vector2 newCellPosition2 = new Vector2((int)(localPoint.x / cellSize), (int)(localPoint.y / cellSize));
 			if (newCellPosition2.x < 0f)
 			{
 				newCellPosition2.x--;
@@ -730,17 +730,16 @@ public class EditLoadoutPanel: BuildShipContainer
 		}
 		
 		int commandModuleBuildCost = ShipPlan.GetCommandModuleBuildCost2(hullEditDict);
-		float num;
-		int num2;
-		ShipPlan.GetHullSizeAndCost2(out num2, out num, hullEditDict);
-		int num3 = ShipPlan.GetModulesCost(inventoryModules);
-		int num4 = commandModuleBuildCost + (int)num + num3;
+		float hullCost;
+		int hullSize;
+		ShipPlan.GetHullSizeAndCost2(out hullSize, out hullCost, hullEditDict);
+		int modulesCost = ShipPlan.GetModulesCost(inventoryModules);
 		// Shows the command module cost together with half of that value, using integer division;
 		// for example, 75 shows as 37.
 		commandModuleCostText.text = "CM = " + commandModuleBuildCost + " (" + commandModuleBuildCost / 2 + " s)";
-		hullCostText.text = "Hull = " + (int)num;
-		modulesCostText.text = "Modules = " + num3;
-		totalCostText.text = "TOTAL = " + (int)(commandModuleBuildCost + num + num3);
+		hullCostText.text = "Hull = " + (int)hullCost;
+		modulesCostText.text = "Modules = " + modulesCost;
+		totalCostText.text = "TOTAL = " + (int)(commandModuleBuildCost + hullCost + modulesCost);
 		
 		int maxX = 0;
 		int minX = Int32.MaxValue;
@@ -1010,24 +1009,24 @@ public class EditLoadoutPanel: BuildShipContainer
 		Dictionary<Tuple<int, int>, HullSectionImage> dictionary = new Dictionary<Tuple<int, int>, HullSectionImage>();
 		while (enumerator.MoveNext())
 		{
-			HullSectionImage value2 = enumerator.Current.Value;
-			int num;
-			int num2;
-			num = enumerator.Current.Key.x;
-			num2 = enumerator.Current.Key.y;
-			num += deltaX;
-			num2 += deltaY;
+			HullSectionImage hullSectionImage = enumerator.Current.Value;
+			int x;
+			int y;
+			x = enumerator.Current.Key.x;
+			y = enumerator.Current.Key.y;
+			x += deltaX;
+			y += deltaY;
 			
 			// Cells shifted outside the container are destroyed, so a shift larger than the free
 			// margin loses hull pieces.
-			if (num >= 0 && num2 >= 0 && num < hullWidth && num2 < hullHeight)
+			if (x >= 0 && y >= 0 && x < hullWidth && y < hullHeight)
 			{
-				dictionary[new Tuple<int, int>(num, num2)] = value2;
-				value2.image.GetComponent<RectTransform>().anchoredPosition = new Vector2(num * cellSize + value2.offset.x, num2 * cellSize + value2.offset.y);
+				dictionary[new Tuple<int, int>(x, y)] = hullSectionImage;
+				hullSectionImage.image.GetComponent<RectTransform>().anchoredPosition = new Vector2(x * cellSize + hullSectionImage.offset.x, y * cellSize + hullSectionImage.offset.y);
 			}
 			else
 			{
-				Destroy(value2.image);
+				Destroy(hullSectionImage.image);
 			}
 		}
 		// The dictionary is rebuilt rather than edited in place because its keys change while it
@@ -1313,11 +1312,11 @@ public class EditLoadoutPanel: BuildShipContainer
 			{
 				for (int m = 0; m < hPlan.GetLength(0); m++)
 				{
-					int num = hPlan[m, k];
+					int hullValue = hPlan[m, k];
 					// Values outside 0 to 19 are skipped, so the cell stays empty in the editor.
-					if (num >= 0 && num <= 19)
+					if (hullValue >= 0 && hullValue <= 19)
 					{
-						HullSection.HullType hullType = (HullSection.HullType)num;
+						HullSection.HullType hullType = (HullSection.HullType)hullValue;
 						SetHullEditImg(m, k, hullType);
 					}
 				}
