@@ -312,10 +312,7 @@ public class PlayJobTests
     public void EveryUnitTheEditorCreatesRunsInAMissionWithoutErrors()
     {
         StartHarness.Start(Launch + "\n" + Begin + "\n" + EndTalk);
-        StringWriter errors = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
+        Assert.Equal("", StartHarness.Errors(() =>
         {
             int i = 0;
             foreach (System.Reflection.MethodInfo m in typeof(GameControls).GetMethods())
@@ -325,12 +322,7 @@ public class PlayJobTests
                     i++;
                 }
             StartHarness.Run("frames 300");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.Equal("", errors.ToString());
+        }));
     }
 
     // A module taken in the opening's loadout editor and put back (entering hull edit returns it) adds no
@@ -415,18 +407,7 @@ public class PlayJobTests
             emitter.stunnerWaveInitialDelay = 0;
             emitter.stunnerWaveDelay = 0;
         }
-        StringWriter errors = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            StartHarness.Run("frames 5");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.Equal("", errors.ToString());
+        Assert.Equal("", StartHarness.Errors(() => StartHarness.Run("frames 5")));
     }
 
     // A unit set to the enemy side and made a mission goal (as the editor's common settings do) is still a
@@ -461,18 +442,7 @@ public class PlayJobTests
         StartHarness.Run("key F5\nframes 1\nkey F8\nframes 30\nclick UICanvas/OpeningPanel/StartButton");
         omni = UnityEngine.Object.FindObjectOfType<LandOmni>();
         Assert.Equal(LandUnitManager.LAND_UNIT_STATE.LANDING, omni.currentLandUnitState);
-        StringWriter errors = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            StartHarness.Run("frames 60");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.Equal("", errors.ToString());
+        Assert.Equal("", StartHarness.Errors(() => StartHarness.Run("frames 60")));
         Assert.Equal(LandUnitManager.LAND_UNIT_STATE.LANDED, omni.currentLandUnitState);
     }
 

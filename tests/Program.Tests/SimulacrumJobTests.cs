@@ -18,22 +18,11 @@ public class SimulacrumJobTests : ServerJobTest
     [Fact]
     public void SimulacrumHistoryRenamesUploadsAndTheOnlineListShowsIt()
     {
-        StringWriter errors = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            // Layout 2 with a spawner of each kind and built enemy mines.
-            StartHarness.Start("frames 60\n" + Open + "click " + Maker + "/EditorPanel/Layout2Button\nclick " + Maker + "/EditorPanel/RandAllSeedsButton\n" +
-                "set " + Maker + "/stunnerSpawners/slider 1\nset " + Maker + "/doppelSpawners/slider 1\nset " + Maker + "/shipSpawners/slider 1\n" +
-                "set " + Maker + "/enemyEnergySources/slider 2\nset " + Maker + "/enemyMinesBuilt false\nset " + Maker + "/enemyMinesBuilt true\n" +
-                "click " + Maker + "/EditorPanel/LaunchButton\nframes 60");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.Equal("", errors.ToString());
+        // Layout 2 with a spawner of each kind and built enemy mines.
+        Assert.Equal("", StartHarness.Errors(() => StartHarness.Start("frames 60\n" + Open + "click " + Maker + "/EditorPanel/Layout2Button\nclick " + Maker + "/EditorPanel/RandAllSeedsButton\n" +
+            "set " + Maker + "/stunnerSpawners/slider 1\nset " + Maker + "/doppelSpawners/slider 1\nset " + Maker + "/shipSpawners/slider 1\n" +
+            "set " + Maker + "/enemyEnergySources/slider 2\nset " + Maker + "/enemyMinesBuilt false\nset " + Maker + "/enemyMinesBuilt true\n" +
+            "click " + Maker + "/EditorPanel/LaunchButton\nframes 60")));
         GameSpace.instance.updateCount = 900;
         StartHarness.Run("call GameSpace MissionComplete true\nframes 3\nclick UICanvas/GameControls/missionCompletePanel/exitMissionButton\nframes 60");
 

@@ -20,6 +20,23 @@ static class StartHarness
         return Run(commands);
     }
 
+    // What went to standard error (the game's errors) while run ran.
+    public static string Errors(System.Action run)
+    {
+        StringWriter errors = new StringWriter();
+        TextWriter stderr = System.Console.Error;
+        System.Console.SetError(errors);
+        try
+        {
+            run();
+        }
+        finally
+        {
+            System.Console.SetError(stderr);
+        }
+        return errors.ToString();
+    }
+
     public static string Run(string commands)
     {
         StringWriter output = new StringWriter();
