@@ -759,39 +759,9 @@ public partial class CrplCore
             // in place.
             heap[t.Key] = d;
         }
-        stack.Clear();
-        NBT.Tags.TagCompound stackTags = (NBT.Tags.TagCompound)tag["sd"];
-        List<Data> stackList = new List<Data>();
-        foreach(KeyValuePair<string, NBT.Tags.Tag> s in stackTags)
-        {
-            Data d = new Data();
-            d.Deserialize(s.Value);
-            stackList.Add(d);
-        }
-        for(int i = stackList.Count - 1; i >= 0; i--)
-            stack.Push(stackList[i]);
-        loopStack.Clear();
-        NBT.Tags.TagCompound loopTags = (NBT.Tags.TagCompound)tag["lsd"];
-        List<Data> loopList = new List<Data>();
-        foreach(KeyValuePair<string, NBT.Tags.Tag> s in loopTags)
-        {
-            Data d = new Data();
-            d.Deserialize(s.Value);
-            loopList.Add(d);
-        }
-        for(int i = loopList.Count - 1; i >= 0; i--)
-            loopStack.Push(loopList[i]);
-        whileStack.Clear();
-        NBT.Tags.TagCompound whileTags = (NBT.Tags.TagCompound)tag["wsd"];
-        List<Data> whileList = new List<Data>();
-        foreach(KeyValuePair<string, NBT.Tags.Tag> s in whileTags)
-        {
-            Data d = new Data();
-            d.Deserialize(s.Value);
-            whileList.Add(d);
-        }
-        for(int i = whileList.Count - 1; i >= 0; i--)
-            whileStack.Push(whileList[i]);
+        RestoreStack(stack, tag["sd"]);
+        RestoreStack(loopStack, tag["lsd"]);
+        RestoreStack(whileStack, tag["wsd"]);
         callStack.Clear();
         int[] callStackTags = (int[])tag["cas"];
         // The array is top-first, so pushing from the end leaves element 0 on top again.
@@ -799,6 +769,21 @@ public partial class CrplCore
         {
             callStack.Push(callStackTags[i]);
         }
+    }
+
+    // The saved entries are top-first (Stack.ToArray), so they are pushed from the last one back.
+    private static void RestoreStack(Stack<Data> target, NBT.Tags.Tag tags)
+    {
+        target.Clear();
+        List<Data> saved = new List<Data>();
+        foreach(KeyValuePair<string, NBT.Tags.Tag> s in (NBT.Tags.TagCompound)tags)
+        {
+            Data d = new Data();
+            d.Deserialize(s.Value);
+            saved.Add(d);
+        }
+        for(int i = saved.Count - 1; i >= 0; i--)
+            target.Push(saved[i]);
     }
 
     #endregion
