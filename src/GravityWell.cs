@@ -636,9 +636,6 @@ public class GravityWell : UnitManager
 		}
 
 		if (stunnerWaveCount > 0 && updateCount >= stunnerWaveInitialDelay) { //stunner attack waves, for extra difficulty
-			if (stunnerWaveDelay <= 30)
-				stunnerWaveDelay = 30; //cap for min stunner attack wave delay at 1/2 a second
-
 			// Zero once per period, counted from the end of the initial delay.
 			int modVal = (updateCount - stunnerWaveInitialDelay) % stunnerWaveDelay; //modulus value - how often particles are created, based on stunnerWaveDelay val
 

@@ -120,6 +120,8 @@ public class StunnerSpawner : UnitManager {
                 diff = firstFireTime - updateCount;
             else
             {
+                // Values of 30 or less are raised to 30 before they are used as a modulus, so a zero
+                // delay from saved data cannot cause a divide-by-zero.
                 if (stunnerWaveDelay <= 30)
                     stunnerWaveDelay = 30;
                 diff = stunnerWaveDelay - ((updateCount - firstFireTime) % stunnerWaveDelay);
@@ -131,11 +133,6 @@ public class StunnerSpawner : UnitManager {
         
         if (stunnerWaveCount > 0 && updateCount >= firstFireTime)
         {
-            // Values of 30 or less are raised to 30 before they are used as a modulus, so a zero
-            // delay from saved data cannot cause a divide-by-zero.
-            if (stunnerWaveDelay <= 30)
-                stunnerWaveDelay = 30;
-
             int wavefiretime = (updateCount - firstFireTime) % stunnerWaveDelay;
 
             // fire at the prescribed interval or when we already know we want to fire but can't
