@@ -3962,7 +3962,7 @@ public partial class CrplCore {
 					int posX = GetIntFromStack();		// cell
 					int val;
 					if(isbluestruc != 0) {	// isbluestruc is 0 for false/no and nonzero for true/yes.
-						val = GameSpace.instance.redStruc.Grow(posX, posY);
+						val = GameSpace.instance.blueStruc.Grow(posX, posY);
 					} else {
 						val = GameSpace.instance.redStruc.Grow(posX, posY);
 					}
