@@ -937,6 +937,7 @@ public class GameControls : MonoBehaviour
     public UnitManager CreateEmitter(int cellX, int cellY) { return CreateAtCell("Emitter", cellX, cellY); }
     public UnitManager CreateEnergyMine(int cellX, int cellY) { return CreateAtCell("EnergyMine", cellX, cellY); }
     public UnitManager CreateEnergySource(int cellX, int cellY) { return CreateAtCell("EnergySource", cellX, cellY); }
+    public UnitManager CreateInfoPickup(int cellX, int cellY) { return CreateAtCell("InfoPickup", cellX, cellY); }
     public UnitManager CreateLandEnergyPod(int cellX, int cellY) { return CreateAtCell("LandEnergyPod", cellX, cellY); }
     public UnitManager CreateMireSpawner(int cellX, int cellY) { return CreateAtCell("MireSpawner", cellX, cellY); }
     public UnitManager CreateOmniPickup(int cellX, int cellY) { return CreateAtCell("OmniPickup", cellX, cellY); }

@@ -97,14 +97,13 @@ public class InfoPickup : UnitManager
 
     public override UnitManager CreateClonedUnit(int cellX, int cellY)
     {
-        // Cloning produces an OmniPickup, so the settings copy below casts to OmniPickup.
-        return GameSpace.instance.gameControls.CreateOmniPickup(cellX, cellY);
+        return GameSpace.instance.gameControls.CreateInfoPickup(cellX, cellY);
     }
 
     public override void CloneUnitSettings(UnitManager um)
     {
         base.CloneUnitSettings(um);
-        OmniPickup op = um as OmniPickup;
+        InfoPickup op = um as InfoPickup;
         if (conversationAtPickup != null)
             op.conversationAtPickup = conversationAtPickup;
     }
