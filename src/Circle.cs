@@ -19,9 +19,9 @@ public class Circle : MonoBehaviour {
 
 
 	private void Start() {
+		actualLineThickness = lineThickness;
 		RenderCircle ();
 		cam = Camera.main;
-		actualLineThickness = lineThickness;
 	}
 
 	private void LateUpdate() {
