@@ -112,15 +112,17 @@ public class MakingJobTests
 
     // A script is created in the map's scripts folder and written (as the player's editor would),
     // compile all shows the compiler's messages (an error by its line), the script goes on a unit with an
-    // input variable set, and when the saved map runs again its print reaches the print file.
+    // input variable set, and when the saved map runs again its print reaches the print file and its
+    // growstruc with the blue flag builds the painted blue wall.
     [Fact]
     public void ScriptIsCompiledAttachedAndPrints()
     {
         CreateMap("Gamma");
+        int[] wall = PaintAt(900, 500, "CreateStrucs false 2 1 false");
         StartHarness.Run("set " + Panes + "/ScriptEditorPane/createScriptInputField Hello\nclick " + Panes + "/ScriptEditorPane/CreateButton");
         string scripts = FileManager.GetEditorBaseDir() + "Gamma/scripts/";
         Assert.StartsWith("# --Hello--", File.ReadAllText(scripts + "Hello.prpl"));
-        File.WriteAllText(scripts + "Hello.prpl", "$greeting:\"hi\"\n$count:3\n:awake\n  <-greeting \" x\" concat <-count concat print\n");
+        File.WriteAllText(scripts + "Hello.prpl", "$greeting:\"hi\"\n$count:3\n:awake\n  <-greeting \" x\" concat <-count concat print\n  " + wall[0] + " " + wall[1] + " 1 growstruc pop\n");
         File.WriteAllText(scripts + "Bad.prpl", ":awake\n\"x\" print\n  1 2 nosuchword\n");
 
         string shown = StartHarness.Run("click " + Panes + "/ScriptEditorPane/CompileButton\nshow " + Panes + "/ScriptEditorPane");
@@ -134,6 +136,22 @@ public class MakingJobTests
             "click " + Unit + "/ApplyButton\n" + Save + "\n" + Leave);
         StartHarness.Run("click " + Row("Gamma") + "/EditButton\nframes 30");
         Assert.Contains("[20,20] Hello.prpl: hello x3", File.ReadAllText(FileManager.GetPrintFile()));
+        Assert.Equal(1002, GameSpace.instance.blueStruc.GetStruc(wall[0], wall[1]));
+    }
+
+    // A cloned info pickup (the edit-mode C key, which the demo gate keeps from the keyboard) is an info
+    // pickup with the original's conversation.
+    [Fact]
+    public void ClonedInfoPickupIsAnInfoPickupWithItsConversation()
+    {
+        CreateMap("Zeta");
+        StartHarness.Run("call UICanvas/GameControls CreateInfoPickup 14 14\nframes 2");
+        Object.FindObjectOfType<InfoPickup>().conversationAtPickup = "Intro";
+        StartHarness.Run("call InfoPickup CloneUnit 18 14\nframes 2");
+        InfoPickup[] pickups = Object.FindObjectsOfType<InfoPickup>();
+        Assert.Equal(2, pickups.Length);
+        Assert.All(pickups, p => Assert.Equal("Intro", p.conversationAtPickup));
+        Assert.Null(Object.FindObjectOfType<OmniPickup>());
     }
 
     // Paints with a GameControls brush at the screen point (as the held mouse does; the demo gate keeps an edited
